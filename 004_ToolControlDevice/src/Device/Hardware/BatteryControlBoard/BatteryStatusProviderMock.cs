@@ -1,0 +1,19 @@
+using GuiShared.Device.Hardware.Mocks;
+
+namespace ToolControlDevice.Hardware.BatteryControlBoard
+{
+    internal class BatteryStatusProviderMock : BaseBatteryStatusProviderMock
+    {
+        private BatteryStatusUpdateHandler mBatteryStatusUpdateHandler;
+        internal BatteryStatusProviderMock() : base(simulateSnapshot: true) { 
+            mBatteryStatusUpdateHandler = new BatteryStatusUpdateHandler(this);
+        }
+
+        public override void Dispose()
+        {
+            mBatteryStatusUpdateHandler?.Dispose();
+            mBatteryStatusUpdateHandler = null;
+            base.Dispose();
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using GuiShared.Device.Hardware.Interfaces;
+using System;
+using ToolControlHardware.Communication.Commands;
+
+namespace ToolControlDevice.Hardware.Interfaces
+{
+    public interface IHardwareCommandExecuter : IDisposable
+    {
+        void SendCommandToDevice(IGenericCommandProvider<HardwareCommands> provider);
+        event Action ConnectionLostEvent;
+        int DeviceId { get; }
+    }
+}

@@ -1,0 +1,32 @@
+using GuiShared.IdTech;
+using GuiShared.Login;
+using ToolControlGUI.Shared.SelectorLists;
+using ToolControlGUI.Tools.Selectors;
+using ToolControlSystem.Interfaces;
+using System.Windows.Input;
+using ToolControl.Database.DisplayClasses;
+
+namespace ToolControlDevice.Hardware.LockerHub.Delivery
+{
+    /// <summary>
+    /// View model used to accept the delivery of tools by an employee.
+    /// </summary>
+    public class ToolDeliverySelectVM : ToolSelectVM<IDropOffToolDisplay>
+    {
+        /// <summary>
+        /// Gets edit not selected instance command.
+        /// </summary>
+        /// <value>
+        /// Command used to select a tool.
+        /// </value>
+        public override ICommand EditNotSelectedInstanceCommand => SelectCommand;
+
+        /// <summary>
+        /// Gets EditSelectedInstanceCommand.
+        /// </summary>
+        /// <value>
+        /// Command used to clear selection.
+        /// </value>
+        public override ICommand EditSelectedInstanceCommand => ClearCommand;
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+using Common.CommsProtocol;
+using GuiShared.Device.Hardware;
+using ToolControlHardware.Communication.Commands;
+
+namespace ToolControlDevice.Hardware.Commands
+{
+    public class GetBatteryControlStatusCommand : AbstractCommandProvider
+    {
+        public GetBatteryControlStatusCommand(Action<CommandResults> callback) : base(
+            HardwareCommands.GetBatteryControlStatus, callback)
+        {
+            mPayload = new byte[] { };
+        }
+    }
+}

@@ -1,0 +1,105 @@
+using System;
+using Common;
+using ToolControl.Database;
+using ToolControl.Database.Insert;
+using ToolControl.Database.Update;
+using ToolControlDevice.Hardware.BaseClasses;
+using ToolControlDevice.Hardware.BatteryControlBoard;
+using ToolControlDevice.Hardware.RfidReaders;
+using ToolControlDevice.Hardware.RfidReaders.ThingMagicReader;
+using ToolControlDevice.Hardware.StatusLights;
+using ToolControlDevice.PipeInterface;
+
+using ToolControlSystem;
+using ToolControlSystem.Enums;
+using ToolControlSystem.Wcf;
+
+namespace ToolControlDevice.Hardware.Locker
+{
+    public class Initializer : GuiShared.ViewModels.IHardwareInitializer
+    {
+        HwAbstractionLayer mHardwareResult;
+        Action<ConditionInfo> mCallback;
+
+        FirmwareVersions mVersionInfo;
+
+        GuiShared.ViewModels.IHardwareInitializer mCurrentInitializer;
+
+        readonly WcfDeviceParameters mDeviceParameters;
+
+        public event Action<string> StatusUpdated;
+        
+        public Initializer(HwAbstractionLayer buildTarget, WcfDeviceParameters deviceParameters)
+        {
+            mHardwareResult = buildTarget;
+            mDeviceParameters = deviceParameters;
+        }
+
+        void OnInitializerStatusUpdated(string status)
+        {
+          StatusUpdated?.Invoke(status);
+        }
+
+        public void Start(Action<ConditionInfo> callback)
+        {
+            mCallback = callback;
+            
+            mVersionInfo = new FirmwareVersions();
+            Common.Log.Write(mVersionInfo.LogInfo());
+
+            StartBatteryControlBoardInitialization();
+        }
+
+        void StartBatteryControlBoardInitialization()
+        {
+            mCurrentInitializer =
+                new BatteryControlBoard.Initializer((ILockerHalBatteryControlBoard) mHardwareResult, mVersionInfo,
+                    mDeviceParameters.RechargeableHardwareConfig);
+            mCurrentInitializer.StatusUpdated += OnInitializerStatusUpdated;
+            mCurrentInitializer.Start(OnBatteryControlBoardInitializationResult);
+        }
+
+        void OnBatteryControlBoardInitializationResult(ConditionInfo result)
+        {
+            mCurrentInitializer.StatusUpdated -= OnInitializerStatusUpdated;
+            if (result.Condition == 0)
+            {
+                StartRFIDReaderInitialization();
+                return;
+            }
+            FinishProcess(result);
+        }
+
+        void StartRFIDReaderInitialization()
+        {
+            mCurrentInitializer =
+              new RfidReaders.ThingMagicReader.Initializer(mHardwareResult, mDeviceParameters.RfidReadTimeMilliSecs,
+                    mDeviceParameters.RfidReaderConfig);
+            mCurrentInitializer.StatusUpdated += OnInitializerStatusUpdated;
+            mCurrentInitializer.Start(OnRFIDReaderInitializationResult);
+        }
+
+        void OnRFIDReaderInitializationResult(ConditionInfo result)
+        {
+            mCurrentInitializer.StatusUpdated -= OnInitializerStatusUpdated;
+            FinishProcess(result);
+        }
+        
+
+        void InterrogateDoorState(ConditionInfo result)
+        {
+           
+        }
+
+        void OnInterrogateDoorStateResult(ConditionInfo result)
+        {
+           
+        }
+
+        void FinishProcess(ConditionInfo result)
+        {
+            mCurrentInitializer = null;
+            mCallback?.Invoke(result);
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+using Common.Wpf;
+using GuiShared;
+using ToolControlGUI;
+
+namespace ToolControlDevice.OverlayControls.Menu
+{
+    public partial class MainMenuView : UserControl
+    {
+        public MainMenuView()
+        {
+            this.InitializeComponent();
+        }
+    }
+}

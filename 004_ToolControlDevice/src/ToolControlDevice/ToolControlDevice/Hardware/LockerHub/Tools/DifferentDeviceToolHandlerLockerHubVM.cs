@@ -1,0 +1,38 @@
+using System;
+using System.Text;
+using GuiShared;
+using ToolControlDevice.LockerHub;
+using ToolControlDevice.Tools;
+using ToolControlGUI;
+using ToolControlGUI.Locations;
+using ToolControlGUI.Tools.DisplayClasses;
+using ToolControlSystem;
+using ToolControlSystem.DisplayClasses;
+using ToolControlSystem.Enums;
+
+namespace ToolControlDevice.Hardware.LockerHub.CompartmentEdit
+{
+    public class DifferentDeviceToolHandlerLockerHubVM : DifferentDeviceToolHandlerVM
+    {
+        bool mHasInventoryCompartmentsAvailable;
+        public DifferentDeviceToolHandlerLockerHubVM(ToolDisplay tool, IDeviceInfo deviceInfo, bool hasInventoryCompartmentsAvailable, Action<OverlayFinishTypes> closedCallback)
+            : base(tool, deviceInfo, closedCallback, LocalizedText.GUIStrings.AssignCompartmentForToolFromAnotherDevice)
+        {
+            mHasInventoryCompartmentsAvailable = hasInventoryCompartmentsAvailable;
+        }
+
+        protected override bool IsValidToTransfer(ToolDisplay tool, StringBuilder transferForbiddenReasons)
+        {
+            if(!mHasInventoryCompartmentsAvailable)
+            {
+                transferForbiddenReasons.AppendLine(" - " + LocalizedText.GUIStrings.Compartments + ": " + LocalizedText.GUIStrings.NoneAvailable);
+            }
+            return mHasInventoryCompartmentsAvailable;
+        }
+
+        protected override void LaunchTransferProcess()
+        {
+            new ToolLoadProcessVM(mDeviceInfo, null, mTool).Start();
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace ToolControlGUI.Subscriptions.ScheduledReports
+{
+	public partial class ScheduledReportsControlView : UserControl
+	{
+		public ScheduledReportsControlView()
+		{
+			InitializeComponent();
+		}
+	}
+}

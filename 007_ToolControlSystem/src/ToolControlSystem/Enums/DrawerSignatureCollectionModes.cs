@@ -1,0 +1,16 @@
+using System.ComponentModel;
+using ToolControlSystem.CustomClasses;
+using ToolControlSystem.Globalization;
+using ToolControlSystem.ModelClasses;
+
+namespace ToolControlSystem.Enums
+{
+    [TypeConverterAttribute(typeof(DrawerSignatureCollectionModesLocalizedEnumConverter))]
+    public enum DrawerSignatureCollectionModes
+    {
+        DrawerImage = 0,
+        Absent,
+        Present,
+        EmptyPallets
+    }
+}

@@ -1,0 +1,14 @@
+namespace ToolControlSystem.Enums
+{
+    public enum HotLinkObjectTypes
+    {
+        Tool = 0,
+        Group,
+        Employee,
+        Location,
+        PersonalTool,
+        ToolMaintenance,
+        EmployeeSignature,
+        MasterTool
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+
+namespace ToolControlSystem.Enums
+{
+    [Flags]
+    public enum LocationGenericTypes
+    {
+        Deactivated = 0,
+        LocationTemplate = (1 << 0),
+        ToolParentChild = (1 << 1),
+        All = LocationTemplate | ToolParentChild,
+    }
+}
