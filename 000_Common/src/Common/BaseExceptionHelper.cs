@@ -1,0 +1,26 @@
+using System;
+using System.Threading.Tasks;
+
+namespace Common
+{
+    public static class BaseExceptionHelper
+    {
+        /// <summary>
+        /// Runs the action on a pool thread; an exception it throws is logged, not lost.
+        /// </summary>
+        public static Task BackgroundTaskWithExceptionLoggingAsync(Action action)
+        {
+            return Task.Run(() =>
+            {
+                try
+                {
+                    action();
+                }
+                catch (Exception e)
+                {
+                    Log.Write(e);
+                }
+            });
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Common.EventAggregator.Events
+{
+    public enum ThreadOption
+    {
+        PublisherThread,
+        UIThread,
+        BackgroundThread,
+    }
+}
