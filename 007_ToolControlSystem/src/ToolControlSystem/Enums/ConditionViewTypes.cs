@@ -32,5 +32,6 @@ namespace ToolControlSystem.Enums
         IndicatorMgdOut_Maint = (1 << 11),
 
         IndicatorMgdOut = (1 << 12),
+        Normal = NoCondition,
     }
 }

@@ -6,7 +6,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using ToolControlSystem.CustomClasses;
 using ToolControlSystem.Globalization;
-using ToolControlSystem.ModelClasses;
 
 namespace ToolControlSystem.Enums
 {

@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using ToolControlSystem.Globalization;
-using ToolControlSystem.ModelClasses;
 
 namespace ToolControlSystem.Enums
 {

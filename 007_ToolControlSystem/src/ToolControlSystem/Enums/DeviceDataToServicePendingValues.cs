@@ -7,6 +7,9 @@ namespace ToolControlSystem.Enums
     {
         NoData = 0,
         FileTransfer = 1,
-        NonFileTransfer = 2
+        NonFileTransfer = 2,
+        NONE = NoData,
+        FILE_TRANSFER = FileTransfer,
+        PENDING_UPDATES_OR_EVENT_LOGS = NonFileTransfer,
     }
 }

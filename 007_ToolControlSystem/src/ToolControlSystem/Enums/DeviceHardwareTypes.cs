@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using ToolControlSystem.CustomClasses;
 using ToolControlSystem.Globalization;
-using ToolControlSystem.ModelClasses;
 
 namespace ToolControlSystem.Enums
 {
@@ -23,5 +22,16 @@ namespace ToolControlSystem.Enums
         EmulatorCab = 12,
         RotaryTambour = 13,
         EmulatorRotaryTambour = 14,
+        TOOLBOX_MORSE_PARALLEL = 15,
+        TOOL_LOCKER_ALLEN_BRADLEY_POWERED_BY_TOOL_CRIB = 16,
+        ROTARY_HUB_ALLEN_BRADLEY_POWERED_BY_TOOL_CRIB = 17,
+        PORTAL_ALLEN_BRADLEY_12_SENSOR = 18,
+        ROTARY_TAMBOUR_ALLEN_BRADLEY_POWERED_BY_TOOL_CRIB = 19,
+        TOOL_CRIB_SERIES = ToolCrib,
+        TOOLBOX_MORSE_SEQUENCED = Toolbox,
+        TOOL_LOCKER_ALLEN_BRADLEY_MORSE_CODE = Locker,
+        ROTARY_3X4_HUB_ALLEN_BRADLEY = LockerHub,
+        PORTAL_ALLEN_BRADLEY_8_SENSOR = Portal,
+        ROTARY_TAMBOUR_ALLEN_BRADLEY_8_SENSOR = RotaryTambour,
     }
 }

@@ -1,7 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using ToolControlSystem.CustomClasses;
 using ToolControlSystem.Globalization;
-using ToolControlSystem.ModelClasses;
 
 namespace ToolControlSystem.Enums
 {

@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using ToolControlSystem.CustomClasses;
 using ToolControlSystem.Globalization;
-using ToolControlSystem.ModelClasses;
 
 namespace ToolControlSystem.Enums
 {
@@ -11,6 +10,7 @@ namespace ToolControlSystem.Enums
         DrawerImage = 0,
         Absent,
         Present,
-        EmptyPallets
+        EmptyPallets,
+        ApplyUpdateSignature,
     }
 }

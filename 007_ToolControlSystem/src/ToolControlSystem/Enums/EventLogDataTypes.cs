@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using ToolControlSystem.Globalization;
-using ToolControlSystem.ModelClasses;
 
 namespace ToolControlSystem.Enums
 {
@@ -38,6 +37,15 @@ namespace ToolControlSystem.Enums
         UserScanSources,
         ImageTriggerEvent,
         UserDefinedFieldTarget,
-        Compartment
+        Compartment,
+        Transaction,
+        Posting,
+        Device,
+        InventoryLocations,
+        Tool = Tools,
+        MasterTool = MasterTools,
+        Employee = Employees,
+        LocalFileServer = LocalFileServers,
+        None = Empty,
     }
 }

@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using ToolControlSystem.Globalization;
-using ToolControlSystem.ModelClasses;
 
 namespace ToolControlSystem.Enums
 {
@@ -112,5 +111,20 @@ namespace ToolControlSystem.Enums
         DueDate = 100,
         MaintenanceLastDate = 101,
         Drawer = 102,
+        WcfToolInProcessId = 103,
+        ItemNumber = 104,
+        WorkstationLogoutInactivityTimeout = 105,
+        Unknown = GeneralMember,
+        RESPONSIBLE_ID = ResponsibleDevice,
+        MasterTool = MasterToolId,
+        ToolID = ToolId,
+        IssueBehaviorType = IssueBehavior,
+        DeactivatedFlag = Deactivated,
+        PocketID = PocketId,
+        QtyReorderPoint = ReorderPoint,
+        MaintenanceDueDate = DueDate,
+        MaintenanceDate = MaintenanceLastDate,
+        Location = LocationId,
+        DefaultToolPartNumber = PartNumber,
     }
 }

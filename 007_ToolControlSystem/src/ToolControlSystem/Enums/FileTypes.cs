@@ -1,6 +1,5 @@
 using ToolControlSystem.CustomClasses;
 using ToolControlSystem.Globalization;
-using ToolControlSystem.ModelClasses;
 
 namespace ToolControlSystem.Enums
 {
@@ -65,5 +64,19 @@ namespace ToolControlSystem.Enums
         CameraPreferences = 83,
         RfidTestData = 84,
         UpdateCab = 85,
+        AllLogs = 86,
+        ToolTransaction = 87,
+        DeviceStates = 88,
+        DeviceConfigurations = 89,
+        DrawerBypass = 90,
+        License = LicenseFile,
+        HOST_LOG = Log,
+        BADGE_DEFINITION_FORMAT = BadgeScannerConfig,
+        Database = DatabaseFile,
+        SqlDatabaseFile = DatabaseFile,
+        VerificationImages = VerificationImage,
+        TJpgFile = ArchiveImage,
+        AdminPreferences = AdminClientPreferences,
+        MASTER_TOOL_IMAGE = InventoryImage,
     }
 }

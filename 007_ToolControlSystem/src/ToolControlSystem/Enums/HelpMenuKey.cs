@@ -1,6 +1,5 @@
 using ToolControlSystem.CustomClasses;
 using ToolControlSystem.Globalization;
-using ToolControlSystem.ModelClasses;
 
 namespace ToolControlSystem.Enums
 {
@@ -11,5 +10,10 @@ namespace ToolControlSystem.Enums
         DeviceToolboxDrawerConfigurationSelector,
         DeviceToolboxDrawerHeightSelector,
         DeviceJoinService,
+        Diagnostics,
+        None = Undefined,
+        NONE = Undefined,
+        Unknown = Undefined,
+        Empty = Undefined,
     }
 }

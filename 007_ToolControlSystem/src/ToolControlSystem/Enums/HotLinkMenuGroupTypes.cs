@@ -1,6 +1,5 @@
 using ToolControlSystem.CustomClasses;
 using ToolControlSystem.Globalization;
-using ToolControlSystem.ModelClasses;
 
 namespace ToolControlSystem.Enums
 {
@@ -14,6 +13,37 @@ namespace ToolControlSystem.Enums
         TransferCustody,
         DeliverTo,
         CompleteProcess,
-        PrintTag
+        PrintTag,
+        Return,
+        Checkout,
+        Force,
+        ManageOut,
+        Dispose,
+        MassEdit,
+        Self,
+        Master,
+        Employee,
+        WorkLocation,
+        Kit,
+        ToolRetirement,
+        ToolStatusUpdate,
+        None,
+        MiscActions,
+        CruiseLocation,
+        Object,
+        Actions,
+        MapToDevice,
+        MarkToolAsUsed,
+        SelectionAction,
+        GoTo = JumpLink,
+        JumpTo = JumpLink,
+        Deliver = DeliverTo,
+        DeliverTools = DeliverTo,
+        DeliverTool = DeliverTo,
+        MoveHomeLocation = TransferHomeLocation,
+        ChangeHomeLocation = TransferHomeLocation,
+        PrintTags = PrintTag,
+        ChangeToolInventory = UpdateToolQuantity,
+        UpdateStatusType = ToolStatusUpdate,
     }
 }

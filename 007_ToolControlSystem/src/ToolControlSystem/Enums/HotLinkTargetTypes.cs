@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using ToolControlSystem.Globalization;
-using ToolControlSystem.ModelClasses;
 
 namespace ToolControlSystem.Enums
 {
@@ -20,5 +19,25 @@ namespace ToolControlSystem.Enums
         IssuedToolCustodyTransferFromEmployee,
         ToolQuantityUpdate,
         ToolStatesIssuedSubTabMgdOut,
+        Shelf,
+        Technique,
+        EmployeeIssuedTools,
+        TransactionsPage,
+        TransactionsPageFilteredOnEmployee,
+        ToolControlReportsOnlineUniqueReceiver,
+        Workbench,
+        MassEditEvents,
+        IssuedTool,
+        LocationKeyBoxEvents,
+        InUseTool,
+        Inventory,
+        Employee = EmployeesTab,
+        EmployeePage = EmployeesTab,
+        Group = GroupsTab,
+        Location = LocationsTab,
+        MasterTool = ToolsTab,
+        PersonalTool = PersonalToolsOverlay,
+        Forensics = HistoryTabForensics,
+        EventLog = HistoryTabForensics,
     }
 }

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
 using ToolControlSystem.CustomClasses;
 using ToolControlSystem.Globalization;
-using ToolControlSystem.ModelClasses;
 
 namespace ToolControlSystem.Enums
 {

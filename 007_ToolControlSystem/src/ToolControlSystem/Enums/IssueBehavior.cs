@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using ToolControlSystem.Globalization;
-using ToolControlSystem.ModelClasses;
 
 namespace ToolControlSystem.Enums
 {
@@ -12,5 +11,18 @@ namespace ToolControlSystem.Enums
         Consumable,
         ReturnableConsumable,
         Device,
+        IssueFromAnyLocation,
+        Direct,
+        KitCount,
+        IssuedThirty,
+        NonIssuable,
+        PartialDurable,
+        Personal,
+        Returnable,
+        CREATES_KIT = Kit,
+        KIT = Kit,
+        NonReturnable = Consumable,
+        Stock_Consumable = Consumable,
+        NoIssue = NonIssuable,
     }
 }

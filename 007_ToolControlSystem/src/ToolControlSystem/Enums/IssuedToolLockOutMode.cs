@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using ToolControlSystem.CustomClasses;
 using ToolControlSystem.Globalization;
-using ToolControlSystem.ModelClasses;
 
 namespace ToolControlSystem.Enums
 {
@@ -10,6 +9,7 @@ namespace ToolControlSystem.Enums
     {
         Off = 0,
         Normal,
-        High
+        High,
+        BypassAccess,
     }
 }

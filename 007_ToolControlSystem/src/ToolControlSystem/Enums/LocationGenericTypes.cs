@@ -9,5 +9,6 @@ namespace ToolControlSystem.Enums
         LocationTemplate = (1 << 0),
         ToolParentChild = (1 << 1),
         All = LocationTemplate | ToolParentChild,
+        Generic = All,
     }
 }

@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using ToolControlSystem.Globalization;
-using ToolControlSystem.ModelClasses;
 
 namespace ToolControlSystem.Enums
 {
@@ -17,5 +16,45 @@ namespace ToolControlSystem.Enums
         Portal = 8,
         ControlledAccessBox = 9,
         RotaryTambour = 10,
+        SUDS = 11,
+        VendingMachine = 12,
+        TowerManualUnverified = 13,
+        WorkCell = 14,
+        Tower = 15,
+        TC3 = 16,
+        LD8 = 17,
+        Kiosk = 18,
+        LD8_ASA = 19,
+        Kiosk_ASA = 20,
+        LT3 = 21,
+        LT3S = 22,
+        Locker = 23,
+        MachineIntegrated = 24,
+        PackMule = 25,
+        ExpressCrib = 26,
+        Dynabox = 27,
+        Workstation = 28,
+        RemoteLocation = 29,
+        AutoDrawer = 30,
+        Tool = 31,
+        BarcodeReader = 32,
+        Terminal = 33,
+        RFIDReader = 34,
+        BluetoothKeyboard = 35,
+        BluetoothBarcodeReader = 36,
+        WagoManager = 37,
+        WagoManagerIOPort = 38,
+        WorkOrder = 39,
+        LabSystem = 40,
+        CheckPoint = 41,
+        Unknown = 0,
+        Normal = OrgLocation,
+        Location = OrgLocation,
+        Room = OrgLocation,
+        OpticalToolbox = OpticalToolBox,
+        ToolBox = OpticalToolBox,
+        Cabinet = RfidCabinet,
+        Crib = ToolCrib,
+        ToolRoom = ToolCrib,
     }
 }

@@ -1,15 +1,9 @@
 using System;
 using System.Security.Principal;
 using System.ServiceModel;
-using ToolControlSystem.DataInterface;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
-using ToolControlSystem.ObjectGraph.ToolControlEvent;
-using ToolControlSystem.OptionalTableData;
 using ToolControlSystem.ServiceInterface;
-using ToolControlSystem.Tables.BaseClasses;
-using ToolControlSystem.Tables.ToolLifeFields;
-using ToolControlSystem.Technology;
 
 
 namespace ToolControlSystem.MassEdit

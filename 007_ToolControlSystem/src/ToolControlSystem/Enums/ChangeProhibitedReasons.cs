@@ -1,0 +1,35 @@
+namespace ToolControlSystem.Enums
+{
+    public enum ChangeProhibitedReasons
+    {
+        ToolMustBelongToDevice = 0,
+        CantDeactivateToolInPocket,
+        CantDeactivateDevice,
+        AlreadyDeactivated,
+        ItemNotFound,
+        CantDeliverNonIssuedTool,
+        CantMoveHomeLocationForKitTool,
+        ToolMustBeIssuedBeforeMovingToAnotherDevice,
+        CantMoveHomeLocationForDevice,
+        CantMoveHomeLocationToolInPocket,
+        CantCompleteToolNotInProcess,
+        NoTagFound,
+        TagTooLong,
+        MasterStillHasInstance,
+        UnexpectedValidationError,
+        ComponentOfLargerToolNotBehavior,
+        InvalidTag,
+        NoIssueToolNotBehavior,
+        NotForLocal,
+        NotIssueBehavior,
+        NotPersonalTool,
+        Other,
+        PickingUp,
+        PocketToolNotBehavior,
+        ToolDeactivated,
+        ToolDeletedDuringProcess,
+        ToolHasNoProcessStatus,
+        NoTag = NoTagFound,
+        ToolNotExists = ItemNotFound,
+    }
+}

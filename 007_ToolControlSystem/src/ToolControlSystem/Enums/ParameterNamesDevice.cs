@@ -1,0 +1,23 @@
+namespace ToolControlSystem.Enums
+{
+    public enum ParameterNamesDevice
+    {
+        None = 0,
+        DeviceBatteryTest,
+        HasAllCameras,
+        HasLockerHub,
+        Locked,
+        PIVLockDelayCount,
+        PIVUnlockDelayCount,
+        PrinterLabel,
+        PrinterReceipt,
+        ResumeJoinServiceToken,
+        ResumeJoinServiceToken2,
+        SerialNumber,
+        ServiceIdIsValid,
+        SwConfigStatus,
+        TOKEN,
+        ToolBoxLocked,
+        UpgradeSerialNumber,
+    }
+}

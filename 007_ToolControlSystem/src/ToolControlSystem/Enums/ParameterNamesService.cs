@@ -1,0 +1,7 @@
+namespace ToolControlSystem.Enums
+{
+    public enum ParameterNamesService
+    {
+        LargestAvailableId = 0,
+    }
+}

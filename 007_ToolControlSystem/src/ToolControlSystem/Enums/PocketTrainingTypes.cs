@@ -1,0 +1,8 @@
+namespace ToolControlSystem.Enums
+{
+    public enum PocketTrainingTypes
+    {
+        Drawer = 0,
+        Single,
+    }
+}

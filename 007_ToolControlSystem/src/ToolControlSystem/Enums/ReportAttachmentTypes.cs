@@ -1,0 +1,13 @@
+namespace ToolControlSystem.Enums
+{
+    public enum ReportAttachmentTypes
+    {
+        Pdf = 0,
+        Xlsx,
+        Html,
+        Txt,
+        Tiff,
+        Inline,
+        ExcelXltx,
+    }
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+using ToolControlSystem.DisplayClasses;
+
+namespace ToolControlSystem.Interfaces
+{
+    public interface IHotLinkListProvider
+    {
+        List<HotLinkOption> GetHotLinkOptions(bool isSingleSelection);
+    }
+}

@@ -1,0 +1,9 @@
+using ToolControlSystem.Wcf;
+
+namespace ToolControlSystem.Interfaces
+{
+    public interface IImagePusherInfo
+    {
+        WcfFileTransferRequest GetImageFileTransferInfo();
+    }
+}

@@ -1,0 +1,7 @@
+namespace ToolControlSystem.Interfaces
+{
+    public interface ILoggable
+    {
+        string LogInfo();
+    }
+}

@@ -1,0 +1,9 @@
+namespace ToolControlSystem.Interfaces
+{
+    public interface IScreenObject
+    {
+        int Id { get; }
+
+        string DisplayName { get; }
+    }
+}
