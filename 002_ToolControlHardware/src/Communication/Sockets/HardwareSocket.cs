@@ -15,6 +15,7 @@ namespace ToolControlHardware.Communication.Sockets
         private byte[] mReceiveBuffer;
         private bool mIsServer;
         private bool mMakingConnection;
+        private readonly bool mLogTxRx;
 
         public event Action<byte[]> DataReceived;
 
@@ -22,9 +23,10 @@ namespace ToolControlHardware.Communication.Sockets
 
         public bool Connected => mSocket?.Connected ?? false;
 
-        public HardwareSocket(string identity, string IpAddress, int port, int receiveBufferSize, bool isServer)
+        public HardwareSocket(string identity, string IpAddress, int port, int receiveBufferSize, bool isServer = true, bool logTX_RX = false)
         {
             mIdentifier = identity;
+            mLogTxRx = logTX_RX;
             mReceiveBufferSize = receiveBufferSize;
             mReceiveBuffer = new byte[receiveBufferSize];
             mIsServer = isServer;
@@ -130,6 +132,8 @@ namespace ToolControlHardware.Communication.Sockets
 
         public void Send(byte[] buffer)
         {
+            if (mLogTxRx)
+                Log.Write(string.Format("{0} TX: {1}", mIdentifier, BitConverter.ToString(buffer)));
             mSocket.BeginSend(buffer, 0, buffer.Length, SocketFlags.None, OnSocketSendComplete, null);
         }
 
@@ -164,6 +168,8 @@ namespace ToolControlHardware.Communication.Sockets
                     doContinueReading = true;
                     var data = new byte[bytesRead];
                     Array.Copy(mReceiveBuffer, data, bytesRead);
+                    if (mLogTxRx)
+                        Log.Write(string.Format("{0} RX: {1}", mIdentifier, BitConverter.ToString(data)));
                     DataReceived?.Invoke(data);
                 }
             } catch (SocketException se) {

@@ -7,10 +7,15 @@ namespace ToolControlHardware.LockBoardPi.PC_Communication
     public class HardwareInterface : HardwareSocketInterface
     {
         //-------------------------------------------------------------------
-        public HardwareInterface()
+        public HardwareInterface() : this("0.0.0.0", 50000)
+        {
+        }
+
+        //-------------------------------------------------------------------
+        public HardwareInterface(string ipAddress, int port)
         {
             AtSocketCreated(
-                new HardwareSocket("PC", "0.0.0.0", 50000, 65536, logTX_RX: true)
+                new HardwareSocket("PC", ipAddress, port, 65536, logTX_RX: true)
             );
         }
 

@@ -90,7 +90,10 @@ namespace ToolControlHardware.LockBoardPi.PowerSystem
         public override void Reset()
         {
             base.Reset();
-            Switch(mCurrentChannel, retry:false, force: true);
+            if (mCurrentChannel != -1)
+            {
+                Switch(mCurrentChannel, retry:false, force: true);
+            }
         }
     }
 }

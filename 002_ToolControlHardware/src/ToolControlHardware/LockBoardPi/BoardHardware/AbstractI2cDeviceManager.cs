@@ -46,6 +46,13 @@ namespace ToolControlHardware.LockBoardPi.BoardHardware
         #endregion
 
         #region I2C Helpers
+        public static void UseBus(I2cBus bus)
+        {
+            lock (mLockObject) {
+                mController = bus;
+            }
+        }
+
         public virtual async Task Connect()
         {
             mDevice = await Task.Run(() => {

@@ -33,6 +33,9 @@ namespace ToolControlHardware.LockBoardPi.CameraSystem
         private bool mFastBoot;
         private volatile bool mHasTimedOut;
 
+        public int Port { get; set; } = 11000;
+        public int ReplyPort { get; set; } = 11000;
+
         public CameraManager(Action<bool> sleepController, Action<bool>[] powerControllers, Action<bool> fastBootController)
         {
             mFastBootController = fastBootController;
@@ -58,7 +61,7 @@ namespace ToolControlHardware.LockBoardPi.CameraSystem
             mResponseTimer.Elapsed += Timer_Elapsed;
             mCancelTokenSource = new CancellationTokenSource();
             var cameraHardwareCmdProcessor = Task.Run(async () => {
-                using (var udpClient = new UdpClient(11000)) {
+                using (var udpClient = new UdpClient(Port)) {
                     while (!mCancelTokenSource.IsCancellationRequested)
                         try {
                             var udp_result = await udpClient.ReceiveAsync().WithCancellation(mCancelTokenSource.Token);
@@ -70,7 +73,7 @@ namespace ToolControlHardware.LockBoardPi.CameraSystem
                             if (mIsModePending)
                                 response |= 0x80;
 
-                            var remote_endpoint = new IPEndPoint(udp_result.RemoteEndPoint.Address, 11000);
+                            var remote_endpoint = new IPEndPoint(udp_result.RemoteEndPoint.Address, ReplyPort);
                             if (mIsModePending)
                                 DisplayLogHelper.Add(LOG_PREFIX, string.Format("{0} (PENDING)", mCurrentMode), new[] {response}, true);
 

@@ -16,6 +16,8 @@ namespace ToolControlHardware.LockBoardPi.EthernetSwitch
         private readonly Action<bool> mPowerDownController;
         private readonly Action<bool> mResetController;
 
+        public static Func<SpiConnectionSettings, SpiDevice> CreateDevice { get; set; } = SpiDevice.Create;
+
         public KSZ8895(byte channel, Action<bool> powerDownController, Action<bool> resetController)
         {
             mChannel = channel;
@@ -67,7 +69,7 @@ namespace ToolControlHardware.LockBoardPi.EthernetSwitch
                 Mode = SpiMode.Mode3
             };
 
-            mDevice = await Task.Run(() => { return SpiDevice.Create(settings); });
+            mDevice = await Task.Run(() => { return CreateDevice(settings); });
 
             Reset();
         }

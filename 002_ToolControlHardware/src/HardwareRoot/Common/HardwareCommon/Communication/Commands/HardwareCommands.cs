@@ -94,6 +94,49 @@ namespace ToolControlHardware.Communication.Commands
 
         //Status bytes for error checking.
         ResponseCmd = 0xFFFE,
+
+        // names the PC side uses for the same commands
+        NULL_COMMAND = Reserved,
+        SYSTEM_MODE = SetSystemMode,
+        BoxStatusChange = BoxStatus,
+        boxStatus = BoxStatus,
+        LOCKING_RELAY_CONTROL = LockBox,
+        BadDrawerScanReport = BadDrawerScanFault,
+        BadDrawerScan = BadDrawerScanFault,
+        LED_STATUS = SetSystemLEDs,
+        GetBatteryControlStatus = RequestBatteryControlStatus,
+        SHUTDOWN = SetPowerState,
+        DoorStatusChanged = FrontButtonPress,
+        FrontButtonPressed = FrontButtonPress,
+        BATTERY_EJECT_ENABLE = BatteryEjectMode,
+        LOCKING_RELAY_MANUAL_CONTROL = RequestLockStatus,
+        LOCKING_RELAY_SET_DELAYS = SetLockSwitchCount,
+        DoorStatusRequest = DoorStatus,
+        DoorLockStatusRequest = DoorStatus,
+        doorStatus = DoorStatus,
+        BOOT_GET_STATUS = GetBootStatus,
+        BOOT_ERASE_FLASH = FlashErase,
+        BOOT_PROGRAM_LINE = FlashProgram,
+        BOOT_EXECUTE_APP = BootLoaderExecute,
+        RESET_ARM = BootLoaderExecute,
+        BOOT_STATUS_REPORT = ReportBootStatus,
+        BOOT_ERASE_FLASH_RESPONSE = FlashEraseResponse,
+        BOOT_PROGRAM_LINE_RESPONSE = FlashProgramResponse,
+        GENERAL_MESSAGE = ResponseCmd,
+        AckResponse = ResponseCmd,
+        UnlockDoorResult = ResponseCmd,
+        DeviceResponse = ResponseCmd,
+        ackPayload = ResponseCmd,
+
+        // PC side messages of other boards
+        DrawerSpeedReport = 55,
+        OpenDoorUnsolicitedMessage = DrawerSpeedReport,
+        BootAppPacket0 = 0x60,
+        BootUnsolicitedMessage1 = 0x61,
+        BootVersionResponse = 0x62,
+        BootUnsolicitedMessage2 = 0x63,
+        BootRequestVersion = 0x64,
+        RotaryControlResponse = 0xDEB4,
     }
 
     public enum HardwareResponseBoardIds : int
@@ -155,7 +198,14 @@ namespace ToolControlHardware.Communication.Commands
         InvalidFlashKey = 46,
         OutsideValidBounds = 47,
 
-        Unhandled = 255
+        Unhandled = 255,
+
+        // names used elsewhere for the same codes
+        NoError = Success,
+        COMMAND_SUCCESS = Success,
+        COMMAND_FAILED = CameraFault,
+        INCORRECT_MODE_FOR_REQUEST = LockFailure,
+        LockFailed = LockFailure,
     }
 
     public static class SetCameraPowerStateDataFields
@@ -200,6 +250,18 @@ namespace ToolControlHardware.Communication.Commands
         SpontaneousLock = 4,
         CameraUnresponsive = 5,
         SMBusCommError = 6,
+        BootUp = 7,
+        VoltageTooLow = 8,
+        BadDrawerScan = 9,
+        BootPollingLimitExceeded = 10,
+        BadState = 11,
+        DebugNeeded = 12,
+
+        // names used elsewhere for the same errors
+        LockSpontaneousChangeToUnlock = SpontaneousUnlock,
+        LockSpontaneousChangeToLock = SpontaneousLock,
+        LockState = SpontaneousUnlock,
+        ReverseLockState = SpontaneousLock,
     }
 
     /// <summary>
@@ -290,6 +352,10 @@ namespace ToolControlHardware.Communication.Commands
         MaintenanceLocked,
         Suspend,
         Sleep,
-        Powerdown
+        Powerdown,
+
+        // names the PC side uses for the same modes
+        Lock = Production,
+        Unlock = MaintenanceUnlocked,
     }
 }
