@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Text.Json;
@@ -31,7 +32,7 @@ namespace ToolControlHardware.LockBoardPi
                 {
                     throw new ArgumentException($"Unknown setting '{arg}' (NAME=VALUE, NAME one of {nameof(BindAddress)}, {nameof(Port)}, {nameof(CameraPort)}, {nameof(CameraReplyPort)})");
                 }
-                property.SetValue(settings, Convert.ChangeType(pair[1], property.PropertyType));
+                property.SetValue(settings, Convert.ChangeType(pair[1], property.PropertyType, CultureInfo.InvariantCulture));
             }
             return settings;
         }
