@@ -6,6 +6,8 @@ using ToolControlSystem;
 using ToolControlSystem.Wcf;
 using ToolControl.Database.TableFillers;
 using ToolControl.Database.Update;
+using EventLog = ToolControlSystem.EventLog;
+using LocalizedText = ToolControlSystem.LocalizedText;
 
 namespace ToolControl.Database
 {
@@ -71,7 +73,7 @@ namespace ToolControl.Database
             }
 
             // Need profiles table and local file servers before fillers, but after its table
-            ToolControl.Database.TableFillers.ProfilesTableFiller.FillProfilesTableWithMissingTasks(mDbConnection, mIsServiceDb);
+            ToolControl.Database.TableFillers.ProfilesTableFiller.FillProfilesTableWithMissingTasks(mDbConnection, mIsServiceDb, null);
 
             // Tables with 1-level foreign table dependencies (foreign tables from first group)
             ExecuteSqlString(ROIsTableCreateScript);
@@ -220,7 +222,7 @@ namespace ToolControl.Database
 
             var deviceUpdater = new UpdateManagers.DeviceUpdater(
                 new WcfDeviceUpdate() { Device = newData, ParentLocationId = EventLog.EventLog.ROOT_LOCATION_ID }, 
-                serialNumber);
+                serialNumber, null);
             deviceUpdater.ManageUpdate(new ChangeLogging.LogInfo(mDbConnection, -1, DateTime.UtcNow));
 
             var paramDb = new DeviceParametersDb(mDbConnection);

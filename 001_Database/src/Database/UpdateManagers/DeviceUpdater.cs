@@ -229,7 +229,7 @@ namespace ToolControl.Database.UpdateManagers
                 masteToolsDb.Add(mUpdate.MasterTool);
                 if (mIsService)
                 {
-                    RecordedEvents.AddRange(MasterToolChangeLogger.LogChanges(mUpdate.MasterTool, null, logInfo));
+                    RecordedEvents.AddRange(MasterToolChangeLogger.LogChanges(mUpdate.MasterTool, null, logInfo, null));
                 }
 
                 mUpdate.DefaultTool.MasterIdDefault = mUpdate.MasterTool.Id;

@@ -685,5 +685,6 @@ namespace ToolControlSystem.Enums
         WindowReinitRequest_00,
         buttonClick,
         filterSelectButtonClick,
+        SerialNumberValidator,
     }
 }

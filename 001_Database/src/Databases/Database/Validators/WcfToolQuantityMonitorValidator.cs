@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using ToolControlSystem;
+using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
 
 namespace ToolControl.Database.Validators

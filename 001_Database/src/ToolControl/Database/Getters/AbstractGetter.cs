@@ -8,7 +8,7 @@ namespace ToolControl.Database.Getters
 {
     public abstract class AbstractGetter<T_GET> : AbstractGetter<T_GET, int> where T_GET : class
     {
-        protected AbstractGetter(DbConnection dbConnection, string inheritedAlias, string leftJoinToParent)
+        protected AbstractGetter(DbConnection dbConnection, string inheritedAlias = null, string leftJoinToParent = null)
             : base(dbConnection, inheritedAlias, leftJoinToParent)
 		{
         }

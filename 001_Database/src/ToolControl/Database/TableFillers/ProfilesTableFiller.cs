@@ -6,7 +6,6 @@ using System.Text;
 using ToolControl.Database.Constants;
 using ToolControlSystem.Enums;
 using ToolControlSystem.EventLog.DbChange;
-using ToolControlSystem.Shared.LanguagePacks;
 using ToolControlSystem.Wcf;
 
 namespace ToolControl.Database.TableFillers
@@ -21,7 +20,7 @@ namespace ToolControl.Database.TableFillers
 		public static void FillProfilesTableWithMissingTasks(DbConnection dbConnection, bool isServiceDb, StringBuilder logs)
 		{
 			var updatedTable = false;
-			var taskNames = Enum.GetNames(typeof(Permissions));
+			var taskNames = Update.ProfileDb.PermissionColumns.Select(p => p.Column);
 			foreach (var taskName in taskNames)
 			{
 				if(!DbModificationHelper.DbColumnExists("Profiles", taskName, dbConnection))
@@ -31,7 +30,7 @@ namespace ToolControl.Database.TableFillers
 						logs.AppendLine("Adding: " + taskName);
 					}
 					var permissionValue = false ? 1 : 0; //Don't have any permissions be enabled by default.  Just using logic to make it explicit that the ternary is a copy/paste template for coming tasks and we want them disabled
-					var query = $"ALTER TABLE Profiles ADD {taskName} bit CONSTRAINT DF_Profiles_{taskName} DEFAULT {permissionValue} NOT NULL";
+					var query = $"ALTER TABLE Profiles ADD [{taskName}] bit CONSTRAINT DF_Profiles_{taskName} DEFAULT {permissionValue} NOT NULL";
 					using (var cmd = DalFactory.GetDbCommand(query, dbConnection))
 					{
 						cmd.ExecuteNonQuery();

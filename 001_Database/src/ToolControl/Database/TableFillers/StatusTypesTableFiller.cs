@@ -7,7 +7,6 @@ using ToolControl.Database.Getters;
 using ToolControl.Database.Update;
 using ToolControlSystem.Enums;
 using ToolControlSystem.EventLog.DbChange;
-using ToolControlSystem.Shared.LanguagePacks;
 using ToolControlSystem.Wcf;
 
 namespace ToolControl.Database.TableFillers

@@ -1,0 +1,57 @@
+using System.Collections.Generic;
+using System.Data;
+using System.Data.Common;
+using System.Linq;
+using ToolControl.Database.Getters;
+using ToolControlSystem.Wcf;
+using static ToolControl.Database.DbAccess;
+
+namespace ToolControl.Database.Update
+{
+    /// <summary>
+    /// Writes the CustomText table: one column per language
+    /// </summary>
+    public class CustomTextDb
+    {
+        private readonly DbConnection mDbConnection;
+        private readonly bool mUseDbIdentity;
+
+        public CustomTextDb(DbConnection dbConnection, bool useDbIdentity)
+        {
+            mDbConnection = dbConnection;
+            mUseDbIdentity = useDbIdentity;
+        }
+
+        /// <summary>
+        /// Adds the text; its Id is taken from the database when it hands them out, else from the next free id when 0
+        /// </summary>
+        public void Add(WcfCustomText text)
+        {
+            var values = Values(text);
+            if (mUseDbIdentity)
+            {
+                text.Id = InsertIdentity(mDbConnection, "CustomText", "ID", values);
+                return;
+            }
+            if (text.Id <= 0)
+            {
+                text.Id = new WcfCustomTextGetter(mDbConnection).GetMaxId() + 1;
+            }
+            values.Add(("ID", P("@id", SqlDbType.Int, text.Id)));
+            Insert(mDbConnection, "CustomText", values);
+        }
+
+        public void Update(WcfCustomText text)
+        {
+            DbAccess.Update(mDbConnection, "CustomText", Values(text), "ID = @id", P("@id", SqlDbType.Int, text.Id));
+        }
+
+        private static List<(string, DbParameter)> Values(WcfCustomText text)
+        {
+            var values = new List<(string, DbParameter)> { ("Localized", P("@localized", SqlDbType.Bit, text.Localized)) };
+            values.AddRange(WcfCustomTextGetter.LANGUAGE_COLUMNS.Select(language =>
+                (language, P("@" + language, SqlDbType.NVarChar, text.Texts != null && text.Texts.TryGetValue(language, out var value) ? value : null))));
+            return values;
+        }
+    }
+}

@@ -1,0 +1,43 @@
+using System.Collections.Generic;
+using System.Data;
+using System.Data.Common;
+using ToolControlSystem.Wcf;
+using static ToolControl.Database.DbAccess;
+
+namespace ToolControl.Database.Update
+{
+    /// <summary>
+    /// Writes the DefaultTools table
+    /// </summary>
+    public class DefaultToolDb
+    {
+        private readonly DbConnection mDbConnection;
+        private readonly bool mUseDbIdentity;
+
+        public DefaultToolDb(DbConnection dbConnection, bool useDbIdentity)
+        {
+            mDbConnection = dbConnection;
+            mUseDbIdentity = useDbIdentity;
+        }
+
+        public void Add(WcfDefaultTool defaultTool)
+        {
+            var values = new List<(string, DbParameter)>
+            {
+                ("PartNumber", P("@partNumber", SqlDbType.NVarChar, defaultTool.PartNumber)),
+                ("Description", P("@description", SqlDbType.NVarChar, defaultTool.Description)),
+                ("MasterIdDefault", P("@masterIdDefault", SqlDbType.Int, defaultTool.MasterIdDefault)),
+                ("IssueBehavior", P("@issueBehavior", SqlDbType.Int, (int)defaultTool.IssueBehavior)),
+            };
+            if (mUseDbIdentity)
+            {
+                defaultTool.Id = InsertIdentity(mDbConnection, "DefaultTools", "ID", values);
+            }
+            else
+            {
+                values.Add(("ID", P("@id", SqlDbType.Int, defaultTool.Id)));
+                Insert(mDbConnection, "DefaultTools", values);
+            }
+        }
+    }
+}

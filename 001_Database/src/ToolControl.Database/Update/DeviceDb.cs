@@ -1,0 +1,48 @@
+using System.Collections.Generic;
+using System.Data;
+using System.Data.Common;
+using ToolControlSystem.Wcf;
+using static ToolControl.Database.DbAccess;
+
+namespace ToolControl.Database.Update
+{
+    /// <summary>
+    /// Writes the Devices table
+    /// </summary>
+    public class DeviceDb
+    {
+        private readonly DbConnection mDbConnection;
+
+        public DeviceDb(DbConnection dbConnection)
+        {
+            mDbConnection = dbConnection;
+        }
+
+        public void Add(WcfDevice device)
+        {
+            var values = Values(device);
+            values.Add(("SerialNumber", P("@serialNumber", SqlDbType.Char, device.SerialNumber)));
+            Insert(mDbConnection, "Devices", values);
+        }
+
+        public void Update(WcfDevice device)
+        {
+            DbAccess.Update(mDbConnection, "Devices", Values(device), "SerialNumber = @serialNumber", P("@serialNumber", SqlDbType.Char, device.SerialNumber));
+        }
+
+        private static List<(string, DbParameter)> Values(WcfDevice device)
+        {
+            return new List<(string, DbParameter)>
+            {
+                ("SoftwareVersion", P("@softwareVersion", SqlDbType.NVarChar, device.SoftwareVersion ?? string.Empty)),
+                ("LastConnect", P("@lastConnect", SqlDbType.DateTime, device.LastConnect)),
+                ("InventoryLocationID", P("@inventoryLocationId", SqlDbType.Int, device.InventoryLocationId)),
+                ("ToolID", P("@toolId", SqlDbType.Int, device.ToolId)),
+                ("DetectionTolerance", P("@detectionTolerance", SqlDbType.Int, device.DetectionTolerance)),
+                ("PcInfo", P("@pcInfo", SqlDbType.NVarChar, device.PcInfo)),
+                ("OsVersion", P("@osVersion", SqlDbType.NVarChar, device.OsVersion)),
+                ("HwInfo", P("@hwInfo", SqlDbType.NVarChar, device.HwInfo)),
+            };
+        }
+    }
+}

@@ -1,0 +1,170 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.Common;
+using System.Linq;
+using ToolControl.Database.ChangeLogging;
+using ToolControl.Database.Getters;
+using ToolControlSystem.EventLog.DbChange;
+using ToolControlSystem.Wcf;
+using static ToolControl.Database.DbAccess;
+
+namespace ToolControl.Database.Update
+{
+    /// <summary>
+    /// Writes the Employees table and the employee's badges (Badges table)
+    /// </summary>
+    public class EmployeeDb
+    {
+        private readonly DbConnection mDbConnection;
+        private readonly bool mUseDbIdentity;
+        private readonly LogInfo mLogInfo;
+
+        public EmployeeDb(DbConnection dbConnection, bool useDbIdentity)
+        {
+            mDbConnection = dbConnection;
+            mUseDbIdentity = useDbIdentity;
+        }
+
+        public EmployeeDb(LogInfo logInfo)
+            : this(logInfo.DbConnection, true)
+        {
+            mLogInfo = logInfo;
+        }
+
+        public WcfEmployee GetById(int employeeId)
+        {
+            return new WcfEmployeeGetter(mDbConnection).GetByPrimaryKey(employeeId);
+        }
+
+        public void Add(WcfEmployee employee)
+        {
+            var values = Values(employee);
+            if (mUseDbIdentity)
+            {
+                employee.Id = InsertIdentity(mDbConnection, "Employees", "ID", values);
+            }
+            else
+            {
+                values.Add(("ID", P("@id", SqlDbType.Int, employee.Id)));
+                Insert(mDbConnection, "Employees", values);
+            }
+            WriteBadges(employee);
+        }
+
+        public void Update(WcfEmployee employee)
+        {
+            DbAccess.Update(mDbConnection, "Employees", Values(employee), "ID = @id", P("@id", SqlDbType.Int, employee.Id));
+            WriteBadges(employee);
+        }
+
+        /// <summary>
+        /// Deactivates the employee; a deactivated employee has no badges
+        /// </summary>
+        public void Deactivate(WcfEmployee employee)
+        {
+            NonQuery(mDbConnection, "UPDATE Employees SET Deactivated = 1 WHERE ID = @id", P("@id", SqlDbType.Int, employee.Id));
+            NonQuery(mDbConnection, "DELETE FROM Badges WHERE EmployeeId = @id", P("@id", SqlDbType.Int, employee.Id));
+        }
+
+        public void ClearBadgesNotAssignedToUser(int employeeId, string badge, string temporaryBadge)
+        {
+            NonQuery(mDbConnection, "DELETE FROM Badges WHERE (Badge = @badge OR Badge = @temporaryBadge) AND EmployeeId <> @id",
+                P("@badge", SqlDbType.NVarChar, badge), P("@temporaryBadge", SqlDbType.NVarChar, temporaryBadge), P("@id", SqlDbType.Int, employeeId));
+        }
+
+        public void ClearUniqueFieldsNotAssignedToUser(int employeeId, string customerId, string userName)
+        {
+            NonQuery(mDbConnection, "UPDATE Employees SET CustomerID = NULL WHERE CustomerID = @customerId AND ID <> @id",
+                P("@customerId", SqlDbType.NVarChar, customerId), P("@id", SqlDbType.Int, employeeId));
+            NonQuery(mDbConnection, "UPDATE Employees SET UserName = NULL WHERE UserName = @userName AND ID <> @id",
+                P("@userName", SqlDbType.NVarChar, userName), P("@id", SqlDbType.Int, employeeId));
+        }
+
+        /// <summary>
+        /// Moves the employees at home in a location to another; logged when made with a LogInfo
+        /// </summary>
+        public List<WcfEventLog> MigrateEmployeeHomeLocations(int fromLocationId, int toLocationId)
+        {
+            var moved = Read(mDbConnection, "SELECT ID FROM Employees WHERE HomeLocationID = @from", dr => Convert.ToInt32(dr[0]), P("@from", SqlDbType.Int, fromLocationId));
+            NonQuery(mDbConnection, "UPDATE Employees SET HomeLocationID = @to WHERE HomeLocationID = @from",
+                P("@to", SqlDbType.Int, toLocationId), P("@from", SqlDbType.Int, fromLocationId));
+            return mLogInfo == null
+                ? new List<WcfEventLog>()
+                : moved.Select(id => EmployeeLogBuilder.Changed(mLogInfo.LogTime, mLogInfo.EmployeeId, id, toLocationId,
+                    ChangeLogging.PropertyChanges.Describe("HomeLocationId", fromLocationId, toLocationId))).ToList();
+        }
+
+        private void WriteBadges(WcfEmployee employee)
+        {
+            NonQuery(mDbConnection, "DELETE FROM Badges WHERE EmployeeId = @id", P("@id", SqlDbType.Int, employee.Id));
+            if (!string.IsNullOrEmpty(employee.Badge))
+            {
+                NonQuery(mDbConnection, "INSERT INTO Badges (EmployeeId, Temporary, Badge, EndTime) VALUES (@id, 0, @badge, NULL)",
+                    P("@id", SqlDbType.Int, employee.Id), P("@badge", SqlDbType.NVarChar, employee.Badge));
+            }
+            if (!string.IsNullOrEmpty(employee.TemporaryBadge?.Badge))
+            {
+                NonQuery(mDbConnection, "INSERT INTO Badges (EmployeeId, Temporary, Badge, EndTime) VALUES (@id, 1, @badge, @endTime)",
+                    P("@id", SqlDbType.Int, employee.Id), P("@badge", SqlDbType.NVarChar, employee.TemporaryBadge.Badge),
+                    P("@endTime", SqlDbType.DateTime, employee.TemporaryBadge.EndTime));
+            }
+        }
+
+        private static List<(string, DbParameter)> Values(WcfEmployee e)
+        {
+            return new List<(string, DbParameter)>
+            {
+                ("Deactivated", P("@deactivated", SqlDbType.Bit, e.Deactivated)),
+                ("LastName", P("@lastName", SqlDbType.NVarChar, e.LastName ?? string.Empty)),
+                ("FirstName", P("@firstName", SqlDbType.NVarChar, e.FirstName ?? string.Empty)),
+                ("MiddleInitial", P("@middleInitial", SqlDbType.NVarChar, e.MiddleInitial ?? string.Empty)),
+                ("Title", P("@title", SqlDbType.NVarChar, e.Title ?? string.Empty)),
+                ("DisplayName", P("@displayName", SqlDbType.NVarChar, e.DisplayName ?? string.Empty)),
+                ("CustomerID", P("@customerId", SqlDbType.NVarChar, e.CustomerId)),
+                ("UserName", P("@userName", SqlDbType.NVarChar, e.UserName)),
+                ("HomeLocationID", P("@homeLocationId", SqlDbType.Int, e.HomeLocationId)),
+                ("ShiftID", P("@shiftId", SqlDbType.Int, e.ShiftId)),
+                ("ImageUpdated", P("@imageUpdated", SqlDbType.DateTime, e.ImageUpdated)),
+                ("Email", P("@email", SqlDbType.NVarChar, e.Email)),
+                ("CellPhone", P("@cellPhone", SqlDbType.NVarChar, e.CellPhone)),
+                ("Carrier", P("@carrier", SqlDbType.Int, e.Carrier)),
+                ("Language", P("@language", SqlDbType.Int, (int?)e.Language)),
+            };
+        }
+    }
+
+    /// <summary>
+    /// Writes the Groups table
+    /// </summary>
+    public class GroupDb
+    {
+        private readonly DbConnection mDbConnection;
+        private readonly LogInfo mLogInfo;
+
+        public GroupDb(DbConnection dbConnection, bool useDbIdentity)
+        {
+            mDbConnection = dbConnection;
+        }
+
+        public GroupDb(LogInfo logInfo)
+            : this(logInfo.DbConnection, true)
+        {
+            mLogInfo = logInfo;
+        }
+
+        /// <summary>
+        /// Moves the groups at home in a location to another; logged when made with a LogInfo
+        /// </summary>
+        public List<WcfEventLog> MigrateGroupHomeLocations(int fromLocationId, int toLocationId)
+        {
+            var moved = Read(mDbConnection, "SELECT ID FROM Groups WHERE HomeLocationID = @from", dr => Convert.ToInt32(dr[0]), P("@from", SqlDbType.Int, fromLocationId));
+            NonQuery(mDbConnection, "UPDATE Groups SET HomeLocationID = @to WHERE HomeLocationID = @from",
+                P("@to", SqlDbType.Int, toLocationId), P("@from", SqlDbType.Int, fromLocationId));
+            return mLogInfo == null
+                ? new List<WcfEventLog>()
+                : moved.Select(id => GroupLogBuilder.Changed(mLogInfo.LogTime, mLogInfo.EmployeeId, id, toLocationId,
+                    ChangeLogging.PropertyChanges.Describe("HomeLocationId", fromLocationId, toLocationId))).ToList();
+        }
+    }
+}

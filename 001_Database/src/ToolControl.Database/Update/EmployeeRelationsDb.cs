@@ -1,0 +1,326 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.Common;
+using System.Linq;
+using ToolControl.Database.ChangeLogging;
+using ToolControlSystem.EventLog.DbChange;
+using ToolControlSystem.Wcf;
+using static ToolControl.Database.DbAccess;
+
+namespace ToolControl.Database.Update
+{
+    /// <summary>
+    /// Writes the EmployeeAccess table (service): the admin client password of an employee
+    /// </summary>
+    public class EmployeeAccessDb
+    {
+        private readonly DbConnection mDbConnection;
+
+        public EmployeeAccessDb(DbConnection dbConnection)
+        {
+            mDbConnection = dbConnection;
+        }
+
+        public WcfEmployeeAccess GetById(int employeeId)
+        {
+            return Read(mDbConnection, "SELECT * FROM EmployeeAccess WHERE EmployeeID = @id", dr => new WcfEmployeeAccess
+            {
+                EmployeeId = Convert.ToInt32(dr["EmployeeID"]),
+                PwHash = dr["PwHash"] as string,
+                PwSalt = dr["PwSalt"] as string,
+                NumFailedLogins = Convert.ToInt32(dr["NumFailedLogins"]),
+                LastLogin = dr["LastLogin"] == DBNull.Value ? (DateTime?)null : Convert.ToDateTime(dr["LastLogin"]),
+                LastPwChange = dr["LastPwChange"] == DBNull.Value ? (DateTime?)null : Convert.ToDateTime(dr["LastPwChange"]),
+                ForcePwChange = Convert.ToBoolean(dr["ForcePwChange"]),
+            }, P("@id", SqlDbType.Int, employeeId)).FirstOrDefault();
+        }
+
+        public void Add(WcfEmployeeAccess access)
+        {
+            NonQuery(mDbConnection, @"INSERT INTO EmployeeAccess (EmployeeID, PwHash, PwSalt, NumFailedLogins, LastLogin, LastPwChange, ForcePwChange)
+                VALUES (@id, @pwHash, @pwSalt, @numFailedLogins, @lastLogin, @lastPwChange, @forcePwChange)", Parameters(access));
+        }
+
+        public void Update(WcfEmployeeAccess access)
+        {
+            NonQuery(mDbConnection, @"UPDATE EmployeeAccess SET PwHash = @pwHash, PwSalt = @pwSalt, NumFailedLogins = @numFailedLogins, LastLogin = @lastLogin,
+                LastPwChange = @lastPwChange, ForcePwChange = @forcePwChange WHERE EmployeeID = @id", Parameters(access));
+        }
+
+        public void Delete(int employeeId)
+        {
+            NonQuery(mDbConnection, "DELETE FROM EmployeeAccess WHERE EmployeeID = @id", P("@id", SqlDbType.Int, employeeId));
+        }
+
+        private static DbParameter[] Parameters(WcfEmployeeAccess a)
+        {
+            return new[]
+            {
+                P("@id", SqlDbType.Int, a.EmployeeId), P("@pwHash", SqlDbType.VarChar, a.PwHash), P("@pwSalt", SqlDbType.VarChar, a.PwSalt),
+                P("@numFailedLogins", SqlDbType.Int, a.NumFailedLogins), P("@lastLogin", SqlDbType.DateTime, a.LastLogin),
+                P("@lastPwChange", SqlDbType.DateTime, a.LastPwChange), P("@forcePwChange", SqlDbType.Bit, a.ForcePwChange),
+            };
+        }
+    }
+
+    /// <summary>
+    /// Writes the EmployeePins table: the hash and salt of an employee's PIN
+    /// </summary>
+    public class EmployeePinsDb
+    {
+        private readonly DbConnection mDbConnection;
+
+        public EmployeePinsDb(DbConnection dbConnection)
+        {
+            mDbConnection = dbConnection;
+        }
+
+        public void Add(WcfEmployeePin pin)
+        {
+            NonQuery(mDbConnection, "INSERT INTO EmployeePins (EmployeeId, Hash, Salt) VALUES (@id, @hash, @salt)",
+                P("@id", SqlDbType.Int, pin.EmployeeId), P("@hash", SqlDbType.VarChar, pin.Hash), P("@salt", SqlDbType.VarChar, pin.Salt));
+        }
+
+        public void Update(WcfEmployeePin pin)
+        {
+            NonQuery(mDbConnection, "UPDATE EmployeePins SET Hash = @hash, Salt = @salt WHERE EmployeeId = @id",
+                P("@hash", SqlDbType.VarChar, pin.Hash), P("@salt", SqlDbType.VarChar, pin.Salt), P("@id", SqlDbType.Int, pin.EmployeeId));
+        }
+
+        public void Delete(int employeeId)
+        {
+            NonQuery(mDbConnection, "DELETE FROM EmployeePins WHERE EmployeeId = @id", P("@id", SqlDbType.Int, employeeId));
+        }
+    }
+
+    /// <summary>
+    /// Writes the EmployeeTokens table (service)
+    /// </summary>
+    public class EmployeeTokensDb
+    {
+        private readonly DbConnection mDbConnection;
+
+        public EmployeeTokensDb(DbConnection dbConnection)
+        {
+            mDbConnection = dbConnection;
+        }
+
+        public WcfEmployeeToken GetByEmployeeId(int employeeId)
+        {
+            return Read(mDbConnection, "SELECT EmployeeID, IssuedAt, NotBefore, Expires FROM EmployeeTokens WHERE EmployeeID = @id", ReadToken,
+                P("@id", SqlDbType.Int, employeeId)).FirstOrDefault();
+        }
+
+        public List<WcfEmployeeToken> GetListOfAll()
+        {
+            return Read(mDbConnection, "SELECT EmployeeID, IssuedAt, NotBefore, Expires FROM EmployeeTokens", ReadToken);
+        }
+
+        public void Add(WcfEmployeeToken token)
+        {
+            NonQuery(mDbConnection, "INSERT INTO EmployeeTokens (EmployeeID, IssuedAt, NotBefore, Expires) VALUES (@id, @issuedAt, @notBefore, @expires)", Parameters(token));
+        }
+
+        public void Update(WcfEmployeeToken token)
+        {
+            NonQuery(mDbConnection, "UPDATE EmployeeTokens SET IssuedAt = @issuedAt, NotBefore = @notBefore, Expires = @expires WHERE EmployeeID = @id", Parameters(token));
+        }
+
+        public void Delete(int employeeId)
+        {
+            NonQuery(mDbConnection, "DELETE FROM EmployeeTokens WHERE EmployeeID = @id", P("@id", SqlDbType.Int, employeeId));
+        }
+
+        private static DbParameter[] Parameters(WcfEmployeeToken t)
+        {
+            return new[]
+            {
+                P("@id", SqlDbType.Int, t.EmployeeId), P("@issuedAt", SqlDbType.BigInt, t.IssuedAt),
+                P("@notBefore", SqlDbType.BigInt, t.NotBefore), P("@expires", SqlDbType.BigInt, t.Expires),
+            };
+        }
+
+        private static WcfEmployeeToken ReadToken(DbDataReader dr)
+        {
+            return new WcfEmployeeToken
+            {
+                EmployeeId = Convert.ToInt32(dr[0]), IssuedAt = Convert.ToInt64(dr[1]), NotBefore = Convert.ToInt64(dr[2]), Expires = Convert.ToInt64(dr[3]),
+            };
+        }
+    }
+
+    /// <summary>
+    /// Writes the EmployeeCertifications table
+    /// </summary>
+    public class EmployeeCertificationsDb
+    {
+        private readonly DbConnection mDbConnection;
+
+        public EmployeeCertificationsDb(DbConnection dbConnection)
+        {
+            mDbConnection = dbConnection;
+        }
+
+        public void UpdateCertificationsForEmployee(int employeeId, List<int> certificationIds)
+        {
+            RelationTable.Replace(mDbConnection, "EmployeeCertifications", "EmployeeId", employeeId, new[] { "CertificationId" }, certificationIds.Select(c => new[] { c }));
+        }
+    }
+
+    /// <summary>
+    /// Writes the Employees_Groups table; made with a LogInfo, it logs what it changes
+    /// </summary>
+    public class EmployeesGroupsDb
+    {
+        private readonly DbConnection mDbConnection;
+        private readonly LogInfo mLogInfo;
+
+        public EmployeesGroupsDb(DbConnection dbConnection)
+        {
+            mDbConnection = dbConnection;
+        }
+
+        public EmployeesGroupsDb(LogInfo logInfo)
+            : this(logInfo.DbConnection)
+        {
+            mLogInfo = logInfo;
+        }
+
+        public List<WcfEventLog> UpdateGroupsForEmployee(int employeeId, List<int> groupIds)
+        {
+            var changes = RelationTable.Replace(mDbConnection, "Employees_Groups", "EmployeeId", employeeId, new[] { "GroupId" }, groupIds.Select(g => new[] { g }));
+            return EmployeeChanges(mDbConnection, mLogInfo, employeeId, changes, row => $"Group {row[0]}");
+        }
+
+        /// <summary>
+        /// One event per row that came or went, on the employee
+        /// </summary>
+        internal static List<WcfEventLog> EmployeeChanges(DbConnection connection, LogInfo logInfo, int employeeId, (List<int[]> Added, List<int[]> Removed) changes, Func<int[], string> describe)
+        {
+            var logs = new List<WcfEventLog>();
+            if (logInfo == null || changes.Added.Count + changes.Removed.Count == 0)
+            {
+                return logs;
+            }
+            var homeLocationId = Convert.ToInt32(Scalar(connection, "SELECT HomeLocationID FROM Employees WHERE ID = @id", P("@id", SqlDbType.Int, employeeId)));
+            logs.AddRange(changes.Added.Select(row => EmployeeLogBuilder.Changed(logInfo.LogTime, logInfo.EmployeeId, employeeId, homeLocationId, describe(row) + " added")));
+            logs.AddRange(changes.Removed.Select(row => EmployeeLogBuilder.Changed(logInfo.LogTime, logInfo.EmployeeId, employeeId, homeLocationId, describe(row) + " removed")));
+            return logs;
+        }
+    }
+
+    /// <summary>
+    /// Writes the Employees_Locations_Profiles table: the profile an employee has at a location
+    /// </summary>
+    public class EmployeeLocationProfilesDb
+    {
+        private readonly DbConnection mDbConnection;
+        private readonly LogInfo mLogInfo;
+
+        public EmployeeLocationProfilesDb(DbConnection dbConnection)
+        {
+            mDbConnection = dbConnection;
+        }
+
+        public EmployeeLocationProfilesDb(LogInfo logInfo)
+            : this(logInfo.DbConnection)
+        {
+            mLogInfo = logInfo;
+        }
+
+        /// <summary>
+        /// Replaces the profiles of an employee (TargetID of each relation is the location)
+        /// </summary>
+        public List<WcfEventLog> UpdateLocationProfilesForEmployee(int employeeId, List<WcfProfileRelation> locationProfiles)
+        {
+            var changes = RelationTable.Replace(mDbConnection, "Employees_Locations_Profiles", "EmployeeId", employeeId, new[] { "LocationId", "ProfileId" },
+                locationProfiles.Select(lp => new[] { lp.TargetID, lp.ProfileID }));
+            return EmployeesGroupsDb.EmployeeChanges(mDbConnection, mLogInfo, employeeId, changes, row => $"Profile {row[1]} at location {row[0]}");
+        }
+
+        /// <summary>
+        /// Replaces the employee profiles of a location (TargetID of each relation is the employee)
+        /// </summary>
+        public List<WcfEventLog> UpdateEmployeeProfilesForLocation(int locationId, WcfProfileRelation[] employeeProfiles)
+        {
+            var changes = RelationTable.Replace(mDbConnection, "Employees_Locations_Profiles", "LocationId", locationId, new[] { "EmployeeId", "ProfileId" },
+                employeeProfiles.Select(ep => new[] { ep.TargetID, ep.ProfileID }));
+            return changes.Added.Concat(changes.Removed).Select(row => row[0]).Distinct()
+                .SelectMany(employeeId => EmployeesGroupsDb.EmployeeChanges(mDbConnection, mLogInfo, employeeId,
+                    (changes.Added.Where(r => r[0] == employeeId).ToList(), changes.Removed.Where(r => r[0] == employeeId).ToList()),
+                    row => $"Profile {row[1]} at location {locationId}"))
+                .ToList();
+        }
+    }
+
+    /// <summary>
+    /// Writes the Groups_Locations_Profiles table: the profile a group has at a location
+    /// </summary>
+    public class GroupsLocationsProfilesDb
+    {
+        private readonly DbConnection mDbConnection;
+        private readonly LogInfo mLogInfo;
+
+        public GroupsLocationsProfilesDb(DbConnection dbConnection)
+        {
+            mDbConnection = dbConnection;
+        }
+
+        public GroupsLocationsProfilesDb(LogInfo logInfo)
+            : this(logInfo.DbConnection)
+        {
+            mLogInfo = logInfo;
+        }
+
+        /// <summary>
+        /// Replaces the group profiles of a location (TargetID of each relation is the group)
+        /// </summary>
+        public List<WcfEventLog> UpdateGroupProfilesForLocation(int locationId, WcfProfileRelation[] groupProfiles)
+        {
+            var changes = RelationTable.Replace(mDbConnection, "Groups_Locations_Profiles", "LocationId", locationId, new[] { "GroupId", "ProfileId" },
+                groupProfiles.Select(gp => new[] { gp.TargetID, gp.ProfileID }));
+            if (mLogInfo == null)
+            {
+                return new List<WcfEventLog>();
+            }
+            var parentId = new LocationTreeDb(mDbConnection).GetParentLocationLoggingForLocationId(locationId);
+            return changes.Added.Select(row => (row, "added")).Concat(changes.Removed.Select(row => (row, "removed")))
+                .Select(c => LocationLogBuilder.Changed(mLogInfo.LogTime, mLogInfo.EmployeeId, locationId, parentId, $"Group {c.row[0]} profile {c.row[1]} {c.Item2}"))
+                .ToList();
+        }
+    }
+
+    /// <summary>
+    /// Writes the AuditTypes_Locations table: the audit types a location uses
+    /// </summary>
+    public class AuditTypesLocationsDb
+    {
+        private readonly DbConnection mDbConnection;
+        private readonly LogInfo mLogInfo;
+
+        public AuditTypesLocationsDb(DbConnection dbConnection)
+        {
+            mDbConnection = dbConnection;
+        }
+
+        public AuditTypesLocationsDb(LogInfo logInfo)
+            : this(logInfo.DbConnection)
+        {
+            mLogInfo = logInfo;
+        }
+
+        public List<WcfEventLog> UpdateAuditTypesForLocation(int locationId, int[] auditTypeIds)
+        {
+            var changes = RelationTable.Replace(mDbConnection, "AuditTypes_Locations", "LocationID", locationId, new[] { "AuditTypeID" }, auditTypeIds.Select(a => new[] { a }));
+            if (mLogInfo == null)
+            {
+                return new List<WcfEventLog>();
+            }
+            var parentId = new LocationTreeDb(mDbConnection).GetParentLocationLoggingForLocationId(locationId);
+            return changes.Added.Select(row => (row, "added")).Concat(changes.Removed.Select(row => (row, "removed")))
+                .Select(c => LocationLogBuilder.Changed(mLogInfo.LogTime, mLogInfo.EmployeeId, locationId, parentId, $"Audit type {c.row[0]} {c.Item2}"))
+                .ToList();
+        }
+    }
+}

@@ -1,0 +1,133 @@
+using System.Collections.Generic;
+using System.Data;
+using System.Data.Common;
+using ToolControl.Database.Getters;
+using ToolControlSystem.Enums;
+using ToolControlSystem.Wcf;
+using static ToolControl.Database.DbAccess;
+
+namespace ToolControl.Database.Update
+{
+    /// <summary>
+    /// Writes the StatusTypes table with the status's name and abbreviation texts
+    /// </summary>
+    public class StatusTypeDb
+    {
+        private readonly DbConnection mDbConnection;
+        private readonly bool mUseDbIdentity;
+
+        public StatusTypeDb(DbConnection dbConnection, bool useDbIdentity)
+        {
+            mDbConnection = dbConnection;
+            mUseDbIdentity = useDbIdentity;
+        }
+
+        public void Add(WcfStatusType statusType)
+        {
+            var textDb = new CustomTextDb(mDbConnection, mUseDbIdentity);
+            textDb.Add(statusType.NameText);
+            textDb.Add(statusType.AbbrevText);
+            var values = Values(statusType);
+            values.Add(("ID", P("@id", SqlDbType.Int, statusType.Id)));
+            Insert(mDbConnection, "StatusTypes", values);
+        }
+
+        /// <summary>
+        /// Brings a protected status up to its default; statusType carries the texts and looks the customer gave it (previous)
+        /// </summary>
+        public void UpdateSpecial(WcfStatusType statusType, WcfStatusType previous)
+        {
+            DbAccess.Update(mDbConnection, "StatusTypes", Values(statusType), "ID = @id", P("@id", SqlDbType.Int, statusType.Id));
+        }
+
+        private static List<(string, DbParameter)> Values(WcfStatusType s)
+        {
+            return new List<(string, DbParameter)>
+            {
+                ("NameTextID", P("@nameTextId", SqlDbType.Int, s.NameText.Id)),
+                ("AbbrevTextID", P("@abbrevTextId", SqlDbType.Int, s.AbbrevText.Id)),
+                ("Background", P("@background", SqlDbType.Char, s.Background)),
+                ("SupportedDevices", P("@supportedDevices", SqlDbType.Int, (int)s.SupportedDevices)),
+                ("Protected", P("@protected", SqlDbType.Bit, s.Protected)),
+                ("GenerateWarning", P("@generateWarning", SqlDbType.Bit, s.GenerateWarning)),
+                ("GenerateAlert", P("@generateAlert", SqlDbType.Bit, s.GenerateAlert)),
+                ("HideIssuedTool", P("@hideIssuedTool", SqlDbType.Bit, s.HideIssuedTool)),
+                ("ReturnClearPrompt", P("@returnClearPrompt", SqlDbType.Bit, s.ReturnClearPrompt)),
+                ("BlockSetPresent", P("@blockSetPresent", SqlDbType.Bit, s.BlockSetPresent)),
+                ("AndonCustomBehavior", P("@andonCustomBehavior", SqlDbType.Int,
+                    (int)s.AndonLightBehavior | (s.SuppressCustomBehavior ? WcfStatusTypeGetter.SUPPRESS_CUSTOM_BEHAVIOR_FLAG : 0))),
+                ("UndefinedState", P("@undefinedState", SqlDbType.Bit, s.UndefinedState)),
+                ("IssueLockOut", P("@issueLockOut", SqlDbType.Int, (int)s.IssueLockOut)),
+            };
+        }
+    }
+
+    /// <summary>
+    /// Writes the Verifications table with the verification's text
+    /// </summary>
+    public class VerificationDb
+    {
+        private readonly DbConnection mDbConnection;
+        private readonly bool mUseDbIdentity;
+
+        public VerificationDb(DbConnection dbConnection, bool useDbIdentity)
+        {
+            mDbConnection = dbConnection;
+            mUseDbIdentity = useDbIdentity;
+        }
+
+        public void Add(WcfVerification verification)
+        {
+            new CustomTextDb(mDbConnection, mUseDbIdentity).Add(verification.CustomText);
+            var values = new List<(string, DbParameter)>
+            {
+                ("Name", P("@name", SqlDbType.NVarChar, verification.Name)),
+                ("Description", P("@description", SqlDbType.NVarChar, verification.Description)),
+                ("CustomTextID", P("@customTextId", SqlDbType.Int, verification.CustomText.Id)),
+                ("ImageUpdated", P("@imageUpdated", SqlDbType.DateTime, verification.ImageUpdated)),
+                ("SoundUpdated", P("@soundUpdated", SqlDbType.DateTime, verification.SoundUpdated)),
+                ("DualUserVerify", P("@dualUserVerify", SqlDbType.Bit, verification.DualUserVerify)),
+                ("Options", P("@options", SqlDbType.Int, verification.Options)),
+            };
+            if (mUseDbIdentity)
+            {
+                verification.Id = InsertIdentity(mDbConnection, "Verifications", "ID", values);
+            }
+            else
+            {
+                values.Add(("ID", P("@id", SqlDbType.Int, verification.Id)));
+                Insert(mDbConnection, "Verifications", values);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Writes the MaintenanceTypes table with the type's text
+    /// </summary>
+    public class MaintenanceTypeDb
+    {
+        private readonly DbConnection mDbConnection;
+        private readonly bool mUseDbIdentity;
+
+        public MaintenanceTypeDb(DbConnection dbConnection, bool useDbIdentity)
+        {
+            mDbConnection = dbConnection;
+            mUseDbIdentity = useDbIdentity;
+        }
+
+        public void Add(WcfMaintenanceType maintenanceType)
+        {
+            new CustomTextDb(mDbConnection, mUseDbIdentity).Add(maintenanceType.CustomText);
+            var values = new List<(string, DbParameter)> { ("CustomTextID", P("@customTextId", SqlDbType.Int, maintenanceType.CustomText.Id)) };
+            if (mUseDbIdentity)
+            {
+                maintenanceType.Id = InsertIdentity(mDbConnection, "MaintenanceTypes", "ID", values);
+            }
+            else
+            {
+                values.Add(("ID", P("@id", SqlDbType.Int, maintenanceType.Id)));
+                Insert(mDbConnection, "MaintenanceTypes", values);
+            }
+        }
+    }
+}

@@ -1,0 +1,39 @@
+using System.Collections.Generic;
+
+namespace ToolControlSystem.Enums
+{
+    public static class LocationTypesExtensions
+    {
+        private static readonly HashSet<LocationTypes> mDeviceTypes = new HashSet<LocationTypes>
+        {
+            LocationTypes.OpticalToolBox, LocationTypes.RfidCabinet, LocationTypes.ToolCrib, LocationTypes.ToolCribSub,
+            LocationTypes.LockerHub, LocationTypes.Portal, LocationTypes.ControlledAccessBox, LocationTypes.RotaryTambour,
+            LocationTypes.SUDS, LocationTypes.VendingMachine, LocationTypes.TowerManualUnverified, LocationTypes.Tower,
+            LocationTypes.TC3, LocationTypes.LD8, LocationTypes.Kiosk, LocationTypes.LD8_ASA, LocationTypes.Kiosk_ASA,
+            LocationTypes.LT3, LocationTypes.LT3S, LocationTypes.Locker, LocationTypes.MachineIntegrated,
+            LocationTypes.PackMule, LocationTypes.ExpressCrib, LocationTypes.Dynabox, LocationTypes.AutoDrawer,
+            LocationTypes.LabSystem, LocationTypes.CheckPoint,
+        };
+
+        /// <summary>
+        /// A location that is a device (it has a serial number and a Devices row)
+        /// </summary>
+        public static bool IsDevice(this LocationTypes type)
+        {
+            return mDeviceTypes.Contains(type);
+        }
+
+        /// <summary>
+        /// A location that cannot hold other locations
+        /// </summary>
+        public static bool IsLeafOnly(this LocationTypes type)
+        {
+            return type.IsDevice() || type == LocationTypes.WorkLocation;
+        }
+
+        public static bool IsParentTypeValid(this LocationTypes type, LocationTypes parentType)
+        {
+            return !parentType.IsLeafOnly();
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace ToolControlSystem.Enums
+{
+    public enum NotificationLogTypes
+    {
+        EmailAdded,
+        EmailDeleted,
+        TextAdded,
+        TextDeleted,
+    }
+}

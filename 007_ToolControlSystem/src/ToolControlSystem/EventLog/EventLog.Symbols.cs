@@ -1,0 +1,10 @@
+namespace ToolControlSystem.EventLog
+{
+    public static partial class EventLog
+    {
+        /// <summary>
+        /// Shown in an event log for a value that was not set
+        /// </summary>
+        public const string EMPTY_SYMBOL = "-";
+    }
+}

@@ -1,0 +1,35 @@
+using System;
+using System.IO;
+using ToolControlSystem.Enums;
+using ToolControlSystem.Wcf;
+
+namespace ToolControlSystem.FileTransfer
+{
+    /// <summary>
+    /// Where a file of a transfer request lives on this machine: DataRoot/Type/FileName, or next to
+    /// the executable while the executable folder holds the current file. A rooted FileName is used as it is.
+    /// </summary>
+    public class FileTypesLocator
+    {
+        public static string DataRoot { get; set; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "ToolControl");
+
+        public FileTypesLocator(WcfFileTransferRequest request, string rootDirectory = null, bool executableFolderOutdated = true)
+        {
+            FileName = request.FileName;
+            if (request.Type == FileTypes.DatabaseFile && FileName != null && !Path.HasExtension(FileName))
+            {
+                FileName += ".db";
+            }
+            Directory = Path.IsPathRooted(FileName ?? string.Empty)
+                ? Path.GetDirectoryName(FileName)
+                : executableFolderOutdated ? Path.Combine(rootDirectory ?? DataRoot, request.Type.ToString()) : rootDirectory ?? AppContext.BaseDirectory;
+            FileName = Path.GetFileName(FileName);
+        }
+
+        public string Directory { get; }
+
+        public string FileName { get; }
+
+        public string FullPath => Path.Combine(Directory, FileName ?? string.Empty);
+    }
+}

@@ -1,0 +1,10 @@
+using System.Runtime.Serialization;
+
+namespace ToolControlSystem.Wcf
+{
+    public partial class WcfFileTransferRequest
+    {
+        [DataMember]
+        public string FileName { get; set; }
+    }
+}

@@ -1,0 +1,245 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.Serialization;
+using System.Text;
+using ToolControlSystem.Interfaces;
+
+namespace ToolControlSystem.Wcf
+{
+    /// <summary>
+    /// One row of the Tools table with its tag
+    /// </summary>
+    [Serializable]
+    [DataContract]
+    public partial class WcfTool : AbstractWcfObjectWithUserDefinedFields
+    {
+        public WcfTool(int masterToolId, int defaultToolId, int deviceLocationId, int? homeLocationId, int? pocketId, int id)
+        {
+            ID = id;
+            MasterToolID = masterToolId;
+            DefaultToolID = defaultToolId;
+            DeviceLocationID = deviceLocationId;
+            HomeLocationID = homeLocationId ?? deviceLocationId;
+            PocketID = pocketId;
+            Quantity = 1;
+        }
+
+        public WcfTool(int id)
+        {
+            ID = id;
+            Quantity = 1;
+        }
+
+        public WcfTool(WcfTool other)
+        {
+            ID = other.ID;
+            Deactivated = other.Deactivated;
+            PocketID = other.PocketID;
+            MasterToolID = other.MasterToolID;
+            DefaultToolID = other.DefaultToolID;
+            HomeLocationID = other.HomeLocationID;
+            DeviceLocationID = other.DeviceLocationID;
+            CustomerID = other.CustomerID;
+            SerialNumber = other.SerialNumber;
+            User01 = other.User01;
+            User02 = other.User02;
+            Quantity = other.Quantity;
+            QuantityThreshold = other.QuantityThreshold;
+            ColorTag = other.ColorTag;
+            Tag = other.Tag;
+            UserDefinedFields = (object[])other.UserDefinedFields?.Clone();
+        }
+
+        [ExcludeFromUpdateTest]
+        [DataMember]
+        public int ID { get; set; }
+
+        [DataMember]
+        public bool Deactivated { get; set; }
+
+        [IsDbForeignKey]
+        [DataMember]
+        public int? PocketID { get; set; }
+
+        [IsDbForeignKey]
+        [DataMember]
+        public int MasterToolID { get; set; }
+
+        [IsDbForeignKey]
+        [DataMember]
+        public int DefaultToolID { get; set; }
+
+        [IsDbForeignKey]
+        [DataMember]
+        public int HomeLocationID { get; set; }
+
+        [IsDbForeignKey]
+        [DataMember]
+        public int DeviceLocationID { get; set; }
+
+        [IsDbNullable]
+        [DataMember]
+        public string CustomerID { get; set; }
+
+        [IsDbNullable]
+        [DataMember]
+        public string SerialNumber { get; set; }
+
+        [IsDbNullable]
+        [DataMember]
+        public string User01 { get; set; }
+
+        [IsDbNullable]
+        [DataMember]
+        public string User02 { get; set; }
+
+        [DataMember]
+        public decimal Quantity { get; set; }
+
+        [DataMember]
+        public decimal? QuantityThreshold { get; set; }
+
+        [DataMember]
+        public int? ColorTag { get; set; }
+
+        [IsDbNullable]
+        [DataMember]
+        public string Tag { get; set; }
+
+        protected override void AddLogInfo(StringBuilder info)
+        {
+            info.Append($"{nameof(ID)} = {ID}; ");
+            info.Append($"{nameof(Deactivated)} = {Deactivated}; ");
+            if (PocketID != null) info.Append($"{nameof(PocketID)} = {PocketID}; ");
+            info.Append($"{nameof(MasterToolID)} = {MasterToolID}; ");
+            info.Append($"{nameof(DefaultToolID)} = {DefaultToolID}; ");
+            info.Append($"{nameof(HomeLocationID)} = {HomeLocationID}; ");
+            info.Append($"{nameof(DeviceLocationID)} = {DeviceLocationID}; ");
+            if (CustomerID != null) info.Append($"{nameof(CustomerID)} = {CustomerID}; ");
+            if (SerialNumber != null) info.Append($"{nameof(SerialNumber)} = {SerialNumber}; ");
+            info.Append($"{nameof(Quantity)} = {Quantity}; ");
+            if (ColorTag != null) info.Append($"{nameof(ColorTag)} = {ColorTag}; ");
+            if (Tag != null) info.Append($"{nameof(Tag)} = {Tag}; ");
+        }
+    }
+
+    /// <summary>
+    /// A tool with the rows that hang off it; a list left null is not changed
+    /// </summary>
+    [Serializable]
+    [DataContract]
+    public partial class WcfToolUpdate : ILoggable
+    {
+        [DataMember]
+        public int ToolID { get; set; }
+
+        [DataMember]
+        public WcfTool Tool { get; set; }
+
+        [DataMember]
+        public List<WcfToolStatus> ToolStatuses { get; set; }
+
+        [DataMember]
+        public List<WcfToolMaintenance> ToolMaintenances { get; set; }
+
+        /// <summary>
+        /// With UpdateIssuedTool, null deletes the issued tool row
+        /// </summary>
+        [DataMember]
+        public WcfIssuedTool IssuedTool { get; set; }
+
+        [DataMember]
+        public bool UpdateIssuedTool { get; set; }
+
+        [DataMember]
+        public decimal? QuantityUpdate { get; set; }
+
+        [DataMember]
+        public List<WcfToolsParentChild> KitTools { get; set; }
+
+        /// <summary>
+        /// -1 clears the pocket
+        /// </summary>
+        [DataMember]
+        public int? PocketIdUpdate { get; set; }
+
+        public string LogInfo()
+        {
+            var info = new StringBuilder($"{nameof(ToolID)} = {ToolID}; ");
+            if (Tool != null) info.Append(Tool.LogInfo());
+            if (ToolStatuses != null) info.Append($"{nameof(ToolStatuses)} = {string.Join(", ", ToolStatuses.ConvertAll(ts => ts.StatusID))}; ");
+            if (UpdateIssuedTool) info.Append($"{nameof(IssuedTool)} = {IssuedTool?.LogInfo() ?? "(deleted)"}; ");
+            if (QuantityUpdate != null) info.Append($"{nameof(QuantityUpdate)} = {QuantityUpdate}; ");
+            if (KitTools != null) info.Append($"{nameof(KitTools)} = {string.Join(", ", KitTools.ConvertAll(kt => kt.ChildId))}; ");
+            if (PocketIdUpdate != null) info.Append($"{nameof(PocketIdUpdate)} = {PocketIdUpdate}; ");
+            return info.ToString();
+        }
+    }
+
+    /// <summary>
+    /// A status set on a tool (ToolStatus table)
+    /// </summary>
+    [Serializable]
+    [DataContract]
+    public partial class WcfToolStatus : ILoggable
+    {
+        [IsDbForeignKey]
+        [DataMember]
+        public int ToolID { get; set; }
+
+        [IsDbForeignKey]
+        [DataMember]
+        public int StatusID { get; set; }
+
+        [DataMember]
+        public int? Info { get; set; }
+
+        [IsDbForeignKey]
+        [DataMember]
+        public int? EmployeeID { get; set; }
+
+        [DataMember]
+        public DateTime DateApplied { get; set; }
+
+        public string LogInfo()
+        {
+            return $"{nameof(ToolID)} = {ToolID}; {nameof(StatusID)} = {StatusID}; {nameof(DateApplied)} = {DateApplied:o}; ";
+        }
+    }
+
+    /// <summary>
+    /// A tool in a kit (ToolsParentChild table); ChildId -1 stands for every child of the parent
+    /// </summary>
+    [Serializable]
+    [DataContract]
+    public partial class WcfToolsParentChild : ILoggable
+    {
+        public WcfToolsParentChild(int parentId, int? childId, int? locationGenericsId, int? masterToolId)
+        {
+            ParentId = parentId;
+            ChildId = childId ?? -1;
+            LocationGenericsId = locationGenericsId;
+            MasterToolId = masterToolId;
+        }
+
+        [DataMember]
+        public int ParentId { get; set; }
+
+        [DataMember]
+        public int ChildId { get; set; }
+
+        [DataMember]
+        public int? LocationGenericsId { get; set; }
+
+        [DataMember]
+        public int TopParentId { get; set; }
+
+        [DataMember]
+        public int? MasterToolId { get; set; }
+
+        public string LogInfo()
+        {
+            return $"{nameof(ParentId)} = {ParentId}; {nameof(ChildId)} = {ChildId}; {nameof(LocationGenericsId)} = {LocationGenericsId}; {nameof(TopParentId)} = {TopParentId}; ";
+        }
+    }
+}
