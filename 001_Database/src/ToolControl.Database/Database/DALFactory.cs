@@ -558,7 +558,7 @@ namespace ToolControl.Database
             return connectionString;
         }
 
-        public static string WrapQueryInTransaction(string queryString, bool commitTransaction = false)
+        public static string WrapQueryInTransaction(string queryString, bool commitTransaction = false, bool preventConcurrency = true)
         {
             if (Transaction.Current != null)
             {
@@ -567,7 +567,7 @@ namespace ToolControl.Database
             }
             else
             {
-                var beginTransaction = (SQLEngine == SQLEngineType.SQLite) ? "BEGIN IMMEDIATE" : "BEGIN TRANSACTION";
+                var beginTransaction = (SQLEngine == SQLEngineType.SQLite) ? (preventConcurrency ? "BEGIN IMMEDIATE" : "BEGIN") : "BEGIN TRANSACTION";
                 var commit = commitTransaction ?
                     "COMMIT TRANSACTION" :
                     (SQLEngine == SQLEngineType.SQLite) ? "END TRANSACTION" : "ROLLBACK TRANSACTION";

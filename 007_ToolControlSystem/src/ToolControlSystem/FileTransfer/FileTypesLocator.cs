@@ -13,9 +13,14 @@ namespace ToolControlSystem.FileTransfer
     {
         public static string DataRoot { get; set; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "ToolControl");
 
+        public FileTypesLocator(FileTypes type)
+            : this(new WcfFileTransferRequest { Type = type })
+        {
+        }
+
         public FileTypesLocator(WcfFileTransferRequest request, string rootDirectory = null, bool executableFolderOutdated = true)
         {
-            FileName = request.FileName;
+            FileName = request.FileName ?? request.Type.ToString();
             if (request.Type == FileTypes.DatabaseFile && FileName != null && !Path.HasExtension(FileName))
             {
                 FileName += ".db";
