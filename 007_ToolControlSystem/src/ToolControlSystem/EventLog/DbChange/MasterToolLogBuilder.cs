@@ -108,6 +108,91 @@ namespace ToolControlSystem.EventLog.DbChange
             return log;
         }
 
+        public static WcfEventLog Added(DateTime time, int employeeId, int toolId, int homeLocationId, int parentLocationId)
+        {
+            return Create(time, employeeId, LogActions.ToolAdded, toolId, homeLocationId, parentLocationId);
+        }
+
+        public static WcfEventLog Reactivated(DateTime time, int employeeId, int toolId, int homeLocationId, int parentLocationId)
+        {
+            return Create(time, employeeId, LogActions.ToolReactivated, toolId, homeLocationId, parentLocationId);
+        }
+
+        public static WcfEventLog Changed(DateTime time, int employeeId, int toolId, int homeLocationId, int parentLocationId, string field, string oldValue, string newValue)
+        {
+            var log = Create(time, employeeId, LogActions.ToolChanged, toolId, homeLocationId, parentLocationId);
+            log.Data = $"{field}: {DbChangeLog.Change(oldValue, newValue)}";
+            return log;
+        }
+
+        public static WcfEventLog MasterToolChanged(DateTime time, int employeeId, int toolId, int homeLocationId, int parentLocationId, int oldMasterToolId, int newMasterToolId)
+        {
+            var log = Create(time, employeeId, LogActions.ToolMasterToolChanged, toolId, homeLocationId, parentLocationId);
+            log.DataIdWas = oldMasterToolId;
+            log.DataIdIs = newMasterToolId;
+            return log;
+        }
+
+        public static WcfEventLog ResponsibilityChanged(DateTime time, int employeeId, int toolId, int oldLocationId, int newLocationId, int parentLocationId, int? transferringEmployeeId)
+        {
+            var log = Create(time, employeeId, LogActions.ToolResponsibilityChanged, toolId, oldLocationId, parentLocationId);
+            log.LocationDestID = newLocationId;
+            log.AffectedEmployeeID = transferringEmployeeId > 0 ? transferringEmployeeId : null;
+            return log;
+        }
+
+        public static WcfEventLog Issued(DateTime time, int employeeId, int toolId, int homeLocationId, int parentLocationId, WcfIssuedTool issuedTool, decimal quantity)
+        {
+            return IssueLog(Create(time, employeeId, LogActions.ToolIssued, toolId, homeLocationId, parentLocationId), issuedTool, quantity);
+        }
+
+        public static WcfEventLog Returned(DateTime time, int employeeId, int toolId, int homeLocationId, int parentLocationId, WcfIssuedTool issuedTool, decimal quantity)
+        {
+            return IssueLog(Create(time, employeeId, LogActions.ToolReturned, toolId, homeLocationId, parentLocationId), issuedTool, quantity);
+        }
+
+        public static WcfEventLog QuantityChanged(DateTime time, int employeeId, int toolId, int homeLocationId, int parentLocationId, decimal oldQuantity, decimal newQuantity)
+        {
+            var log = Create(time, employeeId, LogActions.ToolQuantityChanged, toolId, homeLocationId, parentLocationId);
+            log.Quantity = newQuantity - oldQuantity;
+            log.Data = DbChangeLog.Change(oldQuantity.ToString(), newQuantity.ToString());
+            return log;
+        }
+
+        public static WcfEventLog CompartmentChanged(DateTime time, int employeeId, int toolId, int homeLocationId, int parentLocationId, int? oldCompartment, int? newCompartment, int deviceLocationId)
+        {
+            var log = Create(time, employeeId, LogActions.ToolCompartmentChanged, toolId, homeLocationId, parentLocationId);
+            log.DataIdWas = oldCompartment;
+            log.DataIdIs = newCompartment;
+            log.LocationDestID = deviceLocationId;
+            return log;
+        }
+
+        public static WcfEventLog KitChanged(DateTime time, int employeeId, int toolId, int homeLocationId, int parentLocationId, string oldChildren, string newChildren)
+        {
+            var log = Create(time, employeeId, LogActions.ToolKitChanged, toolId, homeLocationId, parentLocationId);
+            log.Data = DbChangeLog.Change(oldChildren, newChildren);
+            return log;
+        }
+
+        public static WcfEventLog MaintenanceChanged(DateTime time, int employeeId, int toolId, int homeLocationId, int parentLocationId, int masterMaintenanceId, DateTime? dueDate)
+        {
+            var log = Create(time, employeeId, LogActions.ToolMaintenanceChanged, toolId, homeLocationId, parentLocationId);
+            log.DataIdIs = masterMaintenanceId;
+            log.Data = dueDate?.ToString("o");
+            return log;
+        }
+
+        private static WcfEventLog IssueLog(WcfEventLog log, WcfIssuedTool issuedTool, decimal quantity)
+        {
+            log.AffectedEmployeeID = issuedTool.EmployeeId > 0 ? issuedTool.EmployeeId : (int?)null;
+            log.LocationDestID = issuedTool.LocationId;
+            log.LocationGenericID = issuedTool.GenericId;
+            log.WorkOrder = issuedTool.WorkOrder;
+            log.Quantity = quantity;
+            return log;
+        }
+
         private static WcfEventLog Create(DateTime time, int employeeId, LogActions action, int toolId, int homeLocationId, int parentLocationId)
         {
             var log = DbChangeLog.Create(time, employeeId, action, EventLogDataTypes.Tools, toolId, parentLocationId);

@@ -1,0 +1,80 @@
+using System;
+using System.Collections.Generic;
+using System.Data.Common;
+using System.IO;
+using System.Transactions;
+using ToolControl.Database;
+using ToolControl.Database.ChangeLogging;
+using ToolControl.Database.Update;
+using ToolControl.Database.UpdateManagers;
+using ToolControlSystem;
+using ToolControlSystem.Wcf;
+
+namespace ToolControl.Tests.Database
+{
+    /// <summary>
+    /// A database TableCreation made, and an update manager run on it the way AbstractGuiUpdater runs one
+    /// </summary>
+    public sealed class UpdateRig : IDisposable
+    {
+        private readonly string mFile = Path.Combine(Path.GetTempPath(), $"tc-{Guid.NewGuid():N}.db");
+        private readonly DbConnection mConnection;
+
+        public UpdateRig(TableCreation.DatabaseTargets target = TableCreation.DatabaseTargets.Admin)
+        {
+            DalFactory.SQLEngine = DalFactory.SQLEngineType.SQLite;
+            ConnectionString = DalFactory.CreateSqliteFileDatabaseConnectionString(mFile);
+            mConnection = DalFactory.GetDbConnection(ConnectionString);
+            mConnection.Open();
+            var tables = new TableCreation(mConnection, target);
+            tables.CreateDatabaseTablesFromScratch();
+            tables.DefaultTableInitialization();
+        }
+
+        public DbConnectionStringBuilder ConnectionString { get; }
+
+        public DbConnection Connection => mConnection;
+
+        /// <summary>
+        /// Validate, ManageUpdate, LogChanges and the logs saved, in one TransactionScope; returns the logs
+        /// </summary>
+        public List<WcfEventLog> Run(IDbUpdateManager updater, int employeeId = 1)
+        {
+            var logInfo = new LogInfo(ConnectionString, employeeId, DateTime.UtcNow);
+            List<WcfEventLog> logs;
+            using (var scope = new TransactionScope())
+            using (var con = DalFactory.GetDbConnection(ConnectionString))
+            {
+                con.Open();
+                logInfo.DbConnection = con;
+                var errors = updater.Validate(logInfo);
+                if (errors.Count > 0)
+                {
+                    throw new ToolControlValidationException(updater.ConditionLocation, errors);
+                }
+                updater.ManageUpdate(logInfo);
+                logs = updater.LogChanges(logInfo);
+                new EventLogDb(con, false).AddEventLogs(logs);
+                scope.Complete();
+            }
+            return logs;
+        }
+
+        public object Scalar(string sql)
+        {
+            var value = DalFactory.GetDbCommand(sql, mConnection).ExecuteScalar();
+            return value is int i ? (long)i : value is DBNull ? null : value;
+        }
+
+        public void Execute(string sql)
+        {
+            DalFactory.GetDbCommand(sql, mConnection).ExecuteNonQuery();
+        }
+
+        public void Dispose()
+        {
+            mConnection.Dispose();
+            File.Delete(mFile);
+        }
+    }
+}
