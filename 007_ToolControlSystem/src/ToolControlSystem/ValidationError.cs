@@ -23,6 +23,11 @@ namespace ToolControlSystem
       ViolationValue = violationValue;
     }
 
+    public ValidationError(int itemId, ValidationErrorTypes type)
+      : this(itemId, type, FieldTypes.GeneralMember, string.Empty)
+    {
+    }
+
     /*!!!  type must have a [TypeConverter(typeof(TypeEnumConverter))] to be converted properly  !!!*/
     public ValidationError(int itemId, FieldTypes field, int uniqueOwnerId, string violationValue, string details = null)
     {

@@ -13,7 +13,8 @@ using ToolControlSystem.Wcf;
 namespace ToolControl.Tests.Database
 {
     /// <summary>
-    /// A database TableCreation made, and an update manager run on it the way AbstractGuiUpdater runs one
+    /// A database TableCreation made, and an update manager run on it the way AbstractGuiUpdater runs one.
+    /// The service schema's ids are SQL Server identities, so a Service target gets the tables only (no defaults)
     /// </summary>
     public sealed class UpdateRig : IDisposable
     {
@@ -28,7 +29,10 @@ namespace ToolControl.Tests.Database
             mConnection.Open();
             var tables = new TableCreation(mConnection, target);
             tables.CreateDatabaseTablesFromScratch();
-            tables.DefaultTableInitialization();
+            if (target != TableCreation.DatabaseTargets.Service)
+            {
+                tables.DefaultTableInitialization();
+            }
         }
 
         public DbConnectionStringBuilder ConnectionString { get; }

@@ -41,6 +41,11 @@ namespace ToolControl.Database.Update
             TagsTable.SetTag(mDbConnection, "LocationID", location.Id, location.Tag);
         }
 
+        public void ClearTemplateFromAllLocations(int templateId)
+        {
+            NonQuery(mDbConnection, "UPDATE Locations SET TemplateID = NULL WHERE TemplateID = @templateId", P("@templateId", SqlDbType.Int, templateId));
+        }
+
         public void ClearTagNotAssignedToLocation(int locationId, string tag)
         {
             TagsTable.ClearTagNotAssignedTo(mDbConnection, "LocationID", locationId, tag);

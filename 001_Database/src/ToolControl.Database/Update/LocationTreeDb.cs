@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.Linq;
@@ -110,6 +111,19 @@ namespace ToolControl.Database.Update
             foreach (var childId in children)
             {
                 MoveSubTree(childId, parentId);
+            }
+        }
+
+        /// <summary>
+        /// Replaces the whole tree with the closure rows given (a device takes the service's tree)
+        /// </summary>
+        public void ReplaceTree(List<WcfLocationClosure> tree)
+        {
+            NonQuery(mDbConnection, "DELETE FROM LocationsClosure");
+            foreach (var row in tree)
+            {
+                NonQuery(mDbConnection, "INSERT INTO LocationsClosure (Ancestor, Descendant, Depth) VALUES (@ancestor, @descendant, @depth)",
+                    P("@ancestor", SqlDbType.Int, row.Ancestor), P("@descendant", SqlDbType.Int, row.Descendant), P("@depth", SqlDbType.Int, row.Depth));
             }
         }
 

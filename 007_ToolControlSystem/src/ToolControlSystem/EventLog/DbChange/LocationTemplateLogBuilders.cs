@@ -39,9 +39,9 @@ namespace ToolControlSystem.EventLog.DbChange
             return Create(time, employeeId, LogActions.LocationGenericAdded, genericId, name);
         }
 
-        public static WcfEventLog Changed(DateTime time, int employeeId, int genericId, string field, string oldValue, string newValue)
+        public static WcfEventLog Changed(DateTime time, int employeeId, int genericId, string change)
         {
-            return Create(time, employeeId, LogActions.LocationGenericChanged, genericId, $"{field}: {DbChangeLog.Change(oldValue, newValue)}");
+            return Create(time, employeeId, LogActions.LocationGenericChanged, genericId, change);
         }
 
         public static WcfEventLog Deactivated(DateTime time, int employeeId, int genericId)
@@ -69,9 +69,9 @@ namespace ToolControlSystem.EventLog.DbChange
             return Create(time, employeeId, LogActions.CompartmentAdded, compartment, eventInfo, compartment.Type.ToString());
         }
 
-        public static WcfEventLog Changed(DateTime time, int employeeId, WcfCompartment compartment, EventLogInfo eventInfo, string field, string oldValue, string newValue)
+        public static WcfEventLog Changed(DateTime time, int employeeId, WcfCompartment compartment, EventLogInfo eventInfo, string change)
         {
-            return Create(time, employeeId, LogActions.CompartmentChanged, compartment, eventInfo, $"{field}: {DbChangeLog.Change(oldValue, newValue)}");
+            return Create(time, employeeId, LogActions.CompartmentChanged, compartment, eventInfo, change);
         }
 
         public static WcfEventLog Deleted(DateTime time, int employeeId, WcfCompartment compartment, EventLogInfo eventInfo)
@@ -91,10 +91,10 @@ namespace ToolControlSystem.EventLog.DbChange
 
     public static class PocketLogBuilder
     {
-        public static WcfEventLog Changed(DateTime time, int employeeId, WcfPocket pocket, int parentLocationId, int? toolId, string field, string oldValue, string newValue)
+        public static WcfEventLog Changed(DateTime time, int employeeId, WcfPocket pocket, int parentLocationId, int? toolId, string change)
         {
             var log = DbChangeLog.Create(time, employeeId, LogActions.PocketChanged, EventLogDataTypes.Pockets, pocket.ID, parentLocationId,
-                $"{field}: {DbChangeLog.Change(oldValue, newValue)}");
+                change);
             log.LocationSourceID = pocket.LocationID;
             log.Drawer = pocket.Drawer;
             log.RoiID = pocket.ROIID;

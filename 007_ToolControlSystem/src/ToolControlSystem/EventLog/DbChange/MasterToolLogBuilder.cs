@@ -118,10 +118,10 @@ namespace ToolControlSystem.EventLog.DbChange
             return Create(time, employeeId, LogActions.ToolReactivated, toolId, homeLocationId, parentLocationId);
         }
 
-        public static WcfEventLog Changed(DateTime time, int employeeId, int toolId, int homeLocationId, int parentLocationId, string field, string oldValue, string newValue)
+        public static WcfEventLog Changed(DateTime time, int employeeId, int toolId, int homeLocationId, int parentLocationId, string change)
         {
             var log = Create(time, employeeId, LogActions.ToolChanged, toolId, homeLocationId, parentLocationId);
-            log.Data = $"{field}: {DbChangeLog.Change(oldValue, newValue)}";
+            log.Data = change;
             return log;
         }
 

@@ -54,10 +54,10 @@ namespace ToolControlSystem.EventLog.DbChange
             return DbChangeLog.Create(time, employeeId, LogActions.MasterMaintenanceAdded, EventLogDataTypes.MasterTools, masterToolId, EventLog.ROOT_LOCATION_ID, maintenanceName);
         }
 
-        public static WcfEventLog Changed(DateTime time, int employeeId, int masterToolId, string maintenanceName, string field, string oldValue, string newValue)
+        public static WcfEventLog Changed(DateTime time, int employeeId, int masterToolId, string maintenanceName, string change)
         {
             return DbChangeLog.Create(time, employeeId, LogActions.MasterMaintenanceChanged, EventLogDataTypes.MasterTools, masterToolId, EventLog.ROOT_LOCATION_ID,
-                $"{maintenanceName} {field}: {DbChangeLog.Change(oldValue, newValue)}");
+                $"{maintenanceName} {change}");
         }
 
         public static WcfEventLog Deleted(DateTime time, int employeeId, int masterToolId, string maintenanceName)
@@ -86,10 +86,10 @@ namespace ToolControlSystem.EventLog.DbChange
             return DbChangeLog.Create(time, employeeId, LogActions.DefaultToolAdded, EventLogDataTypes.MasterTools, defaultToolId, EventLog.ROOT_LOCATION_ID, partNumber);
         }
 
-        public static WcfEventLog Changed(DateTime time, int employeeId, int defaultToolId, string field, string oldValue, string newValue)
+        public static WcfEventLog Changed(DateTime time, int employeeId, int defaultToolId, string change)
         {
             return DbChangeLog.Create(time, employeeId, LogActions.DefaultToolChanged, EventLogDataTypes.MasterTools, defaultToolId, EventLog.ROOT_LOCATION_ID,
-                $"{field}: {DbChangeLog.Change(oldValue, newValue)}");
+                change);
         }
     }
 
@@ -100,9 +100,9 @@ namespace ToolControlSystem.EventLog.DbChange
             return Create(time, employeeId, LogActions.VerificationAdded, verificationId, name);
         }
 
-        public static WcfEventLog Changed(DateTime time, int employeeId, int verificationId, string field, string oldValue, string newValue)
+        public static WcfEventLog Changed(DateTime time, int employeeId, int verificationId, string change)
         {
-            return Create(time, employeeId, LogActions.VerificationChanged, verificationId, $"{field}: {DbChangeLog.Change(oldValue, newValue)}");
+            return Create(time, employeeId, LogActions.VerificationChanged, verificationId, change);
         }
 
         public static WcfEventLog Deleted(DateTime time, int employeeId, int verificationId, string name)

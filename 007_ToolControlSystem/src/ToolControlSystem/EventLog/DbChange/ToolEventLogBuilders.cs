@@ -48,9 +48,9 @@ namespace ToolControlSystem.EventLog.DbChange
             return Create(time, employeeId, LogActions.PersonalToolAdded, tool, ownerHomeLocationId, tool.PartNumber);
         }
 
-        public static WcfEventLog Changed(DateTime time, int employeeId, WcfPersonalTool tool, int ownerHomeLocationId, string field, string oldValue, string newValue)
+        public static WcfEventLog Changed(DateTime time, int employeeId, WcfPersonalTool tool, int ownerHomeLocationId, string change)
         {
-            return Create(time, employeeId, LogActions.PersonalToolChanged, tool, ownerHomeLocationId, $"{field}: {DbChangeLog.Change(oldValue, newValue)}");
+            return Create(time, employeeId, LogActions.PersonalToolChanged, tool, ownerHomeLocationId, change);
         }
 
         public static WcfEventLog Deleted(DateTime time, int employeeId, WcfPersonalTool tool, int ownerHomeLocationId)

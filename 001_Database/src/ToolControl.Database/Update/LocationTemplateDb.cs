@@ -1,0 +1,192 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.Common;
+using System.Linq;
+using ToolControl.Database.ChangeLogging;
+using ToolControlSystem.Enums;
+using ToolControlSystem.EventLog.DbChange;
+using ToolControlSystem.Wcf;
+using static ToolControl.Database.DbAccess;
+
+namespace ToolControl.Database.Update
+{
+    /// <summary>
+    /// Writes the LocationGenerics table: the kinds of work location a template offers
+    /// </summary>
+    public class LocationGenericDb
+    {
+        private readonly DbConnection mDbConnection;
+        private readonly bool mUseDbIdentity;
+
+        public LocationGenericDb(DbConnection dbConnection, bool useDbIdentity)
+        {
+            mDbConnection = dbConnection;
+            mUseDbIdentity = useDbIdentity;
+        }
+
+        public WcfLocationGeneric GetById(int id)
+        {
+            return Read(mDbConnection, "SELECT ID, Name, Types FROM LocationGenerics WHERE ID = @id",
+                dr => new WcfLocationGeneric(Convert.ToInt32(dr[0]), dr[1] as string, (LocationGenericTypes)Convert.ToInt32(dr[2])),
+                P("@id", SqlDbType.Int, id)).FirstOrDefault();
+        }
+
+        public void Add(WcfLocationGeneric generic)
+        {
+            var values = new List<(string, DbParameter)>
+            {
+                ("Name", P("@name", SqlDbType.NVarChar, generic.Name)),
+                ("Types", P("@types", SqlDbType.Int, (int)generic.Types)),
+            };
+            if (mUseDbIdentity)
+            {
+                generic.Id = InsertIdentity(mDbConnection, "LocationGenerics", "ID", values);
+            }
+            else
+            {
+                values.Add(("ID", P("@id", SqlDbType.Int, generic.Id)));
+                Insert(mDbConnection, "LocationGenerics", values);
+            }
+        }
+
+        public void Update(WcfLocationGeneric generic)
+        {
+            NonQuery(mDbConnection, "UPDATE LocationGenerics SET Name = @name, Types = @types WHERE ID = @id",
+                P("@name", SqlDbType.NVarChar, generic.Name), P("@types", SqlDbType.Int, (int)generic.Types), P("@id", SqlDbType.Int, generic.Id));
+        }
+
+        /// <summary>
+        /// Moves the name off any other generic (on a device, the service has already renamed or replaced it)
+        /// </summary>
+        public void ClearUniqueFieldsNotAssignedToId(int id, string name)
+        {
+            UniqueName.Release(mDbConnection, "LocationGenerics", id, name);
+        }
+    }
+
+    /// <summary>
+    /// Writes the LocationTemplates table and the generics each template offers (LocationTemplates_Generics).
+    /// Made with a LogInfo (the service), it returns the event logs of the generics added and removed
+    /// </summary>
+    public class LocationTemplateDb
+    {
+        private readonly DbConnection mDbConnection;
+        private readonly bool mUseDbIdentity;
+        private readonly LogInfo mLogInfo;
+
+        public LocationTemplateDb(DbConnection dbConnection, bool useDbIdentity)
+        {
+            mDbConnection = dbConnection;
+            mUseDbIdentity = useDbIdentity;
+        }
+
+        public LocationTemplateDb(LogInfo logInfo)
+            : this(logInfo.DbConnection, true)
+        {
+            mLogInfo = logInfo;
+        }
+
+        public WcfTemplateUpdate GetById(int id)
+        {
+            var template = Read(mDbConnection, "SELECT ID, Name FROM LocationTemplates WHERE ID = @id",
+                dr => new WcfTemplateUpdate { Id = Convert.ToInt32(dr[0]), Name = dr[1] as string }, P("@id", SqlDbType.Int, id)).FirstOrDefault();
+            if (template != null)
+            {
+                template.Generics = GetJunctions("LocationTemplatesId", id).ToArray();
+            }
+            return template;
+        }
+
+        public void Add(WcfTemplateUpdate template)
+        {
+            var values = new List<(string, DbParameter)> { ("Name", P("@name", SqlDbType.NVarChar, template.Name)) };
+            if (mUseDbIdentity)
+            {
+                template.Id = InsertIdentity(mDbConnection, "LocationTemplates", "ID", values);
+            }
+            else
+            {
+                values.Add(("ID", P("@id", SqlDbType.Int, template.Id)));
+                Insert(mDbConnection, "LocationTemplates", values);
+            }
+        }
+
+        public void Update(WcfTemplateUpdate template)
+        {
+            NonQuery(mDbConnection, "UPDATE LocationTemplates SET Name = @name WHERE ID = @id",
+                P("@name", SqlDbType.NVarChar, template.Name), P("@id", SqlDbType.Int, template.Id));
+        }
+
+        public void Delete(WcfTemplateUpdate template)
+        {
+            NonQuery(mDbConnection, "DELETE FROM LocationTemplates_Generics WHERE LocationTemplatesId = @id", P("@id", SqlDbType.Int, template.Id));
+            NonQuery(mDbConnection, "DELETE FROM LocationTemplates WHERE ID = @id", P("@id", SqlDbType.Int, template.Id));
+        }
+
+        public void ClearUniqueFieldsNotAssignedToId(int id, string name)
+        {
+            UniqueName.Release(mDbConnection, "LocationTemplates", id, name);
+        }
+
+        /// <summary>
+        /// Makes the generics of a template the ones given
+        /// </summary>
+        public List<WcfEventLog> UpdateLocationGenericsForTemplate(int templateId, WcfTemplateGenericJunction[] generics)
+        {
+            return Replace("LocationTemplatesId", templateId, generics.Select(g => new WcfTemplateGenericJunction(templateId, g.GenericId, g.WorkOrderEnabled)));
+        }
+
+        /// <summary>
+        /// Makes the templates offering a generic the ones given (none: the generic leaves every template)
+        /// </summary>
+        public List<WcfEventLog> UpdateLocationTemplatesForGeneric(int genericId, WcfTemplateGenericJunction[] templates)
+        {
+            return Replace("LocationGenericsId", genericId, templates.Select(t => new WcfTemplateGenericJunction(t.TemplateId, genericId, t.WorkOrderEnabled)));
+        }
+
+        private List<WcfEventLog> Replace(string ownerColumn, int ownerId, IEnumerable<WcfTemplateGenericJunction> wanted)
+        {
+            var logs = new List<WcfEventLog>();
+            var existing = GetJunctions(ownerColumn, ownerId);
+            var rows = wanted.ToList();
+            foreach (var row in existing.Except(rows))
+            {
+                NonQuery(mDbConnection, "DELETE FROM LocationTemplates_Generics WHERE LocationTemplatesId = @templateId AND LocationGenericsId = @genericId",
+                    P("@templateId", SqlDbType.Int, row.TemplateId), P("@genericId", SqlDbType.Int, row.GenericId));
+                if (mLogInfo != null)
+                {
+                    logs.Add(LocationTemplateLogBuilder.GenericRemoved(mLogInfo.LogTime, mLogInfo.EmployeeId, row.TemplateId, row.GenericId));
+                }
+            }
+            foreach (var row in rows.Except(existing))
+            {
+                NonQuery(mDbConnection, "INSERT INTO LocationTemplates_Generics (LocationTemplatesId, LocationGenericsId, WorkOrderEnabled) VALUES (@templateId, @genericId, @workOrder)",
+                    P("@templateId", SqlDbType.Int, row.TemplateId), P("@genericId", SqlDbType.Int, row.GenericId), P("@workOrder", SqlDbType.Bit, row.WorkOrderEnabled));
+                if (mLogInfo != null)
+                {
+                    logs.Add(LocationTemplateLogBuilder.GenericAdded(mLogInfo.LogTime, mLogInfo.EmployeeId, row.TemplateId, row.GenericId, row.WorkOrderEnabled));
+                }
+            }
+            return logs;
+        }
+
+        private List<WcfTemplateGenericJunction> GetJunctions(string ownerColumn, int ownerId)
+        {
+            return Read(mDbConnection, $"SELECT LocationTemplatesId, LocationGenericsId, WorkOrderEnabled FROM LocationTemplates_Generics WHERE {ownerColumn} = @id ORDER BY LocationTemplatesId, LocationGenericsId",
+                dr => new WcfTemplateGenericJunction(Convert.ToInt32(dr[0]), Convert.ToInt32(dr[1]), Convert.ToBoolean(dr[2])), P("@id", SqlDbType.Int, ownerId));
+        }
+    }
+
+    /// <summary>
+    /// A name column that must stay unique: another row holding the name is renamed out of the way
+    /// </summary>
+    internal static class UniqueName
+    {
+        internal static void Release(DbConnection connection, string table, int id, string name)
+        {
+            NonQuery(connection, $"UPDATE {table} SET Name = {DalFactory.CONCAT(new List<string> { "Name", "'~'", "ID" })} WHERE Name = @name AND ID <> @id",
+                P("@name", SqlDbType.NVarChar, name), P("@id", SqlDbType.Int, id));
+        }
+    }
+}
