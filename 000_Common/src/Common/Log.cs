@@ -51,6 +51,11 @@ namespace Common
             Write(Type.Normal, message);
         }
 
+        public static void Write(System.Text.StringBuilder message)
+        {
+            Write(Type.Normal, message?.ToString());
+        }
+
         public static void Write(Exception e)
         {
             Write(Type.Error, e?.ToString());

@@ -8,6 +8,7 @@ using ToolControl.Database.ChangeLogging;
 using ToolControl.Database.Update;
 using ToolControl.Database.UpdateManagers;
 using ToolControlSystem;
+using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
 
 namespace ToolControl.Tests.Database
@@ -34,6 +35,20 @@ namespace ToolControl.Tests.Database
                 tables.DefaultTableInitialization();
             }
         }
+
+        /// <summary>
+        /// A device database as a new device sets it up: the device at location 2 under the root, its own tool 1
+        /// </summary>
+        public UpdateRig(string deviceSerialNumber)
+        {
+            DalFactory.SQLEngine = DalFactory.SQLEngineType.SQLite;
+            ConnectionString = DalFactory.CreateSqliteFileDatabaseConnectionString(mFile);
+            mConnection = DalFactory.GetDbConnection(ConnectionString);
+            mConnection.Open();
+            new TableCreation(mConnection, TableCreation.DatabaseTargets.Device).NewDeviceTableSetup(deviceSerialNumber);
+        }
+
+        public EventLogInfo DeviceEventInfo => new EventLogInfo { DeviceLocationId = 2, DeviceParentLocationId = 1, CurrentEmployeeId = 1 };
 
         public DbConnectionStringBuilder ConnectionString { get; }
 
@@ -62,6 +77,19 @@ namespace ToolControl.Tests.Database
                 scope.Complete();
             }
             return logs;
+        }
+
+        /// <summary>
+        /// A tool at the device (its master tool and default tool made too, with the master tool's id)
+        /// </summary>
+        public void AddTool(int toolId, int masterToolId, IssueBehavior behavior, decimal quantity = 1)
+        {
+            if (Scalar($"SELECT ID FROM MasterTools WHERE ID = {masterToolId}") == null)
+            {
+                new MasterToolDb(mConnection, false, null).Add(new WcfMasterTool { Id = masterToolId, PartNumber = "P" + masterToolId, Description = "Tool " + masterToolId, IssueBehavior = behavior });
+                new DefaultToolDb(mConnection, false).Add(new WcfDefaultTool(masterToolId, "P" + masterToolId, "Tool " + masterToolId, masterToolId, behavior));
+            }
+            new ToolsDb(mConnection, false).Add(new WcfTool(masterToolId, masterToolId, 2, 1, null, toolId) { Quantity = quantity });
         }
 
         public object Scalar(string sql)

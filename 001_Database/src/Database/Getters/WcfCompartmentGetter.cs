@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.Linq;
-using ToolControl.Database.Filtering;
 using ToolControlSystem.Wcf;
 
 namespace ToolControl.Database.Getters

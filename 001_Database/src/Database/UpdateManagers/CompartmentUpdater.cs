@@ -174,9 +174,9 @@ namespace ToolControl.Database.UpdateManagers
                 {
                     if (previousItem.ID != update.ID)
                     {
-                        update.ID = previousItem.ID;
                         Log.Write(Log.Type.Error,
                             $"Unexpected ID mismatch ... updating existing: Existing={previousItem.ID}, Update={update.ID}");
+                        update.ID = previousItem.ID;
                     }
 
                     addOrUpdateCompartment(update, db.Update);

@@ -64,7 +64,7 @@ namespace ToolControl.Database.UpdateManagers
             var status = new WcfToolStatus
             {
                 ToolID = device.ToolId.Value,
-                StatusID = (int) StatusType.Online,
+                StatusID = (int) ToolStatuses.DeviceOffline,
                 DateApplied = logInfo.LogTime
             };
 

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
+using System.Linq;
 using ToolControlSystem.Wcf;
 
 namespace ToolControl.Database.Getters
@@ -45,6 +46,12 @@ namespace ToolControl.Database.Getters
         {
             return Get(GetDbQuery(Alias + ".HomeLocationID = @locationId"),
                 new List<DbParameter> { DalFactory.GetDbParameter("@locationId", SqlDbType.Int, homeLocationId) });
+        }
+
+        public WcfTool GetByPocketId(int pocketId)
+        {
+            return Get(GetDbQuery(Alias + ".PocketID = @pocketId"),
+                new List<DbParameter> { DalFactory.GetDbParameter("@pocketId", SqlDbType.Int, pocketId) }).FirstOrDefault();
         }
 
         public override WcfTool ExtractFromDataReader(DbDataReader dr)

@@ -22,13 +22,7 @@ namespace ToolControl.Database.Update
 
         public void Add(WcfDefaultTool defaultTool)
         {
-            var values = new List<(string, DbParameter)>
-            {
-                ("PartNumber", P("@partNumber", SqlDbType.NVarChar, defaultTool.PartNumber)),
-                ("Description", P("@description", SqlDbType.NVarChar, defaultTool.Description)),
-                ("MasterIdDefault", P("@masterIdDefault", SqlDbType.Int, defaultTool.MasterIdDefault)),
-                ("IssueBehavior", P("@issueBehavior", SqlDbType.Int, (int)defaultTool.IssueBehavior)),
-            };
+            var values = Values(defaultTool);
             if (mUseDbIdentity)
             {
                 defaultTool.Id = InsertIdentity(mDbConnection, "DefaultTools", "ID", values);
@@ -38,6 +32,27 @@ namespace ToolControl.Database.Update
                 values.Add(("ID", P("@id", SqlDbType.Int, defaultTool.Id)));
                 Insert(mDbConnection, "DefaultTools", values);
             }
+        }
+
+        public void Update(WcfDefaultTool defaultTool)
+        {
+            DbAccess.Update(mDbConnection, "DefaultTools", Values(defaultTool), "ID = @id", P("@id", SqlDbType.Int, defaultTool.Id));
+        }
+
+        public void Delete(int defaultToolId)
+        {
+            NonQuery(mDbConnection, "DELETE FROM DefaultTools WHERE ID = @id", P("@id", SqlDbType.Int, defaultToolId));
+        }
+
+        private static List<(string, DbParameter)> Values(WcfDefaultTool defaultTool)
+        {
+            return new List<(string, DbParameter)>
+            {
+                ("PartNumber", P("@partNumber", SqlDbType.NVarChar, defaultTool.PartNumber)),
+                ("Description", P("@description", SqlDbType.NVarChar, defaultTool.Description)),
+                ("MasterIdDefault", P("@masterIdDefault", SqlDbType.Int, defaultTool.MasterIdDefault)),
+                ("IssueBehavior", P("@issueBehavior", SqlDbType.Int, (int)defaultTool.IssueBehavior)),
+            };
         }
     }
 }

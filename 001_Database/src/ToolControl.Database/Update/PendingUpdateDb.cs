@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using ToolControlSystem.Wcf;
@@ -54,6 +55,15 @@ namespace ToolControl.Database.Update
                     P("@updateType", SqlDbType.Int, (int)update.UpdateType), P("@updateId", SqlDbType.Int, update.UpdateId),
                     P("@secondaryId", SqlDbType.Int, update.SecondaryId), P("@toolId", SqlDbType.Int, update.ToolId),
                     P("@locationId", SqlDbType.Int, update.LocationId), P("@timeUpdated", SqlDbType.DateTime, update.TimeUpdated));
+            }
+        }
+
+        public void UpdateForDevice(List<WcfPendingUpdate> updates, DateTime timeUpdated)
+        {
+            foreach (var update in updates)
+            {
+                update.TimeUpdated = timeUpdated;
+                UpdateForDevice(update);
             }
         }
 

@@ -105,6 +105,12 @@ namespace ToolControl.Database.Update
         {
             NonQuery(mDbConnection, "DELETE FROM ToolStatus WHERE ToolID = @toolId", P("@toolId", SqlDbType.Int, toolId));
         }
+
+        public void Delete(WcfToolStatus status)
+        {
+            NonQuery(mDbConnection, "DELETE FROM ToolStatus WHERE ToolID = @toolId AND StatusID = @statusId",
+                P("@toolId", SqlDbType.Int, status.ToolID), P("@statusId", SqlDbType.Int, status.StatusID));
+        }
     }
 
     /// <summary>
@@ -171,15 +177,57 @@ namespace ToolControl.Database.Update
     public class CompartmentDb
     {
         private readonly DbConnection mDbConnection;
+        private readonly bool mUseDbIdentity;
 
         public CompartmentDb(DbConnection dbConnection, bool useDbIdentity, bool isDevice)
         {
             mDbConnection = dbConnection;
+            mUseDbIdentity = useDbIdentity;
+        }
+
+        public void Add(WcfCompartment compartment)
+        {
+            var values = Values(compartment);
+            if (mUseDbIdentity)
+            {
+                compartment.ID = InsertIdentity(mDbConnection, "Compartments", "ID", values);
+            }
+            else
+            {
+                values.Add(("ID", P("@id", SqlDbType.Int, compartment.ID)));
+                Insert(mDbConnection, "Compartments", values);
+            }
+        }
+
+        public void Update(WcfCompartment compartment)
+        {
+            DbAccess.Update(mDbConnection, "Compartments", Values(compartment), "ID = @id", P("@id", SqlDbType.Int, compartment.ID));
+        }
+
+        public void Delete(int compartmentId)
+        {
+            NonQuery(mDbConnection, "DELETE FROM Compartments WHERE ID = @id", P("@id", SqlDbType.Int, compartmentId));
+        }
+
+        public void DeleteAllForLocation(int locationId)
+        {
+            NonQuery(mDbConnection, "DELETE FROM Compartments WHERE LocationID = @locationId", P("@locationId", SqlDbType.Int, locationId));
         }
 
         public void RemoveToolFromCompartment(int toolId)
         {
             NonQuery(mDbConnection, "UPDATE Compartments SET ToolID = NULL WHERE ToolID = @toolId", P("@toolId", SqlDbType.Int, toolId));
+        }
+
+        private static List<(string, DbParameter)> Values(WcfCompartment c)
+        {
+            return new List<(string, DbParameter)>
+            {
+                ("LocationID", P("@locationId", SqlDbType.Int, c.LocationID)),
+                ("CompartmentNumber", P("@compartmentNumber", SqlDbType.Int, c.CompartmentNumber)),
+                ("Type", P("@type", SqlDbType.Int, (int)c.Type)),
+                ("ToolID", P("@toolId", SqlDbType.Int, c.ToolID)),
+            };
         }
     }
 
@@ -237,6 +285,21 @@ namespace ToolControl.Database.Update
         public void DeleteByToolId(int toolId)
         {
             NonQuery(mDbConnection, "DELETE FROM ToolsInProcess WHERE ToolID = @toolId", P("@toolId", SqlDbType.Int, toolId));
+        }
+
+        /// <summary>
+        /// The tools in process left in a compartment that no longer takes them go to the device's parent location
+        /// </summary>
+        public void UpdateForAbandonedOrChangedCompartment(int compartmentNumber, int deviceLocationId, int parentLocationId)
+        {
+            NonQuery(mDbConnection, "UPDATE ToolsInProcess SET LocationID = @parentId, Compartment = NULL WHERE LocationID = @locationId AND Compartment = @compartment",
+                P("@parentId", SqlDbType.Int, parentLocationId), P("@locationId", SqlDbType.Int, deviceLocationId), P("@compartment", SqlDbType.Int, compartmentNumber));
+        }
+
+        public void UpdateForAbandonedOrChangedCompartmentEntireDevice(int deviceLocationId, int parentLocationId)
+        {
+            NonQuery(mDbConnection, "UPDATE ToolsInProcess SET LocationID = @parentId, Compartment = NULL WHERE LocationID = @locationId AND Compartment IS NOT NULL",
+                P("@parentId", SqlDbType.Int, parentLocationId), P("@locationId", SqlDbType.Int, deviceLocationId));
         }
     }
 

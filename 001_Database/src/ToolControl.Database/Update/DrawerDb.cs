@@ -1,0 +1,261 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.Common;
+using System.Linq;
+using ToolControlSystem.Enums;
+using ToolControlSystem.Wcf;
+using static ToolControl.Database.DbAccess;
+
+namespace ToolControl.Database.Update
+{
+    /// <summary>
+    /// Writes the Pockets table
+    /// </summary>
+    public class PocketsDb
+    {
+        private readonly DbConnection mDbConnection;
+        private readonly bool mUseDbIdentity;
+
+        public PocketsDb(DbConnection dbConnection, bool useDbIdentity)
+        {
+            mDbConnection = dbConnection;
+            mUseDbIdentity = useDbIdentity;
+        }
+
+        public void Add(WcfPocket pocket)
+        {
+            var values = Values(pocket);
+            if (mUseDbIdentity)
+            {
+                pocket.ID = InsertIdentity(mDbConnection, "Pockets", "ID", values);
+            }
+            else
+            {
+                values.Add(("ID", P("@id", SqlDbType.Int, pocket.ID)));
+                Insert(mDbConnection, "Pockets", values);
+            }
+        }
+
+        public void Update(WcfPocket pocket)
+        {
+            DbAccess.Update(mDbConnection, "Pockets", Values(pocket), "ID = @id", P("@id", SqlDbType.Int, pocket.ID));
+        }
+
+        public void Delete(int pocketId)
+        {
+            NonQuery(mDbConnection, "DELETE FROM Pockets WHERE ID = @id", P("@id", SqlDbType.Int, pocketId));
+        }
+
+        private static List<(string, DbParameter)> Values(WcfPocket p)
+        {
+            return new List<(string, DbParameter)>
+            {
+                ("LocationID", P("@locationId", SqlDbType.Int, p.LocationID)),
+                ("Drawer", P("@drawer", SqlDbType.Int, p.Drawer)),
+                ("Tolerance", P("@tolerance", SqlDbType.Int, p.Tolerance)),
+                ("ROIID", P("@roiId", SqlDbType.Int, p.ROIID)),
+                ("MasterToolID", P("@masterToolId", SqlDbType.Int, p.MasterToolID)),
+                ("FoamFilePartNumber", P("@foamFilePartNumber", SqlDbType.NVarChar, p.FoamFilePartNumber)),
+                ("FoamFileSNumber", P("@foamFileSNumber", SqlDbType.Int, p.FoamFileSNumber)),
+            };
+        }
+    }
+
+    /// <summary>
+    /// Writes the ROIs table
+    /// </summary>
+    public class RoiDb
+    {
+        private readonly DbConnection mDbConnection;
+        private readonly bool mUseDbIdentity;
+
+        public RoiDb(DbConnection dbConnection, bool useDbIdentity)
+        {
+            mDbConnection = dbConnection;
+            mUseDbIdentity = useDbIdentity;
+        }
+
+        public void Add(WcfRoi roi)
+        {
+            var values = Values(roi);
+            if (mUseDbIdentity)
+            {
+                roi.ID = InsertIdentity(mDbConnection, "ROIs", "ID", values);
+            }
+            else
+            {
+                values.Add(("ID", P("@id", SqlDbType.Int, roi.ID)));
+                Insert(mDbConnection, "ROIs", values);
+            }
+        }
+
+        public void Update(WcfRoi roi)
+        {
+            DbAccess.Update(mDbConnection, "ROIs", Values(roi), "ID = @id", P("@id", SqlDbType.Int, roi.ID));
+        }
+
+        public void Delete(int roiId)
+        {
+            NonQuery(mDbConnection, "DELETE FROM ROIs WHERE ID = @id", P("@id", SqlDbType.Int, roiId));
+        }
+
+        private static List<(string, DbParameter)> Values(WcfRoi r)
+        {
+            return new List<(string, DbParameter)>
+            {
+                ("X", P("@x", SqlDbType.Int, r.X)), ("Y", P("@y", SqlDbType.Int, r.Y)),
+                ("Width", P("@width", SqlDbType.Int, r.Width)), ("Height", P("@height", SqlDbType.Int, r.Height)),
+            };
+        }
+    }
+
+    /// <summary>
+    /// Writes the Pallets table
+    /// </summary>
+    public class PalletsDb
+    {
+        private readonly DbConnection mDbConnection;
+
+        public PalletsDb(DbConnection dbConnection)
+        {
+            mDbConnection = dbConnection;
+        }
+
+        public void Add(WcfPallet pallet)
+        {
+            NonQuery(mDbConnection, "INSERT INTO Pallets (LocationID, PalletPocketID, ToolPocketID) VALUES (@locationId, @palletPocketId, @toolPocketId)",
+                P("@locationId", SqlDbType.Int, pallet.LocationID), P("@palletPocketId", SqlDbType.Int, pallet.PalletPocketID), P("@toolPocketId", SqlDbType.Int, pallet.ToolPocketID));
+        }
+    }
+
+    /// <summary>
+    /// Writes the PocketSignatures table of a device
+    /// </summary>
+    public class PocketSignaturesDb
+    {
+        private readonly DbConnection mDbConnection;
+
+        public PocketSignaturesDb(DbConnection dbConnection, int deviceLocationId)
+        {
+            mDbConnection = dbConnection;
+        }
+
+        public WcfPocketSignature GetByPocketId(int pocketId)
+        {
+            return Read(mDbConnection, "SELECT PocketID, TimeUpdated, TrainingType, Signature, Constants FROM PocketSignatures WHERE PocketID = @pocketId", dr => new WcfPocketSignature
+            {
+                PocketID = Convert.ToInt32(dr[0]),
+                TimeUpdated = DateTime.SpecifyKind(Convert.ToDateTime(dr[1]), DateTimeKind.Utc),
+                TrainingType = (PocketTrainingTypes)Convert.ToInt32(dr[2]),
+                Signature = dr[3] as string,
+                Constants = dr[4] as string,
+            }, P("@pocketId", SqlDbType.Int, pocketId)).FirstOrDefault();
+        }
+
+        public void Add(WcfPocketSignature signature)
+        {
+            NonQuery(mDbConnection, "INSERT INTO PocketSignatures (PocketID, TimeUpdated, TrainingType, Signature, Constants) VALUES (@pocketId, @timeUpdated, @trainingType, @signature, @constants)",
+                P("@pocketId", SqlDbType.Int, signature.PocketID), P("@timeUpdated", SqlDbType.DateTime, signature.TimeUpdated),
+                P("@trainingType", SqlDbType.Int, (int)signature.TrainingType), P("@signature", SqlDbType.NVarChar, signature.Signature),
+                P("@constants", SqlDbType.NVarChar, signature.Constants));
+        }
+
+        public void Delete(int pocketId)
+        {
+            NonQuery(mDbConnection, "DELETE FROM PocketSignatures WHERE PocketID = @pocketId", P("@pocketId", SqlDbType.Int, pocketId));
+        }
+    }
+
+    /// <summary>
+    /// Reads the DrawerData table of a device
+    /// </summary>
+    public class DrawerDataDb
+    {
+        private readonly DbConnection mDbConnection;
+
+        public DrawerDataDb(DbConnection dbConnection)
+        {
+            mDbConnection = dbConnection;
+        }
+
+        public WcfDrawerData GetByDrawerNumber(int drawer)
+        {
+            return Read(mDbConnection, "SELECT * FROM DrawerData WHERE DrawerNumber = @drawer", dr => new WcfDrawerData(Convert.ToInt32(dr["DrawerNumber"]))
+            {
+                ValidCameraTraining = Convert.ToBoolean(dr["ValidCameraTraining"]),
+                CameraTrainingDateTime = Convert.ToDateTime(dr["CameraTrainingDateTime"]),
+                ValidSignatureTraining = Convert.ToBoolean(dr["ValidSignatureTraining"]),
+                FullSignatureTrainingDateTime = Convert.ToDateTime(dr["FullSignatureTrainingDateTime"]),
+                HasIndividualSignatureTraining = Convert.ToBoolean(dr["HasIndividualSignatureTraining"]),
+                IndividualSignatureTrainingDateTime = Convert.ToDateTime(dr["IndividualSignatureTrainingDateTime"]),
+                BadScan = Convert.ToBoolean(dr["BadScan"]),
+                BadScanDateTime = Convert.ToDateTime(dr["BadScanDateTime"]),
+            }, P("@drawer", SqlDbType.Int, drawer)).FirstOrDefault();
+        }
+    }
+
+    /// <summary>
+    /// Writes the Batteries table: the batteries in the slots of the devices
+    /// </summary>
+    public class BatteryDb
+    {
+        private const string COLUMNS = "SerialNumber, Slot, UpsSlot, LocationID, ChargeLevel, ChargeCapacity, BatteryState, LastUpdatedTime, ManufacturingDate, TemperatureDegF, ChargingStatus, SafetyStatus";
+        private readonly DbConnection mDbConnection;
+
+        public BatteryDb(DbConnection dbConnection)
+        {
+            mDbConnection = dbConnection;
+        }
+
+        public List<WcfBattery> GetListOfAll()
+        {
+            return Read(mDbConnection, $"SELECT {COLUMNS} FROM Batteries ORDER BY LocationID, UpsSlot, Slot", dr => new WcfBattery
+            {
+                SerialNumber = dr["SerialNumber"] as string,
+                Slot = Convert.ToInt32(dr["Slot"]),
+                UpsSlot = Convert.ToBoolean(dr["UpsSlot"]),
+                LocationID = Convert.ToInt32(dr["LocationID"]),
+                ChargeLevel = Convert.ToInt32(dr["ChargeLevel"]),
+                ChargeCapacity = Convert.ToInt32(dr["ChargeCapacity"]),
+                BatteryState = (BatteryState)Convert.ToInt32(dr["BatteryState"]),
+                LastUpdatedTime = DateTime.SpecifyKind(Convert.ToDateTime(dr["LastUpdatedTime"]), DateTimeKind.Utc),
+                ManufacturingDate = Convert.ToDateTime(dr["ManufacturingDate"]),
+                TemperatureDegF = Convert.ToDouble(dr["TemperatureDegF"]),
+                ChargingStatus = Convert.ToInt32(dr["ChargingStatus"]),
+                SafetyStatus = Convert.ToInt32(dr["SafetyStatus"]),
+            });
+        }
+
+        public void Add(WcfBattery battery)
+        {
+            NonQuery(mDbConnection, $@"INSERT INTO Batteries ({COLUMNS}) VALUES (@serialNumber, @slot, @upsSlot, @locationId, @chargeLevel, @chargeCapacity,
+                @batteryState, @lastUpdatedTime, @manufacturingDate, @temperature, @chargingStatus, @safetyStatus)",
+                P("@serialNumber", SqlDbType.NVarChar, battery.SerialNumber), P("@slot", SqlDbType.Int, battery.Slot), P("@upsSlot", SqlDbType.Bit, battery.UpsSlot),
+                P("@locationId", SqlDbType.Int, battery.LocationID), P("@chargeLevel", SqlDbType.Int, battery.ChargeLevel),
+                P("@chargeCapacity", SqlDbType.Int, battery.ChargeCapacity), P("@batteryState", SqlDbType.Int, (int)battery.BatteryState),
+                P("@lastUpdatedTime", SqlDbType.DateTime, battery.LastUpdatedTime), P("@manufacturingDate", SqlDbType.DateTime, battery.ManufacturingDate),
+                P("@temperature", SqlDbType.Float, battery.TemperatureDegF), P("@chargingStatus", SqlDbType.Int, battery.ChargingStatus),
+                P("@safetyStatus", SqlDbType.Int, battery.SafetyStatus));
+        }
+
+        public void DeleteAll()
+        {
+            NonQuery(mDbConnection, "DELETE FROM Batteries");
+        }
+
+        /// <summary>
+        /// The batteries of a device become the ones it reported present; a serial number seen elsewhere moves here
+        /// </summary>
+        public void UpdateBatteryStatesForLocation(int deviceLocationId, List<WcfBattery> batteries)
+        {
+            NonQuery(mDbConnection, "DELETE FROM Batteries WHERE LocationID = @locationId", P("@locationId", SqlDbType.Int, deviceLocationId));
+            foreach (var battery in batteries.Where(b => b.BatteryState.IsBatteryPresent()))
+            {
+                NonQuery(mDbConnection, "DELETE FROM Batteries WHERE SerialNumber = @serialNumber", P("@serialNumber", SqlDbType.NVarChar, battery.SerialNumber));
+                battery.LocationID = deviceLocationId;
+                Add(battery);
+            }
+        }
+    }
+}
