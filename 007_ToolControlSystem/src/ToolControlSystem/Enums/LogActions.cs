@@ -73,5 +73,13 @@ namespace ToolControlSystem.Enums
         Tower_CloseAfterPartsRemoved,
         Tower_InventoryTransactionDoneEmpNameUnauth,
         Tower_ToolVerifiedOutOfPortal,
+        GroupAdded,
+        GroupDeactivated,
+        GroupReactivated,
+        DataAdded,
+        DataChanged,
+        DataDeleted,
+        ServiceParametersChanged,
+        WorkOrderWhiteListUpdated,
     }
 }

@@ -20,11 +20,15 @@ namespace ToolControlSystem.Wcf
         [DataMember]
         public WcfCustomText CustomText { get; set; }
 
+        [ExcludeFromUpdateTest]
+        [DataMember]
+        public bool Delete { get; set; }
+
         public string DisplayName => CustomText?.ToString();
 
         public string LogInfo()
         {
-            return $"{nameof(Id)} = {Id}; {nameof(PinRequired)} = {PinRequired}; CustomText = {CustomText?.LogInfo()}; ";
+            return $"{nameof(Id)} = {Id}; {nameof(PinRequired)} = {PinRequired}; CustomText = {CustomText?.LogInfo()}; {nameof(Delete)} = {Delete}; ";
         }
     }
 
@@ -79,11 +83,15 @@ namespace ToolControlSystem.Wcf
         [DataMember]
         public bool AllowDecimals { get; set; }
 
+        [ExcludeFromUpdateTest]
+        [DataMember]
+        public bool Delete { get; set; }
+
         public string DisplayName => CustomText?.ToString();
 
         public string LogInfo()
         {
-            return $"{nameof(Id)} = {Id}; {nameof(AllowDecimals)} = {AllowDecimals}; CustomText = {CustomText?.LogInfo()}; ";
+            return $"{nameof(Id)} = {Id}; {nameof(AllowDecimals)} = {AllowDecimals}; CustomText = {CustomText?.LogInfo()}; {nameof(Delete)} = {Delete}; ";
         }
     }
 

@@ -64,6 +64,24 @@ namespace ToolControlSystem.Wcf
                 : defaultText;
         }
 
+        /// <summary>
+        /// Same localization and the same text in every language (a language left empty counts as not given)
+        /// </summary>
+        public bool TextEqual(WcfCustomText other)
+        {
+            if (other == null || Localized != other.Localized)
+            {
+                return false;
+            }
+            var languages = (Texts?.Keys ?? Enumerable.Empty<string>()).Union(other.Texts?.Keys ?? Enumerable.Empty<string>());
+            return languages.All(language => Text(language) == other.Text(language));
+        }
+
+        private string Text(string language)
+        {
+            return Texts != null && Texts.TryGetValue(language, out var text) && !string.IsNullOrEmpty(text) ? text : null;
+        }
+
         public string LogInfo()
         {
             return $"{nameof(Id)} = {Id}; {nameof(Localized)} = {Localized}; " + string.Join(", ", Texts.Select(t => $"{t.Key}: {t.Value}"));

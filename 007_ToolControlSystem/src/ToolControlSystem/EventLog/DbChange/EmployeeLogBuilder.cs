@@ -26,6 +26,11 @@ namespace ToolControlSystem.EventLog.DbChange
             return Create(time, employeeId, LogActions.EmployeeChanged, affectedEmployeeId, homeLocationId, change);
         }
 
+        public static WcfEventLog UsernameChanged(DateTime time, int employeeId, int affectedEmployeeId, int homeLocationId, string oldUserName, string newUserName)
+        {
+            return Create(time, employeeId, LogActions.EmployeeChanged, affectedEmployeeId, homeLocationId, "UserName: " + DbChangeLog.Change(oldUserName, newUserName));
+        }
+
         public static WcfEventLog AccessChanged(DateTime time, int employeeId, int affectedEmployeeId, int homeLocationId, string change)
         {
             return Create(time, employeeId, LogActions.EmployeeAccessChanged, affectedEmployeeId, homeLocationId, change);
@@ -77,9 +82,29 @@ namespace ToolControlSystem.EventLog.DbChange
 
     public static class GroupLogBuilder
     {
+        public static WcfEventLog Added(DateTime time, int employeeId, int groupId, int homeLocationId, string name)
+        {
+            return Create(time, employeeId, LogActions.GroupAdded, groupId, homeLocationId, name);
+        }
+
+        public static WcfEventLog Deactivated(DateTime time, int employeeId, int groupId, int homeLocationId)
+        {
+            return Create(time, employeeId, LogActions.GroupDeactivated, groupId, homeLocationId, null);
+        }
+
+        public static WcfEventLog Reactivated(DateTime time, int employeeId, int groupId, int homeLocationId)
+        {
+            return Create(time, employeeId, LogActions.GroupReactivated, groupId, homeLocationId, null);
+        }
+
         public static WcfEventLog Changed(DateTime time, int employeeId, int groupId, int homeLocationId, string change)
         {
-            var log = DbChangeLog.Create(time, employeeId, LogActions.GroupChanged, EventLogDataTypes.Groups, groupId, homeLocationId, change);
+            return Create(time, employeeId, LogActions.GroupChanged, groupId, homeLocationId, change);
+        }
+
+        private static WcfEventLog Create(DateTime time, int employeeId, LogActions action, int groupId, int homeLocationId, string data)
+        {
+            var log = DbChangeLog.Create(time, employeeId, action, EventLogDataTypes.Groups, groupId, homeLocationId, data);
             log.ParentSourceID = null;
             log.GroupID = groupId;
             log.ParentGroupID = homeLocationId;
