@@ -57,6 +57,20 @@ namespace ToolControl.Database
             return Convert.ToInt32(Scalar(connection, sql, values.Select(v => v.Parameter).ToArray()));
         }
 
+        /// <summary>
+        /// Inserts a row whose ID the database hands out (useDbIdentity) or the caller gives; returns the ID it has
+        /// </summary>
+        internal static int InsertWithId(DbConnection connection, bool useDbIdentity, string table, List<(string Column, DbParameter Parameter)> values, int id)
+        {
+            if (useDbIdentity)
+            {
+                return InsertIdentity(connection, table, "ID", values);
+            }
+            values.Add(("ID", P("@id", SqlDbType.Int, id)));
+            Insert(connection, table, values);
+            return id;
+        }
+
         internal static int Insert(DbConnection connection, string table, IList<(string Column, DbParameter Parameter)> values)
         {
             var sql = $"INSERT INTO {table} ({string.Join(", ", values.Select(v => v.Column))}) VALUES ({string.Join(", ", values.Select(v => v.Parameter.ParameterName))})";

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using ToolControl.Database.ChangeLogging;
-using ToolControl.Database.Tables;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;

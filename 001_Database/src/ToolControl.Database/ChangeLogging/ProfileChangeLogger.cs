@@ -46,6 +46,15 @@ namespace ToolControl.Database.ChangeLogging
     public static class UserDefinedFieldChangeLogger
     {
         /// <summary>
+        /// The field itself added, renamed or deleted
+        /// </summary>
+        public static List<WcfEventLog> LogChanges(WcfUserDefinedField update, WcfUserDefinedField previous, LogInfo info)
+        {
+            return DataChangeLogger.LogChanges(update, previous, update.Delete, info, ToolControlSystem.Enums.EventLogDataTypes.UserDefinedFieldTarget, update.ID,
+                f => f.DisplayName, f => f.NameText);
+        }
+
+        /// <summary>
         /// One event per user-defined field value that changed; the values follow the fields of the target table
         /// </summary>
         public static List<WcfEventLog> LogChanges(object[] values, object[] previousValues, LogInfo info, ToolControlSystem.Enums.UserDefinedFieldTargets target,

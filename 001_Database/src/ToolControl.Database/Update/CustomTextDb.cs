@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
@@ -44,6 +45,25 @@ namespace ToolControl.Database.Update
         public void Update(WcfCustomText text)
         {
             DbAccess.Update(mDbConnection, "CustomText", Values(text), "ID = @id", P("@id", SqlDbType.Int, text.Id));
+        }
+
+        /// <summary>
+        /// Writes the text of a row that names itself through a CustomText column
+        /// </summary>
+        internal void UpdateForRow(string table, string textColumn, int rowId, WcfCustomText text)
+        {
+            text.Id = Convert.ToInt32(Scalar(mDbConnection, $"SELECT {textColumn} FROM {table} WHERE ID = @id", P("@id", SqlDbType.Int, rowId)));
+            Update(text);
+        }
+
+        /// <summary>
+        /// Deletes a row with the text that names it
+        /// </summary>
+        internal void DeleteWithRow(string table, string textColumn, int rowId)
+        {
+            var textId = NullableInt(Scalar(mDbConnection, $"SELECT {textColumn} FROM {table} WHERE ID = @id", P("@id", SqlDbType.Int, rowId)));
+            NonQuery(mDbConnection, $"DELETE FROM {table} WHERE ID = @id", P("@id", SqlDbType.Int, rowId));
+            NonQuery(mDbConnection, "DELETE FROM CustomText WHERE ID = @id", P("@id", SqlDbType.Int, textId));
         }
 
         private static List<(string, DbParameter)> Values(WcfCustomText text)

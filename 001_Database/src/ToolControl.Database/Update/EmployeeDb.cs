@@ -140,17 +140,48 @@ namespace ToolControl.Database.Update
     public class GroupDb
     {
         private readonly DbConnection mDbConnection;
+        private readonly bool mUseDbIdentity;
         private readonly LogInfo mLogInfo;
 
         public GroupDb(DbConnection dbConnection, bool useDbIdentity)
         {
             mDbConnection = dbConnection;
+            mUseDbIdentity = useDbIdentity;
         }
 
         public GroupDb(LogInfo logInfo)
             : this(logInfo.DbConnection, true)
         {
             mLogInfo = logInfo;
+        }
+
+        public void Add(WcfGroup group)
+        {
+            group.Id = InsertWithId(mDbConnection, mUseDbIdentity, "Groups", Values(group), group.Id);
+        }
+
+        public void Update(WcfGroup group)
+        {
+            DbAccess.Update(mDbConnection, "Groups", Values(group), "ID = @id", P("@id", SqlDbType.Int, group.Id));
+        }
+
+        /// <summary>
+        /// Another group holding the name (a copy the service has since renamed) gets a stand-in name, "#" and its id, until its own update comes
+        /// </summary>
+        public void ClearUniqueFieldsNotAssignedToGroup(int groupId, string name)
+        {
+            NonQuery(mDbConnection, $"UPDATE Groups SET Name = {DalFactory.CONCAT("'#'", "ID")} WHERE Name = @name AND ID <> @id",
+                P("@name", SqlDbType.NVarChar, name), P("@id", SqlDbType.Int, groupId));
+        }
+
+        private static List<(string, DbParameter)> Values(WcfGroup g)
+        {
+            return new List<(string, DbParameter)>
+            {
+                ("Deactivated", P("@deactivated", SqlDbType.Bit, g.Deactivated)),
+                ("Name", P("@name", SqlDbType.NVarChar, g.Name)),
+                ("HomeLocationID", P("@homeLocationId", SqlDbType.Int, g.HomeLocationId)),
+            };
         }
 
         /// <summary>

@@ -166,6 +166,11 @@ namespace ToolControl.Database.Update
         {
             RelationTable.Replace(mDbConnection, "EmployeeCertifications", "EmployeeId", employeeId, new[] { "CertificationId" }, certificationIds.Select(c => new[] { c }));
         }
+
+        public void DeleteAllForCertificationId(int certificationId)
+        {
+            NonQuery(mDbConnection, "DELETE FROM EmployeeCertifications WHERE CertificationId = @id", P("@id", SqlDbType.Int, certificationId));
+        }
     }
 
     /// <summary>
@@ -191,6 +196,19 @@ namespace ToolControl.Database.Update
         {
             var changes = RelationTable.Replace(mDbConnection, "Employees_Groups", "EmployeeId", employeeId, new[] { "GroupId" }, groupIds.Select(g => new[] { g }));
             return EmployeeChanges(mDbConnection, mLogInfo, employeeId, changes, row => $"Group {row[0]}");
+        }
+
+        /// <summary>
+        /// Replaces the members of a group; logged on each employee that joins or leaves
+        /// </summary>
+        public List<WcfEventLog> UpdateEmployeesForGroup(int groupId, List<int> employeeIds)
+        {
+            var changes = RelationTable.Replace(mDbConnection, "Employees_Groups", "GroupId", groupId, new[] { "EmployeeId" }, employeeIds.Select(e => new[] { e }));
+            var group = new List<int[]> { new[] { groupId } };
+            var none = new List<int[]>();
+            return changes.Added.SelectMany(row => EmployeeChanges(mDbConnection, mLogInfo, row[0], (group, none), g => $"Group {g[0]}"))
+                .Concat(changes.Removed.SelectMany(row => EmployeeChanges(mDbConnection, mLogInfo, row[0], (none, group), g => $"Group {g[0]}")))
+                .ToList();
         }
 
         /// <summary>
@@ -271,6 +289,23 @@ namespace ToolControl.Database.Update
             : this(logInfo.DbConnection)
         {
             mLogInfo = logInfo;
+        }
+
+        /// <summary>
+        /// Replaces the location profiles of a group (TargetID of each relation is the location); logged on the group
+        /// </summary>
+        public List<WcfEventLog> UpdateLocationProfilesForGroup(int groupId, List<WcfProfileRelation> locationProfiles)
+        {
+            var changes = RelationTable.Replace(mDbConnection, "Groups_Locations_Profiles", "GroupId", groupId, new[] { "LocationId", "ProfileId" },
+                locationProfiles.Select(lp => new[] { lp.TargetID, lp.ProfileID }));
+            if (mLogInfo == null)
+            {
+                return new List<WcfEventLog>();
+            }
+            var homeLocationId = Convert.ToInt32(Scalar(mDbConnection, "SELECT HomeLocationID FROM Groups WHERE ID = @id", P("@id", SqlDbType.Int, groupId)));
+            return changes.Added.Select(row => (row, "added")).Concat(changes.Removed.Select(row => (row, "removed")))
+                .Select(c => GroupLogBuilder.Changed(mLogInfo.LogTime, mLogInfo.EmployeeId, groupId, homeLocationId, $"Profile {c.row[1]} at location {c.row[0]} {c.Item2}"))
+                .ToList();
         }
 
         /// <summary>

@@ -1,6 +1,8 @@
+using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
+using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
 using static ToolControl.Database.DbAccess;
 
@@ -52,6 +54,42 @@ namespace ToolControl.Database.Update
         public void AddEventLogs(List<WcfEventLog> logs)
         {
             logs?.ForEach(AddEventLog);
+        }
+
+        /// <summary>
+        /// One EventLog row, read by column name
+        /// </summary>
+        public static WcfEventLog ReadEventLogFromSqlDataReader(DbDataReader dr)
+        {
+            int? Int(string column) => NullableInt(dr[column]);
+            return new WcfEventLog
+            {
+                ID = Convert.ToInt32(dr["ID"]),
+                EventTime = Convert.ToDateTime(dr["EventTime"]),
+                ActionID = (LogActions)Convert.ToInt32(dr["ActionID"]),
+                ToolID = Int("ToolID"),
+                Drawer = Int("Drawer"),
+                RoiID = Int("RoiID"),
+                LocationSourceID = Int("LocationSourceID"),
+                LocationDestID = Int("LocationDestID"),
+                LocationGenericID = Int("LocationGenericID"),
+                ParentAffEmpID = Int("ParentAffEmpID"),
+                ParentSourceID = Int("ParentSourceID"),
+                ParentDestID = Int("ParentDestID"),
+                ParentGroupID = Int("ParentGroupID"),
+                WorkOrder = dr["WorkOrder"] as string,
+                EmployeeID = Int("EmployeeID"),
+                AffectedEmployeeID = Int("AffectedEmployeeID"),
+                GroupID = Int("GroupID"),
+                Quantity = dr["Quantity"] == DBNull.Value ? (decimal?)null : Convert.ToDecimal(dr["Quantity"]),
+                DataType = (EventLogDataTypes)Convert.ToInt32(dr["DataType"]),
+                DataIdWas = Int("DataIdWas"),
+                DataIdIs = Int("DataIdIs"),
+                Data = dr["Data"] as string,
+                SessionID = Int("SessionID"),
+                ProcessID = Int("ProcessID"),
+                DeviceID = Int("DeviceID"),
+            };
         }
     }
 }

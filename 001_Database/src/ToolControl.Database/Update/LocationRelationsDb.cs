@@ -19,6 +19,14 @@ namespace ToolControl.Database.Update
             mDbConnection = dbConnection;
         }
 
+        /// <summary>
+        /// The employee who is the contact of the location, -1 when none
+        /// </summary>
+        public int GetContactIdForLocationId(int locationId)
+        {
+            return NullableInt(Scalar(mDbConnection, "SELECT EmployeeID FROM LocationsContacts WHERE LocationID = @locationId", P("@locationId", SqlDbType.Int, locationId))) ?? -1;
+        }
+
         public void Add(WcfIdRelation locationContact)
         {
             NonQuery(mDbConnection, "DELETE FROM LocationsContacts WHERE LocationID = @locationId", P("@locationId", SqlDbType.Int, locationContact.Id1));

@@ -68,6 +68,15 @@ namespace ToolControl.Database.Update
             return ancestors.Where(a => a.Type.IsDevice()).Select(a => a.Id).DefaultIfEmpty(-1).First();
         }
 
+        /// <summary>
+        /// SQL true for a location (by its alias) that files its own events under itself: a device
+        /// </summary>
+        public static string GenerateNonMoveableLocationTypesSqlFilter(string alias)
+        {
+            var deviceTypes = Enum.GetValues(typeof(LocationTypes)).Cast<LocationTypes>().Where(t => t.IsDevice()).Select(t => (int)t).Distinct();
+            return $"{alias}.LocationType IN ({string.Join(", ", deviceTypes)})";
+        }
+
         public bool IsNewParentCircularReference(int locationId, int newParentId)
         {
             return Scalar(mDbConnection, "SELECT 1 FROM LocationsClosure WHERE Ancestor = @id AND Descendant = @newParent",

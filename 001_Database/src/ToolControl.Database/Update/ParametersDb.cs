@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Data;
 using System.Data.Common;
 using ToolControlSystem.Enums;
+using ToolControlSystem.Wcf;
 using static ToolControl.Database.DbAccess;
 
 namespace ToolControl.Database.Update
@@ -28,6 +31,15 @@ namespace ToolControl.Database.Update
                 NonQuery(mDbConnection, "INSERT INTO Parameters (Name) SELECT @name WHERE NOT EXISTS (SELECT 1 FROM Parameters WHERE Name = @name)",
                     P("@name", SqlDbType.VarChar, name));
             }
+        }
+
+        /// <summary>
+        /// The text and whole-number value of every parameter held, by name
+        /// </summary>
+        protected Dictionary<string, (string Text, int? Long)> ReadAll()
+        {
+            return Read(mDbConnection, "SELECT Name, ValueText, ValueLong FROM Parameters", dr => (Name: (string)dr[0], Text: dr[1] as string, Long: NullableInt(dr[2])))
+                .ToDictionary(p => p.Name, p => (p.Text, p.Long));
         }
 
         public void UpdateSingleParameter(T_NAMES name, string valueText = null, DateTime? valueDateTime = null, int? valueLong = null,
@@ -64,6 +76,87 @@ namespace ToolControl.Database.Update
         public void ValidateServiceParameters()
         {
             ValidateParameters();
+        }
+
+        public WcfServiceParameters GetServiceParameters()
+        {
+            var values = ReadAll();
+            string Text(ParameterNamesService name) => values.TryGetValue(name.ToString(), out var v) ? v.Text : null;
+            int? Long(ParameterNamesService name) => values.TryGetValue(name.ToString(), out var v) ? v.Long : null;
+            var employeeId = Long(ParameterNamesService.AuthenticationEmployeeId);
+            return new WcfServiceParameters
+            {
+                AuthenticationParams = new AuthenticationParameters
+                {
+                    Mode = (AuthenticationMode)(Long(ParameterNamesService.AuthenticationMode) ?? 0),
+                    EmployeeId = employeeId,
+                    EmployeeUserName = employeeId.HasValue
+                        ? Scalar(mDbConnection, "SELECT UserName FROM Employees WHERE ID = @id", P("@id", SqlDbType.Int, employeeId.Value)) as string
+                        : null,
+                },
+                SmtpParams = new SmtpParameters
+                {
+                    Server = Text(ParameterNamesService.SmtpServer),
+                    Port = Long(ParameterNamesService.SmtpPort) ?? 0,
+                    FromAddress = Text(ParameterNamesService.SmtpFromAddress),
+                    UserName = Text(ParameterNamesService.SmtpUserName),
+                },
+                DeviceBanner = Text(ParameterNamesService.DeviceBanner),
+                DeviceBannerFontSize = Long(ParameterNamesService.DeviceBannerFontSize),
+                UserDefinedFieldTitleTool01 = Text(ParameterNamesService.UserDefinedFieldTitleTool01),
+                UserDefinedFieldTitleTool02 = Text(ParameterNamesService.UserDefinedFieldTitleTool02),
+            };
+        }
+
+        public AuthenticationParameters GetAuthenticationParams()
+        {
+            return GetServiceParameters().AuthenticationParams;
+        }
+
+        public string[] GetUserDefinedFieldTitles()
+        {
+            var parameters = GetServiceParameters();
+            return new[] { parameters.UserDefinedFieldTitleTool01, parameters.UserDefinedFieldTitleTool02 };
+        }
+
+        /// <summary>
+        /// Writes the parts of the update that are given (the SMTP password too, when given); the login is not kept here
+        /// </summary>
+        public void UpdateServiceParameters(WcfServiceParameters update, string smtpPassword = null)
+        {
+            ValidateParameters();
+            if (update.AuthenticationParams != null)
+            {
+                UpdateSingleParameter(ParameterNamesService.AuthenticationMode, valueLong: (int)update.AuthenticationParams.Mode);
+                UpdateSingleParameter(ParameterNamesService.AuthenticationEmployeeId, valueLong: update.AuthenticationParams.EmployeeId);
+            }
+            if (update.SmtpParams != null)
+            {
+                UpdateSingleParameter(ParameterNamesService.SmtpServer, update.SmtpParams.Server);
+                UpdateSingleParameter(ParameterNamesService.SmtpPort, valueLong: update.SmtpParams.Port);
+                UpdateSingleParameter(ParameterNamesService.SmtpFromAddress, update.SmtpParams.FromAddress);
+                UpdateSingleParameter(ParameterNamesService.SmtpUserName, update.SmtpParams.UserName);
+            }
+            if (smtpPassword != null)
+            {
+                UpdateSingleParameter(ParameterNamesService.SmtpPassword, smtpPassword);
+            }
+            if (update.DeviceBanner != null)
+            {
+                UpdateSingleParameter(ParameterNamesService.DeviceBanner, update.DeviceBanner);
+            }
+            if (update.DeviceBannerFontSize != null)
+            {
+                UpdateSingleParameter(ParameterNamesService.DeviceBannerFontSize, valueLong: update.DeviceBannerFontSize);
+            }
+            if (update.UserDefinedFieldTitleTool01 != null)
+            {
+                UpdateSingleParameter(ParameterNamesService.UserDefinedFieldTitleTool01, update.UserDefinedFieldTitleTool01);
+            }
+            if (update.UserDefinedFieldTitleTool02 != null)
+            {
+                UpdateSingleParameter(ParameterNamesService.UserDefinedFieldTitleTool02, update.UserDefinedFieldTitleTool02);
+            }
         }
     }
 }

@@ -33,10 +33,19 @@ namespace ToolControl.Database.Update
         }
 
         /// <summary>
-        /// Brings a protected status up to its default; statusType carries the texts and looks the customer gave it (previous)
+        /// Writes a status over the one it was (previous); a name or abbreviation that differs is written into previous's text
         /// </summary>
         public void UpdateSpecial(WcfStatusType statusType, WcfStatusType previous)
         {
+            var textDb = new CustomTextDb(mDbConnection, mUseDbIdentity);
+            foreach (var (text, previousText) in new[] { (statusType.NameText, previous.NameText), (statusType.AbbrevText, previous.AbbrevText) })
+            {
+                text.Id = previousText.Id;
+                if (!text.TextEqual(previousText))
+                {
+                    textDb.Update(text);
+                }
+            }
             DbAccess.Update(mDbConnection, "StatusTypes", Values(statusType), "ID = @id", P("@id", SqlDbType.Int, statusType.Id));
         }
 
@@ -104,7 +113,7 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// Writes the MaintenanceTypes table with the type's text
     /// </summary>
-    public class MaintenanceTypeDb
+    public class MaintenanceTypeDb : IDbUpdaterBulk<WcfMaintenanceType>
     {
         private readonly DbConnection mDbConnection;
         private readonly bool mUseDbIdentity;
@@ -128,6 +137,24 @@ namespace ToolControl.Database.Update
                 values.Add(("ID", P("@id", SqlDbType.Int, maintenanceType.Id)));
                 Insert(mDbConnection, "MaintenanceTypes", values);
             }
+        }
+
+        public void Add(List<WcfMaintenanceType> maintenanceTypes)
+        {
+            maintenanceTypes.ForEach(Add);
+        }
+
+        /// <summary>
+        /// A maintenance type is its text: that is all there is to change
+        /// </summary>
+        public void Update(WcfMaintenanceType maintenanceType)
+        {
+            new CustomTextDb(mDbConnection, mUseDbIdentity).UpdateForRow("MaintenanceTypes", "CustomTextID", maintenanceType.Id, maintenanceType.CustomText);
+        }
+
+        public void Delete(WcfMaintenanceType maintenanceType)
+        {
+            new CustomTextDb(mDbConnection, mUseDbIdentity).DeleteWithRow("MaintenanceTypes", "CustomTextID", maintenanceType.Id);
         }
     }
 }

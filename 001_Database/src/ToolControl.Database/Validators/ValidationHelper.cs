@@ -3,6 +3,7 @@ using System.Data;
 using System.Data.Common;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
+using ToolControlSystem.Wcf;
 using static ToolControl.Database.DbAccess;
 
 namespace ToolControl.Database.Validators
@@ -44,6 +45,17 @@ namespace ToolControl.Database.Validators
             {
                 errors.Add(new ValidationError(ownId, field, owner.Value, value));
             }
+        }
+
+        /// <summary>
+        /// A name held in a CustomText (its default language): given, and naming no other row of the table
+        /// </summary>
+        internal static void CheckTextName(List<ValidationError> errors, DbConnection connection, string table, string textColumn, WcfCustomText text, int ownId)
+        {
+            string name = null;
+            text?.Texts?.TryGetValue(WcfCustomText.DEFAULT_LANGUAGE, out name);
+            CheckNotBlank(errors, name, ownId, FieldTypes.Name);
+            CheckUnique(errors, connection, $"{table} t INNER JOIN CustomText c ON c.ID = t.{textColumn}", "c." + WcfCustomText.DEFAULT_LANGUAGE, name, ownId, FieldTypes.Name, "t.ID");
         }
 
         /// <summary>

@@ -6,5 +6,10 @@ namespace ToolControlSystem.EventLog
         /// Shown in an event log for a value that was not set
         /// </summary>
         public const string EMPTY_SYMBOL = "-";
+
+        /// <summary>
+        /// Between the old and the new value of a change
+        /// </summary>
+        public const string CHANGE_SYMBOL = " -> ";
     }
 }

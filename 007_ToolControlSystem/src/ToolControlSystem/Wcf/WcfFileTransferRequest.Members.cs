@@ -12,6 +12,9 @@ namespace ToolControlSystem.Wcf
     public partial class WcfFileTransferRequest : ILoggable
     {
         [DataMember]
+        public int ID { get; set; }
+
+        [DataMember]
         public string FileName { get; set; }
 
         [DataMember]

@@ -5,7 +5,6 @@ namespace ToolControl.Database.Update
    using System.Data;
    using System.Data.Common;
    using ToolControl.Database.ChangeLogging;
-   using ToolControl.Database.Converters;
    using ToolControlSystem.Enums;
    using ToolControlSystem.EventLog;
    using ToolControlSystem.Interfaces;

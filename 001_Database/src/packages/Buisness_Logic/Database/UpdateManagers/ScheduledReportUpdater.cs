@@ -6,7 +6,6 @@ using ToolControl.Database.Update;
 using ToolControl.Database.Validators;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
-using ToolControlSystem.Exceptions;
 using ToolControlSystem.Wcf;
 
 namespace ToolControl.Database.UpdateManagers {
