@@ -32,7 +32,7 @@ namespace ToolControl.Database.UpdateManagers
 		}
 		public List<WcfEventLog> LogChanges(LogInfo logInfo)
 		{
-			return new List<WcfEventLog>() { WorkOrderWhiteListLogBuilder.Updated(DateTime.UtcNow, 1) };
+			return new List<WcfEventLog>() { WorkOrderWhiteListLogBuilder.Updated(logInfo.LogTime, logInfo.EmployeeId) };
 		}
 		public List<ValidationError> Validate(LogInfo logInfo) => WcfWhiteListUpdateValidator.Validate(this.mUpdate);
 		public void ManageUpdate(LogInfo logInfo)
