@@ -5,7 +5,6 @@ using System.Linq;
 using ToolControl.Database;
 using ToolControlOperations;
 using ToolControlReports.Nodes;
-using ToolControlReports.PDF;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
