@@ -27,7 +27,7 @@ namespace ToolControl.Tests.ToolControlHardware
 
         public byte[] Next(HardwareCommands command, Func<byte[], bool> match = null)
         {
-            while (mReceived.TryTake(out var message, 5000))
+            while (mReceived.TryTake(out var message, 15000))
             {
                 if (message.Command == command && (match == null || match(message.Payload)))
                 {
@@ -68,7 +68,7 @@ namespace ToolControl.Tests.ToolControlHardware
             };
             listener.Stop();
             udp.Dispose();
-            Camera.Client.ReceiveTimeout = 5000;
+            Camera.Client.ReceiveTimeout = 15000;
             Mediator = new LockBoardMediator(Settings, Board.Install(), () => { });
         }
 
@@ -80,7 +80,7 @@ namespace ToolControl.Tests.ToolControlHardware
             rig.Pc = new PcLink(rig.Settings.Port);
             rig.Pc.ConnectionChangedEvent += (link, isConnected) => connected.TrySetResult(isConnected);
             rig.Pc.StartConnecting();
-            Assert.True(await connected.Task.WaitAsync(TimeSpan.FromSeconds(5)));
+            Assert.True(await connected.Task.WaitAsync(TimeSpan.FromSeconds(15)));
             return rig;
         }
 

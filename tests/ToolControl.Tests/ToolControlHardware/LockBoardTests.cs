@@ -15,7 +15,13 @@ using High = ToolControlHardware.Batteries.BatteryControlStatusFlags.BatteryCont
 
 namespace ToolControl.Tests.ToolControlHardware
 {
+    [CollectionDefinition(nameof(LockBoardTests), DisableParallelization = true)]
+    public class LockBoardCollection
+    {
+    }
+
     //  Each test sends the PC's commands through HardwareSocketInterface to the board wired as Main wires it
+    [Collection(nameof(LockBoardTests))]
     public class LockBoardTests
     {
         private const byte SUCCESS = (byte)HardwareResponseCodes.Success;
