@@ -43,8 +43,11 @@ namespace GuiShared.BadgeScanners
 					}
 
 					// Apply a detour bit mask to clean up the end bits to make up for awkward bit lengths
-					byte bitMask = BadgeSliceFormatter.BIT_MASK_RIGHT_SHIFT_LOOKUP[bitCount & 7];
-					bytes[bytes.Length - 1] &= bitMask;
+					if( ( bitCount & 7 ) != 0 )
+					{
+						byte bitMask = BadgeSliceFormatter.BIT_MASK_RIGHT_SHIFT_LOOKUP[bitCount & 7];
+						bytes[bytes.Length - 1] &= bitMask;
+					}
 				}
 
 				if( ReverseBytes )

@@ -3,7 +3,7 @@ using System;
 using Common;
 using GuiShared.ViewModels;
 using GuiShared.Device.Hardware;
-using ToolControlDevice.Hardware.Interfaces;
+using GuiShared.Device.Hardware.Interfaces;
 using ToolControlHardware.Communication.Commands;
 using ToolControlSystem.Enums;
 using ToolControlSystem;

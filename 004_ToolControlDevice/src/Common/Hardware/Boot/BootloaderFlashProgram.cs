@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 
 using Common;
-using ToolControlDevice.Hardware.Interfaces;
+using GuiShared.Device.Hardware.Interfaces;
 using ToolControlHardware.Communication.Commands;
 using ToolControlSystem;
 using ToolControlSystem.Enums;

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using ToolControlHardware.Communication.Commands;
-using ToolControlDevice.Hardware.Interfaces;
+using GuiShared.Device.Hardware.Interfaces;
 using Common;
 
 namespace ToolControlDevice.Hardware.Commands

@@ -6,7 +6,6 @@ using GuiShared;
 using GuiShared.Data;
 using GuiShared.Device.Hardware;
 using GuiShared.Device.Hardware.Interfaces;
-using ToolControlDevice.Hardware.Interfaces;
 using ToolControlHardware.Communication.Commands;
 
 namespace ToolControlDevice.Hardware.Commands

@@ -8,7 +8,7 @@ using System.Linq;
 using System.Threading;
 using ToolControlDevice.Hardware.BatteryControlBoard;
 using ToolControlDevice.Hardware.Commands;
-using ToolControlDevice.Hardware.Interfaces;
+using GuiShared.Device.Hardware.Interfaces;
 using ToolControlGUI;
 using ToolControlHardware.Batteries;
 using ToolControlHardware.Communication.Commands;

@@ -1,5 +1,4 @@
-using ToolControlDevice.Hardware.Interfaces;
-using ToolControlDevice.Hardware.LockStatus;
+using GuiShared.Device.Hardware.Interfaces;
 
 namespace ToolControlDevice.Hardware.CbiBoard
 {

@@ -1,3 +1,4 @@
+using GuiShared.Device.Hardware.Interfaces;
 using System;
 using System.Windows;
 using ToolControlDevice.Hardware.CameraBoard;

@@ -1,7 +1,7 @@
 using System;
 using Common;
 using GuiShared.Device.Hardware;
-using ToolControlDevice.Hardware.Interfaces;
+using GuiShared.Device.Hardware.Interfaces;
 using ToolControlGUI.HwTester.Commands;
 using ToolControlHardware.Communication.Commands;
 

@@ -4,7 +4,6 @@ using System.Linq;
 using Common;
 using GuiShared.Device.Hardware;
 using GuiShared.Device.Hardware.Interfaces;
-using ToolControlDevice.Hardware.Interfaces;
 using ToolControlDevice.HwTester.Commands;
 using ToolControlHardware.Communication.Commands;
 

@@ -1,6 +1,6 @@
 using System;
 using GuiShared.Device.Hardware;
-using ToolControlDevice.Hardware.Interfaces;
+using GuiShared.Device.Hardware.Interfaces;
 using ToolControlGUI.HwTester.Commands;
 using ToolControlHardware.Communication.Commands;
 

@@ -3,8 +3,7 @@ using GuiShared.Device.Hardware.Mocks;
 using ToolControlDevice.Hardware.BatteryStatus;
 using ToolControlDevice.Hardware.Commands;
 using ToolControlDevice.Hardware.DrawerState;
-using ToolControlDevice.Hardware.Interfaces;
-using ToolControlDevice.Hardware.LockStatus;
+using GuiShared.Device.Hardware.Interfaces;
 using ToolControlSystem.Enums;
 
 namespace ToolControlDevice.Hardware.LockBoard_PI

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Media;
-using ToolControlDevice.Hardware.Interfaces;
+using GuiShared.Device.Hardware.Interfaces;
 using ToolControlDevice.Hardware.Toolbox;
 using ToolControlDevice.Hardware.Toolbox.UserControls;
 using GuiShared;

@@ -10,7 +10,6 @@ using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
 using ToolControlDevice.Hardware.BatteryControlBoard;
-using ToolControlDevice.Hardware.Interfaces;
 
 namespace ToolControlDevice.Hardware.Locker
 {

@@ -6,7 +6,7 @@ using ToolControlHardware.Communication.Commands;
 
 namespace GuiShared.Device.Hardware.DoorStatus
 {
-    public class DoorStatusProvider : IDoorStatusProvider
+    public class DoorStatusProvider : IDoorStatusProvider, IHardwareMessageHandler
     {
         public event Action<DoorStatusData> DoorStatusUpdated;
 

@@ -5,7 +5,7 @@ using ToolControlHardware.Communication.Commands;
 
 namespace GuiShared.Device.Hardware.DrawerState
 {
-    public class DrawerStateChangeEventProvider : IDrawerStateChangeEventProvider
+    public class DrawerStateChangeEventProvider : IDrawerStateChangeEventProvider, IHardwareMessageHandler
     {
         public DrawerStateChangeData DrawerStateStatus
         {

@@ -10,7 +10,7 @@ using GuiShared.Events;
 using GuiShared.ViewModels;
 using ToolControl.Database;
 using ToolControlDevice.Hardware.Commands;
-using ToolControlDevice.Hardware.Interfaces;
+using GuiShared.Device.Hardware.Interfaces;
 using ToolControlGUI;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Shared.SelectorButtons;

@@ -1,9 +1,9 @@
-using ToolControlDevice.Hardware.Interfaces;
+using GuiShared.Device.Hardware.Interfaces;
 using ToolControlHardware.Communication.Commands;
 
 using Common;
 
-namespace ToolControlDevice.Hardware.Commands
+namespace GuiShared.Device.Hardware.Commands
 {
     /// <summary>
     /// Command to unlock all door locks on the control system
@@ -16,8 +16,8 @@ namespace ToolControlDevice.Hardware.Commands
         /// <summary>
         /// Class constructor
         /// </summary>
-        public UnlockDoorCommand(System.Action<GuiShared.Device.Hardware.CommandResults> callback) :
-            base(HardwareCommands.LOCKING_RELAY_CONTROL, callback, isExpectingResponse: true, timeoutMillseconds: INITIAL_TIMEOUT)
+        public UnlockDoorCommand(System.Action<GuiShared.Device.Hardware.CommandResults> callback, int timeoutMillisecs = INITIAL_TIMEOUT) :
+            base(HardwareCommands.LOCKING_RELAY_CONTROL, callback, timeoutMillisecs: timeoutMillisecs)
         {
 
             mPayload = new byte[] { 1 };

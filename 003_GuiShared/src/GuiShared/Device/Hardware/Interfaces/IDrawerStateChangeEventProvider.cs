@@ -1,7 +1,6 @@
 using GuiShared.Device.Hardware;
-using ToolControlHardware.DeviceStatus;
 
-namespace ToolControlDevice.Hardware.DrawerState
+namespace GuiShared.Device.Hardware.Interfaces
 {
     public interface IDrawerStateChangeEventProvider
     {

@@ -1,7 +1,7 @@
 using GuiShared.Device.Hardware.Interfaces;
 using ToolControlHardware.Communication.Commands;
 
-namespace ToolControlDevice.Hardware.Interfaces
+namespace GuiShared.Device.Hardware.Interfaces
 {
     public interface IHardwareCommandProvider : IGenericCommandProvider<HardwareCommands>
     {

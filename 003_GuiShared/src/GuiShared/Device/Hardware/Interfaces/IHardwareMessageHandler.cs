@@ -1,6 +1,6 @@
 using ToolControlHardware.Communication.Commands;
 
-namespace ToolControlDevice.Hardware.Commands
+namespace GuiShared.Device.Hardware.Interfaces
 {
     public interface IHardwareMessageHandler
     {

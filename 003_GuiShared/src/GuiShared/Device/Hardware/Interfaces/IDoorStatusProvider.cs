@@ -1,7 +1,7 @@
 using System;
 using GuiShared.Device.Hardware;
 
-namespace ToolControlDevice.Hardware.DoorStatus
+namespace GuiShared.Device.Hardware.Interfaces
 {
     public interface IDoorStatusProvider
     {

@@ -2,7 +2,7 @@ using GuiShared.Device.Hardware.Interfaces;
 using System;
 using ToolControlHardware.Communication.Commands;
 
-namespace ToolControlDevice.Hardware.Interfaces
+namespace GuiShared.Device.Hardware.Interfaces
 {
     public interface IHardwareCommandExecuter : IDisposable
     {

@@ -1,6 +1,6 @@
 using System;
 
-namespace ToolControlDevice.Hardware.LockStatus
+namespace GuiShared.Device.Hardware.Interfaces
 {
     public interface ILockStatusProvider
     {

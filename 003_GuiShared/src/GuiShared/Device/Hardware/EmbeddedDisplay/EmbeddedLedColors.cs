@@ -1,0 +1,10 @@
+namespace GuiShared.Device.Hardware.EmbeddedDisplay
+{
+    public enum EmbeddedLedColors
+    {
+        Off,
+        Red,
+        Green,
+        Amber,
+    }
+}

@@ -1,0 +1,18 @@
+using System;
+
+namespace GuiShared.Device.Hardware.Interfaces
+{
+    public interface IGenericCommandProvider<TCmd>
+    {
+        Action<CommandResults> ResultsCallback { get; set; }
+        string DeviceID { get; set; }
+        int TimeoutMillisecs { get; set; }
+
+        TCmd GetHardwareCommand();
+        byte[] GetCommandPayload();
+
+        //  true when the response completes the command
+        bool ProcessResponse(byte[] responsePayload);
+        void Finished();
+    }
+}
