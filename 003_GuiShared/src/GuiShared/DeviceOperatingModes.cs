@@ -1,0 +1,12 @@
+namespace GuiShared
+{
+    public enum DeviceOperatingModes
+    {
+        Normal,
+        Idle,
+        Test,
+        Diagnostic,
+        DeviceUnderDiagnosticControl,
+        ServiceConnectionDiagnostics,
+    }
+}

@@ -1,0 +1,11 @@
+namespace GuiShared
+{
+    public enum UserScanSources
+    {
+        Keyboard,
+        KeyboardScanner,
+        HandHeldScanner,
+        Rfid,
+        IBeam,
+    }
+}

@@ -1,0 +1,6 @@
+using Common.EventAggregator.Events;
+
+namespace ToolControlSystem.Events
+{
+    public class DateChangedEvent : PubSubEvent<object> { }
+}
