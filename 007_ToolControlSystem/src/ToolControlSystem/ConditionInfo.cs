@@ -14,11 +14,6 @@ namespace ToolControlSystem
             Details = details;
         }
 
-        public ConditionInfo(ConditionCodes condition, ConditionLocations location, Exception exception)
-            : this(condition, location, exception == null ? null : $"{exception.GetType().Name}: {exception.Message}")
-        {
-        }
-
         [DataMember]
         public ConditionCodes Condition { get; set; }
 

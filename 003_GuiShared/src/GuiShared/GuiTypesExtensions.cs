@@ -1,0 +1,28 @@
+namespace GuiShared
+{
+    public static class GuiTypesExtensions
+    {
+        //  A service call refused for want of an admin session can ask the user to log in as admin
+        public static bool SupportsAutoAdminLoginPrompt(this GuiTypes guiType)
+        {
+            return guiType == GuiTypes.AdminClient;
+        }
+
+        //  The kiosk devices, whose software runs the computer (drives, shutdown)
+        public static bool DoesGuiTypeSoftwareControlOS(this GuiTypes guiType)
+        {
+            switch (guiType)
+            {
+                case GuiTypes.Device:
+                case GuiTypes.ToolCrib:
+                case GuiTypes.LockerHub:
+                case GuiTypes.Portal:
+                case GuiTypes.ControlledAccessBox:
+                case GuiTypes.RotaryTambour:
+                    return true;
+                default:
+                    return false;
+            }
+        }
+    }
+}
