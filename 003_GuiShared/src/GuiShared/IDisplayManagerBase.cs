@@ -1,13 +1,23 @@
+using System.Data.Common;
 using Common.EventAggregator;
+using GuiShared.ServiceInterface;
 using ToolControlSystem.Interfaces;
+using ToolControlSystem.Wcf;
 
 namespace GuiShared
 {
     //  The program's info object as the shared code uses it
-    public interface IDisplayManagerBase
+    public interface IDisplayManagerBase : IStreamingInfo
     {
         IEventAggregator EventManager { get; }
         GuiTypes GuiType { get; }
+        DbConnectionStringBuilder DbConnectionString { get; }
+        IUserDefinedFieldCacheProvider UserDefinedFieldCache { get; }
+        WcfEmployee CurrentEmployee { get; }
+
         IDeviceService ServiceInterface { get; }
+        ServiceOperationWrapper ServiceWrapper { get; }
+        WcfServiceInfo ServiceInfo { get; }
+        new string StreamToken { get; set; }
     }
 }

@@ -6,6 +6,8 @@ using ToolControlSystem.Enums;
 using ToolControlSystem.FileTransfer;
 using ToolControlSystem.Interfaces;
 using GuiShared.ServiceInterface;
+using Enums = ToolControlSystem.Enums;
+using LocalizedText = ToolControlSystem.LocalizedText;
 
 namespace GuiShared.FileManagement
 {

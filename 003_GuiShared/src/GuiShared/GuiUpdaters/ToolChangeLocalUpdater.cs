@@ -10,6 +10,7 @@ using ToolControl.Database.UpdateManagers;
 using ToolControlSystem;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
+using Enums = ToolControlSystem.Enums;
 
 namespace GuiShared.GuiUpdaters
 {

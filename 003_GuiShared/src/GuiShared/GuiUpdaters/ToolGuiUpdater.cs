@@ -7,6 +7,7 @@ using Common.EventAggregator;
 using GuiShared.Events;
 using ToolControl.Database.UpdateManagers;
 using ToolControlSystem.Interfaces;
+using Enums = ToolControlSystem.Enums;
 
 namespace GuiShared.GuiUpdaters
 {

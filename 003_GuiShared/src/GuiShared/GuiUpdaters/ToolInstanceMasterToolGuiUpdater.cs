@@ -8,6 +8,7 @@ using GuiShared.Events;
 using ToolControl.Database.UpdateManagers;
 using ToolControl.Database.ChangeLogging;
 using ToolControlSystem.Interfaces;
+using Enums = ToolControlSystem.Enums;
 
 namespace GuiShared.GuiUpdaters
 {

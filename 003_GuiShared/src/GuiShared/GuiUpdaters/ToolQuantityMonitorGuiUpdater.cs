@@ -3,6 +3,7 @@ using ToolControl.Database.UpdateManagers;
 using ToolControlSystem;
 using ToolControlSystem.Wcf;
 using Common.EventAggregator;
+using Enums = ToolControlSystem.Enums;
 
 namespace GuiShared.GuiUpdaters
 {

@@ -4,6 +4,7 @@ using ToolControlSystem.Wcf;
 using ToolControlSystem;
 using ToolControlSystem.Interfaces;
 using Common.EventAggregator;
+using Enums = ToolControlSystem.Enums;
 
 namespace GuiShared.GuiUpdaters
 {

@@ -4,6 +4,7 @@ using ToolControlSystem;
 using ToolControlSystem.Wcf;
 using Common.EventAggregator;
 using GuiShared.Events;
+using Enums = ToolControlSystem.Enums;
 
 namespace GuiShared.GuiUpdaters
 {

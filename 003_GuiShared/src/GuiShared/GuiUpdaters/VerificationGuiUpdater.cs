@@ -7,6 +7,7 @@ using ToolControl.Database.ChangeLogging;
 using ToolControl.Database.UpdateManagers;
 using ToolControlSystem;
 using ToolControlSystem.Wcf;
+using Enums = ToolControlSystem.Enums;
 
 namespace GuiShared.GuiUpdaters
 {

@@ -4,6 +4,7 @@ using ToolControlSystem.Wcf;
 using Common.EventAggregator;
 using GuiShared.Events;
 using ToolControlSystem;
+using Enums = ToolControlSystem.Enums;
 
 namespace GuiShared.GuiUpdaters
 {

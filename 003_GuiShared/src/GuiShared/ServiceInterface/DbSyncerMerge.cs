@@ -10,7 +10,7 @@ namespace GuiShared.ServiceInterface
     {
         protected readonly int mJoiningEmployeeId;
 
-        public DbSyncerMerge(int joiningEmployeeId, int joiningLocationId, ToolControlSystem.Interfaces.IDisplayManagerBase info) : base(joiningLocationId, info)
+        public DbSyncerMerge(int joiningEmployeeId, int joiningLocationId, IDisplayManagerBase info) : base(joiningLocationId, info)
         {
             mJoiningEmployeeId = joiningEmployeeId;
         }

@@ -10,7 +10,7 @@ namespace GuiShared.ServiceInterface
 {
     public class DbSyncerRestore : AbstractDeviceDbSyncer
     {
-        public DbSyncerRestore(int deviceLocationId, ToolControlSystem.Interfaces.IDisplayManagerBase info) : base(deviceLocationId, info)
+        public DbSyncerRestore(int deviceLocationId, IDisplayManagerBase info) : base(deviceLocationId, info)
         {
         }
 

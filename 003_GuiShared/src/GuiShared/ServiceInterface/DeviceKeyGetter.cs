@@ -4,6 +4,7 @@ using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
 using System;
 using System.IO;
+using FileTransfer = ToolControlSystem.FileTransfer;
 
 namespace GuiShared.ServiceInterface
 {

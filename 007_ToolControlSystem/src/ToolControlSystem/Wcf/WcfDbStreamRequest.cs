@@ -1,0 +1,16 @@
+using System.Runtime.Serialization;
+using ToolControlSystem.Enums;
+
+namespace ToolControlSystem.Wcf
+{
+    //  A data set the service streams: the kind of rows, and the key that selects them (a location id)
+    [DataContract]
+    public class WcfDbStreamRequest
+    {
+        [DataMember]
+        public DbStreamDataTypes DataType { get; set; }
+
+        [DataMember]
+        public int? DataKey { get; set; }
+    }
+}
