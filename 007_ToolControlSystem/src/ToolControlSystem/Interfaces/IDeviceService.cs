@@ -1,10 +1,150 @@
+using System.Collections.Generic;
 using System.ServiceModel;
+using ToolControlSystem.Wcf;
 
 namespace ToolControlSystem.Interfaces
 {
     //  The service's contract for the devices and the admin client; the service is a separate server
-    [ServiceContract]
+    [ServiceContract(CallbackContract = typeof(IDeviceServiceCallback))]
     public interface IDeviceService
     {
+        // connection of a device
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        WcfBasicConnectionInfo Connect(string serialNumber, string softwareVersion);
+
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        WcfBasicConnectionInfo TokenConnect(string token, string serialNumber, string softwareVersion);
+
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        string JwtTokenRequest(string serialNumber);
+
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        void JwtTokenAuthenticate(string jwtToken);
+
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        string StreamTokenRequest();
+
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        WcfServiceInfo GetServiceInfo();
+
+        // what a device sends up
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        void ReportEventLog(List<WcfEventLog> eventLogs);
+
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        void FileTransferComplete(WcfFileTransferRequest request);
+
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        void DeviceUpdate(WcfDeviceUpdate update);
+
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        void BackupDeviceParameters(List<WcfParameter> parameters);
+
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        WcfDefaultTool AddDefaultTool(WcfDefaultTool defaultTool);
+
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        void UpdatePocket(WcfPocket pocket);
+
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        void UpdatePocketSignatures(List<WcfPocketSignature> pocketSignatures);
+
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        List<WcfToolUpdate> UpdateTools(List<WcfToolUpdate> toolUpdates);
+
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        WcfToolUpdate GetToolUpdate(int toolId);
+
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        void ToolResponsibilityUpdateComplete(int toolId);
+
+        // changes made at a device or the admin client, answered with the rows as saved
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        WcfFileTransferRequest DeviceFileTransferRequest(WcfFileTransferRequest request, int deviceLocationId);
+
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        List<WcfEmployeeUpdate> EmployeeUpdates(List<WcfEmployeeUpdate> updates);
+
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        WcfGroupUpdate GroupUpdate(WcfGroupUpdate update);
+
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        WcfLocationUpdate LocationUpdate(WcfLocationUpdate update);
+
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        WcfLocationGeneric LocationGenericUpdate(WcfLocationGeneric update);
+
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        WcfLocalFileServer LocalFileServerUpdate(WcfLocalFileServer update);
+
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        List<WcfMasterToolUpdate> MasterToolsUpdate(List<WcfMasterToolUpdate> updates);
+
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        List<WcfDefaultTool> DefaultToolsUpdate(List<WcfDefaultTool> updates);
+
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        WcfCertification CertificationUpdate(WcfCertification update);
+
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        WcfMaintenanceType MaintenanceTypeUpdate(WcfMaintenanceType update);
+
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        WcfStatusType StatusTypeUpdate(WcfStatusType update);
+
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        WcfUnit UnitUpdate(WcfUnit update);
+
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        List<WcfUserDefinedField> UserDefinedFieldUpdates(List<WcfUserDefinedField> updates);
+
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        WcfProfile ProfileUpdate(WcfProfile update);
+
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        WcfProfilesGrantingUpdate ProfilesGrantingUpdate(WcfProfilesGrantingUpdate update);
+
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        WcfNotificationUpdate NotificationUpdate(WcfNotificationUpdate update);
+
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        WcfReport ReportUpdate(WcfReport update);
+
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        WcfScheduledReport ScheduledReportUpdate(WcfScheduledReport update);
     }
 }

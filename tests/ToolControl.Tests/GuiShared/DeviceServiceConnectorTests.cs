@@ -1,0 +1,35 @@
+using System.ServiceModel;
+using GuiShared.ServiceInterface;
+using ToolControlSystem;
+using ToolControlSystem.Interfaces;
+using ToolControlSystem.Wcf;
+using Xunit;
+
+namespace ToolControl.Tests.GuiShared
+{
+    //  The channels the connection manager opens: WCF builds both contracts on both bindings at the configured address
+    public class DeviceServiceConnectorTests : IDeviceServiceCallback
+    {
+        public void ConditionChanged(string serialNumber, ConditionInfo condition) { }
+        public void PulseRequest(string serialNumber) { }
+
+        [Theory]
+        [InlineData(false, "net.tcp://localhost:59008/DeviceService", "net.tcp://localhost:59009/FileStreamService")]
+        [InlineData(true, "https://localhost:59008/DeviceService", "https://localhost:59009/Streams")]
+        public void Channels_AreMadeForTheServiceAndItsStreams(bool useHttps, string serviceAddress, string streamAddress)
+        {
+            var parameters = new ServiceConnectionParameters("localhost", 59008, useHttps) { HttpsStreamingPath = "/Streams" };
+            var connector = new DeviceServiceConnector();
+
+            using var deviceFactory = connector.MakeDeviceChannelFactory(parameters, this);
+            var service = deviceFactory.CreateChannel();
+            Assert.Equal(serviceAddress, deviceFactory.Endpoint.Address.Uri.ToString());
+            ((ICommunicationObject)service).Abort();
+
+            using var streamFactory = connector.MakeStreamChannelFactory(parameters, 59009);
+            var streams = streamFactory.CreateChannel();
+            Assert.Equal(streamAddress, streamFactory.Endpoint.Address.Uri.ToString());
+            ((ICommunicationObject)streams).Abort();
+        }
+    }
+}
