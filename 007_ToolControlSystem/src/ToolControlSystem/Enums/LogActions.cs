@@ -120,5 +120,13 @@ namespace ToolControlSystem.Enums
         VerificationDeleted,
         VerificationMasterToolAdded,
         VerificationMasterToolRemoved,
+        GroupAdded,
+        GroupDeactivated,
+        GroupReactivated,
+        DataAdded,
+        DataChanged,
+        DataDeleted,
+        ServiceParametersChanged,
+        WorkOrderWhiteListUpdated,
     }
 }
