@@ -41,6 +41,16 @@ namespace ToolControl.Database.Getters
                 new List<DbParameter> { DalFactory.GetDbParameter("@childId", SqlDbType.Int, childLocationId) }).FirstOrDefault();
         }
 
+        /// <summary>
+        /// The location of a row whose location id the caller has already read
+        /// </summary>
+        public WcfLocation ExtractFromDataReader(DbDataReader dr, int locationId)
+        {
+            var location = ExtractFromDataReader(dr);
+            location.Id = locationId;
+            return location;
+        }
+
         public override WcfLocation ExtractFromDataReader(DbDataReader dr)
         {
             int? id = ReadNullableInt(dr, "ID");

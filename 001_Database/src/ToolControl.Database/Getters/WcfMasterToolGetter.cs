@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Data;
 using System.Data.Common;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
@@ -35,6 +36,26 @@ namespace ToolControl.Database.Getters
             {
                 new BasicQueryBuilder($"LEFT JOIN Tags {Alias}_tag ON {Alias}_tag.MasterToolID = {Alias}.ID", $"{Alias}_tag.Tag AS {Alias}_Tag")
             };
+        }
+
+        /// <summary>
+        /// Adds the conditions (and joins) of the filters given to a query of this getter
+        /// </summary>
+        public void AddFiltering(List<string> filters, List<DbParameter> parameters, List<string> additionalJoins, bool? deactivated, string partNumber,
+            int? issueBehavior, int? returnVerify, int? issueVerify, string tag, string descriptionSearch)
+        {
+            void Add(string condition, string name, SqlDbType type, object value)
+            {
+                filters.Add(condition);
+                parameters.Add(DalFactory.GetDbParameter(name, type, value));
+            }
+            if (deactivated.HasValue) Add($"{Alias}.Deactivated = @mtDeactivated", "@mtDeactivated", SqlDbType.Bit, deactivated.Value);
+            if (partNumber != null) Add($"{Alias}.PartNumber = @mtPartNumber", "@mtPartNumber", SqlDbType.NVarChar, partNumber);
+            if (issueBehavior.HasValue) Add($"{Alias}.IssueBehavior = @mtIssueBehavior", "@mtIssueBehavior", SqlDbType.Int, issueBehavior.Value);
+            if (returnVerify.HasValue) Add($"{Alias}.ReturnVerify = @mtReturnVerify", "@mtReturnVerify", SqlDbType.Int, returnVerify.Value);
+            if (issueVerify.HasValue) Add($"{Alias}.IssueVerify = @mtIssueVerify", "@mtIssueVerify", SqlDbType.Int, issueVerify.Value);
+            if (tag != null) Add($"{Alias}_tag.Tag = @mtTag", "@mtTag", SqlDbType.NVarChar, tag);
+            if (descriptionSearch != null) Add($"{Alias}.Description LIKE @mtDescription", "@mtDescription", SqlDbType.NVarChar, "%" + descriptionSearch + "%");
         }
 
         public override WcfMasterTool ExtractFromDataReader(DbDataReader dr)

@@ -32,7 +32,8 @@ namespace ToolControl.Database.Getters
         {
             return new List<IQueryBuilder>
             {
-                new BasicQueryBuilder($"LEFT JOIN Tags {TagAlias} ON {TagAlias}.ToolID = {Alias}.ID", $"{TagAlias}.Tag AS {Alias}_Tag")
+                new BasicQueryBuilder($"LEFT JOIN Tags {TagAlias} ON {TagAlias}.ToolID = {Alias}.ID", $"{TagAlias}.Tag AS {Alias}_Tag"),
+                new BasicQueryBuilder($"LEFT JOIN ToolsParentChild {Alias}_kit ON {Alias}_kit.ChildId = {Alias}.ID", $"{Alias}_kit.ParentId AS {Alias}_ParentToolID")
             };
         }
 
@@ -46,6 +47,19 @@ namespace ToolControl.Database.Getters
         {
             return Get(GetDbQuery(Alias + ".HomeLocationID = @locationId"),
                 new List<DbParameter> { DalFactory.GetDbParameter("@locationId", SqlDbType.Int, homeLocationId) });
+        }
+
+        /// <summary>
+        /// The tools a device made itself (ids below the service range)
+        /// </summary>
+        public List<WcfTool> FilterByLocalId()
+        {
+            return Get(GetDbQuery($"{Alias}.ID < {TableCreation.LOCAL_RESERVED_ID_LIMIT}"), null);
+        }
+
+        public List<WcfTool> FilterByNonLocalId()
+        {
+            return Get(GetDbQuery($"{Alias}.ID >= {TableCreation.LOCAL_RESERVED_ID_LIMIT}"), null);
         }
 
         public WcfTool GetByPocketId(int pocketId)
@@ -77,6 +91,7 @@ namespace ToolControl.Database.Getters
                 QuantityThreshold = ReadNullableDecimal(dr, "QuantityThreshold"),
                 ColorTag = ReadNullableInt(dr, "ColorTag"),
                 Tag = ReadString(dr, "Tag"),
+                ParentToolID = ReadNullableInt(dr, "ParentToolID"),
             };
         }
     }

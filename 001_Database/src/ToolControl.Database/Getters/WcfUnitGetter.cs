@@ -28,6 +28,15 @@ namespace ToolControl.Database.Getters
             return new List<IQueryBuilder> { mCustomTextGetter };
         }
 
+        /// <summary>
+        /// The unit a master tool is issued in, null when it has none
+        /// </summary>
+        public WcfUnit GetByMasterToolId(int masterToolId, ToolControlSystem.Interfaces.IUserDefinedFieldCacheProvider udfCache)
+        {
+            var issueUnit = new WcfMasterToolGetter(mDbConnection, udfCache).GetByPrimaryKey(masterToolId)?.IssueUnit;
+            return issueUnit.HasValue ? GetByPrimaryKey(issueUnit.Value) : null;
+        }
+
         public override WcfUnit ExtractFromDataReader(DbDataReader dr)
         {
             int? id = ReadNullableInt(dr, "ID");

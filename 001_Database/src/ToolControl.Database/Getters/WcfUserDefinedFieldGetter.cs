@@ -29,6 +29,12 @@ namespace ToolControl.Database.Getters
             return new List<IQueryBuilder> { mNameTextGetter };
         }
 
+        public List<WcfUserDefinedField> FilterByTargetTable(UserDefinedFieldTargets target)
+        {
+            return Get(GetDbQuery(Alias + ".TargetTable = @target"),
+                new List<DbParameter> { DalFactory.GetDbParameter("@target", System.Data.SqlDbType.Int, (int)target) });
+        }
+
         public override WcfUserDefinedField ExtractFromDataReader(DbDataReader dr)
         {
             int? id = ReadNullableInt(dr, "ID");

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
+using System.Linq;
 using ToolControlSystem.Wcf;
 using static ToolControl.Database.DbAccess;
 
@@ -52,6 +53,12 @@ namespace ToolControl.Database.Update
         public MasterTools_CertificationsDb(DbConnection dbConnection)
         {
             mDbConnection = dbConnection;
+        }
+
+        public void UpdateCertificationsForMasterTool(int masterToolId, List<int> certificationIds)
+        {
+            RelationTable.Replace(mDbConnection, "MasterTools_Certifications", "MasterToolID", masterToolId, new[] { "CertificationID" },
+                certificationIds.Select(id => new[] { id }));
         }
 
         public void DeleteAllForCertificationId(int certificationId)

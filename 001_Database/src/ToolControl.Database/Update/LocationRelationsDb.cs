@@ -92,6 +92,14 @@ namespace ToolControl.Database.Update
                 P("@locationId", SqlDbType.Int, locationId));
         }
 
+        /// <summary>
+        /// The monitors of one master tool at a location and every location under it
+        /// </summary>
+        public List<WcfToolQuantityMonitor> GetListOfAllForLocation(int locationId, int masterToolId)
+        {
+            return GetListOfAllForLocation(locationId).FindAll(m => m.MasterToolID == masterToolId);
+        }
+
         public void Add(WcfToolQuantityMonitor monitor)
         {
             NonQuery(mDbConnection, $"INSERT INTO ToolQuantityMonitors ({COLUMNS}) VALUES (@locationId, @masterToolId, @minimum, @maximum, @reorderPoint, @reorderQuantity)", Parameters(monitor));

@@ -40,6 +40,23 @@ namespace ToolControl.Database.Update
             TagsTable.SetTag(mDbConnection, "MasterToolID", masterTool.Id, masterTool.Tag);
         }
 
+        public void Update(WcfMasterTool masterTool)
+        {
+            DbAccess.Update(mDbConnection, "MasterTools", Values(masterTool), "ID = @id", P("@id", SqlDbType.Int, masterTool.Id));
+            TagsTable.SetTag(mDbConnection, "MasterToolID", masterTool.Id, masterTool.Tag);
+        }
+
+        public void Delete(int masterToolId)
+        {
+            TagsTable.SetTag(mDbConnection, "MasterToolID", masterToolId, null);
+            NonQuery(mDbConnection, "DELETE FROM MasterTools WHERE ID = @id", P("@id", SqlDbType.Int, masterToolId));
+        }
+
+        public void ClearTagNotAssignedToMasterTool(int masterToolId, string tag)
+        {
+            TagsTable.ClearTagNotAssignedTo(mDbConnection, "MasterToolID", masterToolId, tag);
+        }
+
         private List<(string, DbParameter)> Values(WcfMasterTool m)
         {
             var values = new List<(string, DbParameter)>

@@ -1,8 +1,10 @@
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
+using System.Linq;
 using ToolControl.Database.Getters;
 using ToolControlSystem.Enums;
+using ToolControlSystem.EventLog.DbChange;
 using ToolControlSystem.Wcf;
 using static ToolControl.Database.DbAccess;
 
@@ -79,25 +81,74 @@ namespace ToolControl.Database.Update
         private readonly DbConnection mDbConnection;
         private readonly bool mUseDbIdentity;
 
+        private readonly ChangeLogging.LogInfo mLogInfo;
+
         public VerificationDb(DbConnection dbConnection, bool useDbIdentity)
         {
             mDbConnection = dbConnection;
             mUseDbIdentity = useDbIdentity;
         }
 
+        /// <summary>
+        /// The service's: ids from the database, and event logs for the master tools assigned
+        /// </summary>
+        public VerificationDb(ChangeLogging.LogInfo logInfo)
+            : this(logInfo.DbConnection, true)
+        {
+            mLogInfo = logInfo;
+        }
+
+        public void Update(WcfVerification verification)
+        {
+            new CustomTextDb(mDbConnection, mUseDbIdentity).UpdateForRow("Verifications", "CustomTextID", verification.Id, verification.CustomText);
+            DbAccess.Update(mDbConnection, "Verifications", Values(verification), "ID = @id", P("@id", SqlDbType.Int, verification.Id));
+        }
+
+        public void Delete(WcfVerification verification)
+        {
+            new CustomTextDb(mDbConnection, mUseDbIdentity).DeleteWithRow("Verifications", "CustomTextID", verification.Id);
+        }
+
+        /// <summary>
+        /// Moves the name off any other verification (on a device, the service has already renamed or deleted it)
+        /// </summary>
+        public void ClearUniqueFieldsNotAssignedToId(int verificationId, string name)
+        {
+            UniqueName.Release(mDbConnection, "Verifications", verificationId, name);
+        }
+
+        /// <summary>
+        /// Makes the verification the issue (or return) verification of exactly the master tools given
+        /// </summary>
+        public List<WcfEventLog> AssignToMasterTools(WcfVerification verification, int[] masterToolIds, bool isIssue)
+        {
+            var column = isIssue ? "IssueVerify" : "ReturnVerify";
+            var current = Read(mDbConnection, $"SELECT ID FROM MasterTools WHERE {column} = @id", dr => System.Convert.ToInt32(dr[0]), P("@id", SqlDbType.Int, verification.Id));
+            var logs = new List<WcfEventLog>();
+            foreach (var masterToolId in current.Except(masterToolIds))
+            {
+                NonQuery(mDbConnection, $"UPDATE MasterTools SET {column} = NULL WHERE ID = @masterToolId", P("@masterToolId", SqlDbType.Int, masterToolId));
+                if (mLogInfo != null)
+                {
+                    logs.Add(VerificationLogBuilder.MasterToolRemoved(mLogInfo.LogTime, mLogInfo.EmployeeId, verification.Id, masterToolId, isIssue));
+                }
+            }
+            foreach (var masterToolId in masterToolIds.Except(current))
+            {
+                NonQuery(mDbConnection, $"UPDATE MasterTools SET {column} = @id WHERE ID = @masterToolId", P("@id", SqlDbType.Int, verification.Id), P("@masterToolId", SqlDbType.Int, masterToolId));
+                if (mLogInfo != null)
+                {
+                    logs.Add(VerificationLogBuilder.MasterToolAdded(mLogInfo.LogTime, mLogInfo.EmployeeId, verification.Id, masterToolId, isIssue));
+                }
+            }
+            return logs;
+        }
+
         public void Add(WcfVerification verification)
         {
             new CustomTextDb(mDbConnection, mUseDbIdentity).Add(verification.CustomText);
-            var values = new List<(string, DbParameter)>
-            {
-                ("Name", P("@name", SqlDbType.NVarChar, verification.Name)),
-                ("Description", P("@description", SqlDbType.NVarChar, verification.Description)),
-                ("CustomTextID", P("@customTextId", SqlDbType.Int, verification.CustomText.Id)),
-                ("ImageUpdated", P("@imageUpdated", SqlDbType.DateTime, verification.ImageUpdated)),
-                ("SoundUpdated", P("@soundUpdated", SqlDbType.DateTime, verification.SoundUpdated)),
-                ("DualUserVerify", P("@dualUserVerify", SqlDbType.Bit, verification.DualUserVerify)),
-                ("Options", P("@options", SqlDbType.Int, verification.Options)),
-            };
+            var values = Values(verification);
+            values.Add(("CustomTextID", P("@customTextId", SqlDbType.Int, verification.CustomText.Id)));
             if (mUseDbIdentity)
             {
                 verification.Id = InsertIdentity(mDbConnection, "Verifications", "ID", values);
@@ -107,6 +158,19 @@ namespace ToolControl.Database.Update
                 values.Add(("ID", P("@id", SqlDbType.Int, verification.Id)));
                 Insert(mDbConnection, "Verifications", values);
             }
+        }
+
+        private static List<(string, DbParameter)> Values(WcfVerification verification)
+        {
+            return new List<(string, DbParameter)>
+            {
+                ("Name", P("@name", SqlDbType.NVarChar, verification.Name)),
+                ("Description", P("@description", SqlDbType.NVarChar, verification.Description)),
+                ("ImageUpdated", P("@imageUpdated", SqlDbType.DateTime, verification.ImageUpdated)),
+                ("SoundUpdated", P("@soundUpdated", SqlDbType.DateTime, verification.SoundUpdated)),
+                ("DualUserVerify", P("@dualUserVerify", SqlDbType.Bit, verification.DualUserVerify)),
+                ("Options", P("@options", SqlDbType.Int, verification.Options)),
+            };
         }
     }
 

@@ -16,7 +16,7 @@ namespace ToolControl.Database.Update
     {
         private readonly DbConnection mDbConnection;
 
-        public ToolMaintenanceDb(DbConnection dbConnection, bool isServiceDb)
+        public ToolMaintenanceDb(DbConnection dbConnection, bool isServiceDb = false)
         {
             mDbConnection = dbConnection;
         }
@@ -38,6 +38,47 @@ namespace ToolControl.Database.Update
             NonQuery(mDbConnection, "DELETE FROM ToolMaintenance WHERE ToolID = @toolId", P("@toolId", SqlDbType.Int, toolId));
         }
 
+        public void Delete(WcfToolMaintenance maintenance)
+        {
+            NonQuery(mDbConnection, "DELETE FROM ToolMaintenance WHERE ToolID = @toolId AND MasterMaintenanceID = @masterMaintenanceId",
+                P("@toolId", SqlDbType.Int, maintenance.ToolId), P("@masterMaintenanceId", SqlDbType.Int, maintenance.MasterMaintenanceId));
+        }
+
+        /// <summary>
+        /// Removes a master maintenance from every tool that has it
+        /// </summary>
+        public void DeleteForToolInstances(int masterMaintenanceId)
+        {
+            NonQuery(mDbConnection, "DELETE FROM ToolMaintenance WHERE MasterMaintenanceID = @id", P("@id", SqlDbType.Int, masterMaintenanceId));
+        }
+
+        /// <summary>
+        /// Gives every active tool of the master tool the maintenance (the tool id of the template is replaced)
+        /// </summary>
+        public void AddForAllMasterToolInstances(WcfToolMaintenance template, int masterToolId)
+        {
+            foreach (var toolId in new ToolsDb(mDbConnection, false).GetActiveIdForMasterToolId(masterToolId))
+            {
+                template.ToolId = toolId;
+                Add(template);
+            }
+        }
+
+        /// <summary>
+        /// Moves the warning date of every tool's copy of a master maintenance to the given days before its due date
+        /// </summary>
+        public void UpdateWarningDateForAllMasterMaintInstances(int? warningDays, int masterMaintenanceId)
+        {
+            var rows = Read(mDbConnection, "SELECT ToolID, DueDate FROM ToolMaintenance WHERE MasterMaintenanceID = @id",
+                dr => (ToolId: Convert.ToInt32(dr[0]), DueDate: dr[1] == DBNull.Value ? (DateTime?)null : Convert.ToDateTime(dr[1])), P("@id", SqlDbType.Int, masterMaintenanceId));
+            foreach (var row in rows)
+            {
+                NonQuery(mDbConnection, "UPDATE ToolMaintenance SET WarningDate = @warningDate WHERE ToolID = @toolId AND MasterMaintenanceID = @id",
+                    P("@warningDate", SqlDbType.DateTime, warningDays.HasValue ? row.DueDate?.AddDays(-warningDays.Value) : null),
+                    P("@toolId", SqlDbType.Int, row.ToolId), P("@id", SqlDbType.Int, masterMaintenanceId));
+            }
+        }
+
         private static DbParameter[] Parameters(WcfToolMaintenance m)
         {
             return new[]
@@ -56,15 +97,54 @@ namespace ToolControl.Database.Update
     public class MasterMaintenanceDb
     {
         private readonly DbConnection mDbConnection;
+        private readonly bool mUseDbIdentity;
 
         public MasterMaintenanceDb(DbConnection dbConnection, bool isServiceDb)
         {
             mDbConnection = dbConnection;
+            mUseDbIdentity = isServiceDb;
+        }
+
+        public void Add(WcfMasterMaintenance maintenance)
+        {
+            var values = Values(maintenance);
+            if (mUseDbIdentity)
+            {
+                maintenance.Id = InsertIdentity(mDbConnection, "MasterMaintenance", "ID", values);
+            }
+            else
+            {
+                values.Add(("ID", P("@id", SqlDbType.Int, maintenance.Id)));
+                Insert(mDbConnection, "MasterMaintenance", values);
+            }
+        }
+
+        public void Update(WcfMasterMaintenance maintenance)
+        {
+            DbAccess.Update(mDbConnection, "MasterMaintenance", Values(maintenance), "ID = @id", P("@id", SqlDbType.Int, maintenance.Id));
+        }
+
+        public void Delete(WcfMasterMaintenance maintenance)
+        {
+            NonQuery(mDbConnection, "DELETE FROM MasterMaintenance WHERE ID = @id", P("@id", SqlDbType.Int, maintenance.Id));
+        }
+
+        private static List<(string, DbParameter)> Values(WcfMasterMaintenance m)
+        {
+            return new List<(string, DbParameter)>
+            {
+                ("MasterToolID", P("@masterToolId", SqlDbType.Int, m.MasterToolId)), ("MaintenanceTypeID", P("@maintenanceTypeId", SqlDbType.Int, m.MaintenanceTypeId)),
+                ("OverdueDays", P("@overdueDays", SqlDbType.Int, m.OverdueDays)), ("OverdueMaintCycles", P("@overdueMaintCycles", SqlDbType.Int, m.OverdueMaintCycles)),
+                ("OverdueUses", P("@overdueUses", SqlDbType.Int, m.OverdueUses)), ("OverdueIssues", P("@overdueIssues", SqlDbType.Int, m.OverdueIssues)),
+                ("WarningDays", P("@warningDays", SqlDbType.Int, m.WarningDays)), ("WarningMaintCycles", P("@warningMaintCycles", SqlDbType.Int, m.WarningMaintCycles)),
+                ("WarningUses", P("@warningUses", SqlDbType.Int, m.WarningUses)), ("WarningIssues", P("@warningIssues", SqlDbType.Int, m.WarningIssues)),
+                ("InitialOverdueDays", P("@initialOverdueDays", SqlDbType.Int, m.InitialOverdueDays)),
+            };
         }
 
         public List<WcfMasterMaintenance> GetListForMasterToolId(int masterToolId)
         {
-            return Read(mDbConnection, "SELECT * FROM MasterMaintenance WHERE MasterToolID = @masterToolId ORDER BY ID", dr => new WcfMasterMaintenance
+            return Read(mDbConnection, "SELECT mm.*, mt.CustomTextID FROM MasterMaintenance mm INNER JOIN MaintenanceTypes mt ON mt.ID = mm.MaintenanceTypeID WHERE mm.MasterToolID = @masterToolId ORDER BY mm.ID", dr => new WcfMasterMaintenance
             {
                 Id = Convert.ToInt32(dr["ID"]),
                 MasterToolId = Convert.ToInt32(dr["MasterToolID"]),
@@ -78,7 +158,9 @@ namespace ToolControl.Database.Update
                 WarningUses = NullableInt(dr["WarningUses"]),
                 WarningIssues = NullableInt(dr["WarningIssues"]),
                 InitialOverdueDays = NullableInt(dr["InitialOverdueDays"]),
-            }, P("@masterToolId", SqlDbType.Int, masterToolId));
+                CustomText = new WcfCustomText { Id = Convert.ToInt32(dr["CustomTextID"]) },
+            }, P("@masterToolId", SqlDbType.Int, masterToolId))
+                .Select(m => { m.CustomText = new Getters.WcfCustomTextGetter(mDbConnection).GetByPrimaryKey(m.CustomText.Id); return m; }).ToList();
         }
     }
 
@@ -261,6 +343,17 @@ namespace ToolControl.Database.Update
         public void Add(List<WcfToolsParentChild> items)
         {
             items.ForEach(Add);
+        }
+
+        public void Delete(WcfToolsParentChild item)
+        {
+            NonQuery(mDbConnection, "DELETE FROM ToolsParentChild WHERE ChildId = @childId", P("@childId", SqlDbType.Int, item.ChildId));
+        }
+
+        public List<int> GetChildIdListForParentId(int parentId)
+        {
+            return Read(mDbConnection, "SELECT ChildId FROM ToolsParentChild WHERE ParentId = @parentId ORDER BY ChildId",
+                dr => Convert.ToInt32(dr[0]), P("@parentId", SqlDbType.Int, parentId));
         }
     }
 

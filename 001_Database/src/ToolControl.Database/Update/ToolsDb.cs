@@ -73,6 +73,21 @@ namespace ToolControl.Database.Update
                 P("@colorTag", SqlDbType.Int, colorTag), P("@id", SqlDbType.Int, toolId));
         }
 
+        public List<int> GetActiveIdForMasterToolId(int masterToolId)
+        {
+            return Read(mDbConnection, "SELECT ID FROM Tools WHERE MasterToolID = @masterToolId AND Deactivated = 0 ORDER BY ID",
+                dr => System.Convert.ToInt32(dr[0]), P("@masterToolId", SqlDbType.Int, masterToolId));
+        }
+
+        /// <summary>
+        /// The tool's home location becomes the location responsible for it
+        /// </summary>
+        public void UpdateToolResponsibility(int toolId, int locationId)
+        {
+            NonQuery(mDbConnection, "UPDATE Tools SET HomeLocationID = @locationId WHERE ID = @id",
+                P("@locationId", SqlDbType.Int, locationId), P("@id", SqlDbType.Int, toolId));
+        }
+
         public void UpdatePocket(int toolId, int? pocketId)
         {
             NonQuery(mDbConnection, "UPDATE Tools SET PocketID = @pocketId WHERE ID = @id",

@@ -47,8 +47,17 @@ namespace ToolControlSystem.Wcf
             QuantityThreshold = other.QuantityThreshold;
             ColorTag = other.ColorTag;
             Tag = other.Tag;
+            ParentToolID = other.ParentToolID;
             UserDefinedFields = (object[])other.UserDefinedFields?.Clone();
         }
+
+        /// <summary>
+        /// The kit the tool is in (ToolsParentChild), null when in none
+        /// </summary>
+        [ExcludeFromUpdateTest]
+        [IsDbNullable]
+        [DataMember]
+        public int? ParentToolID { get; set; }
 
         [ExcludeFromUpdateTest]
         [DataMember]
@@ -236,6 +245,11 @@ namespace ToolControlSystem.Wcf
 
         [DataMember]
         public int? MasterToolId { get; set; }
+
+        /// <summary>
+        /// The tool in the kit
+        /// </summary>
+        public int Id => ChildId;
 
         public string LogInfo()
         {

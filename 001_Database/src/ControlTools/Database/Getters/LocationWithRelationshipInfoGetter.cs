@@ -90,12 +90,12 @@ namespace ToolControl.Database.Getters
             }
             if (customerId != null)
             {
-                filters.Add(mWcfLocationGetter.Alias + $".{nameof(WcfLocation.CustomerID)} = @customerId");
+                filters.Add(mWcfLocationGetter.Alias + $".{nameof(WcfLocation.CustomerId)} = @customerId");
                 parameters.Add(DalFactory.GetDbParameter("@customerId", System.Data.SqlDbType.NVarChar, customerId));
             }
             if (templateId.HasValue)
             {
-                filters.Add(mWcfLocationGetter.Alias + $".{nameof(WcfLocation.TemplateID)} = @templateId");
+                filters.Add(mWcfLocationGetter.Alias + $".{nameof(WcfLocation.TemplateId)} = @templateId");
                 parameters.Add(DalFactory.GetDbParameter("@templateId", System.Data.SqlDbType.Int, templateId));
             }
             if (locationType.HasValue)

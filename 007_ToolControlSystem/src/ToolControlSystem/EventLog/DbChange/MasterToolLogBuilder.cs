@@ -125,7 +125,7 @@ namespace ToolControlSystem.EventLog.DbChange
             return log;
         }
 
-        public static WcfEventLog MasterToolChanged(DateTime time, int employeeId, int toolId, int homeLocationId, int parentLocationId, int oldMasterToolId, int newMasterToolId)
+        public static WcfEventLog MasterToolChanged(DateTime time, int employeeId, int toolId, int homeLocationId, int parentLocationId, int? oldMasterToolId, int newMasterToolId)
         {
             var log = Create(time, employeeId, LogActions.ToolMasterToolChanged, toolId, homeLocationId, parentLocationId);
             log.DataIdWas = oldMasterToolId;

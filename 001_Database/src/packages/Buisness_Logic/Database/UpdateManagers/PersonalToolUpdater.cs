@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Text;
 using Common;
+using LocalizedText = ToolControlSystem.LocalizedText;
 using ToolControl.Database.ChangeLogging;
 using ToolControl.Database.Getters;
 using ToolControl.Database.Update;
