@@ -55,9 +55,9 @@ namespace ToolControl.Tests.Database
         public DbConnection Connection => mConnection;
 
         /// <summary>
-        /// Validate, ManageUpdate, LogChanges and the logs saved, in one TransactionScope; returns the logs
+        /// Validate, then ManageUpdate, LogChanges and the logs saved (saveEventLogs), in one TransactionScope; returns the logs
         /// </summary>
-        public List<WcfEventLog> Run(IDbUpdateManager updater, int employeeId = 1)
+        public List<WcfEventLog> Run(IDbUpdateManager updater, int employeeId = 1, bool saveEventLogs = true)
         {
             var logInfo = new LogInfo(ConnectionString, employeeId, DateTime.UtcNow);
             List<WcfEventLog> logs;
@@ -72,7 +72,7 @@ namespace ToolControl.Tests.Database
                     throw new ToolControlValidationException(updater.ConditionLocation, errors);
                 }
                 updater.ManageUpdate(logInfo);
-                logs = updater.LogChanges(logInfo);
+                logs = saveEventLogs ? updater.LogChanges(logInfo) : new List<WcfEventLog>();
                 new EventLogDb(con, false).AddEventLogs(logs);
                 scope.Complete();
             }

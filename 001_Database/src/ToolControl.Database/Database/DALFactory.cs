@@ -389,6 +389,8 @@ namespace ToolControl.Database
                     return DbType.Decimal;
                 case SqlDbType.Int:
                     return DbType.Int32;
+                case SqlDbType.BigInt:
+                    return DbType.Int64;
                 case SqlDbType.Char:
                 case SqlDbType.NChar:
                 case SqlDbType.NVarChar:

@@ -365,9 +365,9 @@ namespace ToolControl.Database.UpdateManagers
                         {
                             // The UpdateIssuedTool bool, combined with IssuedTool == null, is an intentional
                             //  call to delete the IssuedTool, if it exists
-                            issuedToolDb.Delete(update.ToolID);
+                            issuedToolDb.Delete(toolId);
                         }
-                        else if (issuedToolDb.GetById(update.ToolID) == null)
+                        else if (issuedToolDb.GetById(toolId) == null)
                         {
                             // Add it if there isn't an existing DB copy
                             issuedToolDb.Add(update.IssuedTool);
