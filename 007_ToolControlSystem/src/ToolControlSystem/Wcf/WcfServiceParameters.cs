@@ -30,6 +30,12 @@ namespace ToolControlSystem.Wcf
         [DataMember]
         public string UserDefinedFieldTitleTool02 { get; set; }
 
+        [DataMember]
+        public CardScannerConfig CardScannerConfig { get; set; }
+
+        [DataMember]
+        public WcfBadgeScannerFormat BadgeScannerFormat { get; set; }
+
         public string LogInfo()
         {
             return $"{AuthenticationParams?.LogInfo()}{SmtpParams?.LogInfo()}{nameof(DeviceBanner)} = {DeviceBanner}; {nameof(DeviceBannerFontSize)} = {DeviceBannerFontSize}; " +
