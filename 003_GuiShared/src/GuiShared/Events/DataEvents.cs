@@ -1,0 +1,13 @@
+using Common.EventAggregator.Events;
+using ToolControlSystem.Wcf;
+
+namespace GuiShared.Events
+{
+    //  Published with the rows themselves
+    public class EventUpdateEvent : PubSubEvent<WcfEventLog[]> { }
+    public class FileTransferRequestUpdateEvent : PubSubEvent<WcfFileTransferRequest[]> { }
+    public class NotificationUpdateEvent : PubSubEvent<WcfNotificationUpdate> { }
+    public class LogInStartEvent : PubSubEvent<WcfEmployee> { }
+    public class CurrentEmployeeUpdatedEvent : PubSubEvent<WcfEmployee> { }
+    public class CurrentLocationUpdatedEvent : PubSubEvent<WcfLocation> { }
+}
