@@ -1,3 +1,5 @@
+using ToolControlSystem.Enums;
+
 namespace GuiShared
 {
     public static class GuiTypesExtensions
@@ -22,6 +24,24 @@ namespace GuiShared
                     return true;
                 default:
                     return false;
+            }
+        }
+
+        //  The file the service offers as this program's software update
+        public static FileTypes GetUpdateFileType(this GuiTypes guiType)
+        {
+            switch (guiType)
+            {
+                case GuiTypes.AdminClient:
+                    return FileTypes.UpdateAdminClient;
+                case GuiTypes.ToolCrib:
+                    return FileTypes.UpdateToolCrib;
+                case GuiTypes.LockerHub:
+                    return FileTypes.UpdateLockerHub;
+                case GuiTypes.Portal:
+                    return FileTypes.UpdatePortal;
+                default:
+                    return FileTypes.UpdateDevice;
             }
         }
     }

@@ -145,7 +145,7 @@ namespace GuiShared.Device.Login
         public Action<UserScanData> Callback { get; }
         public string Description { get; }
 
-        public LogInScanRouteRequest(bool isSubscribing, string id, string description, Action<UserScanData> callback)
+        public LogInScanRouteRequest(bool isSubscribing, string id, string description, Action<UserScanData> callback = null)
         {
             this.IsSubscribing = isSubscribing;
             this.SubscriberId = id;

@@ -1,0 +1,25 @@
+using System.Collections.Generic;
+using ToolControlSystem;
+using ToolControlSystem.Wcf;
+
+namespace GuiShared
+{
+    //  The device program's info object as the shared code uses it
+    public interface IDeviceInfoBase : IDisplayManagerBase
+    {
+        WcfDevice Device { get; }
+        WcfLocation DeviceLocation { get; }
+        WcfConfig DeviceConfig { get; }
+        WcfDeviceParameters DeviceParameters { get; }
+        EventLogInfo EventInfo { get; }
+        GuiTypes ApplicationType { get; }
+        WcfEmployee SessionEmployee { get; }
+        bool IsEmployeeLoggedIn { get; }
+        bool SupportsDbAccess { get; }
+
+        //  The device's id and the time, for screens and logs
+        string IdAndTimeStamp();
+        void SaveEventLogToDatabase(WcfEventLog eventLog);
+        void SaveEventLogsToDatabase(List<WcfEventLog> eventLogs);
+    }
+}

@@ -1,0 +1,15 @@
+using ToolControlSystem.DisplayClasses;
+
+namespace ToolControlSystem.Wcf
+{
+    //  The device's own parameters (the device's rows of the Parameters table)
+    public class WcfDeviceParameters
+    {
+        public string SerialNumber { get; set; }
+        public string DeviceTokenString { get; set; }
+        public bool Locked { get; set; }
+        public ServiceConnectionParameters ServiceConnectionParams { get; set; } = new ServiceConnectionParameters(null, 0, false);
+        public NameId PrinterLabel { get; set; }
+        public NameId PrinterReceipt { get; set; }
+    }
+}
