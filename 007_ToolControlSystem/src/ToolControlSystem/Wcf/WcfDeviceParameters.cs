@@ -11,5 +11,8 @@ namespace ToolControlSystem.Wcf
         public ServiceConnectionParameters ServiceConnectionParams { get; set; } = new ServiceConnectionParameters(null, 0, false);
         public NameId PrinterLabel { get; set; }
         public NameId PrinterReceipt { get; set; }
+        public int? ResumeJoinServiceCredentialType { get; set; }
+        public string ResumeJoinServiceToken { get; set; }
+        public string ResumeJoinServiceToken2 { get; set; }
     }
 }
