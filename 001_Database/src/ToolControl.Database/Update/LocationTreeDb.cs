@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.Linq;
@@ -68,6 +69,15 @@ namespace ToolControl.Database.Update
             return ancestors.Where(a => a.Type.IsDevice()).Select(a => a.Id).DefaultIfEmpty(-1).First();
         }
 
+        /// <summary>
+        /// SQL true for a location (by its alias) that files its own events under itself: a device
+        /// </summary>
+        public static string GenerateNonMoveableLocationTypesSqlFilter(string alias)
+        {
+            var deviceTypes = Enum.GetValues(typeof(LocationTypes)).Cast<LocationTypes>().Where(t => t.IsDevice()).Select(t => (int)t).Distinct();
+            return $"{alias}.LocationType IN ({string.Join(", ", deviceTypes)})";
+        }
+
         public bool IsNewParentCircularReference(int locationId, int newParentId)
         {
             return Scalar(mDbConnection, "SELECT 1 FROM LocationsClosure WHERE Ancestor = @id AND Descendant = @newParent",
@@ -110,6 +120,19 @@ namespace ToolControl.Database.Update
             foreach (var childId in children)
             {
                 MoveSubTree(childId, parentId);
+            }
+        }
+
+        /// <summary>
+        /// Replaces the whole tree with the closure rows given (a device takes the service's tree)
+        /// </summary>
+        public void ReplaceTree(List<WcfLocationClosure> tree)
+        {
+            NonQuery(mDbConnection, "DELETE FROM LocationsClosure");
+            foreach (var row in tree)
+            {
+                NonQuery(mDbConnection, "INSERT INTO LocationsClosure (Ancestor, Descendant, Depth) VALUES (@ancestor, @descendant, @depth)",
+                    P("@ancestor", SqlDbType.Int, row.Ancestor), P("@descendant", SqlDbType.Int, row.Descendant), P("@depth", SqlDbType.Int, row.Depth));
             }
         }
 
