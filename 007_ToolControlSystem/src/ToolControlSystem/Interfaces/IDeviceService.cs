@@ -74,6 +74,30 @@ namespace ToolControlSystem.Interfaces
         [FaultContract(typeof(CustomFault))]
         void ToolResponsibilityUpdateComplete(int toolId);
 
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        void UpdateDrawerData(WcfDrawerData drawerData);
+
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        void UpdateDrawerRois(WcfDeviceDrawerSyncInfo drawerSyncInfo);
+
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        List<WcfPocketSyncData> SyncDeviceDrawer(WcfDeviceDrawerSyncInfo drawerSyncInfo, int employeeId);
+
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        List<WcfDevicePartNumberSyncInfo> SyncDevicePartNumbers(List<WcfNewToolMasterInfo> localDefaults);
+
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        void ReportBatteryStatus(List<WcfBattery> batteries);
+
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        void ReportSession(WcfSession session);
+
         // changes made at a device or the admin client, answered with the rows as saved
         [OperationContract]
         [FaultContract(typeof(CustomFault))]
@@ -146,5 +170,29 @@ namespace ToolControlSystem.Interfaces
         [OperationContract]
         [FaultContract(typeof(CustomFault))]
         WcfScheduledReport ScheduledReportUpdate(WcfScheduledReport update);
+
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        WcfShift ShiftUpdate(WcfShift update);
+
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        WcfTemplateUpdate TemplateUpdate(WcfTemplateUpdate update);
+
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        WcfVerificationUpdate VerificationUpdate(WcfVerificationUpdate update);
+
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        WcfWorkOrderWhiteListUpdate WorkOrderWhiteListUpdate(WcfWorkOrderWhiteListUpdate update);
+
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        WcfCustomizationUpdate CustomizationUpdate(WcfCustomizationUpdate update);
+
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        WcfServiceParameters ParametersUpdate(WcfServiceParameters update, string smtpPassword, int? employeeIdOverride);
     }
 }
