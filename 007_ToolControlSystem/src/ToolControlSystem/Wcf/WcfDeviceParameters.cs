@@ -1,0 +1,18 @@
+using ToolControlSystem.DisplayClasses;
+
+namespace ToolControlSystem.Wcf
+{
+    //  The device's own parameters (the device's rows of the Parameters table)
+    public class WcfDeviceParameters
+    {
+        public string SerialNumber { get; set; }
+        public string DeviceTokenString { get; set; }
+        public bool Locked { get; set; }
+        public ServiceConnectionParameters ServiceConnectionParams { get; set; } = new ServiceConnectionParameters(null, 0, false);
+        public NameId PrinterLabel { get; set; }
+        public NameId PrinterReceipt { get; set; }
+        public int? ResumeJoinServiceCredentialType { get; set; }
+        public string ResumeJoinServiceToken { get; set; }
+        public string ResumeJoinServiceToken2 { get; set; }
+    }
+}
