@@ -80,6 +80,24 @@ namespace ToolControl.Tests.Database
         }
 
         [Fact]
+        public void DeviceAddedByAdminThenPairedOnDevice()
+        {
+            WcfDeviceUpdate Update() => new WcfDeviceUpdate { Device = new WcfDevice { SerialNumber = "TB000077", SoftwareVersion = "1", InventoryLocationId = 20 }, ParentLocationId = 1 };
+            using (var admin = new UpdateRig())
+            {
+                var logs = admin.Run(new DeviceUpdater(Update(), "PC", null, isAdmin: true));
+
+                Assert.Equal((long)LocationTypes.OpticalToolBox, admin.Scalar("SELECT l.LocationType FROM Devices d JOIN Locations l ON l.ID = d.InventoryLocationID WHERE d.SerialNumber = 'TB000077'"));
+                Assert.Equal(20L, admin.Scalar("SELECT t.DeviceLocationID FROM Devices d JOIN Tools t ON t.ID = d.ToolID"));
+                Assert.Equal(LogActions.DeviceAdded, logs.Single().ActionID);
+            }
+
+            mRig.Run(new DeviceUpdater(Update(), "LH000042", null));
+            Assert.Null(mRig.Scalar("SELECT ToolID FROM Devices WHERE SerialNumber = 'TB000077'"));
+            Assert.Equal(1L, mRig.Scalar("SELECT Ancestor FROM LocationsClosure WHERE Descendant = 20 AND Depth = 1"));
+        }
+
+        [Fact]
         public void DeviceOfflineStatusFollowsConnection()
         {
             mRig.Run(new DeviceOnlineUpdater("LH000042", false));

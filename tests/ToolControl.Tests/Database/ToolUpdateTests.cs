@@ -30,7 +30,7 @@ namespace ToolControl.Tests.Database
         public void MasterToolGetsMaintenanceDataAndKit()
         {
             var masterTool = new WcfMasterTool { Id = 10, PartNumber = "P10", Description = "Tool 10", IssueBehavior = IssueBehavior.Durable };
-            mRig.Run(new MasterToolUpdater(new List<WcfMasterToolUpdate>
+            var logs = mRig.Run(new MasterToolUpdater(new List<WcfMasterToolUpdate>
             {
                 new WcfMasterToolUpdate(masterTool, new int[0])
                 {
@@ -46,6 +46,7 @@ namespace ToolControl.Tests.Database
             Assert.Equal(DateTime.Now.Date.AddDays(25), Convert.ToDateTime(mRig.Scalar("SELECT WarningDate FROM ToolMaintenance WHERE ToolID = 10 AND MasterMaintenanceID = 5")));
             Assert.Equal("k=3", mRig.Scalar("SELECT SignatureConstants FROM MasterToolsData WHERE MasterToolID = 10"));
             Assert.Equal(2.0, Convert.ToDouble(mRig.Scalar("SELECT MinQuantity FROM MasterToolsParentChild WHERE ParentId = 20 AND ChildId = 10")));
+            Assert.Empty(logs);
 
             mRig.Run(new MasterToolUpdater(new List<WcfMasterToolUpdate> { new WcfMasterToolUpdate(masterTool, new int[0]) { MasterMaintenances = new WcfMasterMaintenance[0] } }, 2, null, false));
             Assert.Equal(0L, mRig.Scalar("SELECT COUNT(*) FROM ToolMaintenance"));

@@ -55,10 +55,16 @@ namespace ToolControl.Tests.Database
         public DbConnection Connection => mConnection;
 
         /// <summary>
-        /// Validate, then ManageUpdate, LogChanges and the logs saved (saveEventLogs), in one TransactionScope; returns the logs
+        /// Validate on its own connection, then ManageUpdate, LogChanges and the logs saved (saveEventLogs) in one TransactionScope;
+        /// returns the logs
         /// </summary>
         public List<WcfEventLog> Run(IDbUpdateManager updater, int employeeId = 1, bool saveEventLogs = true)
         {
+            var errors = updater.Validate(new LogInfo(mConnection, -1, DateTime.UtcNow));
+            if (errors.Count > 0)
+            {
+                throw new ToolControlValidationException(updater.ConditionLocation, errors);
+            }
             var logInfo = new LogInfo(ConnectionString, employeeId, DateTime.UtcNow);
             List<WcfEventLog> logs;
             using (var scope = new TransactionScope())
@@ -66,11 +72,6 @@ namespace ToolControl.Tests.Database
             {
                 con.Open();
                 logInfo.DbConnection = con;
-                var errors = updater.Validate(logInfo);
-                if (errors.Count > 0)
-                {
-                    throw new ToolControlValidationException(updater.ConditionLocation, errors);
-                }
                 updater.ManageUpdate(logInfo);
                 logs = saveEventLogs ? updater.LogChanges(logInfo) : new List<WcfEventLog>();
                 new EventLogDb(con, false).AddEventLogs(logs);
