@@ -58,6 +58,16 @@ namespace ToolControl.Database.Getters
             if (descriptionSearch != null) Add($"{Alias}.Description LIKE @mtDescription", "@mtDescription", SqlDbType.NVarChar, "%" + descriptionSearch + "%");
         }
 
+        /// <summary>
+        /// The master tools a device made itself that its tools use but no default tool names: part numbers the service does not know yet
+        /// </summary>
+        public List<WcfMasterTool> FilterByLocalIdsNotReferencedByDefaultAndAssignedToTools()
+        {
+            return Get(GetDbQuery($"{Alias}.ID < {TableCreation.LOCAL_RESERVED_ID_LIMIT}"
+                + $" AND NOT EXISTS (SELECT 1 FROM DefaultTools d WHERE d.MasterIdDefault = {Alias}.ID)"
+                + $" AND EXISTS (SELECT 1 FROM Tools t WHERE t.MasterToolID = {Alias}.ID)"), null);
+        }
+
         public override WcfMasterTool ExtractFromDataReader(DbDataReader dr)
         {
             int? id = ReadNullableInt(dr, "ID");

@@ -128,5 +128,6 @@ namespace ToolControlSystem.Enums
         DataDeleted,
         ServiceParametersChanged,
         WorkOrderWhiteListUpdated,
+        ToolInfoClearedDueToConflict,
     }
 }

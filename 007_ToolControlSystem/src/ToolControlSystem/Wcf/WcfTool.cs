@@ -146,10 +146,10 @@ namespace ToolControlSystem.Wcf
         public WcfTool Tool { get; set; }
 
         [DataMember]
-        public List<WcfToolStatus> ToolStatuses { get; set; }
+        public WcfToolStatus[] ToolStatuses { get; set; }
 
         [DataMember]
-        public List<WcfToolMaintenance> ToolMaintenances { get; set; }
+        public WcfToolMaintenance[] ToolMaintenances { get; set; }
 
         /// <summary>
         /// With UpdateIssuedTool, null deletes the issued tool row
@@ -164,7 +164,7 @@ namespace ToolControlSystem.Wcf
         public decimal? QuantityUpdate { get; set; }
 
         [DataMember]
-        public List<WcfToolsParentChild> KitTools { get; set; }
+        public WcfToolsParentChild[] KitTools { get; set; }
 
         /// <summary>
         /// -1 clears the pocket
@@ -176,10 +176,10 @@ namespace ToolControlSystem.Wcf
         {
             var info = new StringBuilder($"{nameof(ToolID)} = {ToolID}; ");
             if (Tool != null) info.Append(Tool.LogInfo());
-            if (ToolStatuses != null) info.Append($"{nameof(ToolStatuses)} = {string.Join(", ", ToolStatuses.ConvertAll(ts => ts.StatusID))}; ");
+            if (ToolStatuses != null) info.Append($"{nameof(ToolStatuses)} = {string.Join(", ", Array.ConvertAll(ToolStatuses, ts => ts.StatusID))}; ");
             if (UpdateIssuedTool) info.Append($"{nameof(IssuedTool)} = {IssuedTool?.LogInfo() ?? "(deleted)"}; ");
             if (QuantityUpdate != null) info.Append($"{nameof(QuantityUpdate)} = {QuantityUpdate}; ");
-            if (KitTools != null) info.Append($"{nameof(KitTools)} = {string.Join(", ", KitTools.ConvertAll(kt => kt.ChildId))}; ");
+            if (KitTools != null) info.Append($"{nameof(KitTools)} = {string.Join(", ", Array.ConvertAll(KitTools, kt => kt.ChildId))}; ");
             if (PocketIdUpdate != null) info.Append($"{nameof(PocketIdUpdate)} = {PocketIdUpdate}; ");
             return info.ToString();
         }
