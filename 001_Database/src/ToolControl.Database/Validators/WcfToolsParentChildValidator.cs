@@ -27,7 +27,7 @@ namespace ToolControl.Database.Validators
             var kitGetter = new WcfToolsParentChildGetter(dbConnection);
             foreach (var kitTool in kitTools.Where(k => k.ChildId > 0))
             {
-                var child = toolGetter.GetByPrimaryKey(kitTool.ChildId);
+                var child = toolGetter.GetByPrimaryKey(kitTool.ChildId.Value);
                 if (kitTool.ChildId == parentTool.ID)
                 {
                     errors.Add(new ValidationError(parentTool.ID, ValidationErrorTypes.IllegalValue, FieldTypes.ChildId, kitTool.ChildId.ToString(), "A kit cannot hold itself"));
@@ -36,7 +36,7 @@ namespace ToolControl.Database.Validators
                 {
                     errors.Add(new ValidationError(parentTool.ID, ValidationErrorTypes.ExpectedRecordNotFound, FieldTypes.ChildId, kitTool.ChildId.ToString()));
                 }
-                else if (kitGetter.GetByPrimaryKey(kitTool.ChildId) is WcfToolsParentChild other && other.ParentId != parentTool.ID)
+                else if (kitGetter.GetByPrimaryKey(kitTool.ChildId.Value) is WcfToolsParentChild other && other.ParentId != parentTool.ID)
                 {
                     errors.Add(new ValidationError(parentTool.ID, FieldTypes.ChildId, other.ParentId, kitTool.ChildId.ToString(), "Tool is in another kit"));
                 }

@@ -28,6 +28,8 @@ namespace GuiShared.Events
     public class ToolMaintenanceUpdateEvent : PubSubEvent<int> { }
     public class UnitUpdateEvent : PubSubEvent<int> { }
     public class UserDefinedFieldUpdateEvent : PubSubEvent<int> { }
+    public class VerificationUpdateEvent : PubSubEvent<int> { }
+    public class WorkOrderWhiteListUpdatedEvent : PubSubEvent<int> { }
 
     public class CompartmentUpdateEvent : PubSubEvent<List<int>> { }
     public class DefaultToolUpdateEvent : PubSubEvent<List<int>> { }

@@ -226,7 +226,7 @@ namespace ToolControlSystem.Wcf
         public WcfToolsParentChild(int parentId, int? childId, int? locationGenericsId, int? masterToolId)
         {
             ParentId = parentId;
-            ChildId = childId ?? -1;
+            ChildId = childId;
             LocationGenericsId = locationGenericsId;
             MasterToolId = masterToolId;
         }
@@ -235,7 +235,7 @@ namespace ToolControlSystem.Wcf
         public int ParentId { get; set; }
 
         [DataMember]
-        public int ChildId { get; set; }
+        public int? ChildId { get; set; }
 
         [DataMember]
         public int? LocationGenericsId { get; set; }
@@ -249,7 +249,7 @@ namespace ToolControlSystem.Wcf
         /// <summary>
         /// The tool in the kit
         /// </summary>
-        public int Id => ChildId;
+        public int Id => ChildId ?? -1;
 
         public string LogInfo()
         {
