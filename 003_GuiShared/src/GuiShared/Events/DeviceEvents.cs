@@ -1,4 +1,5 @@
 using Common.EventAggregator.Events;
+using GuiShared.Device.Login;
 using ToolControlSystem.Enums;
 
 namespace GuiShared.Events
@@ -24,6 +25,7 @@ namespace GuiShared.Events
     public class UserScanIgnoreEvent : PubSubEvent<bool> { }
     public class UserScanRequestEvent : PubSubEvent<bool> { }
     public class UserScanClearDataEvent : PubSubEvent<object> { }
+    public class LogInScanRouteRequestEvent : PubSubEvent<LogInScanRouteRequest> { }
 
     public class ReinitCustomInfo
     {
