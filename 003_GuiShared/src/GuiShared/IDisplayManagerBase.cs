@@ -1,5 +1,6 @@
 using System.Data.Common;
 using Common.EventAggregator;
+using GuiShared.Device.Hardware.EmbeddedDisplay;
 using GuiShared.ServiceInterface;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
@@ -19,5 +20,9 @@ namespace GuiShared
         ServiceOperationWrapper ServiceWrapper { get; }
         WcfServiceInfo ServiceInfo { get; }
         new string StreamToken { get; set; }
+
+        CommandFactory CommandFactory { get; }
+        ErrorHandlerDelegate ErrorHandlerFactory { get; }
+        EmbeddedDisplayManager EmbeddedDisplay { get; }
     }
 }

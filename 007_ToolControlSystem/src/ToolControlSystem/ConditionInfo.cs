@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.Serialization;
 using ToolControlSystem.Enums;
+using ToolControlSystem.Globalization;
 
 namespace ToolControlSystem
 {
@@ -22,6 +23,9 @@ namespace ToolControlSystem
 
         [DataMember]
         public string Details { get; set; }
+
+        //  The condition as the user sees it, with the location's number for support
+        public string ShortDisplay => $"{LocalizedEnumConverter.GetText(typeof(ConditionCodes), Condition)} ({(int)Location})";
 
         public string DevInfo()
         {

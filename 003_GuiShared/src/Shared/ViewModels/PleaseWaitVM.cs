@@ -1,6 +1,4 @@
 using Common;
-using Common.Dialogs;
-using GuiShared.LocalizedText;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using System;

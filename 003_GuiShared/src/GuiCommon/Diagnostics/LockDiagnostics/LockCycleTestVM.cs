@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Input;
 using Common;
 using Common.Timers;
-using DialogOverlays.Dialog;
 using GuiShared.Device.Hardware.EmbeddedDisplay;
 using GuiShared.ViewModels;
 using ToolControlSystem.Enums;

@@ -6,7 +6,6 @@ using System.Windows.Input;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
 using static GuiShared.Device.Hardware.EmbeddedDisplay.EmbeddedDisplayControllerTextEntry;
-using static GuiShared.ServiceBase;
 
 namespace GuiShared.ViewModels
 {

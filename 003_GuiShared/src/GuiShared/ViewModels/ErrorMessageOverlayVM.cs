@@ -1,0 +1,28 @@
+using System;
+using Common;
+using ToolControlSystem;
+
+namespace GuiShared.ViewModels
+{
+    //  An error for the user: the condition's text (or the message given), with its details
+    public class ErrorMessageOverlayVM : MessageOverlayVM
+    {
+        public ErrorMessageOverlayVM(ConditionInfo condition, IDisplayManagerBase info, Action callback = null, string message = null, int timeoutSeconds = 0)
+            : base(message ?? condition.ShortDisplay, info, callback, timeoutSeconds)
+        {
+            Condition = condition;
+            Details = condition.Details;
+            Log.Write(Log.Type.Error, $"Error shown: {condition.DevInfo()}");
+        }
+
+        public ErrorMessageOverlayVM(string message, IDisplayManagerBase info, Action callback = null, string details = null)
+            : base(message, info, callback)
+        {
+            Details = details;
+            Log.Write(Log.Type.Error, $"Error shown: {message} {details}");
+        }
+
+        public ConditionInfo Condition { get; }
+        public string Details { get; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace GuiShared.ViewModels
+{
+    public enum TouchScreenKeyboardKeySets
+    {
+        FullKeyboard,
+        SerialNumberEntry,
+        TenKey,
+        PwOnly,
+    }
+}
