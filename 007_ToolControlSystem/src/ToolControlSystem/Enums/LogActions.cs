@@ -129,5 +129,6 @@ namespace ToolControlSystem.Enums
         ServiceParametersChanged,
         WorkOrderWhiteListUpdated,
         ToolInfoClearedDueToConflict,
+        DeviceLowDriveSpaceDetected,
     }
 }

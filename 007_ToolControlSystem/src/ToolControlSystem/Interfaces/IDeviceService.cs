@@ -101,6 +101,10 @@ namespace ToolControlSystem.Interfaces
         // changes made at a device or the admin client, answered with the rows as saved
         [OperationContract]
         [FaultContract(typeof(CustomFault))]
+        WcfAuditTypeUpdate AuditTypeUpdate(WcfAuditTypeUpdate update);
+
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
         WcfFileTransferRequest DeviceFileTransferRequest(WcfFileTransferRequest request, int deviceLocationId);
 
         [OperationContract]

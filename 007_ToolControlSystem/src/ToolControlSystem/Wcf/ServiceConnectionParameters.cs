@@ -51,6 +51,18 @@ namespace ToolControlSystem.Wcf
             return $"{DisplayDetails} service path '{HttpsServicePath}' streaming path '{HttpsStreamingPath}'";
         }
 
+        //  A computer name entered for the service: a host name or an IP address
+        public static bool ComputerNameValidator(string computerName)
+        {
+            return !string.IsNullOrWhiteSpace(computerName) && Uri.CheckHostName(computerName) != UriHostNameType.Unknown;
+        }
+
+        //  A port entered for the service: 1 to 65535
+        public static bool PortValidator(string port)
+        {
+            return int.TryParse(port, out int value) && value > 0 && value <= 65535;
+        }
+
         //  A path entered for the service: letters, digits and - _ . / only
         public static bool HttpsPathValidator(string path)
         {

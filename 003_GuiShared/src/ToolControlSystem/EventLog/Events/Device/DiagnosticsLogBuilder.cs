@@ -1,0 +1,27 @@
+using System;
+using ToolControlSystem.Enums;
+using ToolControlSystem.Wcf;
+
+namespace ToolControlSystem.EventLog.Events.Device
+{
+    //  Event logs of a device's own diagnostics
+    public static class DiagnosticsLogBuilder
+    {
+        //  A drive of the device has too little free space left (drive, space and label in details)
+        public static WcfEventLog DeviceLowDriveSpaceDetected(EventLogInfo info, string details)
+        {
+            return new WcfEventLog
+            {
+                EventTime = DateTime.UtcNow,
+                ActionID = LogActions.DeviceLowDriveSpaceDetected,
+                DeviceID = info.DeviceLocationId,
+                LocationSourceID = info.DeviceLocationId,
+                LocationDestID = info.DeviceLocationId,
+                EmployeeID = info.CurrentEmployeeId,
+                DataType = EventLogDataTypes.Device,
+                DataIdIs = info.DeviceLocationId,
+                Data = details,
+            };
+        }
+    }
+}
