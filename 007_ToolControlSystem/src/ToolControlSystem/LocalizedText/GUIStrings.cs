@@ -254,6 +254,7 @@ namespace ToolControlSystem.LocalizedText
         public static string PickByCompartment => ResourceManager.GetString("PickByCompartment", resourceCulture);
         public static string PickNewCompartmentByTool => ResourceManager.GetString("PickNewCompartmentByTool", resourceCulture);
         public static string PinCodeMoreInfo => ResourceManager.GetString("PinCodeMoreInfo", resourceCulture);
+        public static string Ping => ResourceManager.GetString("Ping", resourceCulture);
         public static string PleaseCloseDoorVerifyKey => ResourceManager.GetString("PleaseCloseDoorVerifyKey", resourceCulture);
         public static string PleaseWait => ResourceManager.GetString("PleaseWait", resourceCulture);
         public static string Pockets => ResourceManager.GetString("Pockets", resourceCulture);

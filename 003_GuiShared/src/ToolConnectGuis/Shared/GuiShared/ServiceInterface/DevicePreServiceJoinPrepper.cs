@@ -12,9 +12,7 @@ using ToolControlSystem.Controllers;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Models;
-using ToolControlSystem.Queries;
 using ToolControlSystem.Wcf;
-using Globals;
 
 namespace GuiShared.ServiceInterface
 {

@@ -10,15 +10,12 @@ using ToolControl.Database.UserDefinedFields;
 using ToolControl.Database.Update;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
-using ToolControlSystem.ExtensionMethods;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.LocalizedEnums;
 using ToolControlSystem.LocalizedText;
-using ToolControlSystem.ServiceInterface.StreamHelpers;
+using static ToolControlSystem.ServiceInterface.StreamHelpers;
 using ToolControlSystem.Wcf;
 using System.Text;
-using GuiShared.Managers;
-using GuiShared.Static;
 using System.Diagnostics;
 
 namespace GuiShared.ServiceInterface

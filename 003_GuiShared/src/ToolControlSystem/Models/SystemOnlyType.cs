@@ -1,0 +1,7 @@
+namespace ToolControlSystem.Models
+{
+    //  The model argument for what ControllerBase holds for every model alike
+    public class SystemOnlyType
+    {
+    }
+}
