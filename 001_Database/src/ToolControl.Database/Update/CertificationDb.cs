@@ -10,7 +10,7 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// Writes the Certifications table with the certification's name text
     /// </summary>
-    public class CertificationDb
+    public class CertificationDb : IDbUpdaterBulk<WcfCertification>
     {
         private readonly DbConnection mDbConnection;
         private readonly bool mUseDbIdentity;
@@ -31,6 +31,11 @@ namespace ToolControl.Database.Update
             }, certification.Id);
         }
 
+        public void Add(List<WcfCertification> items)
+        {
+            items.ForEach(Add);
+        }
+
         public void Update(WcfCertification certification)
         {
             NonQuery(mDbConnection, "UPDATE Certifications SET PinRequired = @pinRequired WHERE ID = @id",
@@ -46,13 +51,18 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// Writes the MasterTools_Certifications table: the certifications a master tool asks of whoever takes it
     /// </summary>
-    public class MasterTools_CertificationsDb
+    public class MasterTools_CertificationsDb : IDbUpdaterBulk<WcfIdRelation>
     {
         private readonly DbConnection mDbConnection;
 
         public MasterTools_CertificationsDb(DbConnection dbConnection)
         {
             mDbConnection = dbConnection;
+        }
+
+        public void Add(List<WcfIdRelation> items)
+        {
+            RelationTable.Insert(mDbConnection, "MasterTools_Certifications", new[] { "MasterToolID", "CertificationID" }, items.Select(r => new[] { r.Id1, r.Id2 }));
         }
 
         public void UpdateCertificationsForMasterTool(int masterToolId, List<int> certificationIds)
@@ -70,7 +80,7 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// Writes the Units table with the unit's name text
     /// </summary>
-    public class UnitDb
+    public class UnitDb : IDbUpdaterBulk<WcfUnit>
     {
         private readonly DbConnection mDbConnection;
         private readonly bool mUseDbIdentity;
@@ -89,6 +99,11 @@ namespace ToolControl.Database.Update
                 ("CustomTextID", P("@customTextId", SqlDbType.Int, unit.CustomText.Id)),
                 ("AllowDecimals", P("@allowDecimals", SqlDbType.Bit, unit.AllowDecimals)),
             }, unit.Id);
+        }
+
+        public void Add(List<WcfUnit> items)
+        {
+            items.ForEach(Add);
         }
 
         public void Update(WcfUnit unit)
@@ -110,7 +125,7 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// Writes the UserDefinedFields table with the field's name text (its column is added by UserDefinedFieldColumns)
     /// </summary>
-    public class UserDefinedFieldDb
+    public class UserDefinedFieldDb : IDbUpdaterBulk<WcfUserDefinedField>
     {
         private readonly DbConnection mDbConnection;
         private readonly bool mUseDbIdentity;
@@ -130,6 +145,11 @@ namespace ToolControl.Database.Update
                 ("DataType", P("@dataType", SqlDbType.Int, (int)field.DataType)),
                 ("NameTextID", P("@nameTextId", SqlDbType.Int, field.NameText.Id)),
             }, field.ID);
+        }
+
+        public void Add(List<WcfUserDefinedField> items)
+        {
+            items.ForEach(Add);
         }
 
         /// <summary>

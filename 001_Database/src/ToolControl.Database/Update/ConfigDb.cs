@@ -9,7 +9,7 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// Writes the Configs table: the settings a location sets for itself and what is below it
     /// </summary>
-    public class ConfigDb
+    public class ConfigDb : IDbUpdaterBulk<WcfConfig>
     {
         private readonly DbConnection mDbConnection;
 
@@ -23,6 +23,11 @@ namespace ToolControl.Database.Update
             var values = Values(config);
             values.Add(("LocationID", P("@locationId", SqlDbType.Int, config.LocationId)));
             Insert(mDbConnection, "Configs", values);
+        }
+
+        public void Add(List<WcfConfig> items)
+        {
+            items.ForEach(Add);
         }
 
         public void Update(WcfConfig config)

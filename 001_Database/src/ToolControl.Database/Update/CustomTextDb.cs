@@ -12,7 +12,7 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// Writes the CustomText table: one column per language
     /// </summary>
-    public class CustomTextDb
+    public class CustomTextDb : IDbUpdaterBulk<WcfCustomText>
     {
         private readonly DbConnection mDbConnection;
         private readonly bool mUseDbIdentity;
@@ -40,6 +40,11 @@ namespace ToolControl.Database.Update
             }
             values.Add(("ID", P("@id", SqlDbType.Int, text.Id)));
             Insert(mDbConnection, "CustomText", values);
+        }
+
+        public void Add(List<WcfCustomText> items)
+        {
+            items.ForEach(Add);
         }
 
         public void Update(WcfCustomText text)

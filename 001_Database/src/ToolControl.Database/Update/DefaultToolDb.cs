@@ -9,7 +9,7 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// Writes the DefaultTools table
     /// </summary>
-    public class DefaultToolDb
+    public class DefaultToolDb : IDbUpdaterBulk<WcfDefaultTool>
     {
         private readonly DbConnection mDbConnection;
         private readonly bool mUseDbIdentity;
@@ -32,6 +32,11 @@ namespace ToolControl.Database.Update
                 values.Add(("ID", P("@id", SqlDbType.Int, defaultTool.Id)));
                 Insert(mDbConnection, "DefaultTools", values);
             }
+        }
+
+        public void Add(List<WcfDefaultTool> items)
+        {
+            items.ForEach(Add);
         }
 
         public void Update(WcfDefaultTool defaultTool)

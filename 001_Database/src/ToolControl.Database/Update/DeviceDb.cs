@@ -9,7 +9,7 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// Writes the Devices table
     /// </summary>
-    public class DeviceDb
+    public class DeviceDb : IDbUpdaterBulk<WcfDevice>
     {
         private readonly DbConnection mDbConnection;
 
@@ -23,6 +23,11 @@ namespace ToolControl.Database.Update
             var values = Values(device);
             values.Add(("SerialNumber", P("@serialNumber", SqlDbType.Char, device.SerialNumber)));
             Insert(mDbConnection, "Devices", values);
+        }
+
+        public void Add(List<WcfDevice> items)
+        {
+            items.ForEach(Add);
         }
 
         public void Update(WcfDevice device)

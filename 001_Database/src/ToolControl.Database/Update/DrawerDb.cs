@@ -12,7 +12,7 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// Writes the Pockets table
     /// </summary>
-    public class PocketsDb
+    public class PocketsDb : IDbUpdaterBulk<WcfPocket>
     {
         private readonly DbConnection mDbConnection;
         private readonly bool mUseDbIdentity;
@@ -35,6 +35,11 @@ namespace ToolControl.Database.Update
                 values.Add(("ID", P("@id", SqlDbType.Int, pocket.ID)));
                 Insert(mDbConnection, "Pockets", values);
             }
+        }
+
+        public void Add(List<WcfPocket> items)
+        {
+            items.ForEach(Add);
         }
 
         public void Update(WcfPocket pocket)
@@ -65,7 +70,7 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// Writes the ROIs table
     /// </summary>
-    public class RoiDb
+    public class RoiDb : IDbUpdaterBulk<WcfRoi>
     {
         private readonly DbConnection mDbConnection;
         private readonly bool mUseDbIdentity;
@@ -88,6 +93,11 @@ namespace ToolControl.Database.Update
                 values.Add(("ID", P("@id", SqlDbType.Int, roi.ID)));
                 Insert(mDbConnection, "ROIs", values);
             }
+        }
+
+        public void Add(List<WcfRoi> items)
+        {
+            items.ForEach(Add);
         }
 
         public void Update(WcfRoi roi)
@@ -113,7 +123,7 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// Writes the Pallets table
     /// </summary>
-    public class PalletsDb
+    public class PalletsDb : IDbUpdaterBulk<WcfPallet>
     {
         private readonly DbConnection mDbConnection;
 
@@ -127,12 +137,17 @@ namespace ToolControl.Database.Update
             NonQuery(mDbConnection, "INSERT INTO Pallets (LocationID, PalletPocketID, ToolPocketID) VALUES (@locationId, @palletPocketId, @toolPocketId)",
                 P("@locationId", SqlDbType.Int, pallet.LocationID), P("@palletPocketId", SqlDbType.Int, pallet.PalletPocketID), P("@toolPocketId", SqlDbType.Int, pallet.ToolPocketID));
         }
+
+        public void Add(List<WcfPallet> items)
+        {
+            items.ForEach(Add);
+        }
     }
 
     /// <summary>
     /// Writes the PocketSignatures table of a device
     /// </summary>
-    public class PocketSignaturesDb
+    public class PocketSignaturesDb : IDbUpdaterBulk<WcfPocketSignature>
     {
         private readonly DbConnection mDbConnection;
 
@@ -161,6 +176,11 @@ namespace ToolControl.Database.Update
                 P("@constants", SqlDbType.NVarChar, signature.Constants));
         }
 
+        public void Add(List<WcfPocketSignature> items)
+        {
+            items.ForEach(Add);
+        }
+
         public void Delete(int pocketId)
         {
             NonQuery(mDbConnection, "DELETE FROM PocketSignatures WHERE PocketID = @pocketId", P("@pocketId", SqlDbType.Int, pocketId));
@@ -170,13 +190,27 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// Reads the DrawerData table of a device
     /// </summary>
-    public class DrawerDataDb
+    public class DrawerDataDb : IDbUpdaterBulk<WcfDrawerData>
     {
         private readonly DbConnection mDbConnection;
 
         public DrawerDataDb(DbConnection dbConnection)
         {
             mDbConnection = dbConnection;
+        }
+
+        public void Add(List<WcfDrawerData> items)
+        {
+            foreach (var d in items)
+            {
+                NonQuery(mDbConnection, @"INSERT INTO DrawerData (DrawerNumber, ValidCameraTraining, CameraTrainingDateTime, ValidSignatureTraining, FullSignatureTrainingDateTime,
+                    HasIndividualSignatureTraining, IndividualSignatureTrainingDateTime, BadScan, BadScanDateTime)
+                    VALUES (@drawer, @validCamera, @cameraTime, @validSignature, @fullSignatureTime, @hasIndividual, @individualTime, @badScan, @badScanTime)",
+                    P("@drawer", SqlDbType.Int, d.DrawerNumber), P("@validCamera", SqlDbType.Bit, d.ValidCameraTraining), P("@cameraTime", SqlDbType.DateTime, d.CameraTrainingDateTime),
+                    P("@validSignature", SqlDbType.Bit, d.ValidSignatureTraining), P("@fullSignatureTime", SqlDbType.DateTime, d.FullSignatureTrainingDateTime),
+                    P("@hasIndividual", SqlDbType.Bit, d.HasIndividualSignatureTraining), P("@individualTime", SqlDbType.DateTime, d.IndividualSignatureTrainingDateTime),
+                    P("@badScan", SqlDbType.Bit, d.BadScan), P("@badScanTime", SqlDbType.DateTime, d.BadScanDateTime));
+            }
         }
 
         public WcfDrawerData GetByDrawerNumber(int drawer)
@@ -198,7 +232,7 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// Writes the Batteries table: the batteries in the slots of the devices
     /// </summary>
-    public class BatteryDb
+    public class BatteryDb : IDbUpdaterBulk<WcfBattery>
     {
         private const string COLUMNS = "SerialNumber, Slot, UpsSlot, LocationID, ChargeLevel, ChargeCapacity, BatteryState, LastUpdatedTime, ManufacturingDate, TemperatureDegF, ChargingStatus, SafetyStatus";
         private readonly DbConnection mDbConnection;
@@ -237,6 +271,11 @@ namespace ToolControl.Database.Update
                 P("@lastUpdatedTime", SqlDbType.DateTime, battery.LastUpdatedTime), P("@manufacturingDate", SqlDbType.DateTime, battery.ManufacturingDate),
                 P("@temperature", SqlDbType.Float, battery.TemperatureDegF), P("@chargingStatus", SqlDbType.Int, battery.ChargingStatus),
                 P("@safetyStatus", SqlDbType.Int, battery.SafetyStatus));
+        }
+
+        public void Add(List<WcfBattery> items)
+        {
+            items.ForEach(Add);
         }
 
         public void DeleteAll()

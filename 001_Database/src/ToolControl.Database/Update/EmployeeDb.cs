@@ -14,7 +14,7 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// Writes the Employees table and the employee's badges (Badges table)
     /// </summary>
-    public class EmployeeDb
+    public class EmployeeDb : IDbUpdaterBulk<WcfEmployee>
     {
         private readonly DbConnection mDbConnection;
         private readonly bool mUseDbIdentity;
@@ -50,6 +50,11 @@ namespace ToolControl.Database.Update
                 Insert(mDbConnection, "Employees", values);
             }
             WriteBadges(employee);
+        }
+
+        public void Add(List<WcfEmployee> items)
+        {
+            items.ForEach(Add);
         }
 
         public void Update(WcfEmployee employee)
@@ -137,7 +142,7 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// Writes the Groups table
     /// </summary>
-    public class GroupDb
+    public class GroupDb : IDbUpdaterBulk<WcfGroup>
     {
         private readonly DbConnection mDbConnection;
         private readonly bool mUseDbIdentity;
@@ -158,6 +163,11 @@ namespace ToolControl.Database.Update
         public void Add(WcfGroup group)
         {
             group.Id = InsertWithId(mDbConnection, mUseDbIdentity, "Groups", Values(group), group.Id);
+        }
+
+        public void Add(List<WcfGroup> items)
+        {
+            items.ForEach(Add);
         }
 
         public void Update(WcfGroup group)

@@ -67,7 +67,7 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// Writes the EmployeePins table: the hash and salt of an employee's PIN
     /// </summary>
-    public class EmployeePinsDb
+    public class EmployeePinsDb : IDbUpdaterBulk<WcfEmployeePin>
     {
         private readonly DbConnection mDbConnection;
 
@@ -80,6 +80,11 @@ namespace ToolControl.Database.Update
         {
             NonQuery(mDbConnection, "INSERT INTO EmployeePins (EmployeeId, Hash, Salt) VALUES (@id, @hash, @salt)",
                 P("@id", SqlDbType.Int, pin.EmployeeId), P("@hash", SqlDbType.VarChar, pin.Hash), P("@salt", SqlDbType.VarChar, pin.Salt));
+        }
+
+        public void Add(List<WcfEmployeePin> items)
+        {
+            items.ForEach(Add);
         }
 
         public void Update(WcfEmployeePin pin)
@@ -153,13 +158,18 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// Writes the EmployeeCertifications table
     /// </summary>
-    public class EmployeeCertificationsDb
+    public class EmployeeCertificationsDb : IDbUpdaterBulk<WcfIdRelation>
     {
         private readonly DbConnection mDbConnection;
 
         public EmployeeCertificationsDb(DbConnection dbConnection)
         {
             mDbConnection = dbConnection;
+        }
+
+        public void Add(List<WcfIdRelation> items)
+        {
+            RelationTable.Insert(mDbConnection, "EmployeeCertifications", new[] { "EmployeeId", "CertificationId" }, items.Select(r => new[] { r.Id1, r.Id2 }));
         }
 
         public void UpdateCertificationsForEmployee(int employeeId, List<int> certificationIds)
@@ -176,7 +186,7 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// Writes the Employees_Groups table; made with a LogInfo, it logs what it changes
     /// </summary>
-    public class EmployeesGroupsDb
+    public class EmployeesGroupsDb : IDbUpdaterBulk<WcfIdRelation>
     {
         private readonly DbConnection mDbConnection;
         private readonly LogInfo mLogInfo;
@@ -184,6 +194,11 @@ namespace ToolControl.Database.Update
         public EmployeesGroupsDb(DbConnection dbConnection)
         {
             mDbConnection = dbConnection;
+        }
+
+        public void Add(List<WcfIdRelation> items)
+        {
+            RelationTable.Insert(mDbConnection, "Employees_Groups", new[] { "EmployeeId", "GroupId" }, items.Select(r => new[] { r.Id1, r.Id2 }));
         }
 
         public EmployeesGroupsDb(LogInfo logInfo)
@@ -231,7 +246,7 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// Writes the Employees_Locations_Profiles table: the profile an employee has at a location
     /// </summary>
-    public class EmployeeLocationProfilesDb
+    public class EmployeeLocationProfilesDb : IDbUpdaterBulk<WcfProfileToLocation>
     {
         private readonly DbConnection mDbConnection;
         private readonly LogInfo mLogInfo;
@@ -239,6 +254,11 @@ namespace ToolControl.Database.Update
         public EmployeeLocationProfilesDb(DbConnection dbConnection)
         {
             mDbConnection = dbConnection;
+        }
+
+        public void Add(List<WcfProfileToLocation> items)
+        {
+            RelationTable.Insert(mDbConnection, "Employees_Locations_Profiles", new[] { "EmployeeId", "LocationId", "ProfileId" }, items.Select(r => new[] { r.OwnerID, r.LocationID, r.ProfileID }));
         }
 
         public EmployeeLocationProfilesDb(LogInfo logInfo)
@@ -275,7 +295,7 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// Writes the Groups_Locations_Profiles table: the profile a group has at a location
     /// </summary>
-    public class GroupsLocationsProfilesDb
+    public class GroupsLocationsProfilesDb : IDbUpdaterBulk<WcfProfileToLocation>
     {
         private readonly DbConnection mDbConnection;
         private readonly LogInfo mLogInfo;
@@ -283,6 +303,11 @@ namespace ToolControl.Database.Update
         public GroupsLocationsProfilesDb(DbConnection dbConnection)
         {
             mDbConnection = dbConnection;
+        }
+
+        public void Add(List<WcfProfileToLocation> items)
+        {
+            RelationTable.Insert(mDbConnection, "Groups_Locations_Profiles", new[] { "GroupId", "LocationId", "ProfileId" }, items.Select(r => new[] { r.OwnerID, r.LocationID, r.ProfileID }));
         }
 
         public GroupsLocationsProfilesDb(LogInfo logInfo)
@@ -329,7 +354,7 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// Writes the AuditTypes_Locations table: the audit types a location uses
     /// </summary>
-    public class AuditTypesLocationsDb
+    public class AuditTypesLocationsDb : IDbUpdaterBulk<WcfIdRelation>
     {
         private readonly DbConnection mDbConnection;
         private readonly LogInfo mLogInfo;
@@ -337,6 +362,11 @@ namespace ToolControl.Database.Update
         public AuditTypesLocationsDb(DbConnection dbConnection)
         {
             mDbConnection = dbConnection;
+        }
+
+        public void Add(List<WcfIdRelation> items)
+        {
+            RelationTable.Insert(mDbConnection, "AuditTypes_Locations", new[] { "AuditTypeID", "LocationID" }, items.Select(r => new[] { r.Id1, r.Id2 }));
         }
 
         public AuditTypesLocationsDb(LogInfo logInfo)

@@ -9,7 +9,7 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// Writes the Locations table (and the location's tag)
     /// </summary>
-    public class LocationDb
+    public class LocationDb : IDbUpdaterBulk<WcfLocation>
     {
         private readonly DbConnection mDbConnection;
         private readonly bool mUseDbIdentity;
@@ -33,6 +33,11 @@ namespace ToolControl.Database.Update
                 Insert(mDbConnection, "Locations", values);
             }
             TagsTable.SetTag(mDbConnection, "LocationID", location.Id, location.Tag);
+        }
+
+        public void Add(List<WcfLocation> items)
+        {
+            items.ForEach(Add);
         }
 
         public void Update(WcfLocation location)

@@ -10,7 +10,7 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// Writes the LocationsContacts table: Id1 is the location, Id2 its contact employee (-1 removes the contact)
     /// </summary>
-    public class LocationsContactsDb
+    public class LocationsContactsDb : IDbUpdaterBulk<WcfIdRelation>
     {
         private readonly DbConnection mDbConnection;
 
@@ -36,12 +36,17 @@ namespace ToolControl.Database.Update
                     P("@locationId", SqlDbType.Int, locationContact.Id1), P("@employeeId", SqlDbType.Int, locationContact.Id2));
             }
         }
+
+        public void Add(List<WcfIdRelation> items)
+        {
+            items.ForEach(Add);
+        }
     }
 
     /// <summary>
     /// Writes the LocationsFavorites table: Id1 is the location, Id2 its favorite; -1 in either stands for all
     /// </summary>
-    public class LocationsFavoritesDb
+    public class LocationsFavoritesDb : IDbUpdaterBulk<WcfIdRelation>
     {
         private readonly DbConnection mDbConnection;
 
@@ -54,6 +59,11 @@ namespace ToolControl.Database.Update
         {
             NonQuery(mDbConnection, "INSERT INTO LocationsFavorites (LocationID, FavoriteID) VALUES (@locationId, @favoriteId)",
                 P("@locationId", SqlDbType.Int, favorite.Id1), P("@favoriteId", SqlDbType.Int, favorite.Id2));
+        }
+
+        public void Add(List<WcfIdRelation> items)
+        {
+            items.ForEach(Add);
         }
 
         public void Delete(WcfIdRelation favorite)

@@ -14,7 +14,7 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// Writes the LocationGenerics table: the kinds of work location a template offers
     /// </summary>
-    public class LocationGenericDb
+    public class LocationGenericDb : IDbUpdaterBulk<WcfLocationGeneric>
     {
         private readonly DbConnection mDbConnection;
         private readonly bool mUseDbIdentity;
@@ -48,6 +48,11 @@ namespace ToolControl.Database.Update
                 values.Add(("ID", P("@id", SqlDbType.Int, generic.Id)));
                 Insert(mDbConnection, "LocationGenerics", values);
             }
+        }
+
+        public void Add(List<WcfLocationGeneric> items)
+        {
+            items.ForEach(Add);
         }
 
         public void Update(WcfLocationGeneric generic)

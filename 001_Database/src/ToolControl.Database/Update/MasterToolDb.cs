@@ -12,7 +12,7 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// Writes the MasterTools table with the master tool's tag and user-defined field values
     /// </summary>
-    public class MasterToolDb
+    public class MasterToolDb : IDbUpdaterBulk<WcfMasterTool>
     {
         private readonly DbConnection mDbConnection;
         private readonly bool mUseDbIdentity;
@@ -38,6 +38,11 @@ namespace ToolControl.Database.Update
                 Insert(mDbConnection, "MasterTools", values);
             }
             TagsTable.SetTag(mDbConnection, "MasterToolID", masterTool.Id, masterTool.Tag);
+        }
+
+        public void Add(List<WcfMasterTool> items)
+        {
+            items.ForEach(Add);
         }
 
         public void Update(WcfMasterTool masterTool)

@@ -9,7 +9,7 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// Writes the MasterToolsParentChild table: the kit template of a kit master tool
     /// </summary>
-    public class MasterToolsParentChildDb
+    public class MasterToolsParentChildDb : IDbUpdaterBulk<WcfMasterToolParentChild>
     {
         private readonly DbConnection mDbConnection;
 
@@ -43,7 +43,7 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// Writes the MasterToolsData table: data a device trains for a master tool
     /// </summary>
-    public class MasterToolsDataDb
+    public class MasterToolsDataDb : IDbUpdaterBulk<WcfMasterToolData>
     {
         private readonly DbConnection mDbConnection;
 
@@ -56,6 +56,11 @@ namespace ToolControl.Database.Update
         {
             NonQuery(mDbConnection, "INSERT INTO MasterToolsData (MasterToolID, SignatureConstants) VALUES (@id, @constants)",
                 P("@id", SqlDbType.Int, data.MasterToolId), P("@constants", SqlDbType.NVarChar, data.SignatureConstants));
+        }
+
+        public void Add(List<WcfMasterToolData> items)
+        {
+            items.ForEach(Add);
         }
 
         public void Update(WcfMasterToolData data)

@@ -139,7 +139,7 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// Writes the ScheduledReports table
     /// </summary>
-    public class ScheduledReportDb
+    public class ScheduledReportDb : IDbUpdater<WcfScheduledReport>
     {
         private readonly DbConnection mDbConnection;
         private readonly bool mUseDbIdentity;
@@ -204,7 +204,7 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// Writes the Reports table
     /// </summary>
-    public class ReportDb
+    public class ReportDb : IDbUpdaterBulk<WcfReport>
     {
         private readonly DbConnection mDbConnection;
         private readonly bool mUseDbIdentity;
@@ -227,6 +227,11 @@ namespace ToolControl.Database.Update
         public void Add(WcfReport report)
         {
             report.Id = InsertWithId(mDbConnection, mUseDbIdentity, "Reports", Values(report), report.Id);
+        }
+
+        public void Add(List<WcfReport> items)
+        {
+            items.ForEach(Add);
         }
 
         public void Update(WcfReport report)

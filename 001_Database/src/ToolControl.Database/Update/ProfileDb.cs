@@ -15,7 +15,7 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// Writes the Profiles table: one bit column per permission
     /// </summary>
-    public class ProfileDb
+    public class ProfileDb : IDbUpdater<WcfProfile>
     {
         /// <summary>
         /// One column per permission, named by the first name the Permissions enum declares for it
@@ -128,13 +128,18 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// Writes the ProfilesGranting table: which profiles a profile may hand out
     /// </summary>
-    public class ProfilesGrantingDb
+    public class ProfilesGrantingDb : IDbUpdaterBulk<WcfProfileGranting>
     {
         private readonly DbConnection mDbConnection;
 
         public ProfilesGrantingDb(DbConnection dbConnection)
         {
             mDbConnection = dbConnection;
+        }
+
+        public void Add(List<WcfProfileGranting> items)
+        {
+            RelationTable.Insert(mDbConnection, "ProfilesGranting", new[] { "GrantingProfileId", "TargetProfileId" }, items.Select(g => new[] { g.GrantingProfileId, g.TargetProfileId }));
         }
 
         public List<WcfProfileGranting> GetProfilesGrantingForId(int profileId)

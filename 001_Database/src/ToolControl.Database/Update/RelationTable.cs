@@ -33,6 +33,15 @@ namespace ToolControl.Database.Update
             return (added.Select(Parse).ToList(), removed.Select(Parse).ToList());
         }
 
+        internal static void Insert(DbConnection connection, string table, string[] columns, IEnumerable<int[]> rows)
+        {
+            foreach (var row in rows)
+            {
+                NonQuery(connection, $"INSERT INTO {table} ({string.Join(", ", columns)}) VALUES ({string.Join(", ", columns.Select((c, i) => "@v" + i))})",
+                    row.Select((v, i) => P("@v" + i, SqlDbType.Int, v)).ToArray());
+            }
+        }
+
         private static int[] Parse(string row)
         {
             return row.Split(',').Select(int.Parse).ToArray();

@@ -13,7 +13,7 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// Writes the StatusTypes table with the status's name and abbreviation texts
     /// </summary>
-    public class StatusTypeDb
+    public class StatusTypeDb : IDbUpdaterBulk<WcfStatusType>
     {
         private readonly DbConnection mDbConnection;
         private readonly bool mUseDbIdentity;
@@ -32,6 +32,11 @@ namespace ToolControl.Database.Update
             var values = Values(statusType);
             values.Add(("ID", P("@id", SqlDbType.Int, statusType.Id)));
             Insert(mDbConnection, "StatusTypes", values);
+        }
+
+        public void Add(List<WcfStatusType> items)
+        {
+            items.ForEach(Add);
         }
 
         /// <summary>
@@ -76,7 +81,7 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// Writes the Verifications table with the verification's text
     /// </summary>
-    public class VerificationDb
+    public class VerificationDb : IDbUpdaterBulk<WcfVerification>
     {
         private readonly DbConnection mDbConnection;
         private readonly bool mUseDbIdentity;
@@ -158,6 +163,11 @@ namespace ToolControl.Database.Update
                 values.Add(("ID", P("@id", SqlDbType.Int, verification.Id)));
                 Insert(mDbConnection, "Verifications", values);
             }
+        }
+
+        public void Add(List<WcfVerification> items)
+        {
+            items.ForEach(Add);
         }
 
         private static List<(string, DbParameter)> Values(WcfVerification verification)

@@ -12,7 +12,7 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// Writes the ToolMaintenance table: the maintenance state of a tool per master maintenance
     /// </summary>
-    public class ToolMaintenanceDb
+    public class ToolMaintenanceDb : IDbUpdaterBulk<WcfToolMaintenance>
     {
         private readonly DbConnection mDbConnection;
 
@@ -25,6 +25,11 @@ namespace ToolControl.Database.Update
         {
             NonQuery(mDbConnection, @"INSERT INTO ToolMaintenance (ToolID, MasterMaintenanceID, DateLastMaintenance, Cycles, Uses, Issues, DueDate, WarningDate)
                 VALUES (@toolId, @masterMaintenanceId, @dateLastMaintenance, @cycles, @uses, @issues, @dueDate, @warningDate)", Parameters(maintenance));
+        }
+
+        public void Add(List<WcfToolMaintenance> items)
+        {
+            items.ForEach(Add);
         }
 
         public void Update(WcfToolMaintenance maintenance)
@@ -94,7 +99,7 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// Reads the MasterMaintenance table
     /// </summary>
-    public class MasterMaintenanceDb
+    public class MasterMaintenanceDb : IDbUpdaterBulk<WcfMasterMaintenance>
     {
         private readonly DbConnection mDbConnection;
         private readonly bool mUseDbIdentity;
@@ -117,6 +122,11 @@ namespace ToolControl.Database.Update
                 values.Add(("ID", P("@id", SqlDbType.Int, maintenance.Id)));
                 Insert(mDbConnection, "MasterMaintenance", values);
             }
+        }
+
+        public void Add(List<WcfMasterMaintenance> items)
+        {
+            items.ForEach(Add);
         }
 
         public void Update(WcfMasterMaintenance maintenance)
@@ -167,7 +177,7 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// Writes the ToolStatus table
     /// </summary>
-    public class ToolStatusDb
+    public class ToolStatusDb : IDbUpdaterBulk<WcfToolStatus>
     {
         private readonly DbConnection mDbConnection;
 
@@ -181,6 +191,11 @@ namespace ToolControl.Database.Update
             NonQuery(mDbConnection, "INSERT INTO ToolStatus (ToolID, StatusID, Info, EmployeeID, DateApplied) VALUES (@toolId, @statusId, @info, @employeeId, @dateApplied)",
                 P("@toolId", SqlDbType.Int, status.ToolID), P("@statusId", SqlDbType.Int, status.StatusID), P("@info", SqlDbType.Int, status.Info),
                 P("@employeeId", SqlDbType.Int, status.EmployeeID), P("@dateApplied", SqlDbType.DateTime, status.DateApplied));
+        }
+
+        public void Add(List<WcfToolStatus> items)
+        {
+            items.ForEach(Add);
         }
 
         public void DeleteAllForToolId(int toolId)
@@ -198,7 +213,7 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// Writes the IssuedTools table: who has a tool
     /// </summary>
-    public class IssuedToolDb
+    public class IssuedToolDb : IDbUpdaterBulk<WcfIssuedTool>
     {
         private readonly DbConnection mDbConnection;
 
@@ -230,6 +245,11 @@ namespace ToolControl.Database.Update
                 VALUES (@toolId, @loggingToolId, @employeeId, @locationId, @genericId, @workOrder, @issuedTime, @inTransit, @quantity, @issueBehavior)", Parameters(issuedTool));
         }
 
+        public void Add(List<WcfIssuedTool> items)
+        {
+            items.ForEach(Add);
+        }
+
         public void Update(WcfIssuedTool issuedTool)
         {
             NonQuery(mDbConnection, @"UPDATE IssuedTools SET LoggingToolID = @loggingToolId, EmployeeID = @employeeId, LocationID = @locationId, GenericID = @genericId,
@@ -256,7 +276,7 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// Writes the Compartments table
     /// </summary>
-    public class CompartmentDb
+    public class CompartmentDb : IDbUpdaterBulk<WcfCompartment>
     {
         private readonly DbConnection mDbConnection;
         private readonly bool mUseDbIdentity;
@@ -279,6 +299,11 @@ namespace ToolControl.Database.Update
                 values.Add(("ID", P("@id", SqlDbType.Int, compartment.ID)));
                 Insert(mDbConnection, "Compartments", values);
             }
+        }
+
+        public void Add(List<WcfCompartment> items)
+        {
+            items.ForEach(Add);
         }
 
         public void Update(WcfCompartment compartment)
@@ -316,7 +341,7 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// Writes the ToolsParentChild table: the tools of a kit. ChildId -1 empties the kit of ParentId
     /// </summary>
-    public class ToolsParentChildDb
+    public class ToolsParentChildDb : IDbUpdaterBulk<WcfToolsParentChild>
     {
         private readonly DbConnection mDbConnection;
 

@@ -11,7 +11,7 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// Writes the Tools table with the tool's tag and user-defined field values
     /// </summary>
-    public class ToolsDb
+    public class ToolsDb : IDbUpdaterBulk<WcfTool>
     {
         private readonly DbConnection mDbConnection;
         private readonly bool mUseDbIdentity;
