@@ -1,15 +1,16 @@
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
+using System.Linq;
 using ToolControlSystem.Wcf;
 using static ToolControl.Database.DbAccess;
 
 namespace ToolControl.Database.Update
 {
     /// <summary>
-    /// Writes the AuditTypes table with the type's text
+    /// Writes the AuditTypes table with the audit type's text
     /// </summary>
-    public class AuditTypeDb
+    public class AuditTypeDb : IDbUpdaterBulk<WcfAuditType>
     {
         private readonly DbConnection mDbConnection;
         private readonly bool mUseDbIdentity;
@@ -37,6 +38,11 @@ namespace ToolControl.Database.Update
             }
         }
 
+        public void Add(List<WcfAuditType> items)
+        {
+            items.ForEach(Add);
+        }
+
         private static List<(string, DbParameter)> Values(WcfAuditType auditType)
         {
             return new List<(string, DbParameter)>
@@ -47,6 +53,42 @@ namespace ToolControl.Database.Update
                 ("DualUser", P("@dualUser", SqlDbType.Bit, auditType.DualUser)),
                 ("AssumeConfirm", P("@assumeConfirm", SqlDbType.Bit, auditType.AssumeConfirm)),
             };
+        }
+    }
+
+    /// <summary>
+    /// Writes the AuditTypes_MaintenanceTypes table: Id1 the audit type, Id2 a maintenance type it applies to
+    /// </summary>
+    public class AuditTypesMaintenanceTypesDb : IDbUpdaterBulk<WcfIdRelation>
+    {
+        private readonly DbConnection mDbConnection;
+
+        public AuditTypesMaintenanceTypesDb(DbConnection dbConnection)
+        {
+            mDbConnection = dbConnection;
+        }
+
+        public void Add(List<WcfIdRelation> items)
+        {
+            RelationTable.Insert(mDbConnection, "AuditTypes_MaintenanceTypes", new[] { "AuditTypeID", "MaintenanceTypeID" }, items.Select(r => new[] { r.Id1, r.Id2 }));
+        }
+    }
+
+    /// <summary>
+    /// Writes the AuditTypes_StatusTypes table: Id1 the audit type, Id2 a status type it applies to
+    /// </summary>
+    public class AuditTypesStatusTypesDb : IDbUpdaterBulk<WcfIdRelation>
+    {
+        private readonly DbConnection mDbConnection;
+
+        public AuditTypesStatusTypesDb(DbConnection dbConnection)
+        {
+            mDbConnection = dbConnection;
+        }
+
+        public void Add(List<WcfIdRelation> items)
+        {
+            RelationTable.Insert(mDbConnection, "AuditTypes_StatusTypes", new[] { "AuditTypeID", "StatusTypeID" }, items.Select(r => new[] { r.Id1, r.Id2 }));
         }
     }
 }

@@ -5,12 +5,13 @@ using ToolControlSystem.Enums;
 
 namespace GuiShared.Diagnostics
 {
-    //  One step of a diagnostics run as its screen shows it: running with its details, then its result
+    //  One test of a diagnostics run: what it tests, the details gathered, and how it ended.
+    //  With notify set (someone shows the run) the changes are announced.
     public class DiagnosticTestMonitor : NotifyPropertyChangedBase
     {
         private readonly ConditionLocations mLocation;
 
-        public DiagnosticTestMonitor(string testName, ConditionLocations location, string details = null)
+        public DiagnosticTestMonitor(string testName, ConditionLocations location, string details)
         {
             TestName = testName;
             mLocation = location;
@@ -19,46 +20,43 @@ namespace GuiShared.Diagnostics
 
         public string TestName { get; }
         public string Details { get; private set; }
-        public bool IsRunning { get; private set; }
-        public DateTime StartTime { get; private set; }
-        public TimeSpan Duration { get; private set; }
+        public DateTime? StartTime { get; private set; }
+        public DateTime? EndTime { get; private set; }
         public ConditionInfo Result { get; private set; }
+        public bool IsRunning => StartTime.HasValue && !EndTime.HasValue;
 
-        /// <param name="writeToLog">log the step (diagnostics are being watched)</param>
-        public void Start(bool writeToLog)
+        public void Start(bool notify)
         {
             StartTime = DateTime.Now;
+            EndTime = null;
             Result = null;
-            IsRunning = true;
-            if (writeToLog)
+            if (notify)
             {
-                Log.Write($"Diagnostics {TestName}: started {Details}");
+                OnPropertyChanged(nameof(StartTime));
+                OnPropertyChanged(nameof(IsRunning));
             }
-            OnPropertyChanged(nameof(IsRunning));
-            OnPropertyChanged(nameof(Result));
         }
 
         public void UpdateDetails(string details)
         {
-            Details = details;
+            Details = string.IsNullOrEmpty(Details) ? details : Details + Environment.NewLine + details;
             OnPropertyChanged(nameof(Details));
         }
 
-        public void Finish(ConditionCodes result, string details, bool writeToLog)
+        public void Finish(ConditionCodes result, string details, bool notify)
         {
-            if (details != null)
+            if (!string.IsNullOrEmpty(details))
             {
                 UpdateDetails(details);
             }
-            Duration = IsRunning ? DateTime.Now - StartTime : TimeSpan.Zero;
-            IsRunning = false;
-            Result = new ConditionInfo(result, mLocation, Details);
-            if (writeToLog)
+            EndTime = DateTime.Now;
+            Result = new ConditionInfo(result, mLocation, details);
+            if (notify)
             {
-                Log.Write($"Diagnostics {TestName}: {Result.DevInfo()} ({Duration.TotalMilliseconds:0} ms)");
+                OnPropertyChanged(nameof(EndTime));
+                OnPropertyChanged(nameof(IsRunning));
+                OnPropertyChanged(nameof(Result));
             }
-            OnPropertyChanged(nameof(IsRunning));
-            OnPropertyChanged(nameof(Result));
         }
     }
 }
