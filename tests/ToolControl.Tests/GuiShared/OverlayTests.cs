@@ -1,0 +1,117 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using Common.EventAggregator;
+using Common.EventAggregator.Events;
+using GuiShared;
+using GuiShared.Events;
+using GuiShared.ServiceInterface;
+using GuiShared.ViewModels;
+using ToolControlSystem;
+using ToolControlSystem.Enums;
+using Xunit;
+
+namespace ToolControl.Tests.GuiShared
+{
+    //  Overlays as a program shows them: each launched one is taken from OverlayLaunchRequestEvent and activated,
+    //  and the test answers it as the user would
+    public class OverlayTests
+    {
+        //  The program's info object: its event manager, a command factory whose error handler just runs the work
+        public class Info : DispatchProxy
+        {
+            public readonly Dictionary<string, object> Values = new Dictionary<string, object>();
+
+            public static IDisplayManagerBase Create(BlockingCollection<AbstractOverlayBaseVM> shown, object embeddedDisplay = null)
+            {
+                var info = DispatchProxy.Create<IDisplayManagerBase, Info>();
+                var values = ((Info)(object)info).Values;
+                var events = new EventManager();
+                events.GetEvent<OverlayLaunchRequestEvent>().Subscribe(o => { o.Activate(); shown.Add(o); }, true);
+                values["EventManager"] = events;
+                values["CommandFactory"] = new CommandFactory((action, location, handler) => action());
+                values["EmbeddedDisplay"] = embeddedDisplay;
+                return info;
+            }
+
+            protected override object Invoke(MethodInfo method, object[] args)
+            {
+                return Values.TryGetValue(method.Name.Substring(4), out var value) || !method.ReturnType.IsValueType ? value : Activator.CreateInstance(method.ReturnType);
+            }
+        }
+
+        private readonly BlockingCollection<AbstractOverlayBaseVM> mShown = new BlockingCollection<AbstractOverlayBaseVM>();
+
+        private T Next<T>() where T : AbstractOverlayBaseVM
+        {
+            Assert.True(mShown.TryTake(out var overlay, 5000), $"no {typeof(T).Name} shown");
+            return Assert.IsType<T>(overlay);
+        }
+
+        [Fact]
+        public void JoinServiceInfoEntry_BadgeAndTcpToThisMachine()
+        {
+            var info = Info.Create(mShown);
+            var result = new TaskCompletionSource<(JoinServiceInfo, ConditionInfo)>();
+            new DeviceJoinServiceInfoEntryProcess(null, info).Start((join, reason) => result.SetResult((join, reason)));
+
+            Next<DialogOverlayVM>().YesCommand.Execute(null);
+            Next<UserScanRequestVM>();
+            info.EventManager.GetEvent<UserScanReceivedEvent>().Publish(new UserScanData("B-1234", UserScanSources.HandHeldScanner));
+            var layers = Next<DialogMultiButtonVM>();
+            layers.SelectCommand.Execute(layers.Items[0]);
+            var host = Next<TouchScreenKeyboardOverlayVM>();
+            Assert.False(host.AcceptCommand.CanExecute(null));
+            host.Text = "127.0.0.1";
+            Assert.True(host.AcceptCommand.CanExecute(null));
+            host.AcceptCommand.Execute(null);
+            var port = Next<TouchScreenKeyboardOverlayVM>();
+            port.Text = "59010";
+            port.AcceptCommand.Execute(null);
+
+            Assert.True(result.Task.Wait(5000));
+            var (joined, condition) = result.Task.Result;
+            Assert.Equal(ConditionCodes.Success, condition.Condition);
+            Assert.Equal((AuthenticationCredentialTypes.Badge, "B-1234"), (joined.CredentialType, joined.BadgeCredential));
+            Assert.Equal("net.tcp://127.0.0.1:59010", joined.ServiceConnectionParams.DisplayDetails);
+        }
+
+        [Fact]
+        public void BackgroundFailure_ShowsItsCondition_AndClosingTheErrorRunsTheErrorCallback()
+        {
+            var info = Info.Create(mShown);
+            var errorClosed = false;
+            ErrorHandlerFactory.BackgroundTaskWithDisplayHandler(ConditionLocations.EmployeeAdd_Save, info,
+                () => throw new ToolControlException(new ConditionInfo(ConditionCodes.BadgeNotScanned, ConditionLocations.EmployeeAdd_Badge)),
+                () => errorClosed = true).Wait();
+
+            var error = Next<ErrorMessageOverlayVM>();
+            Assert.Equal(ConditionCodes.BadgeNotScanned, error.Condition.Condition);
+            Assert.False(errorClosed);
+            error.CloseCommand.Execute(null);
+            Assert.True(errorClosed);
+            Assert.True(error.IsFinished);
+        }
+
+        [Fact]
+        public void Overlays_TimingOut_AnswerTheirCallbacks_ButACancelFromOutsideDoesNot()
+        {
+            var info = Info.Create(mShown);
+            var answers = new BlockingCollection<string>();
+            new MessageOverlayVM("Done", info, () => answers.Add("closed"), 1).Launch();
+            new DialogOverlayVM("Again?", info, yes => answers.Add($"dialog {yes}"), timeoutSeconds: 1).Launch();
+            var cancelled = new DialogOverlayVM("Keep?", info, yes => answers.Add("cancelled"));
+            cancelled.Launch();
+            cancelled.HardCancel();
+
+            Assert.True(answers.TryTake(out var first, 5000));
+            Assert.True(answers.TryTake(out var second, 5000));
+            Assert.Equal(new[] { "closed", "dialog False" }, new[] { first, second }.OrderBy(a => a));
+            Assert.Equal(OverlayFinishTypes.Timeout, Next<MessageOverlayVM>().FinishType);
+            Assert.False(answers.TryTake(out _, 200));
+        }
+    }
+}
