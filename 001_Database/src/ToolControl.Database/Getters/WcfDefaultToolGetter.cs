@@ -33,6 +33,24 @@ namespace ToolControl.Database.Getters
                 }).FirstOrDefault();
         }
 
+        public List<WcfDefaultTool> FilterByPartNumberAndIssueBehavior(string partNumber, IssueBehavior issueBehavior)
+        {
+            return Get(GetDbQuery(new List<string> { Alias + ".PartNumber = @partNumber", Alias + ".IssueBehavior = @issueBehavior" }),
+                new List<DbParameter>
+                {
+                    DalFactory.GetDbParameter("@partNumber", SqlDbType.NVarChar, partNumber),
+                    DalFactory.GetDbParameter("@issueBehavior", SqlDbType.Int, (int)issueBehavior)
+                });
+        }
+
+        /// <summary>
+        /// The default tools with the service's ids that the device's tools use
+        /// </summary>
+        public List<WcfDefaultTool> FilterByNonLocalIdsAssignedToTools()
+        {
+            return Get(GetDbQuery($"{Alias}.ID >= {TableCreation.LOCAL_RESERVED_ID_LIMIT} AND EXISTS (SELECT 1 FROM Tools t WHERE t.DefaultToolID = {Alias}.ID)"), null);
+        }
+
         public override WcfDefaultTool ExtractFromDataReader(DbDataReader dr)
         {
             int? id = ReadNullableInt(dr, "ID");

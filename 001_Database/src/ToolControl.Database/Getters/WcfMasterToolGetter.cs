@@ -68,6 +68,14 @@ namespace ToolControl.Database.Getters
                 + $" AND EXISTS (SELECT 1 FROM Tools t WHERE t.MasterToolID = {Alias}.ID)"), null);
         }
 
+        /// <summary>
+        /// The master tools with the service's ids that the device's tools use
+        /// </summary>
+        public List<WcfMasterTool> FilterByNonLocalIdsAssignedToTools()
+        {
+            return Get(GetDbQuery($"{Alias}.ID >= {TableCreation.LOCAL_RESERVED_ID_LIMIT} AND EXISTS (SELECT 1 FROM Tools t WHERE t.MasterToolID = {Alias}.ID)"), null);
+        }
+
         public override WcfMasterTool ExtractFromDataReader(DbDataReader dr)
         {
             int? id = ReadNullableInt(dr, "ID");

@@ -35,6 +35,11 @@ namespace ToolControl.Database.Getters
                 });
         }
 
+        public List<WcfPocket> FilterByDeviceLocation(int deviceLocationId)
+        {
+            return Get(GetDbQuery(Alias + ".LocationID = @locationId"), new List<DbParameter> { DalFactory.GetDbParameter("@locationId", SqlDbType.Int, deviceLocationId) });
+        }
+
         public override WcfPocket ExtractFromDataReader(DbDataReader dr)
         {
             int? id = ReadNullableInt(dr, "ID");
@@ -71,6 +76,12 @@ namespace ToolControl.Database.Getters
         protected override string LocalAlias => "roi";
 
         protected override List<string> ColumnNames { get; } = new List<string> { "ID", "X", "Y", "Width", "Height" };
+
+        public WcfRoi GetByPocketId(int pocketId)
+        {
+            return Get(GetDbQuery(Alias + ".ID = (SELECT ROIID FROM Pockets WHERE ID = @pocketId)"),
+                new List<DbParameter> { DalFactory.GetDbParameter("@pocketId", SqlDbType.Int, pocketId) }).FirstOrDefault();
+        }
 
         public override WcfRoi ExtractFromDataReader(DbDataReader dr)
         {

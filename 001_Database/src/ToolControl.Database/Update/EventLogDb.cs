@@ -13,6 +13,7 @@ namespace ToolControl.Database.Update
     /// </summary>
     public class EventLogDb
     {
+        private const int EVENT_LOG_BATCH_SIZE = 100;
         private readonly DbConnection mDbConnection;
 
         public EventLogDb(DbConnection dbConnection, bool isServiceDb = false)
@@ -54,6 +55,36 @@ namespace ToolControl.Database.Update
         public void AddEventLogs(List<WcfEventLog> logs)
         {
             logs?.ForEach(AddEventLog);
+        }
+
+        /// <summary>
+        /// What a device still has to send the service: file transfers, and pending updates or event logs
+        /// </summary>
+        public DeviceDataToServicePendingValues IsAnyServiceUpdates()
+        {
+            var pending = DeviceDataToServicePendingValues.NONE;
+            if (Scalar(mDbConnection, DalFactory.SelectTop("1 FROM FileTransferRequests", "1")) != null)
+            {
+                pending |= DeviceDataToServicePendingValues.FILE_TRANSFER;
+            }
+            if (Scalar(mDbConnection, DalFactory.SelectTop("1 FROM PendingUpdates", "1")) != null || Scalar(mDbConnection, DalFactory.SelectTop("1 FROM EventLog", "1")) != null)
+            {
+                pending |= DeviceDataToServicePendingValues.PENDING_UPDATES_OR_EVENT_LOGS;
+            }
+            return pending;
+        }
+
+        /// <summary>
+        /// The oldest event logs, at most EVENT_LOG_BATCH_SIZE of them
+        /// </summary>
+        public List<WcfEventLog> GetNextBatch()
+        {
+            return Read(mDbConnection, DalFactory.SelectTop("* FROM EventLog ORDER BY ID", EVENT_LOG_BATCH_SIZE.ToString()), ReadEventLogFromSqlDataReader);
+        }
+
+        public void DeleteIdAndBelow(int id)
+        {
+            NonQuery(mDbConnection, "DELETE FROM EventLog WHERE ID <= @id", P("@id", SqlDbType.Int, id));
         }
 
         /// <summary>

@@ -14,7 +14,7 @@ namespace ToolControl.Database.Update
         private readonly DbConnection mDbConnection;
         private readonly bool mUseDbIdentity;
 
-        public LocationDb(DbConnection dbConnection, bool useDbIdentity)
+        public LocationDb(DbConnection dbConnection, bool useDbIdentity = false)
         {
             mDbConnection = dbConnection;
             mUseDbIdentity = useDbIdentity;
@@ -38,6 +38,14 @@ namespace ToolControl.Database.Update
         public void Add(List<WcfLocation> items)
         {
             items.ForEach(Add);
+        }
+
+        /// <summary>
+        /// The next id a device may give a location of its own (below the service's ids)
+        /// </summary>
+        public int GetNextAvailableId()
+        {
+            return new Getters.WcfLocationGetter(mDbConnection).GetNextAvailableLocalId();
         }
 
         public void Update(WcfLocation location)

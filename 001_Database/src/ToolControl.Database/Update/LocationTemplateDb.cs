@@ -74,7 +74,7 @@ namespace ToolControl.Database.Update
     /// Writes the LocationTemplates table and the generics each template offers (LocationTemplates_Generics).
     /// Made with a LogInfo (the service), it returns the event logs of the generics added and removed
     /// </summary>
-    public class LocationTemplateDb
+    public class LocationTemplateDb : IDbUpdaterBulk<WcfTemplateUpdate>, IDbUpdaterBulk<WcfTemplateGenericJunction>
     {
         private readonly DbConnection mDbConnection;
         private readonly bool mUseDbIdentity;
@@ -114,6 +114,20 @@ namespace ToolControl.Database.Update
             {
                 values.Add(("ID", P("@id", SqlDbType.Int, template.Id)));
                 Insert(mDbConnection, "LocationTemplates", values);
+            }
+        }
+
+        public void Add(List<WcfTemplateUpdate> items)
+        {
+            items.ForEach(Add);
+        }
+
+        public void Add(List<WcfTemplateGenericJunction> items)
+        {
+            foreach (var row in items)
+            {
+                NonQuery(mDbConnection, "INSERT INTO LocationTemplates_Generics (LocationTemplatesId, LocationGenericsId, WorkOrderEnabled) VALUES (@templateId, @genericId, @workOrder)",
+                    P("@templateId", SqlDbType.Int, row.TemplateId), P("@genericId", SqlDbType.Int, row.GenericId), P("@workOrder", SqlDbType.Bit, row.WorkOrderEnabled));
             }
         }
 

@@ -12,7 +12,7 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// The location tree as a closure table (LocationsClosure: every ancestor of every location, with its depth)
     /// </summary>
-    public class LocationTreeDb
+    public class LocationTreeDb : IDbUpdaterBulk<WcfLocationClosure>
     {
         private readonly DbConnection mDbConnection;
 
@@ -31,6 +31,33 @@ namespace ToolControl.Database.Update
             {
                 LinkUnder(parentChild.Id2, parentChild.Id1);
             }
+        }
+
+        public void Add(List<WcfLocationClosure> rows)
+        {
+            foreach (var row in rows)
+            {
+                NonQuery(mDbConnection, "INSERT INTO LocationsClosure (Ancestor, Descendant, Depth) VALUES (@ancestor, @descendant, @depth)",
+                    P("@ancestor", SqlDbType.Int, row.Ancestor), P("@descendant", SqlDbType.Int, row.Descendant), P("@depth", SqlDbType.Int, row.Depth));
+            }
+        }
+
+        /// <summary>
+        /// The locations right under a location
+        /// </summary>
+        public List<int> GetListOfChildrenIds(int locationId)
+        {
+            return Read(mDbConnection, "SELECT Descendant FROM LocationsClosure WHERE Ancestor = @id AND Depth = 1 ORDER BY Descendant",
+                dr => Convert.ToInt32(dr[0]), P("@id", SqlDbType.Int, locationId));
+        }
+
+        /// <summary>
+        /// The location takes a new id in the tree, keeping its place and everything under it
+        /// </summary>
+        public void RemapSubTree(int oldLocationId, int newLocationId)
+        {
+            NonQuery(mDbConnection, "UPDATE LocationsClosure SET Ancestor = @newId WHERE Ancestor = @oldId", P("@newId", SqlDbType.Int, newLocationId), P("@oldId", SqlDbType.Int, oldLocationId));
+            NonQuery(mDbConnection, "UPDATE LocationsClosure SET Descendant = @newId WHERE Descendant = @oldId", P("@newId", SqlDbType.Int, newLocationId), P("@oldId", SqlDbType.Int, oldLocationId));
         }
 
         public void AddSelfRelation(int locationId)

@@ -12,7 +12,7 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// Writes the Notifications table: who gets an email or text about which statuses at a location
     /// </summary>
-    public class NotificationsDb
+    public class NotificationsDb : IDbUpdater<WcfNotification>
     {
         private readonly DbConnection mDbConnection;
 
@@ -57,6 +57,19 @@ namespace ToolControl.Database.Update
         {
             AddRows(update, true, update.EmailAllStatuses, update.EmailAlerts, update.EmailEvents);
             AddRows(update, false, update.TextAllStatuses, update.TextAlerts, update.TextEvents);
+        }
+
+        /// <summary>
+        /// One Notifications row as the service holds it
+        /// </summary>
+        public void Add(WcfNotification notification)
+        {
+            NonQuery(mDbConnection, @"INSERT INTO Notifications (SourceLocationID, DestEmployeeID, DestGroupID, StatusID, AllStatuses, Alerts, SendEmail, SendText)
+                VALUES (@source, @employee, @group, @status, @all, @alerts, @email, @text)",
+                P("@source", SqlDbType.Int, notification.SourceLocationId), P("@employee", SqlDbType.Int, notification.DestEmployeeId),
+                P("@group", SqlDbType.Int, notification.DestGroupId), P("@status", SqlDbType.Int, notification.StatusId),
+                P("@all", SqlDbType.Bit, notification.AllStatuses), P("@alerts", SqlDbType.Bit, notification.Alerts),
+                P("@email", SqlDbType.Bit, notification.SendEmail), P("@text", SqlDbType.Bit, notification.SendText));
         }
 
         /// <summary>

@@ -53,7 +53,7 @@ namespace ToolControl.Database.Update
         }
     }
 
-    public class DeviceParametersDb : ParametersDb<ParameterNamesDevice>
+    public class DeviceParametersDb : ParametersDb<ParameterNamesDevice>, IDbUpdaterBulk<WcfParameter>
     {
         public DeviceParametersDb(DbConnection dbConnection)
             : base(dbConnection)
@@ -63,6 +63,60 @@ namespace ToolControl.Database.Update
         public void ValidateDeviceParameters()
         {
             ValidateParameters();
+        }
+
+        /// <summary>
+        /// Writes a device parameter; one that is backed up (IsBackedUp) is queued for the service (DEVICE_PARAMETERS) unless backup is false.
+        /// listId and active are the whole-number and true/false values under the names other callers give them
+        /// </summary>
+        public void UpdateSingleParameter(ParameterNamesDevice name, string valueText = null, DateTime? valueDateTime = null, int? valueLong = null,
+            double? valueDouble = null, bool? valueBoolean = null, bool backup = true, int? listId = null, bool? active = null)
+        {
+            base.UpdateSingleParameter(name, valueText, valueDateTime, valueLong ?? listId, valueDouble, valueBoolean ?? active);
+            var deviceLocationId = backup && name.IsBackedUp()
+                ? NullableInt(Scalar(mDbConnection, "SELECT d.InventoryLocationID FROM Devices d INNER JOIN Parameters p ON p.Name = @serialNumber AND p.ValueText = d.SerialNumber",
+                    P("@serialNumber", SqlDbType.VarChar, ParameterNamesDevice.SerialNumber.ToString())))
+                : null;
+            if (deviceLocationId.HasValue)
+            {
+                new PendingUpdateDb(mDbConnection).UpdateForDevice(new WcfPendingUpdate(PendingUpdateTypes.DEVICE_PARAMETERS, 0, deviceLocationId.Value, DateTime.UtcNow));
+            }
+        }
+
+        public WcfParameter Get(ParameterNamesDevice name)
+        {
+            return Read(mDbConnection, "SELECT ValueText, ValueDateTime, ValueLong, ValueDouble, ValueBoolean FROM Parameters WHERE Name = @name",
+                dr => new WcfParameter(name, dr[0] as string, dr[1] == DBNull.Value ? (DateTime?)null : Convert.ToDateTime(dr[1]), NullableInt(dr[2]),
+                    dr[3] == DBNull.Value ? (double?)null : Convert.ToDouble(dr[3]), dr[4] == DBNull.Value ? (bool?)null : Convert.ToBoolean(dr[4])),
+                P("@name", SqlDbType.VarChar, name.ToString())).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// Writes the parameters a restore brings back from the service
+        /// </summary>
+        public void Add(List<WcfParameter> items)
+        {
+            ValidateParameters();
+            foreach (var parameter in items.Where(p => Enum.TryParse(p.Name, out ParameterNamesDevice _)))
+            {
+                base.UpdateSingleParameter((ParameterNamesDevice)Enum.Parse(typeof(ParameterNamesDevice), parameter.Name), parameter.ValueText,
+                    parameter.ValueDateTime, parameter.ValueLong, parameter.ValueDouble, parameter.ValueBoolean);
+            }
+        }
+
+        public void ServiceConnectionParametersStore(ServiceConnectionParameters parameters)
+        {
+            ValidateParameters();
+            base.UpdateSingleParameter(ParameterNamesDevice.ServiceComputerName, parameters.ComputerName);
+            base.UpdateSingleParameter(ParameterNamesDevice.ServicePort, valueLong: parameters.Port);
+            base.UpdateSingleParameter(ParameterNamesDevice.ServiceUseHttps, valueBoolean: parameters.UseHttps);
+            base.UpdateSingleParameter(ParameterNamesDevice.ServiceHttpsServicePath, parameters.HttpsServicePath);
+            base.UpdateSingleParameter(ParameterNamesDevice.ServiceHttpsStreamingPath, parameters.HttpsStreamingPath);
+        }
+
+        public void ServiceConnectionParametersClear()
+        {
+            ServiceConnectionParametersStore(new ServiceConnectionParameters(null, 0, false));
         }
     }
 

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
+using System.Linq;
+using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
 using static ToolControl.Database.DbAccess;
 
@@ -65,6 +67,38 @@ namespace ToolControl.Database.Update
                 update.TimeUpdated = timeUpdated;
                 UpdateForDevice(update);
             }
+        }
+
+        /// <summary>
+        /// The update queued first, which goes to the service first; null when none is queued
+        /// </summary>
+        public WcfPendingUpdate GetTopPriority()
+        {
+            return Read(mDbConnection, DalFactory.SelectTop("* FROM PendingUpdates ORDER BY ID", "1"), ReadPendingUpdate).FirstOrDefault();
+        }
+
+        public List<WcfPendingUpdate> GetAllUpdatesForToolID(int toolId)
+        {
+            return Read(mDbConnection, "SELECT * FROM PendingUpdates WHERE ToolID = @toolId ORDER BY ID", ReadPendingUpdate, P("@toolId", SqlDbType.Int, toolId));
+        }
+
+        public List<WcfPendingUpdate> GetAllOfType(PendingUpdateTypes updateType)
+        {
+            return Read(mDbConnection, "SELECT * FROM PendingUpdates WHERE UpdateType = @updateType ORDER BY ID", ReadPendingUpdate, P("@updateType", SqlDbType.Int, (int)updateType));
+        }
+
+        public void Delete(WcfPendingUpdate update)
+        {
+            NonQuery(mDbConnection, "DELETE FROM PendingUpdates WHERE ID = @id", P("@id", SqlDbType.Int, update.ID));
+        }
+
+        private static WcfPendingUpdate ReadPendingUpdate(DbDataReader dr)
+        {
+            return new WcfPendingUpdate((PendingUpdateTypes)Convert.ToInt32(dr["UpdateType"]), Convert.ToInt32(dr["ToolID"]), Convert.ToInt32(dr["LocationID"]),
+                DateTime.SpecifyKind(Convert.ToDateTime(dr["TimeUpdated"]), DateTimeKind.Utc), Convert.ToInt32(dr["UpdateID"]), Convert.ToInt32(dr["SecondaryId"]))
+            {
+                ID = Convert.ToInt32(dr["ID"])
+            };
         }
 
         public void DeleteAllForToolId(int toolId)

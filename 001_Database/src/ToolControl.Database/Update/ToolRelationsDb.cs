@@ -32,6 +32,11 @@ namespace ToolControl.Database.Update
             items.ForEach(Add);
         }
 
+        public void DeleteAllAssignedToDeactivatedTools()
+        {
+            NonQuery(mDbConnection, "DELETE FROM ToolMaintenance WHERE ToolID IN (SELECT ID FROM Tools WHERE Deactivated = 1)");
+        }
+
         public void Update(WcfToolMaintenance maintenance)
         {
             NonQuery(mDbConnection, @"UPDATE ToolMaintenance SET DateLastMaintenance = @dateLastMaintenance, Cycles = @cycles, Uses = @uses, Issues = @issues,
@@ -198,6 +203,11 @@ namespace ToolControl.Database.Update
             items.ForEach(Add);
         }
 
+        public void DeleteAllAssignedToDeactivatedTools()
+        {
+            NonQuery(mDbConnection, "DELETE FROM ToolStatus WHERE ToolID IN (SELECT ID FROM Tools WHERE Deactivated = 1)");
+        }
+
         public void DeleteAllForToolId(int toolId)
         {
             NonQuery(mDbConnection, "DELETE FROM ToolStatus WHERE ToolID = @toolId", P("@toolId", SqlDbType.Int, toolId));
@@ -250,6 +260,11 @@ namespace ToolControl.Database.Update
             items.ForEach(Add);
         }
 
+        public void DeleteAllAssignedToDeactivatedTools()
+        {
+            NonQuery(mDbConnection, "DELETE FROM IssuedTools WHERE ToolID IN (SELECT ID FROM Tools WHERE Deactivated = 1)");
+        }
+
         public void Update(WcfIssuedTool issuedTool)
         {
             NonQuery(mDbConnection, @"UPDATE IssuedTools SET LoggingToolID = @loggingToolId, EmployeeID = @employeeId, LocationID = @locationId, GenericID = @genericId,
@@ -281,7 +296,7 @@ namespace ToolControl.Database.Update
         private readonly DbConnection mDbConnection;
         private readonly bool mUseDbIdentity;
 
-        public CompartmentDb(DbConnection dbConnection, bool useDbIdentity, bool isDevice)
+        public CompartmentDb(DbConnection dbConnection, bool useDbIdentity = false, bool isDevice = true)
         {
             mDbConnection = dbConnection;
             mUseDbIdentity = useDbIdentity;
@@ -319,6 +334,23 @@ namespace ToolControl.Database.Update
         public void DeleteAllForLocation(int locationId)
         {
             NonQuery(mDbConnection, "DELETE FROM Compartments WHERE LocationID = @locationId", P("@locationId", SqlDbType.Int, locationId));
+        }
+
+        /// <summary>
+        /// Compartments with the service's ids take ids of the device's own range, so that the service gives them new ones
+        /// </summary>
+        public void RemapAllToLocalIdRange()
+        {
+            var serviceIds = Read(mDbConnection, $"SELECT ID FROM Compartments WHERE ID >= {TableCreation.LOCAL_RESERVED_ID_LIMIT} ORDER BY ID", dr => Convert.ToInt32(dr[0]));
+            foreach (var id in serviceIds)
+            {
+                RemapId(id, new Getters.WcfCompartmentGetter(mDbConnection).GetNextAvailableLocalId());
+            }
+        }
+
+        public void RemapId(int compartmentId, int newCompartmentId)
+        {
+            NonQuery(mDbConnection, "UPDATE Compartments SET ID = @newId WHERE ID = @id", P("@newId", SqlDbType.Int, newCompartmentId), P("@id", SqlDbType.Int, compartmentId));
         }
 
         public void RemoveToolFromCompartment(int toolId)
@@ -368,6 +400,23 @@ namespace ToolControl.Database.Update
         public void Add(List<WcfToolsParentChild> items)
         {
             items.ForEach(Add);
+        }
+
+        public void DeleteAllWithParentsAssignedToDeactivatedTools()
+        {
+            NonQuery(mDbConnection, "DELETE FROM ToolsParentChild WHERE ParentId IN (SELECT ID FROM Tools WHERE Deactivated = 1)");
+        }
+
+        /// <summary>
+        /// Sets each kit tool's TopParentId to the top of its chain of parents
+        /// </summary>
+        public void RefreshAllTopParentIds()
+        {
+            NonQuery(mDbConnection, "UPDATE ToolsParentChild SET TopParentId = ParentId");
+            while (NonQuery(mDbConnection, @"UPDATE ToolsParentChild SET TopParentId = (SELECT p.ParentId FROM ToolsParentChild p WHERE p.ChildId = ToolsParentChild.TopParentId)
+                WHERE TopParentId IN (SELECT ChildId FROM ToolsParentChild)") > 0)
+            {
+            }
         }
 
         public void Delete(WcfToolsParentChild item)

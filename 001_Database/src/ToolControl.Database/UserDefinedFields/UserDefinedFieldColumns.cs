@@ -37,6 +37,29 @@ namespace ToolControl.Database.UserDefinedFields
         }
 
         /// <summary>
+        /// Drops every user-defined field column (UDF and the field id) of the target tables, whatever UserDefinedFields holds
+        /// </summary>
+        public static void DropAllUserDefinedFields(this DbConnection dbConnection)
+        {
+            foreach (var table in new[] { UserDefinedFieldTargets.Tool.TableName(), UserDefinedFieldTargets.MasterTool.TableName() })
+            {
+                var columns = new List<string>();
+                using (var cmd = DalFactory.GetDbCommand($"SELECT * FROM {table} WHERE 1 = 0", dbConnection))
+                using (var dr = cmd.ExecuteReader())
+                {
+                    for (int i = 0; i < dr.FieldCount; i++)
+                    {
+                        columns.Add(dr.GetName(i));
+                    }
+                }
+                foreach (var column in columns.Where(c => c.StartsWith("UDF") && c.Length > 3 && c.Substring(3).All(char.IsDigit)))
+                {
+                    NonQuery(dbConnection, $"ALTER TABLE {table} DROP COLUMN {column}");
+                }
+            }
+        }
+
+        /// <summary>
         /// The fields of a target table, from the cache when there is one
         /// </summary>
         internal static List<WcfUserDefinedField> GetFields(DbConnection dbConnection, IUserDefinedFieldCacheProvider udfCache, UserDefinedFieldTargets target)

@@ -1,4 +1,6 @@
+using System;
 using Common.EventAggregator.Events;
+using GuiShared.Diagnostics;
 using GuiShared.Device.Login;
 using ToolControlSystem.Enums;
 
@@ -8,6 +10,7 @@ namespace GuiShared.Events
     public class ServiceConnectionPulseEvent : PubSubEvent<bool> { }
     public class ServiceConnectionStatusUpdatedEvent : PubSubEvent<bool> { }
     public class ServicePendingUpdatePauseRequestEvent : PubSubEvent<bool> { }
+    public class ServiceDiagnosticsRequestEvent : PubSubEvent<Action<DiagnosticTestMonitor>> { }
     public class SoftwareUpdatePendingEvent : PubSubEvent<string> { }
     public class LicenseRefreshedEvent : PubSubEvent<object> { }
     public class BadgeFormatFileDownloaded : PubSubEvent<object> { }

@@ -1,4 +1,5 @@
 using Common;
+using Common.EventAggregator;
 using Common.EventAggregator.Events;
 using Common.Timers;
 using GuiShared.Diagnostics;

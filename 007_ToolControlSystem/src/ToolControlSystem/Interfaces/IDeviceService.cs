@@ -98,6 +98,10 @@ namespace ToolControlSystem.Interfaces
         [FaultContract(typeof(CustomFault))]
         void ReportSession(WcfSession session);
 
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        List<WcfCompartmentUpdate> CompartmentUpdates(List<WcfCompartmentUpdate> updates);
+
         // changes made at a device or the admin client, answered with the rows as saved
         [OperationContract]
         [FaultContract(typeof(CustomFault))]

@@ -73,7 +73,7 @@ namespace GuiShared.ServiceInterface
                 remapper.RemapMasterTool(oldMasterId, masterToolUpdate);
             }
             DeviceToolSyncDb deviceToolSync = new DeviceToolSyncDb(dbConnection, employeeId, udfCache);            
-            WcfToolUpdate[] deviceDeleteUpdates = deviceToolSync.GetDownShiftSyncInfoForDevice();
+            IEnumerable<WcfToolUpdate> deviceDeleteUpdates = deviceToolSync.GetDownShiftSyncInfoForDevice();
             foreach (WcfToolUpdate delUpdate in deviceDeleteUpdates)
             {
                 deviceToolSync.RemapTool(delUpdate, false);

@@ -272,14 +272,14 @@ namespace GuiShared.ServiceInterface
         private void LocationTemplatesSync() {
             SynchronizationStatusUpdated(GUIStrings.Template);
             mLog.Append("LocationTemplatesSync ");
-            var list = DeserializeStreamRequest<List<WcfTemplate>>(DbStreamDataTypes.LocationTemplateDownload);
+            var list = DeserializeStreamRequest<List<WcfTemplateUpdate>>(DbStreamDataTypes.LocationTemplateDownload);
             WriteItemsToDbBulk(list, new LocationTemplateDb(mDbConnection, mUseServiceDb));
         }
 
         private void LocationTemplatesGenericsSync() {
             SynchronizationStatusUpdated(EnumStrings.HotLinkTargetTypes_LocationsTab + " - " + GUIStrings.Template);
             mLog.Append("LocationTemplatesGenericsSync ");
-            var list = DeserializeStreamRequest<List<WcfTemplate_Generic>>(DbStreamDataTypes.LocationTemplateGenericDownload);
+            var list = DeserializeStreamRequest<List<WcfTemplateGenericJunction>>(DbStreamDataTypes.LocationTemplateGenericDownload);
             WriteItemsToDbBulk(list, new LocationTemplateDb(mDbConnection, mUseServiceDb));
         }
 
