@@ -4,6 +4,10 @@ using System.Data;
 using System.Data.Common;
 using System.Linq;
 using ToolControl.Database.ChangeLogging;
+using ToolControl.Database.DisplayClasses;
+using ToolControlSystem.DisplayClasses;
+using ToolControlSystem.Enums;
+using ToolControlSystem.LocalizedText;
 using ToolControlSystem.EventLog.DbChange;
 using ToolControlSystem.Wcf;
 using static ToolControl.Database.DbAccess;
@@ -265,6 +269,49 @@ namespace ToolControl.Database.Update
             : this(logInfo.DbConnection)
         {
             mLogInfo = logInfo;
+        }
+
+        /// <summary>
+        /// Every active location with the profiles the granting employee may give there (what the profiles the granter holds
+        /// there, own or through a group, at it or above it, may grant) and the profile the target employee holds there
+        /// </summary>
+        public List<LocationTreeProfilePicker> GetLocationsTreeProfilePickerForEmployee(int targetEmployeeId, int grantingEmployeeId)
+        {
+            var none = new NameId(-1, GUIStrings.None);
+            var pickers = Read(mDbConnection, @"SELECT l.ID, COALESCE(lc.Ancestor, l.ID), l.Name, l.LocationType FROM Locations l
+                LEFT JOIN LocationsClosure lc ON lc.Descendant = l.ID AND lc.Depth = 1 WHERE l.Deactivated = 0",
+                dr => new LocationTreeProfilePicker
+                {
+                    Id = Convert.ToInt32(dr[0]),
+                    ParentId = Convert.ToInt32(dr[1]),
+                    DisplayName = Convert.ToString(dr[2]),
+                    LocationType = (LocationTypes)Convert.ToInt32(dr[3]),
+                    GrantableProfiles = new List<NameId> { none },
+                    SelectedProfile = none,
+                }).ToDictionary(p => p.Id);
+            Func<DbDataReader, (int LocationId, NameId Profile)> readProfile = dr => (Convert.ToInt32(dr[0]), new NameId(Convert.ToInt32(dr[1]), Convert.ToString(dr[2])));
+            foreach (var grantable in Read(mDbConnection, @"SELECT DISTINCT lc.Descendant, p.ID, p.Name FROM LocationsClosure lc
+                    INNER JOIN (SELECT LocationId, ProfileId FROM Employees_Locations_Profiles WHERE EmployeeId = @granter
+                        UNION SELECT glp.LocationId, glp.ProfileId FROM Groups_Locations_Profiles glp
+                        INNER JOIN Employees_Groups eg ON eg.GroupId = glp.GroupId WHERE eg.EmployeeId = @granter) held ON held.LocationId = lc.Ancestor
+                    INNER JOIN ProfilesGranting pg ON pg.GrantingProfileId = held.ProfileId
+                    INNER JOIN Profiles p ON p.ID = pg.TargetProfileId AND p.ReplacementProfileId IS NULL
+                    ORDER BY p.Name", readProfile, P("@granter", SqlDbType.Int, grantingEmployeeId)))
+            {
+                if (pickers.TryGetValue(grantable.LocationId, out var picker))
+                {
+                    picker.GrantableProfiles.Add(grantable.Profile);
+                }
+            }
+            foreach (var held in Read(mDbConnection, @"SELECT elp.LocationId, p.ID, p.Name FROM Employees_Locations_Profiles elp
+                    INNER JOIN Profiles p ON p.ID = elp.ProfileId WHERE elp.EmployeeId = @target", readProfile, P("@target", SqlDbType.Int, targetEmployeeId)))
+            {
+                if (pickers.TryGetValue(held.LocationId, out var picker))
+                {
+                    picker.SelectedProfile = held.Profile;
+                }
+            }
+            return pickers.Values.ToList();
         }
 
         /// <summary>

@@ -31,6 +31,14 @@ namespace ToolControlSystem.Enums
             return type.IsDevice() || type == LocationTypes.WorkLocation;
         }
 
+        /// <summary>
+        /// A location an employee or a group can have as home: one that holds other locations
+        /// </summary>
+        public static bool IsValidGeneralHomeLocation(this LocationTypes type)
+        {
+            return !type.IsLeafOnly();
+        }
+
         public static bool IsParentTypeValid(this LocationTypes type, LocationTypes parentType)
         {
             return !parentType.IsLeafOnly();

@@ -13,7 +13,6 @@ using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
 using GuiShared.GuiUpdaters;
 using GuiShared.ViewModels;
-using ToolControl.Database.Common;
 
 namespace GuiShared.Device.Employees
 {
