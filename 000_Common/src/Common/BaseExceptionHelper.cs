@@ -8,7 +8,7 @@ namespace Common
         /// <summary>
         /// Runs the action on a pool thread; an exception it throws is logged, not lost.
         /// </summary>
-        public static Task BackgroundTaskWithExceptionLoggingAsync(Action action)
+        public static Task BackgroundTaskWithExceptionLoggingAsync(this Action action)
         {
             return Task.Run(() =>
             {

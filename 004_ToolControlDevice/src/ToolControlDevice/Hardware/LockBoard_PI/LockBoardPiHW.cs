@@ -1,6 +1,6 @@
 using GuiShared.Device.Hardware;
 using GuiShared.Device.Hardware.Mocks;
-using ToolControlDevice.Hardware.BatteryStatus;
+using GuiShared.Device.Hardware.BatteryStatus;
 using ToolControlDevice.Hardware.Commands;
 using ToolControlDevice.Hardware.DrawerState;
 using GuiShared.Device.Hardware.Interfaces;

@@ -4,7 +4,7 @@ using ToolControl.Database;
 using ToolControl.Database.Insert;
 using ToolControl.Database.Update;
 using ToolControlDevice.Hardware.BaseClasses;
-using ToolControlDevice.Hardware.BatteryControlBoard;
+using GuiShared.Device.Hardware.BatteryControlBoard;
 using ToolControlDevice.Hardware.RfidReaders;
 using ToolControlDevice.Hardware.RfidReaders.ThingMagicReader;
 using ToolControlDevice.Hardware.StatusLights;

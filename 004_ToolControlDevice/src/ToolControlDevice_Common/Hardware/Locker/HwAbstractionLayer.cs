@@ -9,7 +9,7 @@ using GuiShared.ViewModels;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
-using ToolControlDevice.Hardware.BatteryControlBoard;
+using GuiShared.Device.Hardware.BatteryControlBoard;
 
 namespace ToolControlDevice.Hardware.Locker
 {

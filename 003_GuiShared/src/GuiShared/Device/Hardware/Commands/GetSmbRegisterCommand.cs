@@ -4,7 +4,7 @@ using GuiShared.Device.Hardware.Interfaces;
 using ToolControlGUI.HwTester.Commands;
 using ToolControlHardware.Communication.Commands;
 
-namespace ToolControlDevice.Hardware.Commands
+namespace GuiShared.Device.Hardware.Commands
 {
     public class GetSmbRegisterCommand : GetSmbRegister, IHardwareCommandProvider
     {

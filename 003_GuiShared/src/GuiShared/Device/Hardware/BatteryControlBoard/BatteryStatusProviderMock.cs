@@ -1,11 +1,11 @@
 using GuiShared.Device.Hardware.Mocks;
 
-namespace ToolControlDevice.Hardware.BatteryControlBoard
+namespace GuiShared.Device.Hardware.BatteryControlBoard
 {
     internal class BatteryStatusProviderMock : BaseBatteryStatusProviderMock
     {
         private BatteryStatusUpdateHandler mBatteryStatusUpdateHandler;
-        internal BatteryStatusProviderMock() : base(simulateSnapshot: true) { 
+        internal BatteryStatusProviderMock() : base(true) { 
             mBatteryStatusUpdateHandler = new BatteryStatusUpdateHandler(this);
         }
 

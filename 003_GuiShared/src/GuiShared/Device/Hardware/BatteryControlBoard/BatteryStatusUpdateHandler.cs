@@ -5,7 +5,7 @@ using System.Linq;
 using ToolControlHardware.Batteries;
 using ToolControlSystem.Enums;
 
-namespace ToolControlDevice.Hardware.BatteryControlBoard
+namespace GuiShared.Device.Hardware.BatteryControlBoard
 {
     internal class BatteryStatusUpdateHandler : IDisposable
     {

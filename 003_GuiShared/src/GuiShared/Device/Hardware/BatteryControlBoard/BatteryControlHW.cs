@@ -1,13 +1,12 @@
 using Common;
-using ToolControlDevice.Hardware.BatteryStatus;
-using ToolControlDevice.Hardware.Commands;
-using ToolControlDevice.Hardware.DoorStatus;
-using ToolControlGUI;
+using GuiShared.Device.Hardware.BatteryStatus;
+using GuiShared.Device.Hardware.Commands;
+using GuiShared.Device.Hardware.DoorStatus;
+using GuiShared.Device.Hardware.Interfaces;
 using ToolControlSystem.Enums;
-using ToolControlSystem.Hardware;
 using ToolControlSystem.Wcf;
 
-namespace ToolControlDevice.Hardware.BatteryControlBoard
+namespace GuiShared.Device.Hardware.BatteryControlBoard
 {
     public class BatteryControlHW : AbstractHardwareCommandExecutor
     {
@@ -15,8 +14,8 @@ namespace ToolControlDevice.Hardware.BatteryControlBoard
         public BatteryStatusProvider BatteryStatusProvider { get; }
         public DoorStatusProvider DoorStatusProvider { get; }
         private readonly BatteryStatusUpdateHandler mUpdateHandler;
-        public BatteryControlHW(HardwareInterface hwInterface, BatteryControlConfig batteryConfig) 
-            : base(hwInterface, "BatteryControl", COMMAND_RETRY_ATTEMPTS, responseTimeout_ms: 0)
+        public BatteryControlHW(IHardwareInterface hwInterface, BatteryControlConfig batteryConfig) 
+            : base(hwInterface, "BatteryControl", COMMAND_RETRY_ATTEMPTS)
         {
             BatteryStatusProvider = CreateMessageHandler(()=> new BatteryStatusProvider(this, batteryConfig, true));
             mUpdateHandler= new BatteryStatusUpdateHandler(BatteryStatusProvider);

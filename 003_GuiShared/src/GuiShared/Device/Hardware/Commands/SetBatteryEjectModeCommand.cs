@@ -2,7 +2,7 @@ using ToolControlHardware.Communication.Commands;
 
 using Common;
 
-namespace ToolControlDevice.Hardware.Commands
+namespace GuiShared.Device.Hardware.Commands
 {
     public class SetBatteryEjectModeCommand : AbstractCommandProvider
     {
@@ -14,7 +14,7 @@ namespace ToolControlDevice.Hardware.Commands
         /// </summary>
         /// <param name="isEjectMode">true to enable battery eject mode, false to disable it</param>
         public SetBatteryEjectModeCommand(bool isEjectMode, System.Action<GuiShared.Device.Hardware.CommandResults> callback) :
-            base(HardwareCommands.BATTERY_EJECT_ENABLE, callback, isExpectingResponse: true, timeoutMillseconds: INITIAL_TIMEOUT)
+            base(HardwareCommands.BATTERY_EJECT_ENABLE, callback, timeoutMillisecs: INITIAL_TIMEOUT)
         {
 
             int state = isEjectMode ? 1 : 0;

@@ -6,15 +6,15 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using ToolControlDevice.Hardware.BatteryControlBoard;
-using ToolControlDevice.Hardware.Commands;
+using GuiShared.Device.Hardware.BatteryControlBoard;
+using GuiShared.Device.Hardware.Commands;
 using GuiShared.Device.Hardware.Interfaces;
-using ToolControlGUI;
+using ToolControlGUI.HwTester.Commands;
 using ToolControlHardware.Batteries;
 using ToolControlHardware.Communication.Commands;
 using ToolControlSystem.Enums;
 
-namespace ToolControlDevice.Hardware.BatteryStatus
+namespace GuiShared.Device.Hardware.BatteryStatus
 {
     public class BatteryStatusProvider : IBatteryStatusProvider, IHardwareMessageHandler
     {
@@ -80,7 +80,7 @@ namespace ToolControlDevice.Hardware.BatteryStatus
                 }
 
                 mCommandExecutor.SendCommandToDevice(
-                    new SetBatteryEjectModeCommand(isActive, onCommandComplete: result =>
+                    new SetBatteryEjectModeCommand(isActive, callback: result =>
                     {
                         if (CommandResults.Cr_Okay == result)
                         {
@@ -222,11 +222,11 @@ namespace ToolControlDevice.Hardware.BatteryStatus
                         {
                             Thread.Sleep(100); // A workaround for IRT-12296
                             mCommandExecutor.SendCommandToDevice(new GetSmbRegisterCommand(
-                                USE_V2_COMMAND: mCommandExecutor is BatteryControlHW,
-                                chargeCircuit: chargeCircuit,
-                                smbTargetDevice: batterySlot,
-                                commandId: (int)command,
-                                onCommandComplete: (result, value, completion) =>
+                                isLegacy: !(mCommandExecutor is BatteryControlHW),
+                                circuit: chargeCircuit,
+                                device: batterySlot,
+                                command: (int)command,
+                                callback: (result, value, completion) =>
                                 {
                                     if (CommandResults.Cr_Okay == result)
                                     {

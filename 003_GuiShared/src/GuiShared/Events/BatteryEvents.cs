@@ -1,0 +1,7 @@
+using Common.EventAggregator.Events;
+using GuiShared.Device.Hardware.BatteryStatus;
+
+namespace GuiShared.Events
+{
+    public class BatteryStatusUpdatedEvent : PubSubEvent<BatteryControlStatus> { }
+}

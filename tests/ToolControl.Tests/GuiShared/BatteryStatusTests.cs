@@ -1,0 +1,96 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using GuiShared.Device.Hardware.BatteryStatus;
+using GuiShared.Device.Hardware.Commands;
+using GuiShared.Device.Hardware.LockBoard_PI;
+using ToolControl.Tests.ToolControlHardware;
+using ToolControlHardware.Batteries;
+using ToolControlHardware.Communication.Commands;
+using ToolControlSystem.Enums;
+using Xunit;
+using Low = ToolControlHardware.Batteries.BatteryControlStatusFlags.BatteryControlStatusLowFlags;
+using High = ToolControlHardware.Batteries.BatteryControlStatusFlags.BatteryControlStatusHighFlags;
+
+namespace ToolControl.Tests.GuiShared
+{
+    [Collection(nameof(LockBoardTests))]
+    public class BatteryStatusTests
+    {
+        private static byte[] Payload(PeripheralIds peripheral, params (PeripheralHealthCodes Code, int Value)[] values)
+        {
+            return new[] { (byte)peripheral }.Concat(values.SelectMany(v => new[] { (byte)v.Code, (byte)v.Value, (byte)(v.Value >> 8) })).ToArray();
+        }
+
+        private static byte[] Flags(Low low, High high) => Payload(PeripheralIds.BatteryControlBoard, (PeripheralHealthCodes.StatusLow, (int)low), (PeripheralHealthCodes.StatusHigh, (int)high));
+
+        //  The device's lock-board hardware joined to the lock board (its stand-in chips) through the PC link of the board's own tests
+        [Fact]
+        public async Task LockBoardPiHW_ReadsTheBoardsBatteryStatus_AndSetsItsEjectMode()
+        {
+            using var rig = await LockBoardRig.Start();
+            var pair = new CommandExchangePair();
+            rig.Pc.MessageReceived += (command, payload) => pair.RightSide.CommandSend(command, payload);
+            pair.RightSide.MessageReceived += (command, payload) => rig.Pc.CommandSend(command, payload);
+            using var hw = new LockBoardPiHW(pair.LeftSide, BatteryControlConfig.WithUPS);
+            var updated = new TaskCompletionSource<BatteryControlStatus>();
+            hw.BatteryStatusProvider.BatteryStatusUpdated += status => updated.TrySetResult(status);
+
+            rig.Pc.CommandSend(HardwareCommands.RequestBatteryControlStatus, new byte[0]);
+            var status = await updated.Task.WaitAsync(TimeSpan.FromSeconds(15));
+
+            Assert.True(status.AC_Present);
+            Assert.Equal(new[] { BatteryState.Charging, BatteryState.Idle, BatteryState.NotPresent, BatteryState.NotPresent, BatteryState.NotPresent, BatteryState.NotPresent, BatteryState.Charging, BatteryState.NotPresent },
+                status.BatteryStatuses.Select(b => b.BatteryState));
+            Assert.Equal(new[] { 60, 90, 80 }, status.BatteryStatuses.Where(b => b.BatteryIsPresent).Select(b => b.ChargePercentage));
+            Assert.Equal(2910, status.BatteryStatuses[0].ChargeLevel);
+            Assert.Equal(77.1, status.UPS_Battery.TemperatureDegF);
+
+            var ejected = new TaskCompletionSource<ConditionCodes>();
+            hw.BatteryStatusProvider.SetBatteryEjectMode(true, true, result => ejected.TrySetResult(result));
+            Assert.Equal(ConditionCodes.Cc_Okay, await ejected.Task.WaitAsync(TimeSpan.FromSeconds(15)));
+        }
+
+        [Fact]
+        public void StatusFlags_GiveEachSlotsState_TheChargersHeldOff_AndThePowerNotGood()
+        {
+            var status = new BatteryControlStatus(BatteryControlConfig.WithUPS);
+            Assert.False(status.ExtractFromHealthPayload(Payload(PeripheralIds.Battery03, (PeripheralHealthCodes.ChargeCapacity, 4000), (PeripheralHealthCodes.ChargeLevel, 50),
+                (PeripheralHealthCodes.ManufactureDate, (21 << 9) | (3 << 5) | 14), (PeripheralHealthCodes.SerialNumber, 1234))));
+            Assert.True(status.ExtractFromHealthPayload(Flags(Low.Charger01Slot1Present | Low.Charger01Slot1PoweredByBattery | Low.Charger02Slot1Present | Low.Charger03Slot1Present,
+                High.Charger02_PowerDown | High.Charger03_PowerDownDueToFault)));
+
+            Assert.False(status.AC_Present);
+            Assert.Equal(new[] { BatteryState.Discharging, BatteryState.NotPresent, BatteryState.PoweredOff, BatteryState.NotPresent, BatteryState.Fault_Power_Limit },
+                status.BatteryStatuses.Take(5).Select(b => b.BatteryState));
+            Assert.True(status.ChargerDisabled.IsChargerDisabled(2));
+            Assert.Equal("PNG 3", status.PowerNotGoodText);
+            Assert.Equal((2000, "20010314" + "1234", new DateTime(2001, 3, 14)), (status.BatteryStatuses[2].ChargeLevel, status.BatteryStatuses[2].SerialNumber, status.BatteryStatuses[2].ManufacturingDate));
+
+            Assert.True(status.ExtractFromHealthPayload(Flags(Low.Charger01Slot1Present, High.UPS_HasAC)));
+            Assert.Null(status.BatteryStatuses[2].SerialNumber);
+            Assert.False(status.ExtractFromHealthPayload(new byte[] { (byte)PeripheralIds.Battery01, 1 }));
+        }
+
+        [Fact]
+        public void ShutdownCheck_OnBatteryPower_ShutsDownWhenNoUsableBatteryHoldsCharge_AsDamagedWhenChargeIsLeftInFailedOnes()
+        {
+            var status = new BatteryControlStatus(BatteryControlConfig.FixedUpsOnly);
+            status.ExtractFromHealthPayload(Payload(PeripheralIds.BatteryUPS01, (PeripheralHealthCodes.ChargeCapacity, 4000), (PeripheralHealthCodes.ChargeLevel, 40),
+                (PeripheralHealthCodes.ManufactureDate, (21 << 9) | (3 << 5) | 14), (PeripheralHealthCodes.SerialNumber, 1)));
+            status.ExtractFromHealthPayload(Flags(Low.Charger_UPS_Slot1Present, High.UPS_HasAC));
+            Assert.Equal((false, false), BatteryShutdownConstants.ShutdownCheck(status));
+
+            status.ExtractFromHealthPayload(Flags(Low.Charger_UPS_Slot1Present | Low.Charger_UPS_Slot1PoweredByBattery, 0));
+            Assert.Equal((false, false), BatteryShutdownConstants.ShutdownCheck(status));
+
+            status.ExtractFromHealthPayload(Payload(PeripheralIds.BatteryUPS01, (PeripheralHealthCodes.SafetyStatus, 1 << 12)));
+            Assert.True(status.UPS_Battery.HasFailedError);
+            Assert.Equal((true, true), BatteryShutdownConstants.ShutdownCheck(status));
+
+            status.ExtractFromHealthPayload(Payload(PeripheralIds.BatteryUPS01, (PeripheralHealthCodes.SafetyStatus, 1 << 1), (PeripheralHealthCodes.ChargeLevel, 5)));
+            Assert.True(status.CanClearUpsChargeErrorByDischarging());
+            Assert.Equal((true, false), BatteryShutdownConstants.ShutdownCheck(status));
+        }
+    }
+}
