@@ -24,5 +24,6 @@ namespace GuiShared
         CommandFactory CommandFactory { get; }
         ErrorHandlerDelegate ErrorHandlerFactory { get; }
         EmbeddedDisplayManager EmbeddedDisplay { get; }
+        IObservableCollectionFactory ObservableCollectionFactory { get; }
     }
 }

@@ -20,7 +20,7 @@ namespace ToolControl.Database.Update
         private readonly bool mUseDbIdentity;
         private readonly LogInfo mLogInfo;
 
-        public EmployeeDb(DbConnection dbConnection, bool useDbIdentity)
+        public EmployeeDb(DbConnection dbConnection, bool useDbIdentity = false)
         {
             mDbConnection = dbConnection;
             mUseDbIdentity = useDbIdentity;
@@ -35,6 +35,17 @@ namespace ToolControl.Database.Update
         public WcfEmployee GetById(int employeeId)
         {
             return new WcfEmployeeGetter(mDbConnection).GetByPrimaryKey(employeeId);
+        }
+
+        /// <summary>
+        /// The active employee holding the badge (a temporary badge until its end time), null when none does
+        /// </summary>
+        public WcfEmployee GetByBadge(string badge)
+        {
+            var employeeId = NullableInt(Scalar(mDbConnection, @"SELECT b.EmployeeId FROM Badges b INNER JOIN Employees e ON e.ID = b.EmployeeId
+                WHERE b.Badge = @badge AND e.Deactivated = 0 AND (b.Temporary = 0 OR b.EndTime IS NULL OR b.EndTime > @now)",
+                P("@badge", SqlDbType.NVarChar, badge), P("@now", SqlDbType.DateTime, DateTime.UtcNow)));
+            return employeeId.HasValue ? GetById(employeeId.Value) : null;
         }
 
         public void Add(WcfEmployee employee)

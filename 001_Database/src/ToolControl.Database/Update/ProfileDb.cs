@@ -5,6 +5,7 @@ using System.Data.Common;
 using System.Linq;
 using System.Reflection;
 using ToolControl.Database.ChangeLogging;
+using ToolControl.Database.Getters;
 using ToolControlSystem.Enums;
 using ToolControlSystem.EventLog.DbChange;
 using ToolControlSystem.Wcf;
@@ -31,7 +32,7 @@ namespace ToolControl.Database.Update
         private readonly bool mUseDbIdentity;
         private readonly LogInfo mLogInfo;
 
-        public ProfileDb(DbConnection dbConnection, bool useDbIdentity)
+        public ProfileDb(DbConnection dbConnection, bool useDbIdentity = false)
         {
             mDbConnection = dbConnection;
             mUseDbIdentity = useDbIdentity;
@@ -50,6 +51,29 @@ namespace ToolControl.Database.Update
         {
             return NullableInt(Scalar(mDbConnection, "SELECT ID FROM Profiles WHERE Name = @name AND ReplacementProfileId IS NULL",
                 P("@name", SqlDbType.NVarChar, name))) ?? -1;
+        }
+
+        /// <summary>
+        /// What the employee may do at the location, indexed by Permissions: the permissions of every profile the employee, or a
+        /// group of the employee, holds at the location or at a location above it, combined
+        /// </summary>
+        public bool[] GetEmployeeCombinedPermissions(int employeeId, int locationId)
+        {
+            var profileIds = Read(mDbConnection, @"SELECT elp.ProfileId FROM Employees_Locations_Profiles elp
+                    INNER JOIN LocationsClosure lc ON lc.Ancestor = elp.LocationId
+                    WHERE elp.EmployeeId = @employeeId AND lc.Descendant = @locationId
+                UNION SELECT glp.ProfileId FROM Groups_Locations_Profiles glp
+                    INNER JOIN Employees_Groups eg ON eg.GroupId = glp.GroupId
+                    INNER JOIN LocationsClosure lc ON lc.Ancestor = glp.LocationId
+                    WHERE eg.EmployeeId = @employeeId AND lc.Descendant = @locationId",
+                dr => Convert.ToInt32(dr[0]), P("@employeeId", SqlDbType.Int, employeeId), P("@locationId", SqlDbType.Int, locationId));
+            var combined = new bool[(int)PermissionColumns.Max(c => c.Permission) + 1];
+            var getter = new WcfProfileGetter(mDbConnection);
+            foreach (var permission in profileIds.Select(getter.GetByPrimaryKey).SelectMany(p => p.Permissions).Where(p => p.Allowed))
+            {
+                combined[(int)permission.Task] = true;
+            }
+            return combined;
         }
 
         public void Add(WcfProfile profile)

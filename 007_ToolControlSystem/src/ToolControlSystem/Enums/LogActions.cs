@@ -130,5 +130,15 @@ namespace ToolControlSystem.Enums
         WorkOrderWhiteListUpdated,
         ToolInfoClearedDueToConflict,
         DeviceLowDriveSpaceDetected,
+        CorruptDbRestoredFromBackup,
+        UnlockedFailedUnauthorizedUser,
+        DeviceMenuOnlyAccessStarted,
+        DeviceMenuOnlyAccessEnded,
+        BatteryEjected,
+        BatteryInserted,
+        BatteryPowerFaultError,
+        BatteryChargeError,
+        BatteryFailedError,
+        BatteryDataInvalid,
     }
 }

@@ -203,8 +203,7 @@ namespace GuiShared.Device.Hardware.BatteryStatus
                 executeMethod: x => new BatteryDetailsOverlayVM(this, mInfo).Launch(),
                 valueLocation: ConditionLocations.Wincc_TouchscreenPageDefineBattery_LaunchDetailsScreen_WindowsCommandSendingOut,
                 handlerType: HandlerType.DisplayOverlay_Background,
-                requiresSelection: true,
-                localOverlayInstance: true);
+                requiresSelection: true);
         }
 
         private void SetBatteryEjectModeCommandExecute()
@@ -214,9 +213,9 @@ namespace GuiShared.Device.Hardware.BatteryStatus
             if (mHwInterface != null)
             {
                 mHwInterface.SetBatteryEjectMode(
-                    enableMode: !mIsEjectMode,
-                    logResult: true,
-                    callBackMethod: OnHwSetBatteryEjectModeResult);
+                    isEjectMode: !mIsEjectMode,
+                    isUserRequest: true,
+                    resultCallback: OnHwSetBatteryEjectModeResult);
             }
             else
             {

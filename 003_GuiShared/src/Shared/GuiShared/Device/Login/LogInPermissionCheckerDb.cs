@@ -1,7 +1,6 @@
 using System.Data.Common;
 using Common;
 using ToolControl.Database;
-using ToolControl.Database.Query;
 using ToolControl.Database.Update;
 using ToolControlSystem;
 using ToolControlSystem.Enums;

@@ -23,5 +23,21 @@ namespace ToolControlSystem.EventLog.Events.Device
                 Data = details,
             };
         }
+
+        //  The device's corrupt database was replaced by the service's copy of it
+        public static WcfEventLog CorruptDbRestoredFromBackup(EventLogInfo info)
+        {
+            return new WcfEventLog
+            {
+                EventTime = DateTime.UtcNow,
+                ActionID = LogActions.CorruptDbRestoredFromBackup,
+                DeviceID = info.DeviceLocationId,
+                LocationSourceID = info.DeviceLocationId,
+                LocationDestID = info.DeviceLocationId,
+                EmployeeID = info.CurrentEmployeeId,
+                DataType = EventLogDataTypes.Device,
+                DataIdIs = info.DeviceLocationId,
+            };
+        }
     }
 }

@@ -1,0 +1,46 @@
+using System;
+using ToolControlSystem.Enums;
+using ToolControlSystem.Wcf;
+
+namespace ToolControlSystem.EventLog.Events.Device
+{
+    //  Event logs of access to a device
+    public static class AccessLogBuilder
+    {
+        //  A user was refused: the employee when the badge matched one, how the user scanned (dataId) and the unmatched badge (qualifier)
+        public static WcfEventLog UnlockedFailedUnauthorizedUser(EventLogInfo info, int? employer, int dataId, string qualifier)
+        {
+            var log = Create(info, LogActions.UnlockedFailedUnauthorizedUser, employer);
+            log.DataType = EventLogDataTypes.UserScanSources;
+            log.DataIdIs = dataId;
+            log.Data = qualifier;
+            return log;
+        }
+
+        //  An employee was let into the device's menu only, without a session
+        public static WcfEventLog DeviceMenuOnlyAccessStarted(EventLogInfo info)
+        {
+            return Create(info, LogActions.DeviceMenuOnlyAccessStarted, info.CurrentEmployeeId);
+        }
+
+        public static WcfEventLog DeviceMenuOnlyAccessEnded(EventLogInfo info)
+        {
+            return Create(info, LogActions.DeviceMenuOnlyAccessEnded, info.CurrentEmployeeId);
+        }
+
+        private static WcfEventLog Create(EventLogInfo info, LogActions action, int? employeeId)
+        {
+            return new WcfEventLog
+            {
+                EventTime = DateTime.UtcNow,
+                ActionID = action,
+                DeviceID = info.DeviceLocationId,
+                LocationSourceID = info.DeviceLocationId,
+                LocationDestID = info.DeviceLocationId,
+                EmployeeID = employeeId,
+                DataType = EventLogDataTypes.Device,
+                DataIdIs = info.DeviceLocationId,
+            };
+        }
+    }
+}
