@@ -1,0 +1,5 @@
+namespace Common
+{
+    //  An event with nothing to pass
+    public delegate void SimpleDelegate();
+}
