@@ -6,7 +6,7 @@ namespace ToolControlSystem.Interfaces
 {
     //  The service's contract for the devices and the admin client; the service is a separate server
     [ServiceContract(CallbackContract = typeof(IDeviceServiceCallback))]
-    public interface IDeviceService
+    public interface IDeviceService : IDropOffDeviceService
     {
         // connection of a device
         [OperationContract]

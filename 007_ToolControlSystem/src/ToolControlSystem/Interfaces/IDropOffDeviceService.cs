@@ -1,0 +1,16 @@
+using System.ServiceModel;
+using ToolControlSystem.Enums;
+using ToolControlSystem.Wcf;
+
+namespace ToolControlSystem.Interfaces
+{
+    //  The service's operations for the drop-off devices (lockers); the device's service interface holds them
+    [ServiceContract]
+    public interface IDropOffDeviceService
+    {
+        //  The employee the credential (a badge, or a user name with its password) belongs to, checked by the service
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        WcfDropOffDeviceLogInInfo LogIn(AuthenticationCredentialTypes credentialType, string credential, string password = null);
+    }
+}
