@@ -7,11 +7,15 @@ using System.Threading.Tasks;
 using Common.EventAggregator;
 using Common.EventAggregator.Events;
 using GuiShared;
+using GuiShared.Device.Employees;
 using GuiShared.Events;
 using GuiShared.ServiceInterface;
 using GuiShared.ViewModels;
 using ToolControlSystem;
+using ToolControl.Database.Update;
+using ToolControl.Tests.Database;
 using ToolControlSystem.Enums;
+using ToolControlSystem.Wcf;
 using Xunit;
 
 namespace ToolControl.Tests.GuiShared
@@ -23,14 +27,21 @@ namespace ToolControl.Tests.GuiShared
         //  The program's info object: its event manager, a command factory whose error handler just runs the work
         public class Info : DispatchProxy
         {
-            public readonly Dictionary<string, object> Values = new Dictionary<string, object>();
+            public Dictionary<string, object> Values;
 
             public static IDisplayManagerBase Create(BlockingCollection<AbstractOverlayBaseVM> shown, object embeddedDisplay = null)
             {
-                var info = DispatchProxy.Create<IDisplayManagerBase, Info>();
-                var values = ((Info)(object)info).Values;
+                return Create<IDisplayManagerBase>(shown, embeddedDisplay);
+            }
+
+            public static T Create<T>(BlockingCollection<AbstractOverlayBaseVM> shown, object embeddedDisplay = null, Dictionary<string, object> more = null)
+                where T : IDisplayManagerBase
+            {
+                var info = DispatchProxy.Create<T, Info>();
+                var values = more ?? new Dictionary<string, object>();
+                ((Info)(object)info).Values = values;
                 var events = new EventManager();
-                events.GetEvent<OverlayLaunchRequestEvent>().Subscribe(o => { o.Activate(); shown.Add(o); }, true);
+                events.GetEvent<OverlayLaunchRequestEvent>().Subscribe(o => { shown.Add(o); o.Activate(); }, true);
                 values["EventManager"] = events;
                 values["CommandFactory"] = new CommandFactory((action, location, handler) => action());
                 values["EmbeddedDisplay"] = embeddedDisplay;
@@ -77,6 +88,33 @@ namespace ToolControl.Tests.GuiShared
             Assert.Equal(ConditionCodes.Success, condition.Condition);
             Assert.Equal((AuthenticationCredentialTypes.Badge, "B-1234"), (joined.CredentialType, joined.BadgeCredential));
             Assert.Equal("net.tcp://127.0.0.1:59010", joined.ServiceConnectionParams.DisplayDetails);
+        }
+
+        [Fact]
+        public void NewBadgeAtTheDevice_OffersTheLocationsWhereTheEmployeeMayGrantAProfile()
+        {
+            using var rig = new UpdateRig("LH000042");
+            var profiles = new ProfileDb(rig.Connection, false);
+            profiles.Add(new WcfProfile { Id = 1, Name = "SuperUser", Protected = true, Permissions = ProfileDb.PermissionColumns.Select(p => new WcfPermission(p.Permission, true)).ToArray() });
+            profiles.Add(new WcfProfile { Id = 2, Name = "Operator", Permissions = new WcfPermission[0] });
+            rig.Execute("INSERT INTO Employees_Locations_Profiles VALUES (1, 1, 1); INSERT INTO ProfilesGranting VALUES (1, 2)");
+            var info = Info.Create<IDeviceInfoBase>(mShown, null, new Dictionary<string, object>
+            {
+                ["DbConnectionString"] = rig.ConnectionString,
+                ["CurrentEmployee"] = new WcfEmployee { Id = 1 },
+                ["DeviceLocation"] = new WcfLocation(LocationTypes.LockerHub) { Id = 2 },
+                ["EventInfo"] = rig.DeviceEventInfo,
+            });
+            var finished = false;
+            new EmployeeAddAtDeviceVM(info, () => finished = true).Launch();
+            Next<EmployeeAddAtDeviceVM>();
+            Next<UserScanRequestVM>();
+            info.EventManager.GetEvent<UserScanReceivedEvent>().Publish(new UserScanData("NEW-1", UserScanSources.HandHeldScanner));
+
+            var locations = Next<DialogMultiButtonVM>();
+            Assert.Equal(new[] { "Top Level", "LH000042" }, locations.Items.Select(i => i.DisplayName));
+            locations.SelectCommand.Execute(locations.Items[1]);
+            Assert.True(finished);
         }
 
         [Fact]

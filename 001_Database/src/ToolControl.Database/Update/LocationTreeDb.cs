@@ -77,6 +77,14 @@ namespace ToolControl.Database.Update
         }
 
         /// <summary>
+        /// True when the employee may do that at the location (the permissions of the profiles held there, combined)
+        /// </summary>
+        public bool PermissionCheck(int employeeId, int locationId, Permissions permission)
+        {
+            return new ProfileDb(mDbConnection).GetEmployeeCombinedPermissions(employeeId, locationId)[(int)permission];
+        }
+
+        /// <summary>
         /// The location an event of this location is filed under: its parent, or itself at the top
         /// </summary>
         public int GetParentLocationLoggingForLocationId(int locationId)

@@ -22,6 +22,7 @@ namespace GuiShared.Events
     public class WindowReinitializeRequestEvent : PubSubEvent<ReinitCustomInfo> { }
     public class SimulatorDrawerTrainingInfoEvent : PubSubEvent<DrawerSignatureCollectionModes> { }
     public class LogOutCompleteEvent : PubSubEvent<object> { }
+    public class LogInCompleteEvent : PubSubEvent<LogInCompleteData> { }
 
     public class UserScanReceivedEvent : PubSubEvent<UserScanData> { }
     public class ProcessedScanEvent : PubSubEvent<UserScanData> { }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Common;
+using GuiShared.Device.Login;
 using GuiShared.ViewModels;
 
 namespace GuiShared.Device.Hardware.EmbeddedDisplay
