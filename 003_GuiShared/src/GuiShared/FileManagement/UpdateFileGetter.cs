@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using Common;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.FileTransfer;
@@ -38,7 +37,6 @@ namespace GuiShared.FileManagement
             }
             if (current.Major != offered.Major)
             {
-                Log.Write(Log.Type.ERROR, $"{info.ApplicationType} {currentVersion} cannot update itself to {newVersion}");
                 return new ConditionInfo(ConditionCodes.DeviceVersionOutdated, ConditionLocations.SERVICE_CONNECTION, $"{currentVersion} => {newVersion}");
             }
             return null;

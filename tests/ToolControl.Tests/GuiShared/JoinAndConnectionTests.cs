@@ -1,0 +1,162 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Security.Cryptography;
+using Common.EventAggregator;
+using GuiShared;
+using GuiShared.Diagnostics;
+using GuiShared.Events;
+using GuiShared.FileManagement;
+using GuiShared.ServiceInterface;
+using ToolControl.Database.Update;
+using ToolControl.Database.UpdateManagers;
+using ToolControl.Tests.Database;
+using ToolControlSystem;
+using ToolControlSystem.Enums;
+using ToolControlSystem.Interfaces;
+using ToolControlSystem.Wcf;
+using Xunit;
+
+namespace ToolControl.Tests.GuiShared
+{
+    //  A device joining the service and keeping its connection: the device database (location 2, its tool 1) with the service played by a proxy
+    public class JoinAndConnectionTests : IDisposable
+    {
+        public class Answers : DispatchProxy
+        {
+            public Func<string, object[], object> Answer;
+            protected override object Invoke(MethodInfo method, object[] args) => Answer(method.Name, args);
+        }
+
+        private readonly UpdateRig mRig = new UpdateRig("LH000042");
+
+        public void Dispose() => mRig.Dispose();
+
+        private static T Proxy<T>(Func<string, object[], object> answer)
+        {
+            var proxy = DispatchProxy.Create<T, Answers>();
+            ((Answers)(object)proxy).Answer = answer;
+            return proxy;
+        }
+
+        private void AddLocation(int id, int parentId)
+        {
+            new LocationDb(mRig.Connection).Add(new WcfLocation(LocationTypes.WorkLocation) { Id = id, Name = "L" + id });
+            new LocationTreeDb(mRig.Connection).Add(new WcfIdRelation { Id1 = parentId, Id2 = id });
+        }
+
+        [Fact]
+        public void SubLocations_GoWithTheirDeviceIds_AndTakeTheServiceIds_MovingALocationThatHoldsOneAside()
+        {
+            AddLocation(3, 2);
+            AddLocation(100003, 1);
+            var syncer = new DeviceSubLocationSyncer();
+
+            var sent = Assert.Single(syncer.GetSubLocationSyncInfo(mRig.Connection, 2).SubLocations);
+            Assert.Equal((3, 2), (sent.LocalLocationId, sent.LocalParentId));
+            sent.LocationUpdate.Location.Id = 100003;
+            syncer.RemapSubLocations(mRig.Connection, new List<WcfDeviceLocationSyncInfo> { sent });
+
+            Assert.Equal("L3", mRig.Scalar("SELECT Name FROM Locations WHERE ID = 100003"));
+            Assert.Equal("L100003", mRig.Scalar("SELECT Name FROM Locations WHERE ID = 4"));
+            Assert.Equal(0L, mRig.Scalar("SELECT COUNT(*) FROM Locations WHERE ID = 3"));
+            Assert.Equal(new List<int> { 100003 }, new LocationTreeDb(mRig.Connection).GetListOfChildrenIds(2));
+        }
+
+        [Fact]
+        public void Compartments_ChangedAtTheDevice_AreSent_AndTakeTheServiceIds()
+        {
+            mRig.Run(new CompartmentUpdater(new List<WcfCompartmentUpdate> { new WcfCompartmentUpdate(new WcfCompartment(0, 2, CompartmentTypes.Tool, 7, 1), false) }, mRig.DeviceEventInfo));
+            var service = Proxy<IDeviceService>((op, args) => ((List<WcfCompartmentUpdate>)args[0])
+                .Select(sent => new WcfCompartmentUpdate(new WcfCompartment(sent.ID + 100000, sent.LocationID, sent.Type, sent.CompartmentNumber, sent.ToolID), false)).ToList());
+
+            CompartmentPendingUpdateHandler.Execute(mRig.Connection, new PendingUpdateDb(mRig.Connection), service);
+
+            Assert.Equal(100001L, mRig.Scalar("SELECT ID FROM Compartments WHERE CompartmentNumber = 7"));
+            Assert.Null(new PendingUpdateDb(mRig.Connection).GetTopPriority());
+        }
+
+        [Fact]
+        public void ResumeJoin_KeepsTheCredentialsAndTheServiceForTheRestart_AndClearsThem()
+        {
+            var connection = new ServiceConnectionParameters("localhost", 59001, false);
+            DeviceServiceResumeJoin.StoreCredentialsForRestart(new JoinServiceInfo(connection, "B-7"), mRig.Connection);
+            var parameters = new DeviceParametersDb(mRig.Connection);
+
+            Assert.Equal(("B-7", (int?)AuthenticationCredentialTypes.Badge), (parameters.Get(ParameterNamesDevice.ResumeJoinServiceToken).ValueText, parameters.Get(ParameterNamesDevice.ResumeJoinServiceToken).ValueLong));
+            Assert.Equal(59001, parameters.Get(ParameterNamesDevice.ServicePort).ValueLong);
+
+            DeviceServiceResumeJoin.ClearRestartCredentials(mRig.Connection, new WcfDeviceParameters { ServiceConnectionParams = connection });
+
+            Assert.Null(parameters.Get(ParameterNamesDevice.ResumeJoinServiceToken).ValueText);
+            Assert.Null(parameters.Get(ParameterNamesDevice.ServiceComputerName).ValueText);
+            Assert.Null(connection.ComputerName);
+        }
+
+        [Fact]
+        public void DeviceStatus_IsSetAndCleared_OnTheDevicesTool_QueuedForTheServiceAndAnnounced()
+        {
+            var events = new EventManager();
+            var announced = new List<int>();
+            events.GetEvent<ToolUpdateEvent>().Subscribe(ids => announced.AddRange(ids));
+            var info = Proxy<IDeviceInfoBase>((op, args) => op == "get_DbConnectionString" ? mRig.ConnectionString
+                : op == "get_EventManager" ? events : (object)new WcfLocation(LocationTypes.LockerHub) { Id = 2 });
+
+            DeviceStatusHelper.UpdateDeviceStatusState(true, ToolStatuses.DISCONNECTED_FROM_SERVICE, info, 1);
+            DeviceStatusHelper.UpdateDeviceStatusState(true, ToolStatuses.DISCONNECTED_FROM_SERVICE, info, 1);
+
+            Assert.True(DeviceStatusHelper.HasStatus(info, 1, ToolStatuses.DeviceOffline));
+            var queued = new PendingUpdateDb(mRig.Connection).GetTopPriority();
+            Assert.Equal((PendingUpdateTypes.TOOL_STATUS, 1, 2), (queued.UpdateType, queued.ToolId, queued.LocationId));
+            Assert.Equal(new[] { 1 }, announced);
+
+            DeviceStatusHelper.UpdateDeviceStatusState(false, ToolStatuses.DISCONNECTED_FROM_SERVICE, info, 1);
+
+            Assert.False(DeviceStatusHelper.HasStatus(info, 1, ToolStatuses.DeviceOffline));
+            Assert.Equal(new[] { 1, 1 }, announced);
+        }
+
+        [Fact]
+        public void License_CountsOnlyWithTheMakersSignature_AndThisBuildHoldsNoKey()
+        {
+            using (var maker = RSA.Create(2048))
+            {
+                var license = new LicenseInfo { ServiceDemoExpiration = new DateTime(2030, 1, 1) };
+                license.Signature = Convert.ToBase64String(maker.SignData(LicensingHelper.SignedContent(license), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
+                var publicKey = maker.ExportSubjectPublicKeyInfoPem();
+
+                Assert.True(LicensingHelper.VerifyLicenseSignature(license, publicKey));
+                Assert.False(LicensingHelper.VerifyLicenseSignature(license));
+                license.ServiceDemoExpiration = new DateTime(2040, 1, 1);
+                Assert.False(LicensingHelper.VerifyLicenseSignature(license, publicKey));
+            }
+        }
+
+        [Fact]
+        public void TcpPing_PassesOnAListeningPort_AndReportsARefusedOne()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            var monitor = new DiagnosticTestMonitor("TCP", ConditionLocations.SERVICE_CONNECTION, null);
+
+            Assert.True(ServiceConnectionDiagnostics.TcpPingTest("localhost", port, monitor, 8000));
+            Assert.Equal(ConditionCodes.IDLE, monitor.Result.Condition);
+
+            listener.Stop();
+            Assert.False(ServiceConnectionDiagnostics.TcpPingTest("localhost", port, monitor, 8000));
+            Assert.Equal(ConditionCodes.SOCKET_CONNECTION_REFUSED, monitor.Result.Condition);
+        }
+
+        [Fact]
+        public void SoftwareUpdate_WithinAMajorVersionIsTaken_AnotherMajorOrAnUnreadableVersionIsNot()
+        {
+            Assert.Null(UpdateFileGetter.CheckForUpdateCompatibility("9.15.2.0729", "9.16.0.0101", null));
+            Assert.Equal(ConditionCodes.DeviceVersionOutdated, UpdateFileGetter.CheckForUpdateCompatibility("9.15.2.0729", "10.0.0.1", null).Condition);
+            Assert.Equal(ConditionCodes.InvalidArgument, UpdateFileGetter.CheckForUpdateCompatibility("9.15.2.0729", "next", null).Condition);
+        }
+    }
+}
