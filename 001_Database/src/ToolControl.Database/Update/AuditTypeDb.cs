@@ -24,20 +24,35 @@ namespace ToolControl.Database.Update
         public void Add(WcfAuditType auditType)
         {
             new CustomTextDb(mDbConnection, mUseDbIdentity).Add(auditType.CustomText);
-            auditType.Id = InsertWithId(mDbConnection, mUseDbIdentity, "AuditTypes", new List<(string, DbParameter)>
+            var values = Values(auditType);
+            values.Add(("CustomTextID", P("@customTextId", SqlDbType.Int, auditType.CustomText.Id)));
+            auditType.Id = InsertWithId(mDbConnection, mUseDbIdentity, "AuditTypes", values, auditType.Id);
+        }
+
+        public void Update(WcfAuditType auditType)
+        {
+            DbAccess.Update(mDbConnection, "AuditTypes", Values(auditType), "ID = @id", P("@id", SqlDbType.Int, auditType.Id));
+            if (auditType.CustomText != null)
             {
-                ("Name", P("@name", SqlDbType.NVarChar, auditType.Name)),
-                ("CustomTextID", P("@customTextId", SqlDbType.Int, auditType.CustomText.Id)),
-                ("ConfirmationType", P("@confirmationType", SqlDbType.Int, (int)auditType.ConfirmationType)),
-                ("ToolType", P("@toolType", SqlDbType.Int, (int)auditType.ToolType)),
-                ("DualUser", P("@dualUser", SqlDbType.Bit, auditType.DualUser)),
-                ("AssumeConfirm", P("@assumeConfirm", SqlDbType.Bit, auditType.AssumeConfirm)),
-            }, auditType.Id);
+                new CustomTextDb(mDbConnection, mUseDbIdentity).UpdateForRow("AuditTypes", "CustomTextID", auditType.Id, auditType.CustomText);
+            }
         }
 
         public void Add(List<WcfAuditType> items)
         {
             items.ForEach(Add);
+        }
+
+        private static List<(string, DbParameter)> Values(WcfAuditType auditType)
+        {
+            return new List<(string, DbParameter)>
+            {
+                ("Name", P("@name", SqlDbType.NVarChar, auditType.Name)),
+                ("ConfirmationType", P("@confirmationType", SqlDbType.Int, (int)auditType.ConfirmationType)),
+                ("ToolType", P("@toolType", SqlDbType.Int, (int)auditType.ToolType)),
+                ("DualUser", P("@dualUser", SqlDbType.Bit, auditType.DualUser)),
+                ("AssumeConfirm", P("@assumeConfirm", SqlDbType.Bit, auditType.AssumeConfirm)),
+            };
         }
     }
 
