@@ -14,13 +14,13 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// Writes the Employees table and the employee's badges (Badges table)
     /// </summary>
-    public class EmployeeDb
+    public class EmployeeDb : IDbUpdaterBulk<WcfEmployee>
     {
         private readonly DbConnection mDbConnection;
         private readonly bool mUseDbIdentity;
         private readonly LogInfo mLogInfo;
 
-        public EmployeeDb(DbConnection dbConnection, bool useDbIdentity)
+        public EmployeeDb(DbConnection dbConnection, bool useDbIdentity = false)
         {
             mDbConnection = dbConnection;
             mUseDbIdentity = useDbIdentity;
@@ -37,6 +37,17 @@ namespace ToolControl.Database.Update
             return new WcfEmployeeGetter(mDbConnection).GetByPrimaryKey(employeeId);
         }
 
+        /// <summary>
+        /// The active employee holding the badge (a temporary badge until its end time), null when none does
+        /// </summary>
+        public WcfEmployee GetByBadge(string badge)
+        {
+            var employeeId = NullableInt(Scalar(mDbConnection, @"SELECT b.EmployeeId FROM Badges b INNER JOIN Employees e ON e.ID = b.EmployeeId
+                WHERE b.Badge = @badge AND e.Deactivated = 0 AND (b.Temporary = 0 OR b.EndTime IS NULL OR b.EndTime > @now)",
+                P("@badge", SqlDbType.NVarChar, badge), P("@now", SqlDbType.DateTime, DateTime.UtcNow)));
+            return employeeId.HasValue ? GetById(employeeId.Value) : null;
+        }
+
         public void Add(WcfEmployee employee)
         {
             var values = Values(employee);
@@ -50,6 +61,11 @@ namespace ToolControl.Database.Update
                 Insert(mDbConnection, "Employees", values);
             }
             WriteBadges(employee);
+        }
+
+        public void Add(List<WcfEmployee> items)
+        {
+            items.ForEach(Add);
         }
 
         public void Update(WcfEmployee employee)
@@ -137,7 +153,7 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// Writes the Groups table
     /// </summary>
-    public class GroupDb
+    public class GroupDb : IDbUpdaterBulk<WcfGroup>
     {
         private readonly DbConnection mDbConnection;
         private readonly bool mUseDbIdentity;
@@ -158,6 +174,11 @@ namespace ToolControl.Database.Update
         public void Add(WcfGroup group)
         {
             group.Id = InsertWithId(mDbConnection, mUseDbIdentity, "Groups", Values(group), group.Id);
+        }
+
+        public void Add(List<WcfGroup> items)
+        {
+            items.ForEach(Add);
         }
 
         public void Update(WcfGroup group)

@@ -4,6 +4,10 @@ using System.Data;
 using System.Data.Common;
 using System.Linq;
 using ToolControl.Database.ChangeLogging;
+using ToolControl.Database.DisplayClasses;
+using ToolControlSystem.DisplayClasses;
+using ToolControlSystem.Enums;
+using ToolControlSystem.LocalizedText;
 using ToolControlSystem.EventLog.DbChange;
 using ToolControlSystem.Wcf;
 using static ToolControl.Database.DbAccess;
@@ -67,7 +71,7 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// Writes the EmployeePins table: the hash and salt of an employee's PIN
     /// </summary>
-    public class EmployeePinsDb
+    public class EmployeePinsDb : IDbUpdaterBulk<WcfEmployeePin>
     {
         private readonly DbConnection mDbConnection;
 
@@ -80,6 +84,11 @@ namespace ToolControl.Database.Update
         {
             NonQuery(mDbConnection, "INSERT INTO EmployeePins (EmployeeId, Hash, Salt) VALUES (@id, @hash, @salt)",
                 P("@id", SqlDbType.Int, pin.EmployeeId), P("@hash", SqlDbType.VarChar, pin.Hash), P("@salt", SqlDbType.VarChar, pin.Salt));
+        }
+
+        public void Add(List<WcfEmployeePin> items)
+        {
+            items.ForEach(Add);
         }
 
         public void Update(WcfEmployeePin pin)
@@ -153,13 +162,18 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// Writes the EmployeeCertifications table
     /// </summary>
-    public class EmployeeCertificationsDb
+    public class EmployeeCertificationsDb : IDbUpdaterBulk<WcfIdRelation>
     {
         private readonly DbConnection mDbConnection;
 
         public EmployeeCertificationsDb(DbConnection dbConnection)
         {
             mDbConnection = dbConnection;
+        }
+
+        public void Add(List<WcfIdRelation> items)
+        {
+            RelationTable.Insert(mDbConnection, "EmployeeCertifications", new[] { "EmployeeId", "CertificationId" }, items.Select(r => new[] { r.Id1, r.Id2 }));
         }
 
         public void UpdateCertificationsForEmployee(int employeeId, List<int> certificationIds)
@@ -176,7 +190,7 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// Writes the Employees_Groups table; made with a LogInfo, it logs what it changes
     /// </summary>
-    public class EmployeesGroupsDb
+    public class EmployeesGroupsDb : IDbUpdaterBulk<WcfIdRelation>
     {
         private readonly DbConnection mDbConnection;
         private readonly LogInfo mLogInfo;
@@ -184,6 +198,11 @@ namespace ToolControl.Database.Update
         public EmployeesGroupsDb(DbConnection dbConnection)
         {
             mDbConnection = dbConnection;
+        }
+
+        public void Add(List<WcfIdRelation> items)
+        {
+            RelationTable.Insert(mDbConnection, "Employees_Groups", new[] { "EmployeeId", "GroupId" }, items.Select(r => new[] { r.Id1, r.Id2 }));
         }
 
         public EmployeesGroupsDb(LogInfo logInfo)
@@ -231,7 +250,7 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// Writes the Employees_Locations_Profiles table: the profile an employee has at a location
     /// </summary>
-    public class EmployeeLocationProfilesDb
+    public class EmployeeLocationProfilesDb : IDbUpdaterBulk<WcfProfileToLocation>
     {
         private readonly DbConnection mDbConnection;
         private readonly LogInfo mLogInfo;
@@ -241,10 +260,58 @@ namespace ToolControl.Database.Update
             mDbConnection = dbConnection;
         }
 
+        public void Add(List<WcfProfileToLocation> items)
+        {
+            RelationTable.Insert(mDbConnection, "Employees_Locations_Profiles", new[] { "EmployeeId", "LocationId", "ProfileId" }, items.Select(r => new[] { r.OwnerID, r.LocationID, r.ProfileID }));
+        }
+
         public EmployeeLocationProfilesDb(LogInfo logInfo)
             : this(logInfo.DbConnection)
         {
             mLogInfo = logInfo;
+        }
+
+        /// <summary>
+        /// Every active location with the profiles the granting employee may give there (what the profiles the granter holds
+        /// there, own or through a group, at it or above it, may grant) and the profile the target employee holds there
+        /// </summary>
+        public List<LocationTreeProfilePicker> GetLocationsTreeProfilePickerForEmployee(int targetEmployeeId, int grantingEmployeeId)
+        {
+            var none = new NameId(-1, GUIStrings.None);
+            var pickers = Read(mDbConnection, @"SELECT l.ID, COALESCE(lc.Ancestor, l.ID), l.Name, l.LocationType FROM Locations l
+                LEFT JOIN LocationsClosure lc ON lc.Descendant = l.ID AND lc.Depth = 1 WHERE l.Deactivated = 0",
+                dr => new LocationTreeProfilePicker
+                {
+                    Id = Convert.ToInt32(dr[0]),
+                    ParentId = Convert.ToInt32(dr[1]),
+                    DisplayName = Convert.ToString(dr[2]),
+                    LocationType = (LocationTypes)Convert.ToInt32(dr[3]),
+                    GrantableProfiles = new List<NameId> { none },
+                    SelectedProfile = none,
+                }).ToDictionary(p => p.Id);
+            Func<DbDataReader, (int LocationId, NameId Profile)> readProfile = dr => (Convert.ToInt32(dr[0]), new NameId(Convert.ToInt32(dr[1]), Convert.ToString(dr[2])));
+            foreach (var grantable in Read(mDbConnection, @"SELECT DISTINCT lc.Descendant, p.ID, p.Name FROM LocationsClosure lc
+                    INNER JOIN (SELECT LocationId, ProfileId FROM Employees_Locations_Profiles WHERE EmployeeId = @granter
+                        UNION SELECT glp.LocationId, glp.ProfileId FROM Groups_Locations_Profiles glp
+                        INNER JOIN Employees_Groups eg ON eg.GroupId = glp.GroupId WHERE eg.EmployeeId = @granter) held ON held.LocationId = lc.Ancestor
+                    INNER JOIN ProfilesGranting pg ON pg.GrantingProfileId = held.ProfileId
+                    INNER JOIN Profiles p ON p.ID = pg.TargetProfileId AND p.ReplacementProfileId IS NULL
+                    ORDER BY p.Name", readProfile, P("@granter", SqlDbType.Int, grantingEmployeeId)))
+            {
+                if (pickers.TryGetValue(grantable.LocationId, out var picker))
+                {
+                    picker.GrantableProfiles.Add(grantable.Profile);
+                }
+            }
+            foreach (var held in Read(mDbConnection, @"SELECT elp.LocationId, p.ID, p.Name FROM Employees_Locations_Profiles elp
+                    INNER JOIN Profiles p ON p.ID = elp.ProfileId WHERE elp.EmployeeId = @target", readProfile, P("@target", SqlDbType.Int, targetEmployeeId)))
+            {
+                if (pickers.TryGetValue(held.LocationId, out var picker))
+                {
+                    picker.SelectedProfile = held.Profile;
+                }
+            }
+            return pickers.Values.ToList();
         }
 
         /// <summary>
@@ -275,7 +342,7 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// Writes the Groups_Locations_Profiles table: the profile a group has at a location
     /// </summary>
-    public class GroupsLocationsProfilesDb
+    public class GroupsLocationsProfilesDb : IDbUpdaterBulk<WcfProfileToLocation>
     {
         private readonly DbConnection mDbConnection;
         private readonly LogInfo mLogInfo;
@@ -283,6 +350,11 @@ namespace ToolControl.Database.Update
         public GroupsLocationsProfilesDb(DbConnection dbConnection)
         {
             mDbConnection = dbConnection;
+        }
+
+        public void Add(List<WcfProfileToLocation> items)
+        {
+            RelationTable.Insert(mDbConnection, "Groups_Locations_Profiles", new[] { "GroupId", "LocationId", "ProfileId" }, items.Select(r => new[] { r.OwnerID, r.LocationID, r.ProfileID }));
         }
 
         public GroupsLocationsProfilesDb(LogInfo logInfo)
@@ -329,7 +401,7 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// Writes the AuditTypes_Locations table: the audit types a location uses
     /// </summary>
-    public class AuditTypesLocationsDb
+    public class AuditTypesLocationsDb : IDbUpdaterBulk<WcfIdRelation>
     {
         private readonly DbConnection mDbConnection;
         private readonly LogInfo mLogInfo;
@@ -337,6 +409,11 @@ namespace ToolControl.Database.Update
         public AuditTypesLocationsDb(DbConnection dbConnection)
         {
             mDbConnection = dbConnection;
+        }
+
+        public void Add(List<WcfIdRelation> items)
+        {
+            RelationTable.Insert(mDbConnection, "AuditTypes_Locations", new[] { "AuditTypeID", "LocationID" }, items.Select(r => new[] { r.Id1, r.Id2 }));
         }
 
         public AuditTypesLocationsDb(LogInfo logInfo)

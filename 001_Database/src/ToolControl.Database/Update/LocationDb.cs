@@ -9,12 +9,12 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// Writes the Locations table (and the location's tag)
     /// </summary>
-    public class LocationDb
+    public class LocationDb : IDbUpdaterBulk<WcfLocation>
     {
         private readonly DbConnection mDbConnection;
         private readonly bool mUseDbIdentity;
 
-        public LocationDb(DbConnection dbConnection, bool useDbIdentity)
+        public LocationDb(DbConnection dbConnection, bool useDbIdentity = false)
         {
             mDbConnection = dbConnection;
             mUseDbIdentity = useDbIdentity;
@@ -33,6 +33,19 @@ namespace ToolControl.Database.Update
                 Insert(mDbConnection, "Locations", values);
             }
             TagsTable.SetTag(mDbConnection, "LocationID", location.Id, location.Tag);
+        }
+
+        public void Add(List<WcfLocation> items)
+        {
+            items.ForEach(Add);
+        }
+
+        /// <summary>
+        /// The next id a device may give a location of its own (below the service's ids)
+        /// </summary>
+        public int GetNextAvailableId()
+        {
+            return new Getters.WcfLocationGetter(mDbConnection).GetNextAvailableLocalId();
         }
 
         public void Update(WcfLocation location)

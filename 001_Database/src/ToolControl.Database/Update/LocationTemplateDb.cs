@@ -14,7 +14,7 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// Writes the LocationGenerics table: the kinds of work location a template offers
     /// </summary>
-    public class LocationGenericDb
+    public class LocationGenericDb : IDbUpdaterBulk<WcfLocationGeneric>
     {
         private readonly DbConnection mDbConnection;
         private readonly bool mUseDbIdentity;
@@ -50,6 +50,11 @@ namespace ToolControl.Database.Update
             }
         }
 
+        public void Add(List<WcfLocationGeneric> items)
+        {
+            items.ForEach(Add);
+        }
+
         public void Update(WcfLocationGeneric generic)
         {
             NonQuery(mDbConnection, "UPDATE LocationGenerics SET Name = @name, Types = @types WHERE ID = @id",
@@ -69,7 +74,7 @@ namespace ToolControl.Database.Update
     /// Writes the LocationTemplates table and the generics each template offers (LocationTemplates_Generics).
     /// Made with a LogInfo (the service), it returns the event logs of the generics added and removed
     /// </summary>
-    public class LocationTemplateDb
+    public class LocationTemplateDb : IDbUpdaterBulk<WcfTemplateUpdate>, IDbUpdaterBulk<WcfTemplateGenericJunction>
     {
         private readonly DbConnection mDbConnection;
         private readonly bool mUseDbIdentity;
@@ -109,6 +114,20 @@ namespace ToolControl.Database.Update
             {
                 values.Add(("ID", P("@id", SqlDbType.Int, template.Id)));
                 Insert(mDbConnection, "LocationTemplates", values);
+            }
+        }
+
+        public void Add(List<WcfTemplateUpdate> items)
+        {
+            items.ForEach(Add);
+        }
+
+        public void Add(List<WcfTemplateGenericJunction> items)
+        {
+            foreach (var row in items)
+            {
+                NonQuery(mDbConnection, "INSERT INTO LocationTemplates_Generics (LocationTemplatesId, LocationGenericsId, WorkOrderEnabled) VALUES (@templateId, @genericId, @workOrder)",
+                    P("@templateId", SqlDbType.Int, row.TemplateId), P("@genericId", SqlDbType.Int, row.GenericId), P("@workOrder", SqlDbType.Bit, row.WorkOrderEnabled));
             }
         }
 

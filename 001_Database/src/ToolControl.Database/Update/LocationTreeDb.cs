@@ -12,7 +12,7 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// The location tree as a closure table (LocationsClosure: every ancestor of every location, with its depth)
     /// </summary>
-    public class LocationTreeDb
+    public class LocationTreeDb : IDbUpdaterBulk<WcfLocationClosure>
     {
         private readonly DbConnection mDbConnection;
 
@@ -33,6 +33,33 @@ namespace ToolControl.Database.Update
             }
         }
 
+        public void Add(List<WcfLocationClosure> rows)
+        {
+            foreach (var row in rows)
+            {
+                NonQuery(mDbConnection, "INSERT INTO LocationsClosure (Ancestor, Descendant, Depth) VALUES (@ancestor, @descendant, @depth)",
+                    P("@ancestor", SqlDbType.Int, row.Ancestor), P("@descendant", SqlDbType.Int, row.Descendant), P("@depth", SqlDbType.Int, row.Depth));
+            }
+        }
+
+        /// <summary>
+        /// The locations right under a location
+        /// </summary>
+        public List<int> GetListOfChildrenIds(int locationId)
+        {
+            return Read(mDbConnection, "SELECT Descendant FROM LocationsClosure WHERE Ancestor = @id AND Depth = 1 ORDER BY Descendant",
+                dr => Convert.ToInt32(dr[0]), P("@id", SqlDbType.Int, locationId));
+        }
+
+        /// <summary>
+        /// The location takes a new id in the tree, keeping its place and everything under it
+        /// </summary>
+        public void RemapSubTree(int oldLocationId, int newLocationId)
+        {
+            NonQuery(mDbConnection, "UPDATE LocationsClosure SET Ancestor = @newId WHERE Ancestor = @oldId", P("@newId", SqlDbType.Int, newLocationId), P("@oldId", SqlDbType.Int, oldLocationId));
+            NonQuery(mDbConnection, "UPDATE LocationsClosure SET Descendant = @newId WHERE Descendant = @oldId", P("@newId", SqlDbType.Int, newLocationId), P("@oldId", SqlDbType.Int, oldLocationId));
+        }
+
         public void AddSelfRelation(int locationId)
         {
             NonQuery(mDbConnection, @"INSERT INTO LocationsClosure (Ancestor, Descendant, Depth)
@@ -47,6 +74,14 @@ namespace ToolControl.Database.Update
         {
             return Scalar(mDbConnection, "SELECT 1 FROM LocationsClosure WHERE Ancestor = @parent AND Descendant = @child AND Depth = 1",
                 P("@parent", SqlDbType.Int, parentChild.Id1), P("@child", SqlDbType.Int, parentChild.Id2)) != null;
+        }
+
+        /// <summary>
+        /// True when the employee may do that at the location (the permissions of the profiles held there, combined)
+        /// </summary>
+        public bool PermissionCheck(int employeeId, int locationId, Permissions permission)
+        {
+            return new ProfileDb(mDbConnection).GetEmployeeCombinedPermissions(employeeId, locationId)[(int)permission];
         }
 
         /// <summary>

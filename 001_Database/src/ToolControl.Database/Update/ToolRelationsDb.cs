@@ -12,7 +12,7 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// Writes the ToolMaintenance table: the maintenance state of a tool per master maintenance
     /// </summary>
-    public class ToolMaintenanceDb
+    public class ToolMaintenanceDb : IDbUpdaterBulk<WcfToolMaintenance>
     {
         private readonly DbConnection mDbConnection;
 
@@ -25,6 +25,16 @@ namespace ToolControl.Database.Update
         {
             NonQuery(mDbConnection, @"INSERT INTO ToolMaintenance (ToolID, MasterMaintenanceID, DateLastMaintenance, Cycles, Uses, Issues, DueDate, WarningDate)
                 VALUES (@toolId, @masterMaintenanceId, @dateLastMaintenance, @cycles, @uses, @issues, @dueDate, @warningDate)", Parameters(maintenance));
+        }
+
+        public void Add(List<WcfToolMaintenance> items)
+        {
+            items.ForEach(Add);
+        }
+
+        public void DeleteAllAssignedToDeactivatedTools()
+        {
+            NonQuery(mDbConnection, "DELETE FROM ToolMaintenance WHERE ToolID IN (SELECT ID FROM Tools WHERE Deactivated = 1)");
         }
 
         public void Update(WcfToolMaintenance maintenance)
@@ -94,7 +104,7 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// Reads the MasterMaintenance table
     /// </summary>
-    public class MasterMaintenanceDb
+    public class MasterMaintenanceDb : IDbUpdaterBulk<WcfMasterMaintenance>
     {
         private readonly DbConnection mDbConnection;
         private readonly bool mUseDbIdentity;
@@ -117,6 +127,11 @@ namespace ToolControl.Database.Update
                 values.Add(("ID", P("@id", SqlDbType.Int, maintenance.Id)));
                 Insert(mDbConnection, "MasterMaintenance", values);
             }
+        }
+
+        public void Add(List<WcfMasterMaintenance> items)
+        {
+            items.ForEach(Add);
         }
 
         public void Update(WcfMasterMaintenance maintenance)
@@ -167,7 +182,7 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// Writes the ToolStatus table
     /// </summary>
-    public class ToolStatusDb
+    public class ToolStatusDb : IDbUpdaterBulk<WcfToolStatus>
     {
         private readonly DbConnection mDbConnection;
 
@@ -181,6 +196,16 @@ namespace ToolControl.Database.Update
             NonQuery(mDbConnection, "INSERT INTO ToolStatus (ToolID, StatusID, Info, EmployeeID, DateApplied) VALUES (@toolId, @statusId, @info, @employeeId, @dateApplied)",
                 P("@toolId", SqlDbType.Int, status.ToolID), P("@statusId", SqlDbType.Int, status.StatusID), P("@info", SqlDbType.Int, status.Info),
                 P("@employeeId", SqlDbType.Int, status.EmployeeID), P("@dateApplied", SqlDbType.DateTime, status.DateApplied));
+        }
+
+        public void Add(List<WcfToolStatus> items)
+        {
+            items.ForEach(Add);
+        }
+
+        public void DeleteAllAssignedToDeactivatedTools()
+        {
+            NonQuery(mDbConnection, "DELETE FROM ToolStatus WHERE ToolID IN (SELECT ID FROM Tools WHERE Deactivated = 1)");
         }
 
         public void DeleteAllForToolId(int toolId)
@@ -198,7 +223,7 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// Writes the IssuedTools table: who has a tool
     /// </summary>
-    public class IssuedToolDb
+    public class IssuedToolDb : IDbUpdaterBulk<WcfIssuedTool>
     {
         private readonly DbConnection mDbConnection;
 
@@ -230,6 +255,16 @@ namespace ToolControl.Database.Update
                 VALUES (@toolId, @loggingToolId, @employeeId, @locationId, @genericId, @workOrder, @issuedTime, @inTransit, @quantity, @issueBehavior)", Parameters(issuedTool));
         }
 
+        public void Add(List<WcfIssuedTool> items)
+        {
+            items.ForEach(Add);
+        }
+
+        public void DeleteAllAssignedToDeactivatedTools()
+        {
+            NonQuery(mDbConnection, "DELETE FROM IssuedTools WHERE ToolID IN (SELECT ID FROM Tools WHERE Deactivated = 1)");
+        }
+
         public void Update(WcfIssuedTool issuedTool)
         {
             NonQuery(mDbConnection, @"UPDATE IssuedTools SET LoggingToolID = @loggingToolId, EmployeeID = @employeeId, LocationID = @locationId, GenericID = @genericId,
@@ -256,12 +291,12 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// Writes the Compartments table
     /// </summary>
-    public class CompartmentDb
+    public class CompartmentDb : IDbUpdaterBulk<WcfCompartment>
     {
         private readonly DbConnection mDbConnection;
         private readonly bool mUseDbIdentity;
 
-        public CompartmentDb(DbConnection dbConnection, bool useDbIdentity, bool isDevice)
+        public CompartmentDb(DbConnection dbConnection, bool useDbIdentity = false, bool isDevice = true)
         {
             mDbConnection = dbConnection;
             mUseDbIdentity = useDbIdentity;
@@ -281,6 +316,11 @@ namespace ToolControl.Database.Update
             }
         }
 
+        public void Add(List<WcfCompartment> items)
+        {
+            items.ForEach(Add);
+        }
+
         public void Update(WcfCompartment compartment)
         {
             DbAccess.Update(mDbConnection, "Compartments", Values(compartment), "ID = @id", P("@id", SqlDbType.Int, compartment.ID));
@@ -294,6 +334,23 @@ namespace ToolControl.Database.Update
         public void DeleteAllForLocation(int locationId)
         {
             NonQuery(mDbConnection, "DELETE FROM Compartments WHERE LocationID = @locationId", P("@locationId", SqlDbType.Int, locationId));
+        }
+
+        /// <summary>
+        /// Compartments with the service's ids take ids of the device's own range, so that the service gives them new ones
+        /// </summary>
+        public void RemapAllToLocalIdRange()
+        {
+            var serviceIds = Read(mDbConnection, $"SELECT ID FROM Compartments WHERE ID >= {TableCreation.LOCAL_RESERVED_ID_LIMIT} ORDER BY ID", dr => Convert.ToInt32(dr[0]));
+            foreach (var id in serviceIds)
+            {
+                RemapId(id, new Getters.WcfCompartmentGetter(mDbConnection).GetNextAvailableLocalId());
+            }
+        }
+
+        public void RemapId(int compartmentId, int newCompartmentId)
+        {
+            NonQuery(mDbConnection, "UPDATE Compartments SET ID = @newId WHERE ID = @id", P("@newId", SqlDbType.Int, newCompartmentId), P("@id", SqlDbType.Int, compartmentId));
         }
 
         public void RemoveToolFromCompartment(int toolId)
@@ -316,7 +373,7 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// Writes the ToolsParentChild table: the tools of a kit. ChildId -1 empties the kit of ParentId
     /// </summary>
-    public class ToolsParentChildDb
+    public class ToolsParentChildDb : IDbUpdaterBulk<WcfToolsParentChild>
     {
         private readonly DbConnection mDbConnection;
 
@@ -343,6 +400,23 @@ namespace ToolControl.Database.Update
         public void Add(List<WcfToolsParentChild> items)
         {
             items.ForEach(Add);
+        }
+
+        public void DeleteAllWithParentsAssignedToDeactivatedTools()
+        {
+            NonQuery(mDbConnection, "DELETE FROM ToolsParentChild WHERE ParentId IN (SELECT ID FROM Tools WHERE Deactivated = 1)");
+        }
+
+        /// <summary>
+        /// Sets each kit tool's TopParentId to the top of its chain of parents
+        /// </summary>
+        public void RefreshAllTopParentIds()
+        {
+            NonQuery(mDbConnection, "UPDATE ToolsParentChild SET TopParentId = ParentId");
+            while (NonQuery(mDbConnection, @"UPDATE ToolsParentChild SET TopParentId = (SELECT p.ParentId FROM ToolsParentChild p WHERE p.ChildId = ToolsParentChild.TopParentId)
+                WHERE TopParentId IN (SELECT ChildId FROM ToolsParentChild)") > 0)
+            {
+            }
         }
 
         public void Delete(WcfToolsParentChild item)

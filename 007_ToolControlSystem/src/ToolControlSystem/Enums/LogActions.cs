@@ -129,5 +129,16 @@ namespace ToolControlSystem.Enums
         ServiceParametersChanged,
         WorkOrderWhiteListUpdated,
         ToolInfoClearedDueToConflict,
+        DeviceLowDriveSpaceDetected,
+        CorruptDbRestoredFromBackup,
+        UnlockedFailedUnauthorizedUser,
+        DeviceMenuOnlyAccessStarted,
+        DeviceMenuOnlyAccessEnded,
+        BatteryEjected,
+        BatteryInserted,
+        BatteryPowerFaultError,
+        BatteryChargeError,
+        BatteryFailedError,
+        BatteryDataInvalid,
     }
 }

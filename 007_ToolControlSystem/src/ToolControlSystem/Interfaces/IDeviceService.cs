@@ -6,7 +6,7 @@ namespace ToolControlSystem.Interfaces
 {
     //  The service's contract for the devices and the admin client; the service is a separate server
     [ServiceContract(CallbackContract = typeof(IDeviceServiceCallback))]
-    public interface IDeviceService
+    public interface IDeviceService : IDropOffDeviceService
     {
         // connection of a device
         [OperationContract]
@@ -98,7 +98,15 @@ namespace ToolControlSystem.Interfaces
         [FaultContract(typeof(CustomFault))]
         void ReportSession(WcfSession session);
 
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        List<WcfCompartmentUpdate> CompartmentUpdates(List<WcfCompartmentUpdate> updates);
+
         // changes made at a device or the admin client, answered with the rows as saved
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        WcfAuditTypeUpdate AuditTypeUpdate(WcfAuditTypeUpdate update);
+
         [OperationContract]
         [FaultContract(typeof(CustomFault))]
         WcfFileTransferRequest DeviceFileTransferRequest(WcfFileTransferRequest request, int deviceLocationId);

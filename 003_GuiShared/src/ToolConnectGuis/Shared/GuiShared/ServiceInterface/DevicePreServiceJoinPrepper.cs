@@ -12,9 +12,7 @@ using ToolControlSystem.Controllers;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Models;
-using ToolControlSystem.Queries;
 using ToolControlSystem.Wcf;
-using Globals;
 
 namespace GuiShared.ServiceInterface
 {
@@ -75,7 +73,7 @@ namespace GuiShared.ServiceInterface
                 remapper.RemapMasterTool(oldMasterId, masterToolUpdate);
             }
             DeviceToolSyncDb deviceToolSync = new DeviceToolSyncDb(dbConnection, employeeId, udfCache);            
-            WcfToolUpdate[] deviceDeleteUpdates = deviceToolSync.GetDownShiftSyncInfoForDevice();
+            IEnumerable<WcfToolUpdate> deviceDeleteUpdates = deviceToolSync.GetDownShiftSyncInfoForDevice();
             foreach (WcfToolUpdate delUpdate in deviceDeleteUpdates)
             {
                 deviceToolSync.RemapTool(delUpdate, false);
