@@ -30,8 +30,20 @@ namespace ToolControl.Tests.GuiShared
         {
             using var rig = await LockBoardRig.Start();
             var pair = new CommandExchangePair();
-            rig.Pc.MessageReceived += (command, payload) => pair.RightSide.CommandSend(command, payload);
-            pair.RightSide.MessageReceived += (command, payload) => rig.Pc.CommandSend(command, payload);
+            rig.Pc.MessageReceived += (command, payload) =>
+            {
+                if (command == HardwareCommands.BatteryControlStatusResponse || command == HardwareCommands.ResponseCmd)
+                {
+                    pair.RightSide.CommandSend(command, payload);
+                }
+            };
+            pair.RightSide.MessageReceived += (command, payload) =>
+            {
+                if (command != HardwareCommands.ResponseCmd)
+                {
+                    rig.Pc.CommandSend(command, payload);
+                }
+            };
             using var hw = new LockBoardPiHW(pair.LeftSide, BatteryControlConfig.WithUPS);
             var updated = new TaskCompletionSource<BatteryControlStatus>();
             hw.BatteryStatusProvider.BatteryStatusUpdated += status => updated.TrySetResult(status);

@@ -87,6 +87,8 @@ namespace ToolControl.Tests.ToolControlHardware
         public void Dispose()
         {
             Pc?.Dispose();
+            //  Let the board's receive callback close its end first: the socket's Dispose and that callback race otherwise
+            System.Threading.Thread.Sleep(250);
             Mediator.Dispose();
             Camera.Dispose();
         }
