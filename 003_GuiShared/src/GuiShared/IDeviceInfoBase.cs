@@ -1,4 +1,7 @@
+using System;
 using System.Collections.Generic;
+using GuiShared.Device.Login;
+using GuiShared.ViewModels;
 using ToolControlSystem;
 using ToolControlSystem.Wcf;
 
@@ -21,5 +24,12 @@ namespace GuiShared
         string IdAndTimeStamp();
         void SaveEventLogToDatabase(WcfEventLog eventLog);
         void SaveEventLogsToDatabase(List<WcfEventLog> eventLogs);
+
+        //  Who is at the device, with the permissions they hold at its location; the session runs from log in to log out
+        void SetLoggedInEmployee(WcfEmployee employee, bool[] combinedPermissions);
+        void SetLoggedOutEmployee();
+        void StartSession(LogInCompleteData logInData);
+        void EndSession(DateTime timeStamp, bool duringDiagnostics = false);
+        void CloseAllOverlays(OverlayFinishTypes finishType);
     }
 }

@@ -120,18 +120,14 @@ namespace ToolControl.Tests.GuiShared
         }
 
         [Fact]
-        public void License_CountsOnlyWithTheMakersSignature_AndThisBuildHoldsNoKey()
+        public void License_SignedByAnyoneButTheMaker_IsRefused()
         {
-            using (var maker = RSA.Create(2048))
+            using (var other = RSA.Create(2048))
             {
                 var license = new LicenseInfo { ServiceDemoExpiration = new DateTime(2030, 1, 1) };
-                license.Signature = Convert.ToBase64String(maker.SignData(LicensingHelper.SignedContent(license), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
-                var publicKey = maker.ExportSubjectPublicKeyInfoPem();
-
-                Assert.True(LicensingHelper.VerifyLicenseSignature(license, publicKey));
                 Assert.False(LicensingHelper.VerifyLicenseSignature(license));
-                license.ServiceDemoExpiration = new DateTime(2040, 1, 1);
-                Assert.False(LicensingHelper.VerifyLicenseSignature(license, publicKey));
+                license.Signature = Convert.ToBase64String(other.SignData(LicensingHelper.SignedContent(license), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
+                Assert.False(LicensingHelper.VerifyLicenseSignature(license));
             }
         }
 

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
@@ -33,6 +34,19 @@ namespace ToolControl.Database.Update
         public void Update(WcfDevice device)
         {
             DbAccess.Update(mDbConnection, "Devices", Values(device), "SerialNumber = @serialNumber", P("@serialNumber", SqlDbType.Char, device.SerialNumber));
+        }
+
+        //  What the device runs on, written to its row where given; a null leaves the stored value
+        public static void UpdateEquipmentInformation(DbConnectionStringBuilder connectionString, WcfDevice device, string pcInfo, string osVersion, Func<string> hwInfo)
+        {
+            device.PcInfo = pcInfo ?? device.PcInfo;
+            device.OsVersion = osVersion ?? device.OsVersion;
+            device.HwInfo = hwInfo?.Invoke() ?? device.HwInfo;
+            using (var conn = DalFactory.GetDbConnection(connectionString))
+            {
+                conn.Open();
+                new DeviceDb(conn).Update(device);
+            }
         }
 
         private static List<(string, DbParameter)> Values(WcfDevice device)

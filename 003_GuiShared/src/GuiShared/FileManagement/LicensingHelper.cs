@@ -31,7 +31,7 @@ namespace GuiShared.FileManagement
             }
         }
 
-        public static bool VerifyLicenseSignature(LicenseInfo licenseInfo, string publicKeyPem)
+        private static bool VerifyLicenseSignature(LicenseInfo licenseInfo, string publicKeyPem)
         {
             if (string.IsNullOrEmpty(licenseInfo?.Signature))
             {

@@ -22,7 +22,7 @@ namespace GuiShared.ViewModels
             mUseDisplayHandler = true;
         }
 
-        public PleaseWaitVM(Action theWork, string waitMessage, IDisplayManagerBase info, Action successAction, Action<ConditionCodes> exceptionAction, bool promptOnExit = true)
+        public PleaseWaitVM(Action theWork, string waitMessage, IDisplayManagerBase info, Action successAction = null, Action<ConditionCodes> exceptionAction = null, bool promptOnExit = true)
             : base(info, 0, null)
         {
             mTheWork = theWork;
