@@ -44,7 +44,7 @@ namespace ToolControlGUI.Employees
 
 
 		public EmployeeMainEditorVM(IDisplayManagerInfo info)
-			: base(info, GuiType.Employee, true)
+			: base(info, ConditionLocations.Employee, true)
 		{
 			InfoEditor = new EmployeeInfoEditorVM(info);
 			AddChildEditor(InfoEditor);

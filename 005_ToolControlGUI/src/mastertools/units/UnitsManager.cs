@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using ToolControlGUI.AdminClient;
-using ToolControlGUI.MasterTools.Tools;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
