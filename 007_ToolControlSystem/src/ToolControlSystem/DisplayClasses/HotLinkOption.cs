@@ -4,7 +4,7 @@ namespace ToolControlSystem.DisplayClasses
 {
     public class HotLinkOption
     {
-        public HotLinkOption(HotLinkMenuGroupTypes groupMenuType, HotLinkObjectTypes objectType, int id, int homeLocationId, int subId = -1, int homeLocationId2 = -1)
+        public HotLinkOption(HotLinkMenuGroupTypes groupMenuType, HotLinkObjectTypes objectType, int id, int homeLocationId = -1, int subId = -1, int homeLocationId2 = -1)
         {
             GroupMenuType = groupMenuType;
             ObjectType = objectType;

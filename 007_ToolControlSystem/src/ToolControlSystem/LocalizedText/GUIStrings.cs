@@ -435,5 +435,7 @@ namespace ToolControlSystem.LocalizedText
         public static string WorkOrder => ResourceManager.GetString("WorkOrder", resourceCulture);
         public static string WorkOrderWhiteList => ResourceManager.GetString("WorkOrderWhiteList", resourceCulture);
         public static string Yes => ResourceManager.GetString("Yes", resourceCulture);
+        public static string DayOfMonth => ResourceManager.GetString("DayOfMonth", resourceCulture);
+        public static string LastDayOfMonth => ResourceManager.GetString("LastDayOfMonth", resourceCulture);
     }
 }

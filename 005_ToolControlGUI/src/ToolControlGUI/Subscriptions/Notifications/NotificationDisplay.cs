@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Common;
-using Common.License;
 using System.Collections.Generic;
 
 using System.Data.OleDb;
@@ -10,18 +9,13 @@ using System.Data.SqlClient;
 using System.Data.Common;
 using System.Linq;
 using ToolControl.Database;
-using ToolControl.Database.Filters;
 using ToolControl.Database.Getters;
 
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
-using ToolControlSystem.Reports;
 using ToolControlSystem.Wcf;
-using ToolControlGUI.Inventories.UpdatePage;
-using ToolControlSystem.Wcf.Result;
 using ToolControl.Database.Update;
-using ToolControl.Database.Sql;
 
 
 namespace ToolControlGUI.Subscriptions.Notifications

@@ -1,0 +1,7 @@
+namespace ToolControlGUI.Shared
+{
+    public interface IFilteredDataGridColumns
+    {
+        bool IsFilterVisible { get; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace ToolControlSystem.Wcf.Extended
+{
+    public enum ScheduledReportDateTypes
+    {
+        Daily,
+        Monthly,
+        Last7Calendar,
+    }
+}
