@@ -5,6 +5,7 @@ using System.Data.Common;
 using System.Linq;
 using ToolControl.Database.ChangeLogging;
 using ToolControl.Database.DisplayClasses;
+using ToolControl.Database.Getters;
 using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
@@ -231,6 +232,45 @@ namespace ToolControl.Database.Update
         }
 
         /// <summary>
+        /// Every active employee and whether it is in the group; visible when the viewing employee may see employees at its home location
+        /// </summary>
+        public List<ObjectIsMemberDisplay> GetEmployeeMembersWithDisplayForGroup(int groupId, int viewingEmployeeId, bool canUpdate, Action membershipChanged = null)
+        {
+            var members = new HashSet<int>(Read(mDbConnection, "SELECT EmployeeId FROM Employees_Groups WHERE GroupId = @id", dr => Convert.ToInt32(dr[0]), P("@id", SqlDbType.Int, groupId)));
+            var canView = PermissionAtLocation(viewingEmployeeId, Permissions.EmployeeInfoView);
+            return new WcfEmployeeGetter(mDbConnection).GetAll().Where(e => !e.Deactivated)
+                .Select(e => new ObjectIsMemberDisplay(e.Id, e.DisplayName, members.Contains(e.Id), canView(e.HomeLocationId), canUpdate, membershipChanged)).ToList();
+        }
+
+        /// <summary>
+        /// Every active group and whether the employee is in it; visible when the viewing employee may see groups at its home location,
+        /// changeable when they may change its members there
+        /// </summary>
+        public List<ObjectIsMemberDisplay> GetGroupMembersWithDisplayForEmployee(int employeeId, int viewingEmployeeId, Action membershipChanged = null)
+        {
+            var groups = new HashSet<int>(Read(mDbConnection, "SELECT GroupId FROM Employees_Groups WHERE EmployeeId = @id", dr => Convert.ToInt32(dr[0]), P("@id", SqlDbType.Int, employeeId)));
+            var canView = PermissionAtLocation(viewingEmployeeId, Permissions.GroupInfoView);
+            var canChange = PermissionAtLocation(viewingEmployeeId, Permissions.GroupMemberChange);
+            return new WcfGroupGetter(mDbConnection).GetAll().Where(g => !g.Deactivated)
+                .Select(g => new ObjectIsMemberDisplay(g.Id, g.DisplayName, groups.Contains(g.Id), canView(g.HomeLocationId), canChange(g.HomeLocationId), membershipChanged)).ToList();
+        }
+
+        private Func<int, bool> PermissionAtLocation(int employeeId, Permissions permission)
+        {
+            var locationTree = new LocationTreeDb(mDbConnection);
+            var known = new Dictionary<int, bool>();
+            return locationId =>
+            {
+                if (!known.TryGetValue(locationId, out var allowed))
+                {
+                    allowed = locationTree.PermissionCheck(employeeId, locationId, permission);
+                    known[locationId] = allowed;
+                }
+                return allowed;
+            };
+        }
+
+        /// <summary>
         /// One event per row that came or went, on the employee
         /// </summary>
         internal static List<WcfEventLog> EmployeeChanges(DbConnection connection, LogInfo logInfo, int employeeId, (List<int[]> Added, List<int[]> Removed) changes, Func<int[], string> describe)
@@ -315,6 +355,38 @@ namespace ToolControl.Database.Update
         }
 
         /// <summary>
+        /// Every active employee with the profiles the granting employee may give at the location and the one it holds there
+        /// </summary>
+        public List<ObjectProfilePicker> GetEmployeesProfilePickerForLocation(int locationId, int grantingEmployeeId, Action selectionChanged = null)
+        {
+            var grantable = GetGrantableProfiles(mDbConnection, locationId, grantingEmployeeId);
+            var held = Read(mDbConnection, @"SELECT elp.EmployeeId, p.ID, p.Name FROM Employees_Locations_Profiles elp
+                    INNER JOIN Profiles p ON p.ID = elp.ProfileId WHERE elp.LocationId = @location",
+                dr => (Id: Convert.ToInt32(dr[0]), Profile: new NameId(Convert.ToInt32(dr[1]), Convert.ToString(dr[2]))), P("@location", SqlDbType.Int, locationId))
+                .GroupBy(h => h.Id).ToDictionary(h => h.Key, h => h.First().Profile);
+            return new WcfEmployeeGetter(mDbConnection).GetAll().Where(e => !e.Deactivated)
+                .Select(e => new ObjectProfilePicker(e.Id, e.DisplayName, grantable, held.TryGetValue(e.Id, out var p) ? p : grantable[0], selectionChanged)).ToList();
+        }
+
+        /// <summary>
+        /// The profiles the granting employee may give at the location (what the profiles it holds there or above, own or
+        /// through a group, may grant), after "none" (id -1)
+        /// </summary>
+        internal static List<NameId> GetGrantableProfiles(DbConnection connection, int locationId, int grantingEmployeeId)
+        {
+            var profiles = new List<NameId> { new NameId(-1, GUIStrings.None) };
+            profiles.AddRange(Read(connection, @"SELECT DISTINCT p.ID, p.Name FROM LocationsClosure lc
+                    INNER JOIN (SELECT LocationId, ProfileId FROM Employees_Locations_Profiles WHERE EmployeeId = @granter
+                        UNION SELECT glp.LocationId, glp.ProfileId FROM Groups_Locations_Profiles glp
+                        INNER JOIN Employees_Groups eg ON eg.GroupId = glp.GroupId WHERE eg.EmployeeId = @granter) held ON held.LocationId = lc.Ancestor
+                    INNER JOIN ProfilesGranting pg ON pg.GrantingProfileId = held.ProfileId
+                    INNER JOIN Profiles p ON p.ID = pg.TargetProfileId AND p.ReplacementProfileId IS NULL
+                    WHERE lc.Descendant = @location ORDER BY p.Name", dr => new NameId(Convert.ToInt32(dr[0]), Convert.ToString(dr[1])),
+                P("@granter", SqlDbType.Int, grantingEmployeeId), P("@location", SqlDbType.Int, locationId)));
+            return profiles;
+        }
+
+        /// <summary>
         /// Replaces the profiles of an employee (TargetID of each relation is the location)
         /// </summary>
         public List<WcfEventLog> UpdateLocationProfilesForEmployee(int employeeId, List<WcfProfileRelation> locationProfiles)
@@ -361,6 +433,20 @@ namespace ToolControl.Database.Update
             : this(logInfo.DbConnection)
         {
             mLogInfo = logInfo;
+        }
+
+        /// <summary>
+        /// Every active group with the profiles the granting employee may give at the location and the one it holds there
+        /// </summary>
+        public List<ObjectProfilePicker> GetGroupsProfilePickerForLocation(int locationId, int grantingEmployeeId, Action selectionChanged = null)
+        {
+            var grantable = EmployeeLocationProfilesDb.GetGrantableProfiles(mDbConnection, locationId, grantingEmployeeId);
+            var held = Read(mDbConnection, @"SELECT glp.GroupId, p.ID, p.Name FROM Groups_Locations_Profiles glp
+                    INNER JOIN Profiles p ON p.ID = glp.ProfileId WHERE glp.LocationId = @location",
+                dr => (Id: Convert.ToInt32(dr[0]), Profile: new NameId(Convert.ToInt32(dr[1]), Convert.ToString(dr[2]))), P("@location", SqlDbType.Int, locationId))
+                .GroupBy(h => h.Id).ToDictionary(h => h.Key, h => h.First().Profile);
+            return new WcfGroupGetter(mDbConnection).GetAll().Where(g => !g.Deactivated)
+                .Select(g => new ObjectProfilePicker(g.Id, g.DisplayName, grantable, held.TryGetValue(g.Id, out var p) ? p : grantable[0], selectionChanged)).ToList();
         }
 
         /// <summary>

@@ -53,6 +53,14 @@ namespace ToolControl.Database.Update
             return Get(SOURCE_AND_DESTINATION, SourceAndDestination(update)).FirstOrDefault();
         }
 
+        /// <summary>
+        /// Everything sent about a location, one per recipient
+        /// </summary>
+        public List<WcfNotificationUpdate> GetForSourceLocation(int locationId)
+        {
+            return Get("SourceLocationID = @id", P("@id", SqlDbType.Int, locationId));
+        }
+
         public void Add(WcfNotificationUpdate update)
         {
             AddRows(update, true, update.EmailAllStatuses, update.EmailAlerts, update.EmailEvents);

@@ -11,7 +11,7 @@ namespace ToolControl.Database.Validators
         /// <summary>
         /// The location exists, and one recipient (an employee or a group) that exists
         /// </summary>
-        public static List<ValidationError> Validate(WcfNotificationUpdate update, DbConnection dbConnection, bool useDbIdentity)
+        public static List<ValidationError> Validate(WcfNotificationUpdate update, DbConnection dbConnection, bool useDbIdentity = false)
         {
             var errors = new List<ValidationError>();
             ValidationHelper.CheckExists(errors, dbConnection, "Locations", update.SourceLocationId, update.SourceLocationId, FieldTypes.LocationId);
@@ -60,7 +60,7 @@ namespace ToolControl.Database.Validators
         /// A schedule kept is for a location that exists, runs one report (a standard one or a custom one that exists),
         /// goes to one recipient, on days of the week or a day of the month, at a minute of the day
         /// </summary>
-        public static List<ValidationError> Validate(WcfScheduledReport update, DbConnection dbConnection, bool useDbIdentity)
+        public static List<ValidationError> Validate(WcfScheduledReport update, DbConnection dbConnection, bool useDbIdentity = false)
         {
             var errors = new List<ValidationError>();
             if (update.Delete)

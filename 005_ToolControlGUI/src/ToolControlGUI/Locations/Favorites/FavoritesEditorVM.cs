@@ -11,21 +11,15 @@ using ToolControl.Database.Update;
 using ToolControlGUI.AdminClient;
 using ToolControlGUI.History;
 using ToolControlGUI.Shared;
-using ToolControlGUI.ToolDatabase;
 using ToolControlOperations;
 using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
-using ToolControlSystem.ObjectMap;
-using ToolControlGUI.Shared.ValidationDetails;
 using GuiShared;
 using GuiShared.ViewModels;
-using ToolControlSystem.History;
-using ToolControl.Database.Update.Logic;
 using ToolControlSystem;
 using System.Windows;
-using ToolControlGUI.Locations.ObjectMapReferenceDisplay;
 
 namespace ToolControlGUI.Locations.Favorites
 {

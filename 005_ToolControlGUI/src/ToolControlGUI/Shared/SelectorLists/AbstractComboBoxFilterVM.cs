@@ -6,7 +6,6 @@ using System.Linq;
 using System.Windows.Data;
 using Common;
 using Common.EventAggregator.Events;
-using ToolControlOperations;
 using ToolControlSystem.Interfaces;
 
 namespace ToolControlGUI.Shared.SelectorLists

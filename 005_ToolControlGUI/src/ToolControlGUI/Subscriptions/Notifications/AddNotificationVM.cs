@@ -7,16 +7,12 @@ using System.Windows;
 using System.Windows.Data;
 using System.Windows.Input;
 using Common;
-using Common.DisplayClasses;
-using Common.License;
 using ToolControl.Database;
 using ToolControl.Database.DisplayClasses;
-using ToolControl.Database.Sql;
 using ToolControl.Database.Update;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
-using ToolControlSystem.Wcf.Result;
 using GuiShared;
 using ToolControlGUI.Shared;
 

@@ -7,19 +7,15 @@ using System.Windows;
 using System.Windows.Data;
 using System.Windows.Input;
 using Common;
-using Common.DisplayClasses;
-using Common.License;
 
 using ToolControl.Database;
 using ToolControl.Database.Getters;
-using ToolControl.Database.Sql;
 using ToolControl.Database.Update;
 using ToolControl.Database.Validators;
 
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
-using ToolControlSystem.Wcf.Result;
 using GuiShared;
 using ToolControlGUI.Shared;
 

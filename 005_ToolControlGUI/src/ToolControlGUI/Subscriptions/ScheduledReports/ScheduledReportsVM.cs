@@ -20,7 +20,6 @@ using ToolControlOperations;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
-using ToolControlSystem.Validators;
 using ToolControlSystem.Wcf;
 using ToolControlSystem.Wcf.Extended;
 

@@ -22,7 +22,6 @@ using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
 using ToolControl.Database.Getters;
 using ToolControl.Database.Validators;
-using ToolControlSystem.Managers;
 
 namespace ToolControlGUI.MasterTools.ParentChild
 {

@@ -1,7 +1,8 @@
 using System;
 using System.ComponentModel;
+using ToolControlOperations;
 
-namespace ToolControlOperations
+namespace ToolControlGUI
 {
     public class ThreadHelper : BaseThreadHelper
     {

@@ -1,0 +1,54 @@
+using System;
+using System.Linq;
+using ToolControl.Database.Update;
+using ToolControlSystem.Enums;
+using ToolControlSystem.Wcf;
+using Xunit;
+
+namespace ToolControl.Tests.Database
+{
+    //  The lists the admin client's membership and profile grids show: employee 7 holds "Lead" at the root, which may see
+    //  employees and grant "Operator"; employee 8 holds "Operator" at the device and is in group 3
+    public class MembershipPickerQueryTests : IDisposable
+    {
+        private readonly UpdateRig mRig = new UpdateRig("LH000042");
+
+        public MembershipPickerQueryTests()
+        {
+            new EmployeeDb(mRig.Connection).Add(new WcfEmployee { Id = 7, LastName = "Lee", HomeLocationId = 1 });
+            new EmployeeDb(mRig.Connection).Add(new WcfEmployee { Id = 8, LastName = "Kim", HomeLocationId = 1 });
+            new GroupDb(mRig.Connection, false).Add(new WcfGroup { Id = 3, Name = "Crib", HomeLocationId = 1 });
+            var profiles = new ProfileDb(mRig.Connection);
+            profiles.Add(new WcfProfile { Id = 5, Name = "Lead", Permissions = new[] { new WcfPermission(Permissions.EmployeeInfoView, true) } });
+            profiles.Add(new WcfProfile { Id = 6, Name = "Operator" });
+            mRig.Execute("INSERT INTO ProfilesGranting (GrantingProfileId, TargetProfileId) VALUES (5, 6)");
+            mRig.Execute("INSERT INTO Employees_Locations_Profiles (EmployeeId, LocationId, ProfileId) VALUES (7, 1, 5), (8, 2, 6)");
+            mRig.Execute("INSERT INTO Employees_Groups (EmployeeId, GroupId) VALUES (8, 3)");
+        }
+
+        public void Dispose() => mRig.Dispose();
+
+        [Fact]
+        public void ProfilePicker_OffersWhatTheGranterMayGiveThere_AndShowsWhatEachHolds()
+        {
+            var pickers = new EmployeeLocationProfilesDb(mRig.Connection).GetEmployeesProfilePickerForLocation(2, 7).Where(p => p.ObjectId >= 7).OrderBy(p => p.ObjectId).ToList();
+
+            Assert.Equal(new[] { -1, 6 }, pickers[0].GrantableProfiles.Select(p => p.Id));
+            Assert.Equal((-1, 6), (pickers[0].SelectedProfile.Id, pickers[1].SelectedProfile.Id));
+        }
+
+        [Fact]
+        public void GroupMembers_AreVisibleWhereTheViewerMaySeeEmployees_AndPermissionAnywhereLooksAtEveryHeldLocation()
+        {
+            var changed = 0;
+            var members = new EmployeesGroupsDb(mRig.Connection).GetEmployeeMembersWithDisplayForGroup(3, 7, true, () => changed++).Where(m => m.ObjectId >= 7).OrderBy(m => m.ObjectId).ToList();
+            members[0].IsMember = true;
+
+            Assert.True(members.All(m => m.IsVisible && m.IsMember));
+            Assert.Equal(1, changed);
+            Assert.False(new EmployeesGroupsDb(mRig.Connection).GetEmployeeMembersWithDisplayForGroup(3, 8, true).Single(m => m.ObjectId == 7).IsVisible);
+            Assert.True(new LocationTreeDb(mRig.Connection).PermissionCheck(7, Permissions.EmployeeInfoView));
+            Assert.False(new LocationTreeDb(mRig.Connection).PermissionCheck(8, Permissions.EmployeeInfoView));
+        }
+    }
+}
