@@ -1,6 +1,11 @@
 using System;
 using System.ComponentModel;
+using System.Threading.Tasks;
+using System.Windows.Input;
+using Common;
+using GuiShared;
 using ToolControlOperations;
+using ToolControlSystem.Enums;
 
 namespace ToolControlGUI
 {
@@ -11,6 +16,59 @@ namespace ToolControlGUI
             T result = default(T);
             LaunchOnUIThreadWithExceptionsOnCallingThread(() => { result = function(); });
             return result;
+        }
+
+        public static Task BackgroundTaskWithDisplayHandler(ConditionLocations location, IDisplayManagerBase info, Action action, Action errorCallback = null)
+        {
+            return ErrorHandlerFactory.BackgroundTaskWithDisplayHandler(location, info, action, errorCallback);
+        }
+
+        public static Task LaunchOnUIThreadNoExceptionHandlingAsync(Action action)
+        {
+            var context = UIContext;
+            if (context == null)
+            {
+                return Task.Run(action);
+            }
+            var done = new TaskCompletionSource<bool>();
+            context.Post(x =>
+            {
+                try
+                {
+                    action();
+                    done.SetResult(true);
+                }
+                catch (Exception e)
+                {
+                    done.SetException(e);
+                }
+            }, null);
+            return done.Task;
+        }
+
+        public static Task LaunchOnUIThreadWithExceptionLoggingAsync(Action action)
+        {
+            return LaunchOnUIThreadNoExceptionHandlingAsync(() =>
+            {
+                try
+                {
+                    action();
+                }
+                catch (Exception e)
+                {
+                    Log.Write(e);
+                }
+            });
+        }
+
+        public static void RefreshCommandCanExecute()
+        {
+            LaunchOnUIThreadWithExceptionsOnCallingThread(CommandManager.InvalidateRequerySuggested);
+        }
+
+        public static void MoveCurrentToOnUIThread(ICollectionView view, object item)
+        {
+            LaunchOnUIThreadWithExceptionsOnCallingThread(() => view?.MoveCurrentTo(item));
         }
 
         public static void RefreshOnUIThread(ICollectionView view, bool asynchronous = false, Action onRefreshed = null)

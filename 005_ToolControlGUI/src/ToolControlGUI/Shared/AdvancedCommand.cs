@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Input;
-using Common;
 using GuiShared;
 using ToolControlSystem.Enums;
 
@@ -11,14 +10,19 @@ namespace ToolControlGUI.Shared
         private readonly ErrorHandlerDelegate mErrorHandler;
         private readonly ConditionLocations mLocation;
         private readonly HandlerType mHandlerType;
-        private readonly bool mTrack;
+        private readonly bool mMainThreadOnly;
 
-        public AdvancedCommand(ErrorHandlerDelegate errorHandler, ConditionLocations location, HandlerType handlerType = HandlerType.DisplayOverlay, bool track = false)
+        public AdvancedCommand(ErrorHandlerDelegate errorHandler, ConditionLocations location, HandlerType exceptionHandler = HandlerType.DisplayOverlay, bool mainThreadOnly = false)
         {
             mErrorHandler = errorHandler;
             mLocation = location;
-            mHandlerType = handlerType;
-            mTrack = track;
+            mHandlerType = exceptionHandler;
+            mMainThreadOnly = mainThreadOnly;
+        }
+
+        public AdvancedCommand(ErrorHandlerDelegate errorHandler, ConditionLocations location, bool mainThreadOnly)
+            : this(errorHandler, location, HandlerType.DisplayOverlay, mainThreadOnly)
+        {
         }
 
         public Predicate<object> CanExecuteDelegate { get; set; }
@@ -38,9 +42,10 @@ namespace ToolControlGUI.Shared
 
         public void Execute(object parameter)
         {
-            if (mTrack)
+            if (mMainThreadOnly)
             {
-                Log.Write(Log.Type.Activity, $"Command {mLocation}");
+                ThreadHelper.LaunchOnUIThreadWithExceptionsOnCallingThread(() => mErrorHandler(() => ExecuteDelegate?.Invoke(parameter), mLocation, mHandlerType));
+                return;
             }
             mErrorHandler(() => ExecuteDelegate?.Invoke(parameter), mLocation, mHandlerType);
         }
