@@ -1,5 +1,4 @@
 using System;
-using System.Windows;
 using System.Windows.Input;
 using Common;
 using GuiShared;
@@ -34,6 +33,11 @@ namespace ToolControlGUI.Shared
             mTryShowEnabled = tryShowEnabled;
         }
 
+        public AdvancedCommand(ErrorHandlerDelegate errorHandler, ConditionLocations location, bool track)
+            : this(errorHandler, location, HandlerType.DisplayOverlay, track)
+        {
+        }
+
         public event EventHandler CanExecuteChanged
         {
             add { CommandManager.RequerySuggested += value; }
@@ -60,10 +64,9 @@ namespace ToolControlGUI.Shared
                 Log.Write(Log.Type.Activity, $"Command {mLocation}");
             }
             Action work = () => ExecuteDelegate?.Invoke(parameter);
-            var dispatcher = Application.Current?.Dispatcher;
-            if (mMainThreadOnly && dispatcher != null && !dispatcher.CheckAccess())
+            if (mMainThreadOnly)
             {
-                mErrorHandler(() => dispatcher.Invoke(work), mLocation, mHandlerType);
+                mErrorHandler(() => ThreadHelper.LaunchOnUIThreadWithExceptionsOnCallingThread(work), mLocation, mHandlerType);
             }
             else
             {
