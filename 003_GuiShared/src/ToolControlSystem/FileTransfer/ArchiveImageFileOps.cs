@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using ToolControlSystem.Wcf;
 
 namespace ToolControlSystem.FileTransfer
 {
@@ -10,6 +11,24 @@ namespace ToolControlSystem.FileTransfer
         public static string GetTimeStampString(DateTime timeStamp)
         {
             return timeStamp.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture);
+        }
+
+        //  A drawer's image taken as it opened or as it closed in a session
+        public static string GetFileName(WcfSession session, int drawer, bool isClosedImage)
+        {
+            return $"{session.SerialNumber}_{session.EndTimeString}_{drawer}_{(isClosedImage ? "Closed" : "Open")}.jpg";
+        }
+
+        //  A camera image of a tool at a time, named by what took it
+        public static string GetFileName(DateTime timeStamp, string serialNumber, int toolId, string prefix)
+        {
+            return $"{prefix}_{serialNumber}_{GetTimeStampString(timeStamp)}_{toolId}.jpg";
+        }
+
+        //  A verification's image of a tool
+        public static string GetFileName(DateTime timeStamp, string serialNumber, int toolId, int verificationId)
+        {
+            return GetFileName(timeStamp, serialNumber, toolId, $"Verification{verificationId}");
         }
     }
 }

@@ -18,9 +18,20 @@ namespace ToolControlSystem.FileTransfer
         {
         }
 
+        public FileTypesLocator(FileTypes type, bool restoreFromDefaultIfDoesNotExist)
+            : this(type)
+        {
+            string defaultPath = Path.Combine(AppContext.BaseDirectory, FileName);
+            if (restoreFromDefaultIfDoesNotExist && !File.Exists(FullPath) && File.Exists(defaultPath))
+            {
+                System.IO.Directory.CreateDirectory(Directory);
+                File.Copy(defaultPath, FullPath);
+            }
+        }
+
         public FileTypesLocator(WcfFileTransferRequest request, string rootDirectory = null, bool executableFolderOutdated = true)
         {
-            FileName = request.FileName ?? request.Type.ToString();
+            FileName = request.FileName ?? (request.TypeIndex != 0 ? $"{request.TypeIndex}-{request.TimeStampTicks}" : request.Type.ToString());
             if (request.Type == FileTypes.DatabaseFile && FileName != null && !Path.HasExtension(FileName))
             {
                 FileName += ".db";

@@ -1,6 +1,5 @@
 using GuiShared;
 using GuiShared.ViewModels;
-using ToolControl.Common;
 using ToolControlGUI.AdminClient;
 using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;

@@ -1,4 +1,3 @@
-using GuiShared.Cache;
 using ToolControlGUI.Shared.Images;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
@@ -10,10 +9,8 @@ using Common;
 using GuiShared;
 using GuiShared.GuiUpdaters;
 using ToolControlGUI.Shared;
-using ToolControlSystem.DateFormat;
 using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.LocalizedText;
-using ToolControlSystem.ScreenObjects;
 using System;
 using System.Windows.Media;
 using System.Windows;

@@ -1,0 +1,6 @@
+using Common.EventAggregator.Events;
+
+namespace ToolControlGUI.AdminClient
+{
+    public class AdminPreferencesUpdateEvent : PubSubEvent<AdminPreferences> { }
+}
