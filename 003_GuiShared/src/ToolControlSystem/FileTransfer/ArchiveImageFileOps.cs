@@ -19,6 +19,12 @@ namespace ToolControlSystem.FileTransfer
             return $"{session.SerialNumber}_{session.EndTimeString}_{drawer}_{(isClosedImage ? "Closed" : "Open")}.jpg";
         }
 
+        //  A camera image taken at a time, named by what took it
+        public static string GetFileName(DateTime timeStamp, string serialNumber, string prefix)
+        {
+            return $"{prefix}_{serialNumber}_{GetTimeStampString(timeStamp)}.jpg";
+        }
+
         //  A camera image of a tool at a time, named by what took it
         public static string GetFileName(DateTime timeStamp, string serialNumber, int toolId, string prefix)
         {
