@@ -174,6 +174,14 @@ namespace ToolControl.Database.Update
         }
 
         /// <summary>
+        /// Minutes after which an issued tool is overdue; 0 when not set (no tool is overdue)
+        /// </summary>
+        public int GetIssuedToolsPastDueTimeMinutes()
+        {
+            return ReadAll().TryGetValue(ParameterNamesService.IssuedToolsPastDueTimeMinutes.ToString(), out var value) ? value.Long ?? 0 : 0;
+        }
+
+        /// <summary>
         /// Writes the parts of the update that are given (the SMTP password too, when given); the login is not kept here
         /// </summary>
         public void UpdateServiceParameters(WcfServiceParameters update, string smtpPassword = null)

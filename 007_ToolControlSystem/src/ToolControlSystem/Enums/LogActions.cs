@@ -140,5 +140,13 @@ namespace ToolControlSystem.Enums
         BatteryChargeError,
         BatteryFailedError,
         BatteryDataInvalid,
+        ToolIssueVerificationImageCaptured,
+        ToolIssueVerificationImageError,
+        ToolReturnVerificationImageCaptured,
+        ToolReturnVerificationImageError,
+        ToolIssueVerificationConfirmed,
+        ToolIssueVerificationDeclined,
+        ToolReturnVerificationConfirmed,
+        ToolReturnVerificationDeclined,
     }
 }

@@ -14,5 +14,6 @@ namespace ToolControlSystem.Enums
         DeviceBannerFontSize,
         UserDefinedFieldTitleTool01,
         UserDefinedFieldTitleTool02,
+        IssuedToolsPastDueTimeMinutes,
     }
 }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using ToolControl.Database.DisplayClasses;
-using ToolControlGUI.Tools.Enums;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using ToolControl.Database.DisplayClasses;
-using ToolControlGUI.Tools.Enums;
 using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;

@@ -12,22 +12,15 @@ namespace ToolControlGUI.Tools.DisplayClasses
 
     using ToolControl.Database.DisplayClasses;
 
-    using ToolControlGui;
-
     using ToolControlOperations;
 
     using ToolControlSystem;
     using ToolControlSystem.DisplayClasses;
     using ToolControlSystem.Enums;
     using ToolControlSystem.EventLog.Events.Device;
-    using ToolControlSystem.EventLog.EventArgs.BaseEventArgs;
-    using ToolControlSystem.EventLog.EventArgs.DeviceEventArgs;
     using ToolControlSystem.Interfaces;
     using ToolControlSystem.LocalizedText;
-    using ToolControlSystem.PluginLoading;
     using ToolControlSystem.Wcf;
-
-    using WpfControls.Editors;
 
     /// <summary>
     /// A more object oriented approach to dealing with a tool and it's potential issuance
