@@ -28,6 +28,17 @@ namespace ToolControl.Tests.Database
         }
 
         [Fact]
+        public void LocationPathRunsFromRootOrTop()
+        {
+            mRig.Run(new LocationUpdater(new WcfLocationUpdate { Location = new WcfLocation(LocationTypes.Location) { Id = 10, Name = "Crib" }, ParentId = 1 }, false, null));
+            mRig.Run(new LocationUpdater(new WcfLocationUpdate { Location = new WcfLocation(LocationTypes.Location) { Id = 11, Name = "Bench" }, ParentId = 10 }, false, null));
+            var treeDb = new ToolControl.Database.Update.LocationTreeDb(mRig.Connection);
+
+            Assert.Equal("Crib/Bench", treeDb.GetLocationPath(11, 10));
+            Assert.Equal(mRig.Scalar("SELECT Name FROM Locations WHERE ID = 1") + "/Crib/Bench", treeDb.GetLocationPath(11));
+        }
+
+        [Fact]
         public void TreeUpdaterReplacesTree()
         {
             mRig.Run(new LocationUpdater(new WcfLocationUpdate { Location = new WcfLocation(LocationTypes.Location) { Id = 10, Name = "Crib" }, ParentId = 1 }, false, null));

@@ -12,5 +12,7 @@ namespace ToolControl.Database.DisplayClasses
         string IssuedToolDescriptionString { get; }
 
         string LocationInfo { get; }
+
+        bool IsPersonalTool { get; }
     }
 }

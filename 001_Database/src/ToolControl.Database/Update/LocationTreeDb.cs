@@ -12,7 +12,7 @@ namespace ToolControl.Database.Update
     /// <summary>
     /// The location tree as a closure table (LocationsClosure: every ancestor of every location, with its depth)
     /// </summary>
-    public class LocationTreeDb : IDbUpdaterBulk<WcfLocationClosure>
+    public partial class LocationTreeDb : IDbUpdaterBulk<WcfLocationClosure>
     {
         private readonly DbConnection mDbConnection;
 

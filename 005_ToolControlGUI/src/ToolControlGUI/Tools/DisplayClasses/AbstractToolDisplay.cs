@@ -57,6 +57,8 @@ namespace ToolControlGUI.Tools.DisplayClasses
 
         public string ToolDescriptionString => Format(mDetailsStringFormat);
 
+        public bool IsPersonalTool => false;
+
         /// <summary>
         /// The compartment or the drawer the tool sits in; null when it has neither
         /// </summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using GuiShared.ViewModels;
 using ToolControl.Database.DisplayClasses;
 using ToolControlSystem;
 using ToolControlSystem.DisplayClasses;
