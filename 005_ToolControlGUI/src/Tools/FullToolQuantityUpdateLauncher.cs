@@ -1,11 +1,7 @@
 using GuiShared;
 using System.Windows;
-using GuiShared.DisplayManagers;
-using GuiShared.Getters;
-using GuiShared.WcfWrappers;
 using ToolControlGUI.Tools.DisplayClasses;
 using ToolControl.Database;
-using ToolControlSystem.Database;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
 using GuiShared.ViewModels;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.Serialization;
 using System.Text;
 using ToolControlSystem.Interfaces;
@@ -65,6 +66,14 @@ namespace ToolControlSystem.Wcf
         [DataMember]
         public string Tag { get; set; }
 
+        /// <summary>
+        /// The tools in process that travel in the bag, with their responsible and issued-to employees
+        /// </summary>
+        [DataMember]
+        public List<WcfToolInProcess> ToolsInProcess { get; set; } = new List<WcfToolInProcess>();
+
+        public int NumberOfToolsInProcess => ToolsInProcess?.Count ?? 0;
+
         public string LogInfo()
         {
             return $"{nameof(Id)} = {Id}; {nameof(Tag)} = {Tag}; ";
@@ -113,6 +122,12 @@ namespace ToolControlSystem.Wcf
 
         [DataMember]
         public int? DestEmpId { get; set; }
+
+        [DataMember]
+        public string RespEmpDisplayName { get; set; }
+
+        [DataMember]
+        public WcfNameId IssuedToEmp { get; set; }
 
         public string LogInfo()
         {
