@@ -7,12 +7,8 @@ namespace ToolControl.Database.DisplayClasses
 {
     //  A location of the tree with the profiles the granting employee may give there (the first, id -1, gives none)
     //  and the one the target holds there
-    public class LocationTreeProfilePicker : IScreenObject
+    public class LocationTreeProfilePicker : LocationTreeDisplay
     {
-        public int Id { get; set; }
-        public int ParentId { get; set; }
-        public string DisplayName { get; set; }
-        public LocationTypes LocationType { get; set; }
         public List<NameId> GrantableProfiles { get; set; }
         public NameId SelectedProfile { get; set; }
     }

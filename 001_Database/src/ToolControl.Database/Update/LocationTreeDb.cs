@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.Linq;
+using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
 using static ToolControl.Database.DbAccess;
@@ -169,6 +170,84 @@ namespace ToolControl.Database.Update
                 NonQuery(mDbConnection, "INSERT INTO LocationsClosure (Ancestor, Descendant, Depth) VALUES (@ancestor, @descendant, @depth)",
                     P("@ancestor", SqlDbType.Int, row.Ancestor), P("@descendant", SqlDbType.Int, row.Descendant), P("@depth", SqlDbType.Int, row.Depth));
             }
+        }
+
+        /// <summary>
+        /// True when the employee holds a profile, own or through a group, at the location or above it
+        /// </summary>
+        public bool ProfileCheck(int employeeId, int locationId)
+        {
+            return Scalar(mDbConnection, @"SELECT 1 FROM LocationsClosure lc WHERE lc.Descendant = @locationId AND (
+                EXISTS (SELECT 1 FROM Employees_Locations_Profiles elp WHERE elp.EmployeeId = @employeeId AND elp.LocationId = lc.Ancestor)
+                OR EXISTS (SELECT 1 FROM Groups_Locations_Profiles glp INNER JOIN Employees_Groups eg ON eg.GroupId = glp.GroupId
+                    WHERE eg.EmployeeId = @employeeId AND glp.LocationId = lc.Ancestor))",
+                P("@employeeId", SqlDbType.Int, employeeId), P("@locationId", SqlDbType.Int, locationId)) != null;
+        }
+
+        /// <summary>
+        /// The active locations at and under a location, each with its parent (the top location is its own parent)
+        /// </summary>
+        public List<LocationTreeDisplay> GetLocationTreeDisplay(int rootLocationId, bool includeToolCribSubLocations = true)
+        {
+            return ReadTreeDisplays("INNER JOIN LocationsClosure below ON below.Descendant = l.ID AND below.Ancestor = @root",
+                P("@root", SqlDbType.Int, rootLocationId))
+                .Where(l => includeToolCribSubLocations || l.LocationType != LocationTypes.ToolCribSub).ToList();
+        }
+
+        /// <summary>
+        /// The locations that can hold others (the organisation), where an employee or a group can have its home
+        /// </summary>
+        public List<LocationTreeDisplay> GetOrgLocationTreeForGeneralHomeLocation()
+        {
+            return GetOrgLocationTreeForLocationTypeCondition(type => false);
+        }
+
+        /// <summary>
+        /// The organisation's locations with the locations of the types the condition takes
+        /// </summary>
+        public List<LocationTreeDisplay> GetOrgLocationTreeForLocationTypeCondition(Func<LocationTypes, bool> locationTypeCondition)
+        {
+            return ReadTreeDisplays(string.Empty).Where(l => !l.LocationType.IsLeafOnly() || locationTypeCondition(l.LocationType)).ToList();
+        }
+
+        /// <summary>
+        /// The organisation's locations without the location and what is under it (where it can move to)
+        /// </summary>
+        public List<LocationTreeDisplay> GetOrgLocationTreeExcludeTargetBranch(int locationId, bool includeToolCribAndSubLocs)
+        {
+            var branch = new HashSet<int>(Read(mDbConnection, "SELECT Descendant FROM LocationsClosure WHERE Ancestor = @id",
+                dr => Convert.ToInt32(dr[0]), P("@id", SqlDbType.Int, locationId)));
+            return GetOrgLocationTreeForLocationTypeCondition(type => includeToolCribAndSubLocs && (type == LocationTypes.ToolCrib || type == LocationTypes.ToolCribSub))
+                .Where(l => !branch.Contains(l.Id)).ToList();
+        }
+
+        /// <summary>
+        /// Where a tool crib sub-location can stand: the organisation's locations, tool cribs and their sub-locations
+        /// (without the sub-location's own branch when excludeTargetBranch)
+        /// </summary>
+        public List<LocationTreeDisplay> GetOrgLocationTreeForToolCribSub(int locationId, bool excludeTargetBranch)
+        {
+            return excludeTargetBranch ? GetOrgLocationTreeExcludeTargetBranch(locationId, true)
+                : GetOrgLocationTreeForLocationTypeCondition(type => type == LocationTypes.ToolCrib || type == LocationTypes.ToolCribSub);
+        }
+
+        public List<LocationTreeDisplay> GetOrgLocationTreeForLockerHub()
+        {
+            return GetOrgLocationTreeForLocationTypeCondition(type => type == LocationTypes.LockerHub);
+        }
+
+        private List<LocationTreeDisplay> ReadTreeDisplays(string join, params DbParameter[] parameters)
+        {
+            return Read(mDbConnection, $@"SELECT l.ID, COALESCE(lc.Ancestor, l.ID), l.Name, l.LocationType FROM Locations l {join}
+                LEFT JOIN LocationsClosure lc ON lc.Descendant = l.ID AND lc.Depth = 1 WHERE l.Deactivated = 0 ORDER BY l.Name",
+                dr => new LocationTreeDisplay
+                {
+                    Id = Convert.ToInt32(dr[0]),
+                    ParentId = Convert.ToInt32(dr[1]),
+                    Name = Convert.ToString(dr[2]),
+                    LocationType = (LocationTypes)Convert.ToInt32(dr[3]),
+                    Enabled = true,
+                }, parameters);
         }
 
         private void LinkUnder(int locationId, int parentId)

@@ -1,4 +1,5 @@
 using Common;
+using GuiShared;
 using System;
 using System.Collections.Generic;
 using System.Linq;

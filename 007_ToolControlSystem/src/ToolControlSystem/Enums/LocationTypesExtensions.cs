@@ -43,5 +43,21 @@ namespace ToolControlSystem.Enums
         {
             return !parentType.IsLeafOnly();
         }
+
+        /// <summary>
+        /// A location a tool can have as home: a device or a location of the organisation
+        /// </summary>
+        public static bool IsValidToolHome(this LocationTypes type)
+        {
+            return type.IsDevice() || type == LocationTypes.OrgLocation;
+        }
+
+        /// <summary>
+        /// A location an employee can keep as favorite: a work order or a work location
+        /// </summary>
+        public static bool IsValidLocationFavorite(this LocationTypes type)
+        {
+            return type == LocationTypes.WorkOrder || type == LocationTypes.WorkLocation;
+        }
     }
 }

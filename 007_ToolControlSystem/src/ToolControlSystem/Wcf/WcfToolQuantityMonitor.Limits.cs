@@ -20,6 +20,11 @@ namespace ToolControlSystem.Wcf
         public bool IsDeleted { get; set; }
 
         /// <summary>
+        /// Edited in the client and not yet saved
+        /// </summary>
+        public bool IsChanged { get; set; }
+
+        /// <summary>
         /// Where the monitor is, as shown in validation messages
         /// </summary>
         [DataMember]

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using ToolControl.Database.Update;
 using ToolControlGUI.AdminClient;
-using ToolControlGUI.MasterTools.ConsumableCatalog;
 using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;

@@ -11,7 +11,6 @@ using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
-using IDisplayManagerInfo = ToolControlGUI.AdminClient.IDisplayManagerInfo;
 
 namespace ToolControlGUI.Locations.ToolQuantityMonitors
 {

@@ -1,0 +1,14 @@
+using System;
+using GuiShared.ViewModels;
+
+namespace ToolControlGUI.Shared
+{
+    //  An overlay of the admin client (and of the device, whose info object is one of the admin client's)
+    public abstract class AbstractOverlayVM : AbstractOverlayBaseVM<IDisplayManagerInfo>
+    {
+        protected AbstractOverlayVM(IDisplayManagerInfo info, int inactivityTimeoutSeconds = 0, Action<OverlayFinishTypes> closedCallback = null)
+            : base(info, inactivityTimeoutSeconds, closedCallback)
+        {
+        }
+    }
+}

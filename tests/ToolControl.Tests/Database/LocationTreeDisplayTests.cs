@@ -1,0 +1,49 @@
+using System.Linq;
+using ToolControl.Database.Update;
+using ToolControl.Database.UpdateManagers;
+using ToolControlSystem.Enums;
+using ToolControlSystem.Wcf;
+using Xunit;
+
+namespace ToolControl.Tests.Database
+{
+    public class LocationTreeDisplayTests : System.IDisposable
+    {
+        private readonly UpdateRig mRig = new UpdateRig();
+
+        public void Dispose() => mRig.Dispose();
+
+        private void AddLocation(int id, LocationTypes type, int parentId)
+        {
+            mRig.Run(new LocationUpdater(new WcfLocationUpdate { Location = new WcfLocation(type) { Id = id, Name = "L" + id }, ParentId = parentId }, false, null));
+        }
+
+        [Fact]
+        public void DeliveryPickerTreeHoldsOrganisationAndLockerHubs()
+        {
+            AddLocation(10, LocationTypes.OrgLocation, 1);
+            AddLocation(11, LocationTypes.LockerHub, 10);
+            AddLocation(12, LocationTypes.ToolCrib, 10);
+
+            var tree = new LocationTreeDb(mRig.Connection).GetOrgLocationTreeForLockerHub();
+
+            Assert.Equal(10, tree.Single(l => l.Id == 11).ParentId);
+            Assert.Contains(tree, l => l.Id == 10);
+            Assert.DoesNotContain(tree, l => l.Id == 12);
+        }
+
+        [Fact]
+        public void MoveTreeLeavesOutTheLocationsOwnBranch()
+        {
+            AddLocation(10, LocationTypes.OrgLocation, 1);
+            AddLocation(11, LocationTypes.OrgLocation, 10);
+            AddLocation(12, LocationTypes.OrgLocation, 1);
+
+            var ids = new LocationTreeDb(mRig.Connection).GetOrgLocationTreeExcludeTargetBranch(10, false).Select(l => l.Id).ToList();
+
+            Assert.Contains(12, ids);
+            Assert.DoesNotContain(10, ids);
+            Assert.DoesNotContain(11, ids);
+        }
+    }
+}
