@@ -45,5 +45,20 @@ namespace ToolControl.Tests.Database
             Assert.DoesNotContain(10, ids);
             Assert.DoesNotContain(11, ids);
         }
+
+        [Fact]
+        public void TemplateChildrenSelectorOffersActiveGenericsWithTheTemplatesSelected()
+        {
+            mRig.Run(new LocationGenericUpdater(new WcfLocationGeneric(5, "Bay", LocationGenericTypes.All)));
+            mRig.Run(new LocationGenericUpdater(new WcfLocationGeneric(6, "Dock", LocationGenericTypes.All)));
+            mRig.Run(new LocationGenericUpdater(new WcfLocationGeneric(8, "Old", LocationGenericTypes.Deactivated)));
+            mRig.Run(new LocationTemplateUpdater(new WcfTemplateUpdate { Id = 7, Name = "Hangar", Generics = new[] { new WcfTemplateGenericJunction(7, 5, true) } }));
+
+            var generics = new LocationGenericDb(mRig.Connection, false).GetDisplaySelectableListForTemplateId(7);
+
+            Assert.Equal(new[] { 5, 6 }, generics.Select(g => g.Id));
+            Assert.True(generics[0].IsSelected && generics[0].WorkOrderEnabled);
+            Assert.False(generics[1].IsSelected);
+        }
     }
 }

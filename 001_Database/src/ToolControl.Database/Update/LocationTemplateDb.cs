@@ -4,6 +4,7 @@ using System.Data;
 using System.Data.Common;
 using System.Linq;
 using ToolControl.Database.ChangeLogging;
+using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
 using ToolControlSystem.EventLog.DbChange;
 using ToolControlSystem.Wcf;
@@ -30,6 +31,38 @@ namespace ToolControl.Database.Update
             return Read(mDbConnection, "SELECT ID, Name, Types FROM LocationGenerics WHERE ID = @id",
                 dr => new WcfLocationGeneric(Convert.ToInt32(dr[0]), dr[1] as string, (LocationGenericTypes)Convert.ToInt32(dr[2])),
                 P("@id", SqlDbType.Int, id)).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// The id of the generic of that name, -1 when none
+        /// </summary>
+        public int GetIdByName(string name)
+        {
+            return NullableInt(Scalar(mDbConnection, "SELECT ID FROM LocationGenerics WHERE Name = @name", P("@name", SqlDbType.NVarChar, name))) ?? -1;
+        }
+
+        /// <summary>
+        /// Every active generic, selected when the template holds it
+        /// </summary>
+        public List<GenericForTemplateDisplay> GetDisplaySelectableListForTemplateId(int templateId)
+        {
+            return Read(mDbConnection, @"SELECT g.ID, g.Name, ltg.LocationTemplatesId, ltg.WorkOrderEnabled FROM LocationGenerics g
+                LEFT JOIN LocationTemplates_Generics ltg ON ltg.LocationGenericsId = g.ID AND ltg.LocationTemplatesId = @templateId
+                WHERE g.Types <> @deactivated ORDER BY g.Name",
+                dr => new GenericForTemplateDisplay(Convert.ToInt32(dr[0]), Convert.ToString(dr[1]), templateId, dr[2] != DBNull.Value,
+                    dr[3] != DBNull.Value && Convert.ToBoolean(dr[3])),
+                P("@templateId", SqlDbType.Int, templateId), P("@deactivated", SqlDbType.Int, (int)LocationGenericTypes.Deactivated));
+        }
+
+        /// <summary>
+        /// The generics the template holds; changedCallback runs when one's work-order option is changed
+        /// </summary>
+        public List<GenericForTemplateDisplay> GetDisplayListForTemplateId(int templateId, Action changedCallback)
+        {
+            return Read(mDbConnection, @"SELECT g.ID, g.Name, ltg.WorkOrderEnabled FROM LocationTemplates_Generics ltg
+                INNER JOIN LocationGenerics g ON g.ID = ltg.LocationGenericsId WHERE ltg.LocationTemplatesId = @templateId ORDER BY g.Name",
+                dr => new GenericForTemplateDisplay(Convert.ToInt32(dr[0]), Convert.ToString(dr[1]), templateId, true, Convert.ToBoolean(dr[2]), changedCallback),
+                P("@templateId", SqlDbType.Int, templateId));
         }
 
         public void Add(WcfLocationGeneric generic)

@@ -5,7 +5,6 @@ using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
 using ToolControlGUI.Shared;
-using ToolControlGUI.Shared.Helpers;
 
 namespace ToolControlGUI.History {
    public class HistoryFilterEditorVM : AbstractOverlayVM {
