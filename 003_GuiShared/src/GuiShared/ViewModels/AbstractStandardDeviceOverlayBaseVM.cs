@@ -8,8 +8,8 @@ namespace GuiShared.ViewModels
     public abstract class AbstractStandardDeviceOverlayBaseVM : AbstractOverlayBaseVM<IDisplayManagerBase>
     {
         protected AbstractStandardDeviceOverlayBaseVM(string title, IDisplayManagerBase info, HelpMenuKey helpMenuKey = HelpMenuKey.None,
-            bool writeToFile = true, Action<OverlayFinishTypes> closedCallback = null)
-            : base(info, 0, closedCallback)
+            bool writeToFile = true, Action<OverlayFinishTypes> closedCallback = null, int inactivityTimeoutSeconds = 0)
+            : base(info, inactivityTimeoutSeconds, closedCallback)
         {
             Title = title;
             HelpMenuKey = helpMenuKey;

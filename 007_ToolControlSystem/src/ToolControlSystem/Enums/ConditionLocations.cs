@@ -686,5 +686,12 @@ namespace ToolControlSystem.Enums
         buttonClick,
         filterSelectButtonClick,
         SerialNumberValidator,
+        FinishCommand,
+        HelpCommand,
+        QrCommand,
+        DiagnosticsCommand,
+        SettingsCommand,
+        AdvanceCommand,
+        KeyboardCommand,
     }
 }
