@@ -1,4 +1,5 @@
 using System.Linq;
+using ToolControl.Database.Getters;
 using ToolControl.Database.Update;
 using ToolControl.Database.UpdateManagers;
 using ToolControlSystem.Enums;
@@ -59,6 +60,22 @@ namespace ToolControl.Tests.Database
             Assert.Equal(new[] { 5, 6 }, generics.Select(g => g.Id));
             Assert.True(generics[0].IsSelected && generics[0].WorkOrderEnabled);
             Assert.False(generics[1].IsSelected);
+        }
+
+        [Fact]
+        public void WorkLocationPromptTakesTheNearestSettingsAbove()
+        {
+            AddLocation(10, LocationTypes.OrgLocation, 1);
+            AddLocation(11, LocationTypes.OrgLocation, 10);
+            var settings = WcfConfig.GetDefault(10);
+            settings.SuppressWorkLocationsPrompt = true;
+            settings.WorkOrderEntryEnabled = true;
+            new ConfigDb(mRig.Connection).Add(settings);
+
+            var config = new WcfConfigGetter(mRig.Connection).GetAppliedConfigForLocationId(11);
+
+            Assert.Equal(10, config.LocationId);
+            Assert.True(config.SuppressWorkLocationsPrompt && config.WorkOrderEntryEnabled);
         }
     }
 }

@@ -1,8 +1,11 @@
+using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
+using System.Linq;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
+using static ToolControl.Database.DbAccess;
 
 namespace ToolControl.Database.Getters
 {
@@ -39,6 +42,16 @@ namespace ToolControl.Database.Getters
             {
                 new System.Tuple<string, DbParameter>(Alias + ".LocationID = @locationId", DalFactory.GetDbParameter("@locationId", SqlDbType.Int, key))
             };
+        }
+
+        /// <summary>
+        /// The settings that hold at the location: its own, or those of the nearest location above it that has some
+        /// </summary>
+        public WcfConfig GetAppliedConfigForLocationId(int locationId)
+        {
+            var ancestors = Read(mDbConnection, "SELECT Ancestor FROM LocationsClosure WHERE Descendant = @id ORDER BY Depth",
+                dr => Convert.ToInt32(dr[0]), P("@id", SqlDbType.Int, locationId));
+            return ancestors.DefaultIfEmpty(locationId).Select(GetByPrimaryKey).FirstOrDefault(c => c != null);
         }
 
         public override WcfConfig ExtractFromDataReader(DbDataReader dr)
@@ -81,7 +94,7 @@ namespace ToolControl.Database.Getters
                 ToolScanActions = ReadInt(dr, "ToolScanActions"),
                 ToolConfirms = ReadInt(dr, "ToolConfirms"),
                 RebootDayTimeMinutes = ReadNullableInt(dr, "RebootDayTimeMinutes"),
-                WorkOrderUiOption = ReadInt(dr, "WorkOrderUiOption"),
+                WorkOrderUiOption = (WorkOrderUiOptions)ReadInt(dr, "WorkOrderUiOption"),
                 ZoomIdEnabled = ReadBoolean(dr, "ZoomIdEnabled"),
                 TambourImage = ReadInt(dr, "TambourImage"),
             };

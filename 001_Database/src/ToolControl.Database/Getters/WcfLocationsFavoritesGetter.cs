@@ -39,6 +39,15 @@ namespace ToolControl.Database.Getters
                 new List<DbParameter> { DalFactory.GetDbParameter("@locationId", SqlDbType.Int, locationId) });
         }
 
+        /// <summary>
+        /// The favorites kept at the location and at the locations above it
+        /// </summary>
+        public List<WcfIdRelation> FilterByLocationTreeBranch(int locationId)
+        {
+            return Get(GetDbQuery(Alias + ".LocationID IN (SELECT Ancestor FROM LocationsClosure WHERE Descendant = @locationId)"),
+                new List<DbParameter> { DalFactory.GetDbParameter("@locationId", SqlDbType.Int, locationId) });
+        }
+
         public override WcfIdRelation ExtractFromDataReader(DbDataReader dr)
         {
             int? locationId = ReadNullableInt(dr, "LocationID");

@@ -74,7 +74,7 @@ namespace ToolControl.Database.Update
                 ("ToolScanActions", P("@toolScanActions", SqlDbType.Int, c.ToolScanActions)),
                 ("ToolConfirms", P("@toolConfirms", SqlDbType.Int, c.ToolConfirms)),
                 ("RebootDayTimeMinutes", P("@rebootDayTimeMinutes", SqlDbType.Int, c.RebootDayTimeMinutes)),
-                ("WorkOrderUiOption", P("@workOrderUiOption", SqlDbType.Int, c.WorkOrderUiOption)),
+                ("WorkOrderUiOption", P("@workOrderUiOption", SqlDbType.Int, (int)c.WorkOrderUiOption)),
                 ("ZoomIdEnabled", P("@zoomIdEnabled", SqlDbType.Bit, c.ZoomIdEnabled)),
                 ("TambourImage", P("@tambourImage", SqlDbType.Int, c.TambourImage)),
             };

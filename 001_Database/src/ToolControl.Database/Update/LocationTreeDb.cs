@@ -236,10 +236,55 @@ namespace ToolControl.Database.Update
             return GetOrgLocationTreeForLocationTypeCondition(type => type == LocationTypes.LockerHub);
         }
 
+        public LocationTreeDisplay GetSingleLocationTreeDisplay(int locationId)
+        {
+            return ReadTreeDisplays("", "l.ID = @id", P("@id", SqlDbType.Int, locationId)).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// The active locations right under a location
+        /// </summary>
+        public List<LocationTreeDisplay> GetChildLocationTreeDisplayNoParent(int parentId)
+        {
+            return ReadTreeDisplays("", "lc.Ancestor = @parent AND l.ID <> @parent", P("@parent", SqlDbType.Int, parentId));
+        }
+
+        public int GetCountOfWorkLocationsUnderLocationId(int locationId)
+        {
+            return Convert.ToInt32(Scalar(mDbConnection, @"SELECT COUNT(*) FROM LocationsClosure below INNER JOIN Locations l ON l.ID = below.Descendant
+                WHERE below.Ancestor = @id AND below.Depth > 0 AND l.LocationType = @workLocation AND l.Deactivated = 0",
+                P("@id", SqlDbType.Int, locationId), P("@workLocation", SqlDbType.Int, (int)LocationTypes.WorkLocation)));
+        }
+
+        /// <summary>
+        /// The active locations where the employee holds a profile, own or through a group
+        /// </summary>
+        public List<LocationTreeDisplay> GetWorkLocationRootDisplay(int employeeId)
+        {
+            return ReadTreeDisplays("", @"(l.ID IN (SELECT LocationId FROM Employees_Locations_Profiles WHERE EmployeeId = @employeeId)
+                OR l.ID IN (SELECT glp.LocationId FROM Groups_Locations_Profiles glp INNER JOIN Employees_Groups eg ON eg.GroupId = glp.GroupId
+                    WHERE eg.EmployeeId = @employeeId))", P("@employeeId", SqlDbType.Int, employeeId));
+        }
+
+        /// <summary>
+        /// True when the employee may move to some active work location
+        /// </summary>
+        public bool ValidWorkLocationCheck(int employeeId)
+        {
+            return Read(mDbConnection, "SELECT ID FROM Locations WHERE LocationType = @workLocation AND Deactivated = 0",
+                dr => Convert.ToInt32(dr[0]), P("@workLocation", SqlDbType.Int, (int)LocationTypes.WorkLocation))
+                .Any(id => PermissionCheck(employeeId, id, Permissions.MoveToWorkLocation));
+        }
+
         private List<LocationTreeDisplay> ReadTreeDisplays(string join, params DbParameter[] parameters)
         {
+            return ReadTreeDisplays(join, "1 = 1", parameters);
+        }
+
+        private List<LocationTreeDisplay> ReadTreeDisplays(string join, string where, params DbParameter[] parameters)
+        {
             return Read(mDbConnection, $@"SELECT l.ID, COALESCE(lc.Ancestor, l.ID), l.Name, l.LocationType FROM Locations l {join}
-                LEFT JOIN LocationsClosure lc ON lc.Descendant = l.ID AND lc.Depth = 1 WHERE l.Deactivated = 0 ORDER BY l.Name",
+                LEFT JOIN LocationsClosure lc ON lc.Descendant = l.ID AND lc.Depth = 1 WHERE l.Deactivated = 0 AND {where} ORDER BY l.Name",
                 dr => new LocationTreeDisplay
                 {
                     Id = Convert.ToInt32(dr[0]),

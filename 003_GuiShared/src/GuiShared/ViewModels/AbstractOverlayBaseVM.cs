@@ -46,6 +46,14 @@ namespace GuiShared.ViewModels
         }
 
         /// <summary>
+        /// The user acted: the inactivity time starts again
+        /// </summary>
+        public void ResetInactivityTimer()
+        {
+            mInactivityTimer?.Reset();
+        }
+
+        /// <summary>
         /// Ends the overlay from outside, as finishType says
         /// </summary>
         public void HardCancel(OverlayFinishTypes finishType = OverlayFinishTypes.Cancelled)

@@ -1,8 +1,6 @@
 using Common.EventAggregator.Events;
 using GuiShared;
 using GuiShared.Events;
-using GuiShared.Overlay;
-using GuiShared.SelectorButtons;
 using GuiShared.ViewModels;
 using System;
 using System.Collections.Generic;
@@ -119,6 +117,16 @@ namespace ToolControlGUI.Locations.WorkLocations
                     UserInstructions = mParentLocation.Name;
                 }
             }
+        }
+
+        public WorkLocationSelectorVM(IDisplayManagerInfo info, WcfEmployee employee, int initialLocationId, string userInstructions, bool workOrderEntryEnabled,
+            Action<LocationTreeDisplay> workLocationCallback, Action<string> workOrderCallback, WorkOrderUiOptions workOrderUiOption, bool speakPromptText, int inactivityTimeoutSecs)
+            : base(info, userInstructions, workOrderEntryEnabled, workOrderCallback, workOrderUiOption, speakPromptText, inactivityTimeoutSecs)
+        {
+            mEmployee = employee;
+            mInitialLocationId = initialLocationId;
+            mWorkLocationCallback = workLocationCallback;
+            Refresh(initialLocationId);
         }
 
         protected override void SelectCommandExecute(object obj)
@@ -270,10 +278,10 @@ namespace ToolControlGUI.Locations.WorkLocations
                 var tag = tagDb.GetByTag(scan.ScanValue);
                 if (tag is object)
                 {
-                    if (tag.LocationId is object)
+                    if (tag.LocationID is object)
                     {
                         var locGetter = new WcfLocationGetter(dba);
-                        var loc = locGetter.GetByPrimaryKey(tag.LocationId.Value);
+                        var loc = locGetter.GetByPrimaryKey(tag.LocationID.Value);
                         if (loc is object)
                         {
                             if (loc.LocationType == LocationTypes.WorkLocation && !loc.Deactivated)
@@ -301,7 +309,7 @@ namespace ToolControlGUI.Locations.WorkLocations
                         }
                         else
                         {
-                            Common.Log.Write(Common.Log.Type.WARN, $"Expected location for id {tag.LocationId.Value} not found");
+                            Common.Log.Write(Common.Log.Type.WARN, $"Expected location for id {tag.LocationID.Value} not found");
                         }
                     }
                     else

@@ -39,5 +39,13 @@ namespace ToolControlGUI.Locations
             }
             return roots;
         }
+
+        /// <summary>
+        /// The top locations among these (those whose parent is not among them), side by side
+        /// </summary>
+        public static List<LocationTreeDisplay> BuildWorkLocationAltRootFlatView(List<LocationTreeDisplay> locations)
+        {
+            return BuildEnabledNodeTree(locations).Select(n => n.Location).ToList();
+        }
     }
 }

@@ -693,5 +693,8 @@ namespace ToolControlSystem.Enums
         SettingsCommand,
         AdvanceCommand,
         KeyboardCommand,
+        UpCommand,
+        HomeCommand,
+        ResetInactivityTimerCommand,
     }
 }

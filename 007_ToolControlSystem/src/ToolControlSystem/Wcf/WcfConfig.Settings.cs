@@ -100,7 +100,7 @@ namespace ToolControlSystem.Wcf
         public int? RebootDayTimeMinutes { get; set; }
 
         [DataMember]
-        public int WorkOrderUiOption { get; set; }
+        public WorkOrderUiOptions WorkOrderUiOption { get; set; }
 
         [DataMember]
         public bool ZoomIdEnabled { get; set; }
