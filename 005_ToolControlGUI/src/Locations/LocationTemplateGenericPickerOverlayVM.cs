@@ -4,7 +4,6 @@ using System.Windows.Input;
 using Common;
 using GuiShared;
 using GuiShared.GuiUpdaters;
-using GuiShared.Interfaces;
 using GuiShared.ViewModels;
 using ToolControl.Database;
 using ToolControl.Database.Getters;
@@ -23,6 +22,22 @@ namespace ToolControlGUI.Locations.Templates
     {
         private readonly Action<WcfTemplateGenericJunction?> mGenericCallback;
         private readonly WcfTemplateUpdate mTemplate;
+
+        public LocationTemplateGenericPickerOverlayVM(IDisplayManagerInfo info, int workLocationId, string userInstructions,
+            Action<WcfTemplateGenericJunction?> genericCallback, Action<string> workOrderCallback, WorkOrderUiOptions workOrderUiOption,
+            bool speakPromptText, int inactivityTimeoutSecs)
+            : base(info, userInstructions, workOrderCallback != null, workOrderCallback, workOrderUiOption, speakPromptText, inactivityTimeoutSecs)
+        {
+            mGenericCallback = genericCallback;
+            using (var dba = DalFactory.GetDbConnection(info.DbConnectionString))
+            {
+                dba.Open();
+                var templateId = new WcfLocationGetter(dba).GetByPrimaryKey(workLocationId).TemplateId.Value;
+                mTemplate = new LocationTemplateDb(dba, false).GetById(templateId);
+                var genericDb = new LocationGenericDb(dba, false);
+                Choices.AddRange(mTemplate.Generics.Select(g => genericDb.GetById(g.GenericId)).Where(g => g != null && !g.Deactivated).OrderBy(g => g.Name));
+            }
+        }
         protected override void CancelCommandExecute()
         {
             Log.Write("User input");
