@@ -27,6 +27,22 @@ namespace GuiShared
             }
         }
 
+        //  The programs with no one at a screen to pick a work location: they deliver to their own location
+        public static bool AlwaysBypassWorkLocationSelection(this GuiTypes guiType)
+        {
+            switch (guiType)
+            {
+                case GuiTypes.Service:
+                case GuiTypes.ServiceConfig:
+                case GuiTypes.ToolCribLogger:
+                case GuiTypes.ScanStationLogger:
+                case GuiTypes.Controller:
+                    return true;
+                default:
+                    return false;
+            }
+        }
+
         //  The file the service offers as this program's software update
         public static FileTypes GetUpdateFileType(this GuiTypes guiType)
         {

@@ -1,8 +1,6 @@
 using Common.EventAggregator.Events;
 using GuiShared;
 using GuiShared.Events;
-using GuiShared.IdCard;
-using GuiShared.Overlay;
 using GuiShared.ViewModels;
 using System;
 using System.Data.Common;
