@@ -29,6 +29,20 @@ namespace GuiShared.ViewModels
         public OverlayFinishTypes FinishType { get; protected set; }
         public virtual bool IsChanged { get; set; }
 
+        /// <summary>
+        /// The overlay can save or drop its changes when the program leaves it (SaveChanges, ClearChanges)
+        /// </summary>
+        public virtual bool SupportsSaveClearChanges => false;
+
+        /// <summary>
+        /// True when the changes were saved
+        /// </summary>
+        public virtual bool SaveChanges() => false;
+
+        public virtual void ClearChanges()
+        {
+        }
+
         public void Launch()
         {
             mBaseInfo.EventManager.GetEvent<OverlayLaunchRequestEvent>().Publish(this);
