@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.Linq;
+using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
 using static ToolControl.Database.DbAccess;
@@ -180,6 +181,129 @@ namespace ToolControl.Database.Update
                 NonQuery(mDbConnection, "INSERT INTO LocationsClosure (Ancestor, Descendant, Depth) VALUES (@ancestor, @descendant, @depth)",
                     P("@ancestor", SqlDbType.Int, row.Ancestor), P("@descendant", SqlDbType.Int, row.Descendant), P("@depth", SqlDbType.Int, row.Depth));
             }
+        }
+
+        /// <summary>
+        /// True when the employee holds a profile, own or through a group, at the location or above it
+        /// </summary>
+        public bool ProfileCheck(int employeeId, int locationId)
+        {
+            return Scalar(mDbConnection, @"SELECT 1 FROM LocationsClosure lc WHERE lc.Descendant = @locationId AND (
+                EXISTS (SELECT 1 FROM Employees_Locations_Profiles elp WHERE elp.EmployeeId = @employeeId AND elp.LocationId = lc.Ancestor)
+                OR EXISTS (SELECT 1 FROM Groups_Locations_Profiles glp INNER JOIN Employees_Groups eg ON eg.GroupId = glp.GroupId
+                    WHERE eg.EmployeeId = @employeeId AND glp.LocationId = lc.Ancestor))",
+                P("@employeeId", SqlDbType.Int, employeeId), P("@locationId", SqlDbType.Int, locationId)) != null;
+        }
+
+        /// <summary>
+        /// The active locations at and under a location, each with its parent (the top location is its own parent)
+        /// </summary>
+        public List<LocationTreeDisplay> GetLocationTreeDisplay(int rootLocationId, bool includeToolCribSubLocations = true)
+        {
+            return ReadTreeDisplays("INNER JOIN LocationsClosure below ON below.Descendant = l.ID AND below.Ancestor = @root",
+                P("@root", SqlDbType.Int, rootLocationId))
+                .Where(l => includeToolCribSubLocations || l.LocationType != LocationTypes.ToolCribSub).ToList();
+        }
+
+        /// <summary>
+        /// The locations that can hold others (the organisation), where an employee or a group can have its home
+        /// </summary>
+        public List<LocationTreeDisplay> GetOrgLocationTreeForGeneralHomeLocation()
+        {
+            return GetOrgLocationTreeForLocationTypeCondition(type => false);
+        }
+
+        /// <summary>
+        /// The organisation's locations with the locations of the types the condition takes
+        /// </summary>
+        public List<LocationTreeDisplay> GetOrgLocationTreeForLocationTypeCondition(Func<LocationTypes, bool> locationTypeCondition)
+        {
+            return ReadTreeDisplays(string.Empty).Where(l => !l.LocationType.IsLeafOnly() || locationTypeCondition(l.LocationType)).ToList();
+        }
+
+        /// <summary>
+        /// The organisation's locations without the location and what is under it (where it can move to)
+        /// </summary>
+        public List<LocationTreeDisplay> GetOrgLocationTreeExcludeTargetBranch(int locationId, bool includeToolCribAndSubLocs)
+        {
+            var branch = new HashSet<int>(Read(mDbConnection, "SELECT Descendant FROM LocationsClosure WHERE Ancestor = @id",
+                dr => Convert.ToInt32(dr[0]), P("@id", SqlDbType.Int, locationId)));
+            return GetOrgLocationTreeForLocationTypeCondition(type => includeToolCribAndSubLocs && (type == LocationTypes.ToolCrib || type == LocationTypes.ToolCribSub))
+                .Where(l => !branch.Contains(l.Id)).ToList();
+        }
+
+        /// <summary>
+        /// Where a tool crib sub-location can stand: the organisation's locations, tool cribs and their sub-locations
+        /// (without the sub-location's own branch when excludeTargetBranch)
+        /// </summary>
+        public List<LocationTreeDisplay> GetOrgLocationTreeForToolCribSub(int locationId, bool excludeTargetBranch)
+        {
+            return excludeTargetBranch ? GetOrgLocationTreeExcludeTargetBranch(locationId, true)
+                : GetOrgLocationTreeForLocationTypeCondition(type => type == LocationTypes.ToolCrib || type == LocationTypes.ToolCribSub);
+        }
+
+        public List<LocationTreeDisplay> GetOrgLocationTreeForLockerHub()
+        {
+            return GetOrgLocationTreeForLocationTypeCondition(type => type == LocationTypes.LockerHub);
+        }
+
+        public LocationTreeDisplay GetSingleLocationTreeDisplay(int locationId)
+        {
+            return ReadTreeDisplays("", "l.ID = @id", P("@id", SqlDbType.Int, locationId)).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// The active locations right under a location
+        /// </summary>
+        public List<LocationTreeDisplay> GetChildLocationTreeDisplayNoParent(int parentId)
+        {
+            return ReadTreeDisplays("", "lc.Ancestor = @parent AND l.ID <> @parent", P("@parent", SqlDbType.Int, parentId));
+        }
+
+        public int GetCountOfWorkLocationsUnderLocationId(int locationId)
+        {
+            return Convert.ToInt32(Scalar(mDbConnection, @"SELECT COUNT(*) FROM LocationsClosure below INNER JOIN Locations l ON l.ID = below.Descendant
+                WHERE below.Ancestor = @id AND below.Depth > 0 AND l.LocationType = @workLocation AND l.Deactivated = 0",
+                P("@id", SqlDbType.Int, locationId), P("@workLocation", SqlDbType.Int, (int)LocationTypes.WorkLocation)));
+        }
+
+        /// <summary>
+        /// The active locations where the employee holds a profile, own or through a group
+        /// </summary>
+        public List<LocationTreeDisplay> GetWorkLocationRootDisplay(int employeeId)
+        {
+            return ReadTreeDisplays("", @"(l.ID IN (SELECT LocationId FROM Employees_Locations_Profiles WHERE EmployeeId = @employeeId)
+                OR l.ID IN (SELECT glp.LocationId FROM Groups_Locations_Profiles glp INNER JOIN Employees_Groups eg ON eg.GroupId = glp.GroupId
+                    WHERE eg.EmployeeId = @employeeId))", P("@employeeId", SqlDbType.Int, employeeId));
+        }
+
+        /// <summary>
+        /// True when the employee may move to some active work location
+        /// </summary>
+        public bool ValidWorkLocationCheck(int employeeId)
+        {
+            return Read(mDbConnection, "SELECT ID FROM Locations WHERE LocationType = @workLocation AND Deactivated = 0",
+                dr => Convert.ToInt32(dr[0]), P("@workLocation", SqlDbType.Int, (int)LocationTypes.WorkLocation))
+                .Any(id => PermissionCheck(employeeId, id, Permissions.MoveToWorkLocation));
+        }
+
+        private List<LocationTreeDisplay> ReadTreeDisplays(string join, params DbParameter[] parameters)
+        {
+            return ReadTreeDisplays(join, "1 = 1", parameters);
+        }
+
+        private List<LocationTreeDisplay> ReadTreeDisplays(string join, string where, params DbParameter[] parameters)
+        {
+            return Read(mDbConnection, $@"SELECT l.ID, COALESCE(lc.Ancestor, l.ID), l.Name, l.LocationType FROM Locations l {join}
+                LEFT JOIN LocationsClosure lc ON lc.Descendant = l.ID AND lc.Depth = 1 WHERE l.Deactivated = 0 AND {where} ORDER BY l.Name",
+                dr => new LocationTreeDisplay
+                {
+                    Id = Convert.ToInt32(dr[0]),
+                    ParentId = Convert.ToInt32(dr[1]),
+                    Name = Convert.ToString(dr[2]),
+                    LocationType = (LocationTypes)Convert.ToInt32(dr[3]),
+                    Enabled = true,
+                }, parameters);
         }
 
         private void LinkUnder(int locationId, int parentId)

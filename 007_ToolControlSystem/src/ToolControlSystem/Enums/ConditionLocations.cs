@@ -686,5 +686,15 @@ namespace ToolControlSystem.Enums
         buttonClick,
         filterSelectButtonClick,
         SerialNumberValidator,
+        FinishCommand,
+        HelpCommand,
+        QrCommand,
+        DiagnosticsCommand,
+        SettingsCommand,
+        AdvanceCommand,
+        KeyboardCommand,
+        UpCommand,
+        HomeCommand,
+        ResetInactivityTimerCommand,
     }
 }
