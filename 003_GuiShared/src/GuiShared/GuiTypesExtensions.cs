@@ -10,6 +10,12 @@ namespace GuiShared
             return guiType == GuiTypes.AdminClient;
         }
 
+        //  Employees are imported from a spreadsheet in the admin client only
+        public static bool SupportsEmployeeSpreadsheetImport(this GuiTypes guiType)
+        {
+            return guiType == GuiTypes.AdminClient;
+        }
+
         //  The kiosk devices, whose software runs the computer (drives, shutdown)
         public static bool DoesGuiTypeSoftwareControlOS(this GuiTypes guiType)
         {

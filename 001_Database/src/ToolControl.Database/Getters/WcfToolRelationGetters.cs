@@ -34,6 +34,15 @@ namespace ToolControl.Database.Getters
             return Get(GetDbQuery(Alias + ".ToolID = @toolId"), new List<DbParameter> { DalFactory.GetDbParameter("@toolId", SqlDbType.Int, toolId) });
         }
 
+        /// <summary>
+        /// The maintenance state of every tool for the maintenances of one maintenance type
+        /// </summary>
+        public List<WcfToolMaintenance> FilterByMaintenanceType(int maintenanceTypeId)
+        {
+            return Get(GetDbQuery(Alias + ".MasterMaintenanceID IN (SELECT ID FROM MasterMaintenance WHERE MaintenanceTypeID = @typeId)"),
+                new List<DbParameter> { DalFactory.GetDbParameter("@typeId", SqlDbType.Int, maintenanceTypeId) });
+        }
+
         public override WcfToolMaintenance ExtractFromDataReader(DbDataReader dr)
         {
             int? toolId = ReadNullableInt(dr, "ToolID");

@@ -43,6 +43,15 @@ namespace ToolControl.Database.Update
         }
 
         /// <summary>
+        /// Every row of the tree: each ancestor of each location, with its depth
+        /// </summary>
+        public List<WcfLocationClosure> GetCompleteLinkList()
+        {
+            return Read(mDbConnection, "SELECT Ancestor, Descendant, Depth FROM LocationsClosure",
+                dr => new WcfLocationClosure { Ancestor = Convert.ToInt32(dr[0]), Descendant = Convert.ToInt32(dr[1]), Depth = Convert.ToInt32(dr[2]) });
+        }
+
+        /// <summary>
         /// The locations right under a location
         /// </summary>
         public List<int> GetListOfChildrenIds(int locationId)

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Data.Common;
 using System.Linq;
 using ToolControl.Database;
-using ToolControlGUI.Properties;
 using ToolControlGUI.Tools;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
@@ -86,7 +85,7 @@ namespace ToolControlGUI.Shared
                 else
                 {
                     new DialogOverlayVM(additionalPromptString, Info,
-                            (bool x) => {OnUserSecondConfirmResponse(x, updates); }, GUIStrings.Confirm, GUIStrings.Cancel, 0, overlayWidth: 28)
+                            (bool x) => {OnUserSecondConfirmResponse(x, updates); }, GUIStrings.Confirm, GUIStrings.Cancel, 0, dialogHeight: 28)
                         .Launch();
                 }
             }
@@ -115,7 +114,7 @@ namespace ToolControlGUI.Shared
         /// <summary>Sends a group of mass edits to service in background with progress bar.</summary>
         protected void SendUpdateToService(List<IMassEditItem> massUpdates)
         {
-            ThreadHelper.BackgroundTaskWithDisplayHandler(ConditionLocations.PickList, this.Info,
+            ErrorHandlerFactory.BackgroundTaskWithDisplayHandler(ConditionLocations.PickList, this.Info,
             delegate ()
             {
                 if (!SendUpdateGroupToService(massUpdates.Where(m => !m.IsUnsupportedRequest)))
@@ -140,7 +139,7 @@ namespace ToolControlGUI.Shared
         /// <summary>Send a service call with the updates. Batch updates to service call if necessary.</summary>
         /// <param name="massUpdates">The mass updates of items to send</param>
         /// <param name="sendUpdate">The action to call. Generally, this is a Service call with most of the parameters setup; just (re)fill the first parameter and call this method.</param>
-        protected List<(int, int, ConditionInfo)> SendMassUpdatesToService(List<IMassEditItem> massUpdates, Action<List<IMassEditItem>> sendUpdate, string updatePrepend=null)
+        protected List<(int affected, int deviceCount, ConditionInfo info)> SendMassUpdatesToService(List<IMassEditItem> massUpdates, Action<List<IMassEditItem>> sendUpdate, string updatePrepend=null)
         {
             void SendUpdates(List<IMassEditItem> updates)
             {

@@ -8,8 +8,6 @@ using ToolControl.Database.ChangeLogging;
 using ToolControl.Database.UpdateManagers;
 using ToolControlSystem.EventLog;
 using ToolControlSystem.LocalizedText;
-using ToolControlSystem.Structs;
-using ToolControlSystem.Wcf.Enums;
 using GuiShared;
 using GuiShared.Events;
 using GuiShared.GuiUpdaters;

@@ -39,6 +39,14 @@ namespace ToolControlSystem.Enums
             return !type.IsLeafOnly();
         }
 
+        /// <summary>
+        /// A location a tool can have as home: a device
+        /// </summary>
+        public static bool IsValidToolHome(this LocationTypes type)
+        {
+            return type.IsDevice();
+        }
+
         public static bool IsParentTypeValid(this LocationTypes type, LocationTypes parentType)
         {
             return !parentType.IsLeafOnly();

@@ -202,5 +202,14 @@ namespace ToolControlSystem.Interfaces
         [OperationContract]
         [FaultContract(typeof(CustomFault))]
         WcfServiceParameters ParametersUpdate(WcfServiceParameters update, string smtpPassword, int? employeeIdOverride);
+
+        // changes the admin client makes to the tools and pockets of a device, passed on to the device
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        WcfPocket PocketChangeUpdate(WcfPocket update, int deviceLocationId);
+
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        void ToolChangeUpdates(List<WcfToolChangeUpdate> updates, int deviceLocationId);
     }
 }

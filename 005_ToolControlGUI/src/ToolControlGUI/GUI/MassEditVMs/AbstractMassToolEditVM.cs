@@ -35,6 +35,20 @@ namespace ToolControlGUI.Tools
 
         protected int mUniqueDeviceCount;
 
+        public AbstractMassToolEditVM(T_REQUEST editRequest, IDisplayManagerInfo info, int localDeviceId = -1)
+            : base(editRequest, GUIStrings.Editing + ": " + GUIStrings.Tools, info)
+        {
+            mInfo = info;
+            mLocalDeviceId = localDeviceId;
+
+            using (DbConnection dbConnection = DalFactory.GetDbConnection(mInfo.DbConnectionString))
+            {
+                dbConnection.Open();
+                mLocationTree = new ToolControl.Database.Update.LocationTreeDb(dbConnection).GetCompleteLinkList();
+                mLocations = new WcfLocationGetter(dbConnection).GetAll();
+            }
+        }
+
         public override List<IMassEditItem> MassEditItemsGetter(DbConnection dbConnection)
         {
             var itemList = new List<IMassEditItem>();

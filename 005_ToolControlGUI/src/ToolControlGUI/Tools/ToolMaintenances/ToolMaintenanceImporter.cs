@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Database;
-using Database.Getters;
+using ToolControl.Database.Getters;
 using GuiShared;
 using ToolControlGUI.Shared.Importers;
 using ToolControlGUI.Tools.Importer.ToolChangeUpdater;

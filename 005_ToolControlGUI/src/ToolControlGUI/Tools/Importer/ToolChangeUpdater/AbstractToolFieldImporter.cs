@@ -13,6 +13,7 @@ using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
+using Enums = ToolControlSystem.Enums;
 
 namespace ToolControlGUI.Tools.Importer.ToolChangeUpdater
 {

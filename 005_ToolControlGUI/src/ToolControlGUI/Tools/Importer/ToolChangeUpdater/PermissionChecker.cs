@@ -6,6 +6,7 @@ using ToolControl.Database.Update;
 using ToolControlGUI.Shared.Importers;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
+using Enums = ToolControlSystem.Enums;
 
 namespace ToolControlGUI.Tools.Importer.ToolChangeUpdater
 {

@@ -15,7 +15,7 @@ namespace ToolControlGUI.Tools.Importer.ToolChangeUpdater
 
     public class ToolChangeUpdateMassEditTarget : MassEditTarget
     {
-        public ToolChangeUpdateMassEditTarget(AbstractToolChangeUpdateMassEditUpdate update, int homeLocationId, int subId) : 
+        public ToolChangeUpdateMassEditTarget(AbstractToolChangeUpdateMassEditUpdate update, int homeLocationId, int subId = -1) : 
             base(update.ToolId, homeLocationId, subId)
         {
             Update = update;
@@ -26,7 +26,7 @@ namespace ToolControlGUI.Tools.Importer.ToolChangeUpdater
 
     public class ToolChangeUpdateMassEditRequest : IMassEditRequest, ILoggable
     {
-        public ToolChangeUpdateMassEditRequest(List<ToolChangeUpdateMassEditTarget> editTargets)
+        public ToolChangeUpdateMassEditRequest(IEnumerable<ToolChangeUpdateMassEditTarget> editTargets)
         {
             EditTargets = editTargets.Cast<MassEditTarget>().ToList();
         }
