@@ -39,17 +39,17 @@ namespace ToolControlSystem.Enums
             return !type.IsLeafOnly();
         }
 
-        /// <summary>
-        /// A location a tool can have as home: a device
-        /// </summary>
-        public static bool IsValidToolHome(this LocationTypes type)
-        {
-            return type.IsDevice();
-        }
-
         public static bool IsParentTypeValid(this LocationTypes type, LocationTypes parentType)
         {
             return !parentType.IsLeafOnly();
+        }
+
+        /// <summary>
+        /// A location a tool can have as home: a device or a location of the organisation
+        /// </summary>
+        public static bool IsValidToolHome(this LocationTypes type)
+        {
+            return type.IsDevice() || type == LocationTypes.OrgLocation;
         }
     }
 }
