@@ -3,7 +3,7 @@ using System.Runtime.CompilerServices;
 
 namespace Common
 {
-    public class NotifyPropertyChangedBase : INotifyPropertyChanged
+    public partial class NotifyPropertyChangedBase : INotifyPropertyChanged
     {
         public event PropertyChangedEventHandler PropertyChanged;
 

@@ -9,7 +9,6 @@ using ToolControl.Database;
 using ToolControl.Database.Getters;
 using ToolControl.Database.Update;
 using ToolControlGUI.AdminClient;
-using ToolControlGUI.IssueProcedures;
 using ToolControlGUI.Subscriptions.Notifications;
 using ToolControlGUI.Subscriptions.ScheduledReports;
 
@@ -19,7 +18,6 @@ using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
 
 using LocText = ToolControlSystem.LocalizedText.GUIStrings;
-using LocSQLError = ToolControlSystem.LocalizedText.SQLErrors;
 
 namespace ToolControlGUI.Employees.Groups
 {

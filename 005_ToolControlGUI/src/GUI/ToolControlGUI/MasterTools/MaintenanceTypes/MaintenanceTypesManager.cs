@@ -1,14 +1,10 @@
 using System.Collections.Generic;
 using System.Data.Common;
 using System.Linq;
-using Database;
 using ToolControl.Database;
 using ToolControl.Database.Getters;
 using ToolControlGUI.AdminClient;
 using ToolControlGUI.Shared;
-using ToolControlGUI.Updaters;
-using ToolControlGUIServices.ToolMaintenance;
-using ToolControlGUIServices.ToolMaintenanceTypeModel;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;

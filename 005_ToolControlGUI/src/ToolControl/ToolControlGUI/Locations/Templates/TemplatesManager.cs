@@ -4,7 +4,6 @@ using System.Data.Common;
 
 using ToolControl.Database.Update;
 using ToolControlGUI.AdminClient;
-using ToolControlGUI.Locations.MainUI;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
 using GuiShared.Events;
