@@ -85,6 +85,18 @@ namespace ToolControl.Database.Update
         }
 
         /// <summary>
+        /// True when the employee may do that at some location: a profile held there, directly or through a group, allows it
+        /// </summary>
+        public bool PermissionCheck(int employeeId, Permissions permission)
+        {
+            var locationIds = Read(mDbConnection, @"SELECT LocationId FROM Employees_Locations_Profiles WHERE EmployeeId = @employeeId
+                UNION SELECT glp.LocationId FROM Groups_Locations_Profiles glp INNER JOIN Employees_Groups eg ON eg.GroupId = glp.GroupId
+                    WHERE eg.EmployeeId = @employeeId",
+                dr => Convert.ToInt32(dr[0]), P("@employeeId", SqlDbType.Int, employeeId));
+            return locationIds.Any(locationId => PermissionCheck(employeeId, locationId, permission));
+        }
+
+        /// <summary>
         /// The location an event of this location is filed under: its parent, or itself at the top
         /// </summary>
         public int GetParentLocationLoggingForLocationId(int locationId)

@@ -1,0 +1,34 @@
+using System;
+using ToolControl.Database.Update;
+using ToolControlSystem.Enums;
+using ToolControlSystem.Wcf;
+using Xunit;
+
+namespace ToolControl.Tests.Database
+{
+    //  LocationTreeDb.PermissionCheck without a location: what the admin client asks before offering a screen
+    public class AnyLocationPermissionTests : IDisposable
+    {
+        private readonly UpdateRig mRig = new UpdateRig("LH000042");
+
+        public void Dispose() => mRig.Dispose();
+
+        [Fact]
+        public void Permission_HeldAtAnyLocation_DirectlyOrThroughAGroup()
+        {
+            new EmployeeDb(mRig.Connection).Add(new WcfEmployee { Id = 7, LastName = "Lee", HomeLocationId = 1 });
+            new EmployeeDb(mRig.Connection).Add(new WcfEmployee { Id = 8, LastName = "Kim", HomeLocationId = 1 });
+            new GroupDb(mRig.Connection, false).Add(new WcfGroup { Id = 3, Name = "Crib", HomeLocationId = 1 });
+            new ProfileDb(mRig.Connection).Add(new WcfProfile { Id = 5, Name = "Reports", Permissions = new[] { new WcfPermission(Permissions.SelectionTable, true) } });
+            mRig.Execute("INSERT INTO Employees_Groups (EmployeeId, GroupId) VALUES (8, 3)");
+            mRig.Execute("INSERT INTO Groups_Locations_Profiles (GroupId, LocationId, ProfileId) VALUES (3, 2, 5)");
+            var tree = new LocationTreeDb(mRig.Connection);
+
+            Assert.False(tree.PermissionCheck(7, Permissions.SelectionTable));
+            mRig.Execute("INSERT INTO Employees_Locations_Profiles (EmployeeId, LocationId, ProfileId) VALUES (7, 2, 5)");
+            Assert.True(tree.PermissionCheck(7, Permissions.SelectionTable));
+            Assert.True(tree.PermissionCheck(8, Permissions.SelectionTable));
+            Assert.False(tree.PermissionCheck(8, Permissions.Diagnostics));
+        }
+    }
+}
