@@ -686,5 +686,6 @@ namespace ToolControlSystem.Enums
         buttonClick,
         filterSelectButtonClick,
         SerialNumberValidator,
+        AttachmentAdd,
     }
 }
