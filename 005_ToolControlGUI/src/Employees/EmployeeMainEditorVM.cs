@@ -12,12 +12,8 @@ using ToolControl.Database;
 using ToolControl.Database.Getters;
 using ToolControl.Database.Update;
 
-using ToolControlGUI.AddressPrinting;
 using ToolControlGUI.AdminClient;
-using ToolControlGUI.DataQuery;
-using ToolControlGUI.IssueProcedures;
 using ToolControlGUI.Locations;
-using ToolControlGUI.QueueProcessor;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Shared.FileManagement.Attachments;
 using ToolControlGUI.Subscriptions;
@@ -26,13 +22,11 @@ using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
-using ToolControlSystem.Wcf.ClientClasses;
 using ToolControlGUI.Subscriptions.ScheduledReports;
 using ToolControlGUI.Subscriptions.Notifications;
 using ToolControlGUI.Employees.Certifications;
 
 using LocText = ToolControlSystem.LocalizedText.GUIStrings;
-using LocSQLError = ToolControlSystem.LocalizedText.SQLErrors;
 
 
 namespace ToolControlGUI.Employees

@@ -8,16 +8,10 @@ using ToolControl.Database;
 using ToolControl.Database.Update;
 
 using GuiShared;
-using GuiShared.ComponentBuilder;
-using GuiShared.ComponentBuilder.Components;
 using GuiShared.ViewModels;
 
 using ToolControlGUI.AdminClient;
-using ToolControlGUI.AddressPrinting;
-using ToolControlGUI.DataQuery;
-using ToolControlGUI.IssueProcedures;
 using ToolControlGUI.Locations;
-using ToolControlGUI.QueueProcessor;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Shared.FileManagement.Attachments;
 using ToolControlGUI.Subscriptions;
@@ -28,13 +22,10 @@ using ToolControlGUI.Employees.Certifications;
 using ToolControlOperations;
 
 using ToolControlSystem;
-using ToolControlSystem.BaseClasses.DatabaseConcurrency.Updates;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
-using ToolControlSystem.Wcf.ClientClasses;
 
 using LocText = ToolControlSystem.LocalizedText.GUIStrings;
-using LocSQLError = ToolControlSystem.LocalizedText.SQLErrors;
 
 namespace ToolControlGUI.Employees
 {
