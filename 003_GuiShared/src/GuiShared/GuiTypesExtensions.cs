@@ -10,6 +10,12 @@ namespace GuiShared
             return guiType == GuiTypes.AdminClient;
         }
 
+        //  The scheduled reports and notifications of employees and groups are edited in the admin client
+        public static bool SupportsSubscriptionEdit(this GuiTypes guiType)
+        {
+            return guiType == GuiTypes.AdminClient;
+        }
+
         //  The kiosk devices, whose software runs the computer (drives, shutdown)
         public static bool DoesGuiTypeSoftwareControlOS(this GuiTypes guiType)
         {

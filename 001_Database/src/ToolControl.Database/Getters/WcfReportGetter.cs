@@ -53,6 +53,18 @@ namespace ToolControl.Database.Getters
             "Language", "DateTimeFormat", "TimeZoneID", "TimeOfDayMinutes", "DayOfWeek", "DayOfMonth"
         };
 
+        public List<WcfScheduledReport> FilterByDestinationEmployeeId(int employeeId)
+        {
+            return Get(GetDbQuery(new List<string> { Alias + ".DestEmployeeID = @employeeId" }),
+                new List<DbParameter> { DalFactory.GetDbParameter("@employeeId", System.Data.SqlDbType.Int, employeeId) });
+        }
+
+        public List<WcfScheduledReport> FilterByDestinationGroupId(int groupId)
+        {
+            return Get(GetDbQuery(new List<string> { Alias + ".DestGroupID = @groupId" }),
+                new List<DbParameter> { DalFactory.GetDbParameter("@groupId", System.Data.SqlDbType.Int, groupId) });
+        }
+
         public override WcfScheduledReport ExtractFromDataReader(DbDataReader dr)
         {
             int? id = ReadNullableInt(dr, "ID");

@@ -687,5 +687,6 @@ namespace ToolControlSystem.Enums
         filterSelectButtonClick,
         SerialNumberValidator,
         AttachmentAdd,
+        EmployeeOnReportEditConfirm,
     }
 }
