@@ -103,6 +103,15 @@ namespace ToolControl.Database.Update
             return template;
         }
 
+        /// <summary>
+        /// Every template, without the generics it offers
+        /// </summary>
+        public List<WcfTemplateUpdate> GetListOfAllTemplatesOnly()
+        {
+            return Read(mDbConnection, "SELECT ID, Name FROM LocationTemplates ORDER BY Name",
+                dr => new WcfTemplateUpdate { Id = Convert.ToInt32(dr[0]), Name = dr[1] as string });
+        }
+
         public void Add(WcfTemplateUpdate template)
         {
             var values = new List<(string, DbParameter)> { ("Name", P("@name", SqlDbType.NVarChar, template.Name)) };

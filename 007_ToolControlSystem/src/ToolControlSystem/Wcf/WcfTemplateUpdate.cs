@@ -11,7 +11,7 @@ namespace ToolControlSystem.Wcf
     /// </summary>
     [Serializable]
     [DataContract]
-    public class WcfTemplateUpdate : ILoggable
+    public class WcfTemplateUpdate : ILoggable, IScreenObject
     {
         [DataMember]
         public int Id { get; set; }
@@ -24,6 +24,8 @@ namespace ToolControlSystem.Wcf
 
         [DataMember]
         public WcfTemplateGenericJunction[] Generics { get; set; }
+
+        public string DisplayName => Name;
 
         public string LogInfo()
         {
