@@ -25,6 +25,7 @@ using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
 
+using Events = GuiShared.Events;
 using LocText = ToolControlSystem.LocalizedText.GUIStrings;
 
 namespace ToolControlGUI.Employees

@@ -20,6 +20,30 @@ namespace ToolControl.Database.Getters
 
         protected override List<string> ColumnNames { get; } = new List<string> { "ID", "Deactivated", "Name", "HomeLocationID" };
 
+        /// <summary>
+        /// The groups whose home location is the location or under it
+        /// </summary>
+        public List<WcfGroup> FilterByHomeLocationAncestor(int ancestorLocationId)
+        {
+            return Get(GetDbQuery(new List<string> { HomeLocationUnderFilter }),
+                new List<DbParameter> { DalFactory.GetDbParameter("@ancestorId", System.Data.SqlDbType.Int, ancestorLocationId) });
+        }
+
+        /// <summary>
+        /// The group when its home location is the location or under it, else null
+        /// </summary>
+        public WcfGroup GetByIdAndHomeLocationAncestor(int groupId, int ancestorLocationId)
+        {
+            var groups = Get(GetDbQuery(new List<string> { Alias + ".ID = @id", HomeLocationUnderFilter }), new List<DbParameter>
+            {
+                DalFactory.GetDbParameter("@id", System.Data.SqlDbType.Int, groupId),
+                DalFactory.GetDbParameter("@ancestorId", System.Data.SqlDbType.Int, ancestorLocationId)
+            });
+            return groups.Count > 0 ? groups[0] : null;
+        }
+
+        private string HomeLocationUnderFilter => Alias + ".HomeLocationID IN (SELECT Descendant FROM LocationsClosure WHERE Ancestor = @ancestorId)";
+
         public override WcfGroup ExtractFromDataReader(DbDataReader dr)
         {
             int? id = ReadNullableInt(dr, "ID");

@@ -17,6 +17,7 @@ using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
 
+using Events = GuiShared.Events;
 using LocText = ToolControlSystem.LocalizedText.GUIStrings;
 
 namespace ToolControlGUI.Employees.Groups

@@ -1,4 +1,6 @@
 using System;
+using System.Linq;
+using ToolControl.Database.Getters;
 using ToolControl.Database.Update;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
@@ -6,8 +8,8 @@ using Xunit;
 
 namespace ToolControl.Tests.Database
 {
-    //  LocationTreeDb.PermissionCheck without a location: what the admin client asks before offering a screen
-    public class AnyLocationPermissionTests : IDisposable
+    //  The queries the admin client's manager screens rest on
+    public class AdminClientQueryTests : IDisposable
     {
         private readonly UpdateRig mRig = new UpdateRig("LH000042");
 
@@ -29,6 +31,20 @@ namespace ToolControl.Tests.Database
             Assert.True(tree.PermissionCheck(7, Permissions.SelectionTable));
             Assert.True(tree.PermissionCheck(8, Permissions.SelectionTable));
             Assert.False(tree.PermissionCheck(8, Permissions.Diagnostics));
+        }
+
+        [Fact]
+        public void Groups_AreThoseHomedAtTheLocationOrUnderIt()
+        {
+            var groups = new GroupDb(mRig.Connection, false);
+            groups.Add(new WcfGroup { Id = 3, Name = "Crib", HomeLocationId = 1 });
+            groups.Add(new WcfGroup { Id = 4, Name = "Box", HomeLocationId = 2 });
+            var getter = new WcfGroupGetter(mRig.Connection);
+
+            Assert.Equal(new[] { 3, 4 }, getter.FilterByHomeLocationAncestor(1).Select(g => g.Id).OrderBy(id => id));
+            Assert.Equal(new[] { 4 }, getter.FilterByHomeLocationAncestor(2).Select(g => g.Id));
+            Assert.Null(getter.GetByIdAndHomeLocationAncestor(3, 2));
+            Assert.Equal("Box", getter.GetByIdAndHomeLocationAncestor(4, 1).Name);
         }
     }
 }
