@@ -104,6 +104,15 @@ namespace ToolControl.Database.Update
         }
 
         /// <summary>
+        /// The template's id and name, without the generics it offers; null when there is none
+        /// </summary>
+        public WcfTemplateUpdate GetTemplateNameDisplay(int id)
+        {
+            return Read(mDbConnection, "SELECT ID, Name FROM LocationTemplates WHERE ID = @id",
+                dr => new WcfTemplateUpdate { Id = Convert.ToInt32(dr[0]), Name = dr[1] as string }, P("@id", SqlDbType.Int, id)).FirstOrDefault();
+        }
+
+        /// <summary>
         /// Every template, without the generics it offers
         /// </summary>
         public List<WcfTemplateUpdate> GetListOfAllTemplatesOnly()

@@ -39,6 +39,30 @@ namespace ToolControlSystem.Enums
             return !type.IsLeafOnly();
         }
 
+        /// <summary>
+        /// The permission to edit a location's information: that of devices, of work locations, or of the organization
+        /// </summary>
+        public static Permissions GetCanEditInfoPermission(this LocationTypes type)
+        {
+            if (type.IsDevice())
+            {
+                return Permissions.LocationDeviceEdit;
+            }
+            return type == LocationTypes.WorkLocation ? Permissions.LocationWorkEdit : Permissions.LocationOrgEdit;
+        }
+
+        /// <summary>
+        /// The permission to move a location under another: devices and work locations have their own, the organization's is its edit
+        /// </summary>
+        public static Permissions GetChangeHomeLocationExecutePermission(this LocationTypes type)
+        {
+            if (type.IsDevice())
+            {
+                return Permissions.LocationDeviceMove;
+            }
+            return type == LocationTypes.WorkLocation ? Permissions.LocationWorkMove : Permissions.LocationOrgEdit;
+        }
+
         public static bool IsParentTypeValid(this LocationTypes type, LocationTypes parentType)
         {
             return !parentType.IsLeafOnly();

@@ -12,7 +12,7 @@ namespace ToolControlSystem.Wcf
     /// </summary>
     [Serializable]
     [DataContract]
-    public partial class WcfEmployee : ILoggable
+    public partial class WcfEmployee : ILoggable, IScreenObject
     {
         [ExcludeFromUpdateTest]
         [DataMember]
