@@ -23,12 +23,12 @@ namespace ToolControlGUI.Shared
         /// <param name="track">log each use of the command</param>
         /// <param name="mainThreadOnly">the work runs on the UI thread</param>
         /// <param name="tryShowEnabled">shown enabled when asking whether it can run fails</param>
-        public AdvancedCommand(ErrorHandlerDelegate errorHandler, ConditionLocations location, HandlerType handlerType = HandlerType.DisplayOverlay,
+        public AdvancedCommand(ErrorHandlerDelegate errorHandler, ConditionLocations location, HandlerType exceptionHandler = HandlerType.DisplayOverlay,
             bool track = false, bool mainThreadOnly = false, bool tryShowEnabled = false)
         {
             mErrorHandler = errorHandler;
             mLocation = location;
-            mHandlerType = handlerType;
+            mHandlerType = exceptionHandler;
             mTrack = track;
             mMainThreadOnly = mainThreadOnly;
             mTryShowEnabled = tryShowEnabled;
