@@ -23,6 +23,7 @@ using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
+using MethodPermissions = ToolControlSystem.Enums.Permissions;
 
 namespace ToolControlGUI.Employees
 {

@@ -137,5 +137,13 @@ namespace ToolControlSystem.Enums
         VerificationCanCreateRemove = VerificationsEdit,
         CanAccessDeviceDiagnostics = DeviceServiceDiagnostics,
         EditLocations = LocationOrgEdit,
+        UpdateInfo = EmployeeInfoEdit,
+        UpdateAccess = AdminAccessEdit,
+        UpdateContact = ContactInfoEdit,
+        ViewContact = ContactInfoView,
+        ChangeLocation = EmployeeInfoEdit,
+        UpdateBadge = BadgeEdit,
+        UpdateTempBadge = TempBadgeEdit,
+        UpdatePhoto = EmployeePhotoEdit,
     }
 }
