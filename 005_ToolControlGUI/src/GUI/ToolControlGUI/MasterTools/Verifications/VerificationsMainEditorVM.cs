@@ -9,7 +9,6 @@ using GuiShared;
 using ToolControlSystem.Enums;
 using System;
 using ToolControlSystem;
-using ToolControlOperations.WorkIdSystem.CurrentMethods;
 
 namespace ToolControlGUI.MasterTools.Verifications
 {
