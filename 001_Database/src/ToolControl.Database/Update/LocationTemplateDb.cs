@@ -136,6 +136,24 @@ namespace ToolControl.Database.Update
             return template;
         }
 
+        /// <summary>
+        /// The template's id and name, without the generics it offers; null when there is none
+        /// </summary>
+        public WcfTemplateUpdate GetTemplateNameDisplay(int id)
+        {
+            return Read(mDbConnection, "SELECT ID, Name FROM LocationTemplates WHERE ID = @id",
+                dr => new WcfTemplateUpdate { Id = Convert.ToInt32(dr[0]), Name = dr[1] as string }, P("@id", SqlDbType.Int, id)).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// Every template, without the generics it offers
+        /// </summary>
+        public List<WcfTemplateUpdate> GetListOfAllTemplatesOnly()
+        {
+            return Read(mDbConnection, "SELECT ID, Name FROM LocationTemplates ORDER BY Name",
+                dr => new WcfTemplateUpdate { Id = Convert.ToInt32(dr[0]), Name = dr[1] as string });
+        }
+
         public void Add(WcfTemplateUpdate template)
         {
             var values = new List<(string, DbParameter)> { ("Name", P("@name", SqlDbType.NVarChar, template.Name)) };
