@@ -61,6 +61,14 @@ namespace ToolControl.Database.Update
             return Get("SourceLocationID = @id", P("@id", SqlDbType.Int, locationId));
         }
 
+        /// <summary>
+        /// Everything an employee gets, one per source location
+        /// </summary>
+        public List<WcfNotificationUpdate> GetForEmployee(int employeeId)
+        {
+            return Get("DestEmployeeID = @id", P("@id", SqlDbType.Int, employeeId));
+        }
+
         public void Add(WcfNotificationUpdate update)
         {
             AddRows(update, true, update.EmailAllStatuses, update.EmailAlerts, update.EmailEvents);

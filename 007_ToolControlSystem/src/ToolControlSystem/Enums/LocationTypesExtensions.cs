@@ -59,5 +59,25 @@ namespace ToolControlSystem.Enums
         {
             return type == LocationTypes.WorkOrder || type == LocationTypes.WorkLocation;
         }
+
+        /// <summary>
+        /// A location that keeps a list of favorites for its devices: a device or a location of the organisation
+        /// </summary>
+        public static bool SupportsFavorites(this LocationTypes type)
+        {
+            return type.IsDevice() || type == LocationTypes.OrgLocation;
+        }
+
+        /// <summary>
+        /// The permission that lets an employee edit the information of a location of this type
+        /// </summary>
+        public static Permissions GetCanEditInfoPermission(this LocationTypes type)
+        {
+            if (type.IsDevice())
+            {
+                return Permissions.LocationDeviceEdit;
+            }
+            return type.IsValidLocationFavorite() ? Permissions.LocationWorkEdit : Permissions.LocationOrgEdit;
+        }
     }
 }

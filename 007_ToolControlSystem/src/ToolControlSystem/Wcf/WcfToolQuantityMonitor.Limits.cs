@@ -30,6 +30,15 @@ namespace ToolControlSystem.Wcf
         [DataMember]
         public string LocationPath { get; set; }
 
+        /// <summary>
+        /// The master tool's part number, description and issue unit, as the client shows them
+        /// </summary>
+        public string PartNumber { get; set; }
+
+        public string Description { get; set; }
+
+        public string Units { get; set; }
+
         public void Delete()
         {
             IsDeleted = true;
