@@ -11,15 +11,25 @@ namespace Common
         private const int DEFAULT_DELAY_MS = 500;
 
         private readonly OneShotTimer mTimer;
+        private readonly int mDelayMs;
 
         public Throttler(Action action, int delayMs = DEFAULT_DELAY_MS)
         {
+            mDelayMs = delayMs;
             mTimer = new OneShotTimer(action, delayMs);
         }
 
         public void RequestAction()
         {
-            mTimer.Reset();
+            RequestAction(false);
+        }
+
+        /// <summary>
+        /// immediate runs the action now on a pool thread instead of after the quiet time
+        /// </summary>
+        public void RequestAction(bool immediate)
+        {
+            mTimer.Reset(immediate ? 0 : mDelayMs);
         }
 
         public void Dispose()

@@ -7,12 +7,9 @@ using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
 using ToolControlSystem.LocalizedText;
 using GuiShared;
-using GuiShared.Commands.ImportCommands;
-using GuiShared.GuiDisplays;
 using GuiShared.ServiceInterface;
 using ToolControlGUI.AdminClient;
 using ToolControlGUI.Shared;
-using ToolControlGUI.Shared.Messangers;
 
 namespace ToolControlGUI.Tools.Pockets
 {
