@@ -34,6 +34,16 @@ namespace ToolControl.Database.Update
         }
 
         /// <summary>
+        /// The active generics offered for the given use (templates, kit tools), by name
+        /// </summary>
+        public List<WcfLocationGeneric> GetActiveOfType(LocationGenericTypes type)
+        {
+            return Read(mDbConnection, "SELECT ID, Name, Types FROM LocationGenerics WHERE (Types & @type) <> 0 ORDER BY Name",
+                dr => new WcfLocationGeneric(Convert.ToInt32(dr[0]), dr[1] as string, (LocationGenericTypes)Convert.ToInt32(dr[2])),
+                P("@type", SqlDbType.Int, (int)type));
+        }
+
+        /// <summary>
         /// The id of the generic of that name, -1 when none
         /// </summary>
         public int GetIdByName(string name)

@@ -109,7 +109,7 @@ namespace ToolControl.Database.Update
         private readonly DbConnection mDbConnection;
         private readonly bool mUseDbIdentity;
 
-        public MasterMaintenanceDb(DbConnection dbConnection, bool isServiceDb)
+        public MasterMaintenanceDb(DbConnection dbConnection, bool isServiceDb = false)
         {
             mDbConnection = dbConnection;
             mUseDbIdentity = isServiceDb;

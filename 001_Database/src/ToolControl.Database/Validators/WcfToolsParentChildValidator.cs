@@ -43,5 +43,14 @@ namespace ToolControl.Database.Validators
             }
             return errors;
         }
+
+        /// <summary>
+        /// The error given when the child picked for a kit has an issue behavior a kit cannot hold
+        /// </summary>
+        public static ValidationError CreateIssueBehaviorValidationError(int parentId, int childId, IssueBehavior issueBehavior)
+        {
+            return new ValidationError(parentId, ValidationErrorTypes.BusinessRule, FieldTypes.IssueBehavior, issueBehavior.ToString(),
+                $"Master tool {childId} cannot be in a kit");
+        }
     }
 }

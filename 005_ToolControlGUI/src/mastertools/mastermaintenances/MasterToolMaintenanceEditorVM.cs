@@ -6,7 +6,6 @@ using System.Linq;
 using System.Windows.Input;
 using Common;
 using GuiShared;
-using GuiShared.Grid;
 using ToolControl.Database;
 using ToolControl.Database.Getters;
 using ToolControl.Database.Update;
@@ -20,7 +19,6 @@ using ToolControlSystem.Wcf;
 using System.Windows.Data;
 using ToolControlSystem.Interfaces;
 using GuiShared.ViewModels;
-using ToolControlOperations.Commands;
 
 namespace ToolControlGUI.MasterTools.MasterMaintenances
 {

@@ -9,18 +9,14 @@ using GuiShared.ViewModels;
 using Database.Update;
 using ToolControl.Database;
 using ToolControl.Database.Getters;
-using ToolControl.Database.Helpers;
 using ToolControlGUI.AdminClient;
-using ToolControlGUI.MasterTools.Tools;
 using ToolControlGUI.Shared;
-using ToolControlGUI.Shared.ReportHelpers;
 using ToolControlOperations;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
-using ToolControlSystem.Wcf.Requests;
 using Common;
 
 namespace ToolControlGUI.MasterTools.ParentChild

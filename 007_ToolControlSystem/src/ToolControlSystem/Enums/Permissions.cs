@@ -137,5 +137,6 @@ namespace ToolControlSystem.Enums
         VerificationCanCreateRemove = VerificationsEdit,
         CanAccessDeviceDiagnostics = DeviceServiceDiagnostics,
         EditLocations = LocationOrgEdit,
+        EditKits = MasterToolsEdit,
     }
 }

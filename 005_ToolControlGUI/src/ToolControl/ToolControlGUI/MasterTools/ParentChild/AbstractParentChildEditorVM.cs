@@ -22,6 +22,8 @@ using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
 using ToolControl.Database.Getters;
 using ToolControl.Database.Validators;
+using ToolControl.Database;
+using ToolPermission = ToolControlSystem.Enums.Permissions;
 
 namespace ToolControlGUI.MasterTools.ParentChild
 {
@@ -177,7 +179,7 @@ namespace ToolControlGUI.MasterTools.ParentChild
         private void AddKitToolCommandExecute()
         {
             new ScreenManagerOverlayVM(GUIStrings.NewItemTypeSelectPrompt, new MasterToolsManager(mInfo, true),
-                filteredToolGroupId: null, OnMasterToolPicked, mInfo).Launch();
+                initialSelectedId: null, OnMasterToolPicked, mInfo).Launch();
         }
 
         private void OnMasterToolPicked(IScreenObject selectedObject)

@@ -1,6 +1,6 @@
 namespace ToolControlSystem.Enums
 {
-    public static class IssueBehaviorExtensions
+    public static class IssueBehaviorHelper
     {
         /// <summary>
         /// One physical item per tool record (quantity 1), as opposed to stock counted by quantity
@@ -20,6 +20,14 @@ namespace ToolControlSystem.Enums
                 default:
                     return false;
             }
+        }
+
+        /// <summary>
+        /// A master tool that can be a child of a kit: anything but a kit
+        /// </summary>
+        public static bool ValidToolChild(this IssueBehavior issueBehavior)
+        {
+            return issueBehavior != IssueBehavior.Kit;
         }
     }
 }
