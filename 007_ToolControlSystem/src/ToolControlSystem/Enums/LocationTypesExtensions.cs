@@ -40,7 +40,7 @@ namespace ToolControlSystem.Enums
         }
 
         /// <summary>
-        /// The permission to edit a location's information: that of devices, of work locations, or of the organization
+        /// The permission to edit a location's information: that of devices, of work locations and orders, or of the organization
         /// </summary>
         public static Permissions GetCanEditInfoPermission(this LocationTypes type)
         {
@@ -48,7 +48,7 @@ namespace ToolControlSystem.Enums
             {
                 return Permissions.LocationDeviceEdit;
             }
-            return type == LocationTypes.WorkLocation ? Permissions.LocationWorkEdit : Permissions.LocationOrgEdit;
+            return type == LocationTypes.WorkLocation || type == LocationTypes.WorkOrder ? Permissions.LocationWorkEdit : Permissions.LocationOrgEdit;
         }
 
         /// <summary>
@@ -82,6 +82,14 @@ namespace ToolControlSystem.Enums
         public static bool IsValidLocationFavorite(this LocationTypes type)
         {
             return type == LocationTypes.WorkOrder || type == LocationTypes.WorkLocation;
+        }
+
+        /// <summary>
+        /// A location that keeps a list of favorites for its devices: a device or a location of the organisation
+        /// </summary>
+        public static bool SupportsFavorites(this LocationTypes type)
+        {
+            return type.IsDevice() || type == LocationTypes.OrgLocation;
         }
     }
 }

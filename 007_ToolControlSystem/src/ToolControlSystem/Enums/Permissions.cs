@@ -145,5 +145,6 @@ namespace ToolControlSystem.Enums
         UpdateBadge = BadgeEdit,
         UpdateTempBadge = TempBadgeEdit,
         UpdatePhoto = EmployeePhotoEdit,
+        EditKits = MasterToolsEdit,
     }
 }
