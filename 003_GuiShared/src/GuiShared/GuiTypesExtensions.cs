@@ -49,6 +49,12 @@ namespace GuiShared
             }
         }
 
+        //  The programs whose scanner reads door-number bar codes (DoorCodePrefix and the door number of a locker)
+        public static bool SupportsDoorNumberBarCodes(this GuiTypes guiType)
+        {
+            return guiType == GuiTypes.LockerHub;
+        }
+
         //  The file the service offers as this program's software update
         public static FileTypes GetUpdateFileType(this GuiTypes guiType)
         {

@@ -17,7 +17,6 @@ namespace GuiShared
         EventLogInfo EventInfo { get; }
         GuiTypes ApplicationType { get; }
         WcfEmployee SessionEmployee { get; }
-        bool IsEmployeeLoggedIn { get; }
         bool SupportsDbAccess { get; }
 
         //  The device's id and the time, for screens and logs

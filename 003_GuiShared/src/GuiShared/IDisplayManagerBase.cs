@@ -15,6 +15,7 @@ namespace GuiShared
         DbConnectionStringBuilder DbConnectionString { get; }
         IUserDefinedFieldCacheProvider UserDefinedFieldCache { get; }
         WcfEmployee CurrentEmployee { get; }
+        bool IsEmployeeLoggedIn { get; }
 
         IDeviceService ServiceInterface { get; }
         ServiceOperationWrapper ServiceWrapper { get; }

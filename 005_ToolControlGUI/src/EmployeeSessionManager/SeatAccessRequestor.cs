@@ -1,4 +1,5 @@
 using System;
+using GuiShared;
 using ToolControlSystem.Enums;
 
 namespace ToolControlGUI.ToolCrib

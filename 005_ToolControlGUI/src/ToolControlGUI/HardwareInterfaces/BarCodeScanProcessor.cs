@@ -68,8 +68,8 @@ namespace ToolControlGUI.HardwareInterfaces {
                   bool bForwardToService = false;
                   WcfTag tag = new TagDb(conn).GetByTag(scanData.ScanValue);
                   if(tag != null) {
-                     if(tag.ToolId != null) {
-                        var toolInfo = new ToolDisplayGetter(conn, mInfo.UserDefinedFieldCache).GetByPrimaryKey(tag.ToolId.Value);
+                     if(tag.ToolID != null) {
+                        var toolInfo = new ToolDisplayGetter(conn, mInfo.UserDefinedFieldCache).GetByPrimaryKey(tag.ToolID.Value);
                         if(toolInfo != null) { //Sanity check, child now on tag screen or video preview is possible, both of which may delete the tag.
                            if(mDeviceLocationId > 0 && toolInfo.ToolInfo.DeviceLocationID != mDeviceLocationId) {
                               Log.Write(Log.Type.Error, $"Tag belongs to tool id {toolInfo.Id} not assigned to this device, ignoring local db entry");
@@ -79,8 +79,8 @@ namespace ToolControlGUI.HardwareInterfaces {
                               mInfo.EventManager.GetEvent<ProcessedScanEvent>().Publish(new BarCodeScanData<ToolDisplay>(toolInfo, scanData.ScanValue, scanData.ScanSource));
                            }
                         }
-                     } else if(tag.LocationId != null) {
-                        var loc = new WcfLocationGetter(conn, null, null).GetByPrimaryKey(tag.LocationId.Value);
+                     } else if(tag.LocationID != null) {
+                        var loc = new WcfLocationGetter(conn, null, null).GetByPrimaryKey(tag.LocationID.Value);
                         if(loc != null) { //Sanity check, child now on tag screen or video preview is possible, both of which may delete the tag.
                            mInfo.EventManager.GetEvent<ProcessedScanEvent>().Publish(new BarCodeScanData<WcfLocation>(loc, scanData.ScanValue, scanData.ScanSource));
                         }

@@ -211,5 +211,29 @@ namespace ToolControlSystem.Interfaces
         [OperationContract]
         [FaultContract(typeof(CustomFault))]
         void ToolChangeUpdates(List<WcfToolChangeUpdate> updates, int deviceLocationId);
+
+        // a tag the device does not know: the service's tool or tracking bag for it, or null
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        [ServiceKnownType(typeof(WcfToolDisplay))]
+        [ServiceKnownType(typeof(WcfTrackingBag))]
+        ITagLookupResult TagLookup(string tag);
+
+        // a tool crib seat: the attendant's log in and out at a device location, an employee's session at the seat
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        void SeatAttendantLoginRequest(int deviceLocationId);
+
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        void SeatAttendantLogoutRequest();
+
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        void SeatSessionStartRequest(int employeeId, WcfLocation workLocation, int? workLocationParentId, WcfLocationGeneric locationGeneric, string workOrder);
+
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        void SeatSessionCompleteRequest(string signature);
     }
 }

@@ -53,7 +53,7 @@ namespace ToolControlSystem.Wcf
     /// </summary>
     [Serializable]
     [DataContract]
-    public class WcfTrackingBag : ILoggable
+    public class WcfTrackingBag : ITagLookupResult
     {
         public WcfTrackingBag(int id)
         {

@@ -61,6 +61,7 @@ namespace GuiShared.ViewModels
                     SerialNumberCharSetInit();
                     break;
                 case TouchScreenKeyboardKeySets.TenKey:
+                case TouchScreenKeyboardKeySets.PwOnly:
                     TenKeyCharSetInit();
                     break;
                 default:

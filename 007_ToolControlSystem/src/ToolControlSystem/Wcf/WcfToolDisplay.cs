@@ -2,12 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using ToolControlSystem.Enums;
+using ToolControlSystem.Interfaces;
 
 namespace ToolControlSystem.Wcf
 {
     //  A tool as the service streams it for display (DbStreamDataTypes.WcfToolDisplay)
     [Serializable, DataContract]
-    public class WcfToolDisplay
+    public class WcfToolDisplay : ITagLookupResult
     {
         [DataMember]
         public WcfTool Tool { get; set; }
@@ -44,6 +45,11 @@ namespace ToolControlSystem.Wcf
 
         [DataMember]
         public WcfCompartment Compartment { get; set; }
+
+        public string LogInfo()
+        {
+            return $"{nameof(Tool)}: {Tool?.LogInfo()}{nameof(MasterTool)}: {MasterTool?.LogInfo()}{nameof(HomeLocationPath)} = {HomeLocationPath}; ";
+        }
     }
 
     //  A status on the tool with its type and the employee who set it
