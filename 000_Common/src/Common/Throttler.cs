@@ -11,15 +11,23 @@ namespace Common
         private const int DEFAULT_DELAY_MS = 500;
 
         private readonly OneShotTimer mTimer;
+        private readonly int mDelayMs;
 
         public Throttler(Action action, int delayMs = DEFAULT_DELAY_MS)
         {
             mTimer = new OneShotTimer(action, delayMs);
+            mDelayMs = delayMs;
         }
 
         public void RequestAction()
         {
-            mTimer.Reset();
+            RequestAction(false);
+        }
+
+        //  immediate: run the action now rather than after the quiet time
+        public void RequestAction(bool immediate)
+        {
+            mTimer.Start(immediate ? 0 : mDelayMs);
         }
 
         public void Dispose()

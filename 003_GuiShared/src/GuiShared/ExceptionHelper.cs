@@ -25,5 +25,31 @@ namespace GuiShared
                 new ErrorMessageOverlayVM(condition, info, errorCallback).Launch();
             }
         }
+
+        /// <summary>
+        /// Runs the work; a failure that is not a ToolControlException already becomes one, at the location given
+        /// </summary>
+        public static void ConvertToToolControlWrapper(ConditionLocations location, Action action)
+        {
+            try
+            {
+                action();
+            }
+            catch (Exception e) when (!(e is ToolControlException))
+            {
+                throw new ToolControlException(new ConditionInfo(ConditionCodes.SoftwareFailure, location, e.Message), e);
+            }
+        }
+
+        //  The text a user is shown for a condition: its short display, and its details when it has any
+        public static string DisplayStringForConditionInfo(ConditionInfo condition)
+        {
+            return string.IsNullOrEmpty(condition.Details) ? condition.ShortDisplay : condition.ShortDisplay + Environment.NewLine + condition.Details;
+        }
+
+        public static string DisplayStringForToolControlException(ToolControlException e)
+        {
+            return DisplayStringForConditionInfo(e.Condition);
+        }
     }
 }

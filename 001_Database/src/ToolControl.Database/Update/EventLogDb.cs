@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Data;
 using System.Data.Common;
+using System.Linq;
+using ToolControl.Database.DisplayClasses;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
 using static ToolControl.Database.DbAccess;
@@ -55,6 +58,60 @@ namespace ToolControl.Database.Update
         public void AddEventLogs(List<WcfEventLog> logs)
         {
             logs?.ForEach(AddEventLog);
+        }
+
+        /// <summary>
+        /// An event as the history screen shows it, with the names of what it touches; null when the request does not ask for it:
+        /// outside its dates, or not at its location (or below it), or in forensics mode not about the object it follows
+        /// </summary>
+        public EventDisplay ConvertWcfEventToDisplayEvent(WcfEventLog e, WcfDbEventStreamRequest request, TypeConverter actionLocalizer)
+        {
+            if (e == null || request == null || e.EventTime < request.StartTime || e.EventTime >= request.EndTime || !IsRequested(e, request))
+            {
+                return null;
+            }
+            int? masterToolId = e.ToolID == null ? null : NullableInt(Scalar(mDbConnection, "SELECT MasterToolID FROM Tools WHERE ID = @id", P("@id", SqlDbType.Int, e.ToolID)));
+            var part = Read(mDbConnection, "SELECT PartNumber, Description FROM MasterTools WHERE ID = @id", dr => (Number: dr[0] as string, Name: dr[1] as string),
+                P("@id", SqlDbType.Int, masterToolId ?? -1)).FirstOrDefault();
+            string dataIdString = e.DataType == EventLogDataTypes.Empty ? null : $"{e.DataType} {e.DataIdIs ?? e.DataIdWas}";
+            return new EventDisplay(e.ID, e.EventTime, e.ActionID, actionLocalizer?.ConvertToString(e.ActionID) ?? e.ActionID.ToString(),
+                e.Drawer, e.RoiID, e.ToolID, part.Number, part.Name,
+                e.LocationSourceID, NameOf("Locations", e.LocationSourceID), e.LocationDestID, NameOf("Locations", e.LocationDestID), e.LocationGenericID, NameOf("LocationGenerics", e.LocationGenericID),
+                e.WorkOrder, e.EmployeeID, EmployeeName(e.EmployeeID), e.AffectedEmployeeID, EmployeeName(e.AffectedEmployeeID),
+                e.GroupID, NameOf("Groups", e.GroupID), e.Quantity, (int)e.DataType,
+                e.DataIdWas, e.DataIdIs, e.Data, e.ParentAffEmpID, NameOf("Locations", e.ParentAffEmpID), e.ParentSourceID, NameOf("Locations", e.ParentSourceID),
+                e.ParentDestID, NameOf("Locations", e.ParentDestID), e.ParentGroupID, NameOf("Locations", e.ParentGroupID), e.SessionID, e.ProcessID, e.DeviceID,
+                dataIdString, masterToolId);
+        }
+
+        private bool IsRequested(WcfEventLog e, WcfDbEventStreamRequest request)
+        {
+            switch (request.ForensicsType)
+            {
+                case null:
+                case EventLogDataTypes.Locations:
+                    return new[] { e.LocationSourceID, e.LocationDestID, e.DeviceID }.Any(id => id != null && Scalar(mDbConnection,
+                        "SELECT 1 FROM LocationsClosure WHERE Ancestor = @ancestor AND Descendant = @descendant",
+                        P("@ancestor", SqlDbType.Int, request.ObjectID), P("@descendant", SqlDbType.Int, id)) != null);
+                case EventLogDataTypes.Tools:
+                    return e.ToolID == request.ObjectID;
+                case EventLogDataTypes.Employees:
+                    return e.EmployeeID == request.ObjectID || e.AffectedEmployeeID == request.ObjectID;
+                case EventLogDataTypes.Device:
+                    return e.DeviceID == request.ObjectID && (request.LogAction == null || e.ActionID == request.LogAction);
+                default:
+                    return e.DataType == request.ForensicsType && (e.DataIdIs == request.ObjectID || e.DataIdWas == request.ObjectID);
+            }
+        }
+
+        private string NameOf(string table, int? id)
+        {
+            return id == null ? null : Scalar(mDbConnection, $"SELECT Name FROM {table} WHERE ID = @id", P("@id", SqlDbType.Int, id)) as string;
+        }
+
+        private string EmployeeName(int? id)
+        {
+            return id == null ? null : Scalar(mDbConnection, "SELECT DisplayName FROM Employees WHERE ID = @id", P("@id", SqlDbType.Int, id)) as string;
         }
 
         /// <summary>

@@ -378,7 +378,7 @@ namespace ToolControlGUI.History
                     getEventImageGetter = (serialNumber =>
                     {
                         EventImageLabel = GUIStrings.VerificationImage;
-                        if (selectedEventDisplay.ToolID == null || selectedEventDisplay.DataType != EventLogDataTypes.Tool || selectedEventDisplay.DataIdIs == null)
+                        if (selectedEventDisplay.ToolID == null || selectedEventDisplay.DataType != (int)EventLogDataTypes.Tool || selectedEventDisplay.DataIdIs == null)
                         {
                             return null;
                         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Common;
@@ -38,6 +39,22 @@ namespace ToolControlGUI.Shared
         protected Predicate<object> FilterPredicate { get; }
 
         protected abstract void OnFilterRefresh();
+
+        protected bool DataGridColumnFilterIsActive()
+        {
+            return mFilter.IsActive;
+        }
+
+        protected void ClearDataGridColumnFilters()
+        {
+            FilterText = string.Empty;
+        }
+
+        //  The filters in force, as an export names them
+        protected List<string> FilterDisplaysGetter()
+        {
+            return mFilter.IsActive ? new List<string> { mFilter.FilterText } : new List<string>();
+        }
 
         public virtual void Dispose()
         {

@@ -219,6 +219,15 @@ namespace ToolControlSystem.Interfaces
         [ServiceKnownType(typeof(WcfTrackingBag))]
         ITagLookupResult TagLookup(string tag);
 
+        // what the history screen shows of an event: its session (with the files kept of it) and the region of the tool in the drawer image
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        WcfSession GetSessionInfo(int deviceId, int sessionId);
+
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        WcfRoi GetRoiInfo(int roiId);
+
         // a tool crib seat: the attendant's log in and out at a device location, an employee's session at the seat
         [OperationContract]
         [FaultContract(typeof(CustomFault))]
