@@ -53,7 +53,7 @@ namespace GuiShared.ViewModels
             IsActive = true;
             if (InactivityTimeoutSeconds > 0 && mInactivityTimer == null)
             {
-                mInactivityTimer = new OneShotTimer(() => HardCancel(OverlayFinishTypes.ChildVmTimedOut), InactivityTimeoutSeconds * 1000);
+                mInactivityTimer = new OneShotTimer(OnInactivityTimerExpired, InactivityTimeoutSeconds * 1000);
                 mInactivityTimer.Start();
             }
             OnPropertyChanged(nameof(IsActive));
@@ -65,6 +65,14 @@ namespace GuiShared.ViewModels
         public void ResetInactivityTimer()
         {
             mInactivityTimer?.Reset();
+        }
+
+        /// <summary>
+        /// No input for InactivityTimeoutSeconds: the overlay ends as timed out
+        /// </summary>
+        protected virtual void OnInactivityTimerExpired()
+        {
+            HardCancel(OverlayFinishTypes.ChildVmTimedOut);
         }
 
         /// <summary>

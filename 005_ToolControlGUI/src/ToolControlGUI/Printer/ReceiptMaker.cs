@@ -6,6 +6,7 @@ using GuiShared;
 using GuiShared.Events;
 using GuiShared.Printers;
 using ToolControl.Database.DisplayClasses;
+using ToolControlGUI.Tools.DisplayClasses;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;

@@ -696,5 +696,7 @@ namespace ToolControlSystem.Enums
         UpCommand,
         HomeCommand,
         ResetInactivityTimerCommand,
+        ToolStatusControl_StatusTypeSelectedCommand,
+        AddStatusOverlay_CloseCommand,
     }
 }

@@ -8,7 +8,7 @@ using Common;
 using Database;
 using GuiShared;
 using GuiShared.Diagnostics;
-using Reports;
+using ToolControl.Database.DisplayClasses;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Tools.DisplayClasses;
 using ToolControlSystem.Enums;
