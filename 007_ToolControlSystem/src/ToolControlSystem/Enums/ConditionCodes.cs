@@ -160,6 +160,8 @@ namespace ToolControlSystem.Enums
         WindowClosed,
         WriteMemoryError,
         auto_locker_boot_status_query_failed,
+        LabelPrinterNotSetup,
+        PrintLabelWriteFailed,
         NONE = NoError,
         IDLE = NoError,
         None = NoError,

@@ -698,5 +698,7 @@ namespace ToolControlSystem.Enums
         ResetInactivityTimerCommand,
         ToolStatusControl_StatusTypeSelectedCommand,
         AddStatusOverlay_CloseCommand,
+        BarcodeLabelMaker,
+        BarcodeLabelMaker_SelectField,
     }
 }
