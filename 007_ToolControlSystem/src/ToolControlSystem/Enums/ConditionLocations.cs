@@ -700,5 +700,9 @@ namespace ToolControlSystem.Enums
         AddStatusOverlay_CloseCommand,
         BarcodeLabelMaker,
         BarcodeLabelMaker_SelectField,
+        SessionSummaryOverlay_ContinueCommand,
+        SessionSummaryOverlay_LogoutCommand,
+        SessionSummaryOverlay_PrintReceiptCommand,
+        SessionSummaryOverlay_OnUserScan,
     }
 }

@@ -1,6 +1,6 @@
 namespace ToolControlSystem.Enums
 {
-    public static class IssueBehaviorExtensions
+    public static class IssueBehaviorHelper
     {
         /// <summary>
         /// One physical item per tool record (quantity 1), as opposed to stock counted by quantity
