@@ -704,5 +704,8 @@ namespace ToolControlSystem.Enums
         SessionSummaryOverlay_LogoutCommand,
         SessionSummaryOverlay_PrintReceiptCommand,
         SessionSummaryOverlay_OnUserScan,
+        ToolSelect_SelectCommand,
+        ToolSelect_ClearCommand,
+        ToolSelect_FinishCommand,
     }
 }
