@@ -698,5 +698,16 @@ namespace ToolControlSystem.Enums
         ResetInactivityTimerCommand,
         AttachmentAdd,
         EmployeeOnReportEditConfirm,
+        ToolStatusControl_StatusTypeSelectedCommand,
+        AddStatusOverlay_CloseCommand,
+        BarcodeLabelMaker,
+        BarcodeLabelMaker_SelectField,
+        SessionSummaryOverlay_ContinueCommand,
+        SessionSummaryOverlay_LogoutCommand,
+        SessionSummaryOverlay_PrintReceiptCommand,
+        SessionSummaryOverlay_OnUserScan,
+        ToolSelect_SelectCommand,
+        ToolSelect_ClearCommand,
+        ToolSelect_FinishCommand,
     }
 }
