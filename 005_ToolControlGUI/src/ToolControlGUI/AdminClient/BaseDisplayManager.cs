@@ -13,13 +13,14 @@ using GuiShared.GuiUpdaters;
 using ToolControl.Database;
 using ToolControl.Database.Update;
 using ToolControlGUI.Shared;
+using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 
 namespace ToolControlGUI.AdminClient
 {
     //  A manager screen: the list of objects the employee may see, a search, and the editor of the selected one
-    public abstract class BaseDisplayManager : NotifyPropertyChangedBase, IDisposable
+    public abstract class BaseDisplayManager : NotifyPropertyChangedBase, IDisposable, IBasicScreenNavigation
     {
         protected readonly IDisplayManagerInfo mInfo;
         protected readonly AdminDisplayManagerConfig mConfig;
@@ -175,6 +176,18 @@ namespace ToolControlGUI.AdminClient
             {
                 SelectedScreenObject = item;
             }
+        }
+
+        public virtual void ExecuteHotLink(HotLinkNavigationInfo hotLink)
+        {
+            Log.Write(hotLink.LogInfo());
+            var item = CollectionItems.FirstOrDefault(x => x.Id == hotLink.Id);
+            if (item == null)
+            {
+                return;
+            }
+            FilterText = null;
+            SelectedScreenObject = item;
         }
 
         private bool DefaultFilter(object item)
