@@ -437,5 +437,6 @@ namespace ToolControlSystem.LocalizedText
         public static string Yes => ResourceManager.GetString("Yes", resourceCulture);
         public static string DayOfMonth => ResourceManager.GetString("DayOfMonth", resourceCulture);
         public static string LastDayOfMonth => ResourceManager.GetString("LastDayOfMonth", resourceCulture);
+        public static string DiscardChanges => ResourceManager.GetString("DiscardChanges", resourceCulture);
     }
 }
