@@ -33,6 +33,17 @@ namespace GuiShared
             }
         }
 
+        //  The kiosk programs, each with its row in the Devices table
+        public static bool IsInDevicesTable(this GuiTypes guiType)
+        {
+            return guiType.DoesGuiTypeSoftwareControlOS();
+        }
+
+        public static bool IsDevice(this GuiTypes guiType)
+        {
+            return guiType.IsInDevicesTable();
+        }
+
         //  The programs with no one at a screen to pick a work location: they deliver to their own location
         public static bool AlwaysBypassWorkLocationSelection(this GuiTypes guiType)
         {

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Data.Common;
+using System.Linq;
+using ToolControl.Database.Update;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
 
@@ -35,6 +37,16 @@ namespace ToolControl.Database.Getters
                 new BasicQueryBuilder($"LEFT JOIN Badges {Alias}_tmp ON {Alias}_tmp.EmployeeId = {Alias}.ID AND {Alias}_tmp.Temporary = 1",
                     $"{Alias}_tmp.Badge AS {Alias}_TemporaryBadge, {Alias}_tmp.EndTime AS {Alias}_TemporaryBadgeEnd")
             };
+        }
+
+        /// <summary>
+        /// The active employees whose profiles grant the permission at every one of the locations
+        /// </summary>
+        public List<WcfEmployee> FilterByPermissionAtAllLocations(Permissions permission, List<int> locationIds)
+        {
+            var profileDb = new ProfileDb(mDbConnection);
+            return GetAll().Where(e => !e.Deactivated &&
+                locationIds.All(locationId => profileDb.GetEmployeeCombinedPermissions(e.Id, locationId)[(int)permission])).ToList();
         }
 
         public override WcfEmployee ExtractFromDataReader(DbDataReader dr)

@@ -7,12 +7,12 @@ using Log = Common.Log;
 namespace ToolControlGUI.Shared
 {
     //  An overlay that runs a long job: the user's instructions, a progress bar with its text, and a log of the steps
-    public abstract class AbstractProgressLogVM : AbstractStandardDeviceOverlayBaseVM
+    public abstract class AbstractProgressLogVM : AbstractStandardDeviceOverlayVM
     {
         private readonly object mLogLock = new object();
         private readonly StringBuilder mProgressLog = new StringBuilder();
 
-        protected AbstractProgressLogVM(string userInstructions, IDisplayManagerBase info) : base(userInstructions, info)
+        protected AbstractProgressLogVM(string userInstructions, IDisplayManagerInfo info) : base(userInstructions, info)
         {
             UserInstructions = userInstructions;
         }
