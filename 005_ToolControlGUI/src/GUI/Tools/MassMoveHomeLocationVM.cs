@@ -7,7 +7,6 @@ using ToolControlGUI.Tools.ToolResponsibility;
 using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.MassEdit;
-using ToolControlSystem.ToolInfo_Related;
 using ToolControlSystem.Wcf;
 using ToolControlSystem.Enums;
 using ToolControl.Database.Getters;

@@ -211,5 +211,22 @@ namespace ToolControlSystem.Interfaces
         [OperationContract]
         [FaultContract(typeof(CustomFault))]
         void ToolChangeUpdates(List<WcfToolChangeUpdate> updates, int deviceLocationId);
+
+        // personal tools, the tools' process and delivery steps, and tools moving to another device's responsibility
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        WcfPersonalTool GetPersonalTool(int personalToolId);
+
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        void CompleteToolProcesses(List<int> toolIds, List<int> personalToolIds, bool fromDevice);
+
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        void DeliveringTools(List<int> toolIds, List<int> personalToolIds, int courierId, int recipientId, int deliveryLocationId, bool fromDevice);
+
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        void ToolResponsibilityUpdate(WcfToolResponsibilityUpdate update, int targetDeviceLocationId);
     }
 }
