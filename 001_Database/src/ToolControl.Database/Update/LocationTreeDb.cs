@@ -303,7 +303,7 @@ namespace ToolControl.Database.Update
 
         private List<LocationTreeDisplay> ReadTreeDisplays(string join, string where, params DbParameter[] parameters)
         {
-            return Read(mDbConnection, $@"SELECT l.ID, COALESCE(lc.Ancestor, l.ID), l.Name, l.LocationType FROM Locations l {join}
+            return Read(mDbConnection, $@"SELECT l.ID, COALESCE(lc.Ancestor, l.ID), l.Name, l.LocationType, l.CustomerID FROM Locations l {join}
                 LEFT JOIN LocationsClosure lc ON lc.Descendant = l.ID AND lc.Depth = 1 WHERE l.Deactivated = 0 AND {where} ORDER BY l.Name",
                 dr => new LocationTreeDisplay
                 {
@@ -311,6 +311,7 @@ namespace ToolControl.Database.Update
                     ParentId = Convert.ToInt32(dr[1]),
                     Name = Convert.ToString(dr[2]),
                     LocationType = (LocationTypes)Convert.ToInt32(dr[3]),
+                    CustomerId = dr[4] == DBNull.Value ? null : Convert.ToString(dr[4]),
                     Enabled = true,
                 }, parameters);
         }

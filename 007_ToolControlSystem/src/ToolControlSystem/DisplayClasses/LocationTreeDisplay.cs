@@ -10,6 +10,7 @@ namespace ToolControlSystem.DisplayClasses
         public int Id { get; set; }
         public int ParentId { get; set; }
         public string Name { get; set; }
+        public string CustomerId { get; set; }
         public LocationTypes LocationType { get; set; }
         public bool Enabled { get; set; }
 
@@ -29,6 +30,7 @@ namespace ToolControlSystem.DisplayClasses
             Id = location.Id;
             ParentId = parentId;
             Name = location.Name;
+            CustomerId = location.CustomerId;
             LocationType = location.LocationType;
             Enabled = !location.Deactivated;
         }
