@@ -33,6 +33,18 @@ namespace GuiShared
             }
         }
 
+        //  The programs whose lists offer hot-link menus: the admin client and the tool crib
+        public static bool SupportsHotLinks(this GuiTypes guiType)
+        {
+            return guiType == GuiTypes.AdminClient || guiType == GuiTypes.ToolCrib;
+        }
+
+        //  Only the admin client has tabs a hot link can open
+        public static bool SupportsHotLinkTabNavigation(this GuiTypes guiType)
+        {
+            return guiType == GuiTypes.AdminClient;
+        }
+
         //  The kiosk programs, each with its row in the Devices table
         public static bool IsInDevicesTable(this GuiTypes guiType)
         {

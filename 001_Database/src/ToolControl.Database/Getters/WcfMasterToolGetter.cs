@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
+using System.Linq;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
@@ -74,6 +75,14 @@ namespace ToolControl.Database.Getters
         public List<WcfMasterTool> FilterByNonLocalIdsAssignedToTools()
         {
             return Get(GetDbQuery($"{Alias}.ID >= {TableCreation.LOCAL_RESERVED_ID_LIMIT} AND EXISTS (SELECT 1 FROM Tools t WHERE t.MasterToolID = {Alias}.ID)"), null);
+        }
+
+        /// <summary>
+        /// The master tool the tool is an instance of
+        /// </summary>
+        public WcfMasterTool GetByToolId(int toolId)
+        {
+            return Get(GetDbQuery($"{Alias}.ID = (SELECT t.MasterToolID FROM Tools t WHERE t.ID = {toolId})"), null).FirstOrDefault();
         }
 
         public override WcfMasterTool ExtractFromDataReader(DbDataReader dr)

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
+using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
 using static ToolControl.Database.DbAccess;
 
@@ -57,6 +58,12 @@ namespace ToolControl.Database.Update
         public void ClearTemplateFromAllLocations(int templateId)
         {
             NonQuery(mDbConnection, "UPDATE Locations SET TemplateID = NULL WHERE TemplateID = @templateId", P("@templateId", SqlDbType.Int, templateId));
+        }
+
+        public bool HasActiveLocationType(LocationTypes locationType)
+        {
+            return Scalar(mDbConnection, "SELECT 1 FROM Locations WHERE LocationType = @type AND Deactivated = 0",
+                P("@type", SqlDbType.Int, (int)locationType)) != null;
         }
 
         public void ClearTagNotAssignedToLocation(int locationId, string tag)

@@ -249,6 +249,15 @@ namespace ToolControl.Database.Update
             }, P("@toolId", SqlDbType.Int, toolId)).FirstOrDefault();
         }
 
+        /// <summary>
+        /// How many of the device's tools are out: issued to an employee or managed out to a location
+        /// </summary>
+        public int GetCountOfIssuedAndManagedOutFromDevice(int deviceLocationId)
+        {
+            return Convert.ToInt32(Scalar(mDbConnection, "SELECT COUNT(*) FROM IssuedTools it INNER JOIN Tools t ON t.ID = it.ToolID WHERE t.DeviceLocationID = @device",
+                P("@device", SqlDbType.Int, deviceLocationId)));
+        }
+
         public void Add(WcfIssuedTool issuedTool)
         {
             NonQuery(mDbConnection, @"INSERT INTO IssuedTools (ToolID, LoggingToolID, EmployeeID, LocationID, GenericID, WorkOrder, IssuedTime, InTransit, Quantity, IssueBehavior)
