@@ -49,7 +49,7 @@ namespace ToolControlGUI.Tools.ToolResponsibility
             if (!mStarted)
             {
                 mStarted = true;
-                ThreadHelper.BackgroundTaskWithDisplayHandler(ConditionLocations.ToolResponsibilityGui, Info, Execute, () => OnFinished());
+                ThreadHelper.BackgroundTaskWithDisplayHandler(ConditionLocations.ToolResponsibilityGui, Info, Execute);
             }
         }
 
@@ -78,11 +78,11 @@ namespace ToolControlGUI.Tools.ToolResponsibility
                 }
                 Report($"{GUIStrings.Complete}: {GUIStrings.Success}", 2);
             }
-            catch (ToolControlException ex)
+            catch (Exception ex)
             {
                 Log.Write(ex);
-                result = ex;
-                UpdateProgress(ex.Condition.ShortDisplay);
+                result = ex as ToolControlException ?? new ToolControlException(new ConditionInfo(ConditionCodes.UNHANDLED_EXCEPTION, ConditionLocations.ToolResponsibilityGui, ex.Message), ex);
+                UpdateProgress(result.Condition.ShortDisplay);
             }
 
             OnFinished();
