@@ -438,5 +438,6 @@ namespace ToolControlSystem.LocalizedText
         public static string DayOfMonth => ResourceManager.GetString("DayOfMonth", resourceCulture);
         public static string LastDayOfMonth => ResourceManager.GetString("LastDayOfMonth", resourceCulture);
         public static string EndDateBeforeStartDate => ResourceManager.GetString("EndDateBeforeStartDate", resourceCulture);
+        public static string DiscardChanges => ResourceManager.GetString("DiscardChanges", resourceCulture);
     }
 }
