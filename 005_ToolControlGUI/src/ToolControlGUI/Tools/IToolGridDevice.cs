@@ -1,0 +1,8 @@
+namespace ToolControlGUI.Tools
+{
+    public interface IToolGridDevice
+    {
+        string PrimaryHeader { get; }
+        bool EmphasizeLocationDisplay { get; }
+    }
+}
