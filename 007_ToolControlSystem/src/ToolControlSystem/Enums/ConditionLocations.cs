@@ -696,5 +696,8 @@ namespace ToolControlSystem.Enums
         UpCommand,
         HomeCommand,
         ResetInactivityTimerCommand,
+        CommitToolOverlay_SaveChangesCommand,
+        CommitToolOverlay_UndoChangesCommand,
+        CommitToolOverlay_CloseCommand,
     }
 }
