@@ -699,5 +699,7 @@ namespace ToolControlSystem.Enums
         CommitToolOverlay_SaveChangesCommand,
         CommitToolOverlay_UndoChangesCommand,
         CommitToolOverlay_CloseCommand,
+        ChildSelectOverlay_SelectCommand,
+        ChildSelectOverlay_CancelCommand,
     }
 }
