@@ -701,5 +701,7 @@ namespace ToolControlSystem.Enums
         CommitToolOverlay_CloseCommand,
         ChildSelectOverlay_SelectCommand,
         ChildSelectOverlay_CancelCommand,
+        ToolMaintenanceOverlay_SaveCommand,
+        ToolMaintenanceOverlay_CancelCommand,
     }
 }
