@@ -703,5 +703,9 @@ namespace ToolControlSystem.Enums
         ChildSelectOverlay_CancelCommand,
         ToolMaintenanceOverlay_SaveCommand,
         ToolMaintenanceOverlay_CancelCommand,
+        IssuedToolEdit_ChangeEmployeeCommand,
+        IssuedToolEdit_ChangeWorkLocationCommand,
+        IssuedToolEdit_SaveCommand,
+        IssuedToolEdit_CancelCommand,
     }
 }
