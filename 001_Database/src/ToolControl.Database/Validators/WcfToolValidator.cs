@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Data.Common;
+using ToolControl.Database.Getters;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 
@@ -37,6 +38,28 @@ namespace ToolControl.Database.Validators
                 return false;
             }
             return true;
+        }
+
+        /// <summary>
+        /// A tag that fits and that nothing else holds (no other tool of the device, when deviceOnly)
+        /// </summary>
+        public static bool ValidateTag(string tag, int toolId, int deviceLocationId, DbConnection dbConnection, bool deviceOnly, out ValidationError error)
+        {
+            return TagValidator.ValidateTag(tag, toolId, dbConnection, existing => existing != null && existing.ToolID != toolId
+                && (!deviceOnly || existing.ToolID.HasValue && new WcfToolGetter(dbConnection).GetByPrimaryKey(existing.ToolID.Value)?.DeviceLocationID == deviceLocationId),
+                out error);
+        }
+
+        /// <summary>
+        /// A color tag no other tool holds (no other tool of the device, when deviceOnly)
+        /// </summary>
+        public static bool ValidateColorTag(int? colorTag, int toolId, int deviceLocationId, DbConnection dbConnection, bool deviceOnly, out ValidationError error)
+        {
+            var errors = new List<ValidationError>();
+            ValidationHelper.CheckUnique(errors, dbConnection, "Tools", "ColorTag", colorTag?.ToString(), toolId, FieldTypes.ColorIdTag,
+                extraCondition: deviceOnly ? "DeviceLocationID = " + deviceLocationId : null);
+            error = errors.Count > 0 ? errors[0] : null;
+            return error == null;
         }
     }
 }

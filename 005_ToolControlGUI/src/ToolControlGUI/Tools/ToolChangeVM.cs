@@ -1,10 +1,8 @@
-using ExcelDataReader;
 using Common;
 using GuiShared;
 using GuiShared.Events;
 using GuiShared.GuiUpdaters;
 using GuiShared.ViewModels;
-using QRCoder;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -16,7 +14,6 @@ using System.Windows.Data;
 using System.Windows.Input;
 using ToolControl.Database;
 using ToolControl.Database.Getters;
-using ToolControl.Database.Savers;
 using ToolControl.Database.Update;
 using ToolControl.Database.Validators;
 using ToolControlGUI.Locations;

@@ -4,7 +4,6 @@ using Common.EventAggregator.Events;
 using GuiShared;
 using GuiShared.Events;
 using GuiShared.ViewModels;
-using OpenCvSharp;
 using ToolControl.Database;
 using ToolControlGUI.Tools.DisplayClasses;
 using ToolControlGUI.Tools.Verifications;
