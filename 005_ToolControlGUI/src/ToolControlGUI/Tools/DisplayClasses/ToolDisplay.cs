@@ -80,6 +80,15 @@ namespace ToolControlGUI.Tools.DisplayClasses
 
         public string HomeLocationPathRoot { get { return this.HomeLocationPath?.Split('/')[0] ?? this.HomeLocation.Name; } }
 
+        public int? Tolerance => this.PocketInfo?.Tolerance ?? this.MasterTool.DefaultTolerance;
+
+        public void PocketRefresh(WcfPocket pocket)
+        {
+            this.PocketInfo = pocket;
+            this.OnPropertyChanged(nameof(this.PocketInfo));
+            this.OnPropertyChanged(nameof(this.Tolerance));
+        }
+
         public bool IsPhantomTool => this.IssuedTool?.IssuedTool?.Quantity > 0 && this.MasterTool.IssueBehavior == IssueBehavior.IssuedThirty;
 
         #region RefreshStates
