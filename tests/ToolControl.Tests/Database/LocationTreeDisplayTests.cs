@@ -34,6 +34,18 @@ namespace ToolControl.Tests.Database
         }
 
         [Fact]
+        public void HomeLocationCheckFindsOnlyLocationsUnderTheAncestor()
+        {
+            AddLocation(10, LocationTypes.OrgLocation, 1);
+            AddLocation(11, LocationTypes.OrgLocation, 10);
+            AddLocation(12, LocationTypes.OrgLocation, 1);
+            var tree = new LocationTreeDb(mRig.Connection);
+
+            Assert.True(tree.IsDescendant(new WcfIdRelation { Id1 = 10, Id2 = 11 }));
+            Assert.False(tree.IsDescendant(new WcfIdRelation { Id1 = 10, Id2 = 12 }));
+        }
+
+        [Fact]
         public void MoveTreeLeavesOutTheLocationsOwnBranch()
         {
             AddLocation(10, LocationTypes.OrgLocation, 1);
