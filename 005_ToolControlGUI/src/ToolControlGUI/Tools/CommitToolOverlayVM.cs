@@ -98,7 +98,7 @@ namespace ToolControlGUI.Tools
 
         public override void ClearChanges()
         {
-            if (ToolChangeVM.SelectedToolDisplay != null)
+            if (ToolChangeVM.SelectedToolDisplay?.Id > 0)
             {
                 SelectTool(ToolChangeVM.SelectedToolDisplay.Id);
             }
@@ -110,14 +110,17 @@ namespace ToolControlGUI.Tools
         }
 
         /// <summary>
-        /// Saves the tool's changes and reads the tool again as saved
+        /// Saves the tool's changes and reads a tool that was already saved again (a new tool has no id here yet)
         /// </summary>
         protected virtual void SaveChangesWrapped()
         {
             var tool = ToolChangeVM.SelectedToolDisplay;
             Log.Write("Saving tool " + tool.LogInfo());
             ToolChangeVM.ExecuteChangeUpdater(tool.WcfUpdate(DateTime.UtcNow, SessionEmployee));
-            SelectTool(tool.Id);
+            if (tool.Id > 0)
+            {
+                SelectTool(tool.Id);
+            }
         }
 
         protected override void OnFinished()
