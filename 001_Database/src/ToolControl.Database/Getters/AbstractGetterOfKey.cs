@@ -148,6 +148,11 @@ ON {string.Join(" AND ", keys.Select(k => $"pq.{k} = pk.{k}"))}
             return Get(GetDbQuery(keyFilters.Select(f => f.Item1).ToList()), keyFilters.Select(f => f.Item2).ToList()).FirstOrDefault();
         }
 
+        public DbCache<T_GET, T_KEY> GetPrimaryKeyCache()
+        {
+            return new DbCache<T_GET, T_KEY>(GetByPrimaryKey);
+        }
+
         public List<T_GET> FilterByPrimaryKeys(IEnumerable<T_KEY> keys)
         {
             return keys.Select(GetByPrimaryKey).Where(item => item != null).ToList();

@@ -20,10 +20,18 @@ namespace ToolControl.Database.Update
         private readonly DbConnection mDbConnection;
         private readonly bool mUseDbIdentity;
 
-        public LocationGenericDb(DbConnection dbConnection, bool useDbIdentity)
+        public LocationGenericDb(DbConnection dbConnection, bool useDbIdentity = false)
         {
             mDbConnection = dbConnection;
             mUseDbIdentity = useDbIdentity;
+        }
+
+        /// <summary>
+        /// The generics read by id once and kept; no id, no generic
+        /// </summary>
+        public DbCache<WcfLocationGeneric, int?> GetCache()
+        {
+            return new DbCache<WcfLocationGeneric, int?>(id => id.HasValue ? GetById(id.Value) : null);
         }
 
         public WcfLocationGeneric GetById(int id)

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace ToolControl.Database
 {
     /// <summary>
-    /// Items read by key once and kept: the read runs the first time a key is asked for
+    /// Items read by key once and kept: the read runs the first time a key is asked for (a null key is read each time)
     /// </summary>
     public class DbCache<T, TKey>
     {
@@ -18,6 +18,10 @@ namespace ToolControl.Database
 
         public T Get(TKey key)
         {
+            if (key == null)
+            {
+                return mGetter(key);
+            }
             if (!mItems.TryGetValue(key, out var item))
             {
                 item = mGetter(key);
