@@ -709,5 +709,16 @@ namespace ToolControlSystem.Enums
         ToolSelect_SelectCommand,
         ToolSelect_ClearCommand,
         ToolSelect_FinishCommand,
+        CommitToolOverlay_SaveChangesCommand,
+        CommitToolOverlay_UndoChangesCommand,
+        CommitToolOverlay_CloseCommand,
+        ChildSelectOverlay_SelectCommand,
+        ChildSelectOverlay_CancelCommand,
+        ToolMaintenanceOverlay_SaveCommand,
+        ToolMaintenanceOverlay_CancelCommand,
+        IssuedToolEdit_ChangeEmployeeCommand,
+        IssuedToolEdit_ChangeWorkLocationCommand,
+        IssuedToolEdit_SaveCommand,
+        IssuedToolEdit_CancelCommand,
     }
 }
