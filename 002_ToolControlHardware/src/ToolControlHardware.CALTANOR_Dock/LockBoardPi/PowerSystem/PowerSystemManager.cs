@@ -165,7 +165,10 @@ namespace ToolControlHardware.LockBoardPi.PowerSystem
             {
                 chargerManager = ChargersExternal[chargerNum - 1];
             }
-            return chargerManager.ReadWord(command);
+            lock (mLockObject)
+            {
+                return chargerManager.ReadWord(command);
+            }
         }
 
         //-----------------------------------------------------------------------------------
@@ -182,7 +185,10 @@ namespace ToolControlHardware.LockBoardPi.PowerSystem
                 var slot = ((chargerNum - 1) * 2) + batterySlot - 1;
                 batteryManager = BatteriesExternal[slot];
             }
-            return batteryManager.ReadWord(command);
+            lock (mLockObject)
+            {
+                return batteryManager.ReadWord(command);
+            }
         }
         #endregion
         #region Health
