@@ -62,6 +62,12 @@ namespace GuiShared
             return guiType.IsInDevicesTable();
         }
 
+        //  The kiosk programs keep their own device database (the device's location is the EventInfo's DeviceLocationId)
+        public static bool HasDeviceDb(this GuiTypes guiType)
+        {
+            return guiType.IsInDevicesTable();
+        }
+
         //  The programs with no one at a screen to pick a work location: they deliver to their own location
         public static bool AlwaysBypassWorkLocationSelection(this GuiTypes guiType)
         {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.Linq;
+using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
 
 namespace ToolControl.Database.Getters
@@ -40,6 +41,21 @@ namespace ToolControl.Database.Getters
         {
             return Get(GetDbQuery(Alias + ".InventoryLocationID = @locationId"),
                 new List<DbParameter> { DalFactory.GetDbParameter("@locationId", SqlDbType.Int, inventoryLocationId) }).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// The device this database belongs to: the row whose serial number is the SerialNumber device parameter (none on the server's database)
+        /// </summary>
+        public WcfDevice GetForCurrentDevice()
+        {
+            return Get(GetDbQuery(Alias + ".SerialNumber = (SELECT ValueText FROM Parameters WHERE Name = @name)"),
+                new List<DbParameter> { DalFactory.GetDbParameter("@name", SqlDbType.VarChar, ParameterNamesDevice.SerialNumber.ToString()) }).FirstOrDefault();
+        }
+
+        public WcfDevice GetByToolId(int toolId)
+        {
+            return Get(GetDbQuery(Alias + ".ToolID = @toolId"),
+                new List<DbParameter> { DalFactory.GetDbParameter("@toolId", SqlDbType.Int, toolId) }).FirstOrDefault();
         }
 
         public override WcfDevice ExtractFromDataReader(DbDataReader dr)

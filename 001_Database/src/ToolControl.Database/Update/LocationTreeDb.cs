@@ -62,6 +62,17 @@ namespace ToolControl.Database.Update
         }
 
         /// <summary>
+        /// The locations right under a location whose type passes the filter
+        /// </summary>
+        public List<int> GetListOfChildrenIds(int locationId, Func<LocationTypes, bool> typeFilter)
+        {
+            return Read(mDbConnection, @"SELECT c.Descendant, l.LocationType FROM LocationsClosure c INNER JOIN Locations l ON l.ID = c.Descendant
+                WHERE c.Ancestor = @id AND c.Depth = 1 ORDER BY c.Descendant",
+                dr => (Id: Convert.ToInt32(dr[0]), Type: (LocationTypes)Convert.ToInt32(dr[1])), P("@id", SqlDbType.Int, locationId))
+                .Where(c => typeFilter(c.Type)).Select(c => c.Id).ToList();
+        }
+
+        /// <summary>
         /// The location takes a new id in the tree, keeping its place and everything under it
         /// </summary>
         public void RemapSubTree(int oldLocationId, int newLocationId)

@@ -33,6 +33,11 @@ namespace GuiShared.ViewModels
             NoCommand = info.CommandFactory.Create(x => Answer(false), ConditionLocations.SelectCommand, HandlerType.DisplayOverlay_Background, writeToFile);
         }
 
+        public DialogOverlayVM(string message, IDisplayManagerBase info, Action<bool> callback, int timeoutSeconds, bool writeToFile, double dialogHeight)
+            : this(message, info, callback, null, null, timeoutSeconds, writeToFile, false, dialogHeight)
+        {
+        }
+
         public string Message { get; }
         public string YesText { get; }
         public string NoText { get; }

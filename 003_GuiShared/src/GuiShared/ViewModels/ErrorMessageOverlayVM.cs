@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Common;
 using ToolControlSystem;
 
@@ -13,6 +14,13 @@ namespace GuiShared.ViewModels
             Condition = condition;
             Details = condition.Details;
             Log.Write(Log.Type.Error, $"Error shown: {condition.DevInfo()}");
+        }
+
+        //  A validation failure: each error's display text as the details
+        public ErrorMessageOverlayVM(ToolControlValidationException exception, IDisplayManagerBase info, Action callback = null)
+            : this(new ConditionInfo(exception.Condition.Condition, exception.Condition.Location,
+                string.Join(Environment.NewLine, exception.ValidationErrors.Select(ve => ve.ToDisplayString()))), info, callback)
+        {
         }
 
         public ErrorMessageOverlayVM(string message, IDisplayManagerBase info, Action callback = null, string details = null)

@@ -1,5 +1,7 @@
 using System;
 using System.Windows.Input;
+using Common;
+using GuiShared.Events;
 using ToolControlSystem.Enums;
 
 namespace GuiShared.ViewModels
@@ -8,18 +10,38 @@ namespace GuiShared.ViewModels
     public class MessageOverlayVM : AbstractOverlayBaseVM<IDisplayManagerBase>
     {
         private readonly object mCallbackLock = new object();
+        private readonly bool mWriteToFile;
+        private readonly bool mSpeakMessage;
         private Action mCallback;
 
-        public MessageOverlayVM(string message, IDisplayManagerBase info, Action callback = null, int messageAutoTimeout = 0)
+        /// <param name="writeToFile">log the message (as DialogOverlayVM)</param>
+        /// <param name="speakMessage">have the message spoken when it shows</param>
+        public MessageOverlayVM(string message, IDisplayManagerBase info, Action callback = null, int messageAutoTimeout = 0,
+            bool writeToFile = true, bool speakMessage = false)
             : base(info, messageAutoTimeout)
         {
             Message = message;
             mCallback = callback;
-            CloseCommand = info.CommandFactory.Create(x => Close(), ConditionLocations.SelectCommand, HandlerType.DisplayOverlay_Background, true);
+            mWriteToFile = writeToFile;
+            mSpeakMessage = speakMessage;
+            CloseCommand = info.CommandFactory.Create(x => Close(), ConditionLocations.SelectCommand, HandlerType.DisplayOverlay_Background, writeToFile);
         }
 
         public string Message { get; protected set; }
         public ICommand CloseCommand { get; }
+
+        public override void Activate()
+        {
+            if (mWriteToFile)
+            {
+                Log.Write($"Message: {Message}");
+            }
+            if (mSpeakMessage)
+            {
+                Info.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.talking_kiosk, Message, SoundInfo.PlayOptions.Once));
+            }
+            base.Activate();
+        }
 
         private void Close()
         {

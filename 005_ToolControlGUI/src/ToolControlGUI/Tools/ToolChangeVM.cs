@@ -24,7 +24,6 @@ using ToolControlGUI.Shared.FileManagement.Attachments;
 using ToolControlGUI.Shared.Importers;
 using ToolControlGUI.Tools.DisplayClasses;
 using ToolControlGUI.Tools.IssuedTools;
-using ToolControlGUI.Tools.Keys;
 using ToolControlGUI.Tools.ParentChild;
 using ToolControlGUI.Tools.Pockets;
 using ToolControlGUI.Tools.Importer;

@@ -91,5 +91,13 @@ namespace ToolControlSystem.Enums
         {
             return type.IsDevice() || type == LocationTypes.OrgLocation;
         }
+
+        /// <summary>
+        /// A tool home where the admin may set the issued state by hand: one that is not a device (a device reports its tools' state itself)
+        /// </summary>
+        public static bool SupportsToolIssuedStateAdminOverride(this LocationTypes type)
+        {
+            return !type.IsDevice();
+        }
     }
 }

@@ -1,7 +1,6 @@
 using System.Data.Common;
 using ToolControl.Database;
 using ToolControlGUI.Tools.DisplayClasses;
-using ToolControlGUI.Tools.Verifications;
 using ToolControlSystem;
 using ToolControlSystem.LocalizedText;
 

@@ -107,7 +107,7 @@ namespace ToolControlSystem.MassEdit
 		public int HomeLocationId { get; }
 		public int SubId { get; }
 
-		public MassEditTarget(int id, int homeLocationId, int subId)
+		public MassEditTarget(int id, int homeLocationId, int subId = -1)
 		{
 			Id = id;
 			HomeLocationId = homeLocationId;
