@@ -5,7 +5,6 @@ using GuiShared;
 using GuiShared.GuiUpdaters;
 using ToolControl.Database;
 using ToolControlGUI.HardwareInterfaces.WebCam;
-using ToolControlGUI.Reports.ReportDisplay;
 using ToolControlGUI.Shared;
 using ToolControlSystem.Enums;
 
