@@ -50,5 +50,18 @@ namespace ToolControl.Tests.Database
             Assert.True(new LocationTreeDb(mRig.Connection).PermissionCheck(7, Permissions.EmployeeInfoView));
             Assert.False(new LocationTreeDb(mRig.Connection).PermissionCheck(8, Permissions.EmployeeInfoView));
         }
+
+        [Fact]
+        public void GroupLocationTree_OffersWhatTheGranterMayGive_ShowsWhatTheGroupHolds_AndCallsBackOnAChoice()
+        {
+            mRig.Execute("INSERT INTO Groups_Locations_Profiles (GroupId, LocationId, ProfileId) VALUES (3, 2, 6)");
+            var changed = 0;
+            var picker = new GroupsLocationsProfilesDb(mRig.Connection).GetLocationsTreeProfilePickerForGroup(3, 7, () => changed++).Single(p => p.Id == 2);
+
+            Assert.Equal(new[] { -1, 6 }, picker.GrantableProfiles.Select(p => p.Id));
+            Assert.Equal(6, picker.SelectedProfile.Id);
+            picker.SelectedProfile = picker.GrantableProfiles[0];
+            Assert.Equal(1, changed);
+        }
     }
 }

@@ -315,10 +315,20 @@ namespace ToolControl.Database.Update
         /// Every active location with the profiles the granting employee may give there (what the profiles the granter holds
         /// there, own or through a group, at it or above it, may grant) and the profile the target employee holds there
         /// </summary>
-        public List<LocationTreeProfilePicker> GetLocationsTreeProfilePickerForEmployee(int targetEmployeeId, int grantingEmployeeId)
+        public List<LocationTreeProfilePicker> GetLocationsTreeProfilePickerForEmployee(int targetEmployeeId, int grantingEmployeeId, Action selectionChanged = null)
+        {
+            return GetLocationsTreeProfilePicker(mDbConnection, @"SELECT elp.LocationId, p.ID, p.Name FROM Employees_Locations_Profiles elp
+                    INNER JOIN Profiles p ON p.ID = elp.ProfileId WHERE elp.EmployeeId = @target", targetEmployeeId, grantingEmployeeId, selectionChanged);
+        }
+
+        /// <summary>
+        /// Every active location with the profiles the granting employee may give there and the profile the target holds there
+        /// (read by heldQuery from @target); choosing another profile calls selectionChanged
+        /// </summary>
+        internal static List<LocationTreeProfilePicker> GetLocationsTreeProfilePicker(DbConnection connection, string heldQuery, int targetId, int grantingEmployeeId, Action selectionChanged)
         {
             var none = new NameId(-1, GUIStrings.None);
-            var pickers = Read(mDbConnection, @"SELECT l.ID, COALESCE(lc.Ancestor, l.ID), l.Name, l.LocationType FROM Locations l
+            var pickers = Read(connection, @"SELECT l.ID, COALESCE(lc.Ancestor, l.ID), l.Name, l.LocationType FROM Locations l
                 LEFT JOIN LocationsClosure lc ON lc.Descendant = l.ID AND lc.Depth = 1 WHERE l.Deactivated = 0",
                 dr => new LocationTreeProfilePicker
                 {
@@ -330,7 +340,7 @@ namespace ToolControl.Database.Update
                     SelectedProfile = none,
                 }).ToDictionary(p => p.Id);
             Func<DbDataReader, (int LocationId, NameId Profile)> readProfile = dr => (Convert.ToInt32(dr[0]), new NameId(Convert.ToInt32(dr[1]), Convert.ToString(dr[2])));
-            foreach (var grantable in Read(mDbConnection, @"SELECT DISTINCT lc.Descendant, p.ID, p.Name FROM LocationsClosure lc
+            foreach (var grantable in Read(connection, @"SELECT DISTINCT lc.Descendant, p.ID, p.Name FROM LocationsClosure lc
                     INNER JOIN (SELECT LocationId, ProfileId FROM Employees_Locations_Profiles WHERE EmployeeId = @granter
                         UNION SELECT glp.LocationId, glp.ProfileId FROM Groups_Locations_Profiles glp
                         INNER JOIN Employees_Groups eg ON eg.GroupId = glp.GroupId WHERE eg.EmployeeId = @granter) held ON held.LocationId = lc.Ancestor
@@ -343,13 +353,16 @@ namespace ToolControl.Database.Update
                     picker.GrantableProfiles.Add(grantable.Profile);
                 }
             }
-            foreach (var held in Read(mDbConnection, @"SELECT elp.LocationId, p.ID, p.Name FROM Employees_Locations_Profiles elp
-                    INNER JOIN Profiles p ON p.ID = elp.ProfileId WHERE elp.EmployeeId = @target", readProfile, P("@target", SqlDbType.Int, targetEmployeeId)))
+            foreach (var held in Read(connection, heldQuery, readProfile, P("@target", SqlDbType.Int, targetId)))
             {
                 if (pickers.TryGetValue(held.LocationId, out var picker))
                 {
                     picker.SelectedProfile = held.Profile;
                 }
+            }
+            foreach (var picker in pickers.Values)
+            {
+                picker.SelectionChanged = selectionChanged;
             }
             return pickers.Values.ToList();
         }
@@ -433,6 +446,15 @@ namespace ToolControl.Database.Update
             : this(logInfo.DbConnection)
         {
             mLogInfo = logInfo;
+        }
+
+        /// <summary>
+        /// Every active location with the profiles the granting employee may give there and the profile the group holds there
+        /// </summary>
+        public List<LocationTreeProfilePicker> GetLocationsTreeProfilePickerForGroup(int groupId, int grantingEmployeeId, Action selectionChanged = null)
+        {
+            return EmployeeLocationProfilesDb.GetLocationsTreeProfilePicker(mDbConnection, @"SELECT glp.LocationId, p.ID, p.Name FROM Groups_Locations_Profiles glp
+                    INNER JOIN Profiles p ON p.ID = glp.ProfileId WHERE glp.GroupId = @target", groupId, grantingEmployeeId, selectionChanged);
         }
 
         /// <summary>

@@ -69,6 +69,14 @@ namespace ToolControl.Database.Update
             return Get("DestEmployeeID = @id", P("@id", SqlDbType.Int, employeeId));
         }
 
+        /// <summary>
+        /// Everything a group gets, one per source location
+        /// </summary>
+        public List<WcfNotificationUpdate> GetForGroup(int groupId)
+        {
+            return Get("DestGroupID = @id", P("@id", SqlDbType.Int, groupId));
+        }
+
         public void Add(WcfNotificationUpdate update)
         {
             AddRows(update, true, update.EmailAllStatuses, update.EmailAlerts, update.EmailEvents);

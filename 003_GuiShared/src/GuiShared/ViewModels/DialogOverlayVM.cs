@@ -33,6 +33,12 @@ namespace GuiShared.ViewModels
             NoCommand = info.CommandFactory.Create(x => Answer(false), ConditionLocations.SelectCommand, HandlerType.DisplayOverlay_Background, writeToFile);
         }
 
+        /// <param name="dialogType">YesNoCancel: the callback gets true for yes, false for cancel</param>
+        public DialogOverlayVM(string message, IDisplayManagerBase info, Action<bool> callback, DialogType dialogType)
+            : this(message, info, callback, GUIStrings.Yes, GUIStrings.Cancel)
+        {
+        }
+
         public string Message { get; }
         public string YesText { get; }
         public string NoText { get; }

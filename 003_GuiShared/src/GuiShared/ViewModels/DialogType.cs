@@ -1,0 +1,8 @@
+namespace GuiShared.ViewModels
+{
+    //  The answers a DialogOverlayVM offers
+    public enum DialogType
+    {
+        YesNoCancel,
+    }
+}
