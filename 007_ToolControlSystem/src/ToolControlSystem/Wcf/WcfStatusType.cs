@@ -63,6 +63,11 @@ namespace ToolControlSystem.Wcf
 
         public string DisplayName => NameText?.ToString();
 
+        /// <summary>
+        /// Only the status of tools returned to a managed rack (ReturnManagedOnRack) marks a tool managed out of its box
+        /// </summary>
+        public bool AllowsManagedOutOfBoxBehavior() => Id == (int)ToolStatuses.ReturnManagedOnRack;
+
         public string LogInfo()
         {
             var info = new StringBuilder();
