@@ -63,5 +63,16 @@ namespace ToolControl.Tests.Database
             picker.SelectedProfile = picker.GrantableProfiles[0];
             Assert.Equal(1, changed);
         }
+
+        [Fact]
+        public void ResponsibleEmployeeChoices_HoldAProfileThereOrAbove_OwnOrThroughAGroup()
+        {
+            new EmployeeDb(mRig.Connection).Add(new WcfEmployee { Id = 9, LastName = "Ng", HomeLocationId = 1 });
+            mRig.Execute("INSERT INTO Employees_Groups (EmployeeId, GroupId) VALUES (9, 3); INSERT INTO Groups_Locations_Profiles (GroupId, LocationId, ProfileId) VALUES (3, 2, 6)");
+            var db = new EmployeeDb(mRig.Connection);
+
+            Assert.Equal(new[] { 7, 8, 9 }, db.GetEmployeesNameIdWithProfileForLocation(2).Select(e => e.Id).Where(id => id >= 7).OrderBy(id => id));
+            Assert.Equal(new[] { 7 }, db.GetEmployeesNameIdWithProfileForLocation(1).Select(e => e.Id).Where(id => id >= 7));
+        }
     }
 }

@@ -37,5 +37,15 @@ namespace ToolControl.Tests.Database
             Assert.True(WcfToolValidator.ValidateTag("T-10", 11, 3, mRig.Connection, true, out _));
             Assert.True(WcfToolValidator.ValidateColorTag(255, 11, 3, mRig.Connection, true, out _));
         }
+
+        [Fact]
+        public void LocationEditorRefusesATagAToolHolds_AndKeepsItsOwn()
+        {
+            mRig.Execute("INSERT INTO Tags (Tag, LocationID) VALUES ('L-2', 2)");
+
+            Assert.True(WcfLocationValidator.ValidateTag("L-2", 2, mRig.Connection, out _));
+            Assert.False(WcfLocationValidator.ValidateTag("T-10", 2, mRig.Connection, out ValidationError error));
+            Assert.Equal((TagCollisionTypes.Tool, 10), (error.TagCollisionType, error.UniqueOwnerId));
+        }
     }
 }

@@ -5,6 +5,7 @@ using System.Data.Common;
 using System.Linq;
 using ToolControl.Database.ChangeLogging;
 using ToolControl.Database.Getters;
+using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.EventLog.DbChange;
 using ToolControlSystem.Wcf;
 using static ToolControl.Database.DbAccess;
@@ -46,6 +47,18 @@ namespace ToolControl.Database.Update
                 WHERE b.Badge = @badge AND e.Deactivated = 0 AND (b.Temporary = 0 OR b.EndTime IS NULL OR b.EndTime > @now)",
                 P("@badge", SqlDbType.NVarChar, badge), P("@now", SqlDbType.DateTime, DateTime.UtcNow)));
             return employeeId.HasValue ? GetById(employeeId.Value) : null;
+        }
+
+        /// <summary>
+        /// The active employees holding a profile, own or through a group, at the location or above it, by name
+        /// </summary>
+        public List<NameId> GetEmployeesNameIdWithProfileForLocation(int locationId)
+        {
+            return Read(mDbConnection, @"SELECT e.ID, e.DisplayName FROM Employees e WHERE e.Deactivated = 0 AND e.ID IN
+                    (SELECT elp.EmployeeId FROM Employees_Locations_Profiles elp INNER JOIN LocationsClosure lc ON lc.Ancestor = elp.LocationId WHERE lc.Descendant = @location
+                    UNION SELECT eg.EmployeeId FROM Employees_Groups eg INNER JOIN Groups_Locations_Profiles glp ON glp.GroupId = eg.GroupId
+                        INNER JOIN LocationsClosure lc ON lc.Ancestor = glp.LocationId WHERE lc.Descendant = @location)
+                ORDER BY e.DisplayName", dr => new NameId(Convert.ToInt32(dr[0]), Convert.ToString(dr[1])), P("@location", SqlDbType.Int, locationId));
         }
 
         public void Add(WcfEmployee employee)

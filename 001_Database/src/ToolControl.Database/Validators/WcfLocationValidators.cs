@@ -22,6 +22,14 @@ namespace ToolControl.Database.Validators
             }
             return errors;
         }
+
+        /// <summary>
+        /// A tag that fits and that nothing but the location holds
+        /// </summary>
+        public static bool ValidateTag(string tag, int locationId, DbConnection dbConnection, out ValidationError error)
+        {
+            return TagValidator.ValidateTag(tag, locationId, dbConnection, existing => existing != null && existing.LocationID != locationId, out error);
+        }
     }
 
     public static class WcfLocationUpdateValidator

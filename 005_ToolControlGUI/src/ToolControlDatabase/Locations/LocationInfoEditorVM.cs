@@ -370,7 +370,7 @@ namespace ToolControlGUI.Locations
                     if (Device?.ToolId != null)
                     {
                         List<WcfToolStatus> statuses = new WcfToolStatusGetter(dbConnection).FilterByToolId(Device.ToolId.Value);
-                        DeviceOfflineSince = statuses.FirstOrDefault(s => s.StatusID == (int)ToolStatusName.DeviceManualOffline)?.DateApplied;
+                        DeviceOfflineSince = statuses.FirstOrDefault(s => s.StatusID == (int)ToolStatuses.DeviceOffline)?.DateApplied;
                     }
                     else
                     {

@@ -82,7 +82,7 @@ namespace ToolControlGUI.Locations
             
         }
 
-        public LocationTreePickerOverlayVM(IDisplayManagerInfo info, Permissions task, string userPrompt, int? initialSelectedId, int locationId, Action<LocationTreeDisplay> callback, bool includeToolCribAndSubLocs) : this(info, db => db.GetOrgLocationTreeExcludeTargetBranch(locationId, includeToolCribAndSubLocs), task, userPrompt, initialSelectedId, callback)
+        public LocationTreePickerOverlayVM(IDisplayManagerInfo info, Permissions task, string userPrompt, int? initialSelectedId, int locationId, Action<LocationTreeDisplay> callback, bool includeToolCribAndSubLocs = false) : this(info, db => db.GetOrgLocationTreeExcludeTargetBranch(locationId, includeToolCribAndSubLocs), task, userPrompt, initialSelectedId, callback)
         {
 
         }
