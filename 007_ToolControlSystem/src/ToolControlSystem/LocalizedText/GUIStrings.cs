@@ -439,5 +439,8 @@ namespace ToolControlSystem.LocalizedText
         public static string LastDayOfMonth => ResourceManager.GetString("LastDayOfMonth", resourceCulture);
         public static string EndDateBeforeStartDate => ResourceManager.GetString("EndDateBeforeStartDate", resourceCulture);
         public static string DiscardChanges => ResourceManager.GetString("DiscardChanges", resourceCulture);
+        public static string Attachments => ResourceManager.GetString("Attachments", resourceCulture);
+        public static string ObjectId => ResourceManager.GetString("ObjectId", resourceCulture);
+        public static string AttachmentFile => ResourceManager.GetString("AttachmentFile", resourceCulture);
     }
 }

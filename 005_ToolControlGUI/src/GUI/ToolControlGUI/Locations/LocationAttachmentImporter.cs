@@ -6,16 +6,13 @@ using GuiShared.Events;
 using GuiShared.GuiUpdaters;
 using ToolControl.Database;
 using ToolControlGUI.AdminClient;
-using ToolControlGUI.ShellMgmtServiceReference;
 using ToolControlGUI.Shared;
-using ToolControlGUI.Shared.Dialogs;
 using ToolControlGUI.Shared.FileManagement.Attachments;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
 using ToolControlSystem.EventLog;
 using ToolControlSystem.LocalizedText;
-using ToolControlSystem.Templates;
 using static ToolControlSystem.Wcf.WcfAttachmentInfoTransferRequest;
 using ToolControlGUI.Shared.Importers;
 

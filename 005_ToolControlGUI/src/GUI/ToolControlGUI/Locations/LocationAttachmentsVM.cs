@@ -3,7 +3,6 @@ using System.Windows;
 using GuiShared.GuiUpdaters;
 using ToolControl.Database;
 using ToolControlGUI.AdminClient;
-using ToolControlGUI.Shared.Dialogs;
 using ToolControlGUI.Shared.FileManagement.Attachments;
 using ToolControlSystem.Enums;
 using ToolControlSystem.EventLog;

@@ -26,6 +26,7 @@ namespace ToolControlGUI.Shared.FileManagement.Attachments
         private int mSelectedId = -1;
         private bool mCanEdit;
         private string mSelectedAttachment;
+        private bool[] mPermissions;
 
         public event Action Changed;
         public event Action ConflictingUpdate;
@@ -45,6 +46,11 @@ namespace ToolControlGUI.Shared.FileManagement.Attachments
                 CanExecuteDelegate = x => mSelectedAttachment != null,
                 ExecuteDelegate = x => OpenExecute()
             };
+            ImportCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ImportExecuteError, HandlerType.Standard, true)
+            {
+                CanExecuteDelegate = x => SupportsImport && mCanEdit,
+                ExecuteDelegate = x => ImporterLauncher(mObjectType, mPermissions)
+            };
         }
 
         public AttachmentsVM(IDisplayManagerInfo info, ObjectTypes objectType, int? selectedId, bool[] permissions, bool supportsImport)
@@ -56,23 +62,22 @@ namespace ToolControlGUI.Shared.FileManagement.Attachments
             }
         }
 
-        public virtual Permissions EditPermission
+        public virtual Permissions EditPermission => GetEditPermission(mObjectType);
+
+        public static Permissions GetEditPermission(ObjectTypes objectType)
         {
-            get
+            switch (objectType)
             {
-                switch (mObjectType)
-                {
-                    case ObjectTypes.Employees:
-                        return Permissions.EmployeeInfoEdit;
-                    case ObjectTypes.Group:
-                        return Permissions.GroupInfoEdit;
-                    case ObjectTypes.MasterTool:
-                        return Permissions.MasterToolsEdit;
-                    case ObjectTypes.Tool:
-                        return Permissions.ToolCanEditInfo;
-                    default:
-                        throw new NotSupportedException(mObjectType.ToString());
-                }
+                case ObjectTypes.Employees:
+                    return Permissions.EmployeeInfoEdit;
+                case ObjectTypes.Group:
+                    return Permissions.GroupInfoEdit;
+                case ObjectTypes.MasterTool:
+                    return Permissions.MasterToolsEdit;
+                case ObjectTypes.Tool:
+                    return Permissions.ToolCanEditInfo;
+                default:
+                    throw new NotSupportedException(objectType.ToString());
             }
         }
 
@@ -80,6 +85,7 @@ namespace ToolControlGUI.Shared.FileManagement.Attachments
         public ObservableCollection<string> Attachments { get; } = new ObservableCollection<string>();
         public ICommand AddCommand { get; }
         public ICommand OpenCommand { get; }
+        public ICommand ImportCommand { get; }
 
         public bool CanEdit
         {
@@ -104,6 +110,7 @@ namespace ToolControlGUI.Shared.FileManagement.Attachments
         public virtual void ChangeSelection(int id, bool[] permissions)
         {
             mSelectedId = id;
+            mPermissions = permissions;
             CanEdit = permissions != null && permissions[(int)EditPermission];
             mInfo.ErrorHandlerFactory(Refresh, ConditionLocations.FileDownload, HandlerType.Standard);
         }
@@ -111,8 +118,15 @@ namespace ToolControlGUI.Shared.FileManagement.Attachments
         public virtual void CreateNew(int homeLocationId, bool[] permissions)
         {
             mSelectedId = -1;
+            mPermissions = permissions;
             CanEdit = permissions != null && permissions[(int)EditPermission];
             Attachments.Clear();
+        }
+
+        /// <summary>Attaches files to objects of the type in bulk, from a list of object ids and file paths</summary>
+        protected virtual void ImporterLauncher(ObjectTypes objectType, bool[] permissions)
+        {
+            new AttachmentImporter(mInfo, objectType).StartImportProcessWithPermissionsCheck(permissions);
         }
 
         private void Refresh()
