@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
 using ToolControl.Database.Update;
+using ToolControl.Database.Validators;
+using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
 using Xunit;
@@ -73,6 +75,18 @@ namespace ToolControl.Tests.Database
 
             Assert.Equal(new[] { 7, 8, 9 }, db.GetEmployeesNameIdWithProfileForLocation(2).Select(e => e.Id).Where(id => id >= 7).OrderBy(id => id));
             Assert.Equal(new[] { 7 }, db.GetEmployeesNameIdWithProfileForLocation(1).Select(e => e.Id).Where(id => id >= 7));
+        }
+
+        [Fact]
+        public void EmployeeEditorRefusesABadgeOrUserNameAnotherEmployeeHolds()
+        {
+            mRig.Execute("INSERT INTO Badges (EmployeeId, Badge, Temporary) VALUES (8, 'B-8', 0); UPDATE Employees SET UserName = 'kim' WHERE ID = 8");
+
+            Assert.True(WcfEmployeeValidator.ValidateBadge("B-8", 8, mRig.Connection, false, out _));
+            Assert.False(WcfEmployeeValidator.ValidateBadge("B-8", 7, mRig.Connection, false, out ValidationError error));
+            Assert.Equal((FieldTypes.Badge, 8), (error.Field, error.UniqueOwnerId));
+            Assert.False(WcfEmployeeValidator.ValidateUserName("kim", 7, mRig.Connection, false, out error));
+            Assert.Equal(FieldTypes.UserName, error.Field);
         }
     }
 }

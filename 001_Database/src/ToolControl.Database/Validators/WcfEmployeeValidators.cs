@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data.Common;
 using System.Linq;
 using ToolControl.Database.ChangeLogging;
 using ToolControlSystem;
@@ -32,6 +33,33 @@ namespace ToolControl.Database.Validators
                 ValidationHelper.CheckUnique(errors, logInfo.DbConnection, "Employees", "CustomerID", employee.CustomerId, employee.Id, FieldTypes.CustomerId);
             }
             return errors;
+        }
+    }
+
+    public static class WcfEmployeeValidator
+    {
+        /// <summary>
+        /// A badge (own or temporary) no other employee holds
+        /// </summary>
+        public static bool ValidateBadge(string badge, int employeeId, DbConnection dbConnection, bool useDbIdentity, out ValidationError error)
+        {
+            return ValidateOne(errors => ValidationHelper.CheckUnique(errors, dbConnection, "Badges", "Badge", badge, employeeId, FieldTypes.Badge, "EmployeeId"), out error);
+        }
+
+        /// <summary>
+        /// A user name no other employee holds
+        /// </summary>
+        public static bool ValidateUserName(string userName, int employeeId, DbConnection dbConnection, bool useDbIdentity, out ValidationError error)
+        {
+            return ValidateOne(errors => ValidationHelper.CheckUnique(errors, dbConnection, "Employees", "UserName", userName, employeeId, FieldTypes.UserName), out error);
+        }
+
+        private static bool ValidateOne(Action<List<ValidationError>> check, out ValidationError error)
+        {
+            var errors = new List<ValidationError>();
+            check(errors);
+            error = errors.FirstOrDefault();
+            return error == null;
         }
     }
 

@@ -15,6 +15,11 @@ namespace GuiShared.ViewModels
             Log.Write(Log.Type.Error, $"Error shown: {condition.DevInfo()}");
         }
 
+        public ErrorMessageOverlayVM(ToolControlException exception, IDisplayManagerBase info, Action callback = null)
+            : this(exception.Condition, info, callback)
+        {
+        }
+
         public ErrorMessageOverlayVM(string message, IDisplayManagerBase info, Action callback = null, string details = null)
             : base(message, info, callback)
         {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using System.Text;
+using Common;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 
@@ -12,70 +13,89 @@ namespace ToolControlSystem.Wcf
     /// </summary>
     [Serializable]
     [DataContract]
-    public partial class WcfEmployee : ILoggable, IScreenObject
+    public partial class WcfEmployee : NotifyPropertyChangedBase, ILoggable, IScreenObject
     {
+        private int mId;
+        private bool mDeactivated;
+        private string mLastName = string.Empty;
+        private string mFirstName = string.Empty;
+        private string mMiddleInitial = string.Empty;
+        private string mTitle = string.Empty;
+        private string mDisplayName;
+        private string mCustomerId;
+        private string mUserName;
+        private int mHomeLocationId;
+        private int? mShiftId;
+        private DateTime? mImageUpdated;
+        private string mEmail;
+        private string mCellPhone;
+        private int? mCarrier;
+        private Languages? mLanguage;
+        private string mBadge;
+        private WcfTemporaryBadge mTemporaryBadge;
+
         [ExcludeFromUpdateTest]
         [DataMember]
-        public int Id { get; set; }
+        public int Id { get => mId; set { mId = value; OnPropertyChanged(nameof(Id)); } }
 
         [DataMember]
-        public bool Deactivated { get; set; }
+        public bool Deactivated { get => mDeactivated; set { mDeactivated = value; OnPropertyChanged(nameof(Deactivated)); } }
 
         [DataMember]
-        public string LastName { get; set; } = string.Empty;
+        public string LastName { get => mLastName; set { mLastName = value; OnPropertyChanged(nameof(LastName)); } }
 
         [DataMember]
-        public string FirstName { get; set; } = string.Empty;
+        public string FirstName { get => mFirstName; set { mFirstName = value; OnPropertyChanged(nameof(FirstName)); } }
 
         [DataMember]
-        public string MiddleInitial { get; set; } = string.Empty;
+        public string MiddleInitial { get => mMiddleInitial; set { mMiddleInitial = value; OnPropertyChanged(nameof(MiddleInitial)); } }
 
         [DataMember]
-        public string Title { get; set; } = string.Empty;
+        public string Title { get => mTitle; set { mTitle = value; OnPropertyChanged(nameof(Title)); } }
 
         [ExcludeFromUpdateTest]
         [DataMember]
-        public string DisplayName { get; set; }
+        public string DisplayName { get => mDisplayName; set { mDisplayName = value; OnPropertyChanged(nameof(DisplayName)); } }
 
         [IsDbNullable]
         [DataMember]
-        public string CustomerId { get; set; }
+        public string CustomerId { get => mCustomerId; set { mCustomerId = value; OnPropertyChanged(nameof(CustomerId)); } }
 
         [IsDbNullable]
         [DataMember]
-        public string UserName { get; set; }
+        public string UserName { get => mUserName; set { mUserName = value; OnPropertyChanged(nameof(UserName)); } }
 
         [IsDbForeignKey]
         [DataMember]
-        public int HomeLocationId { get; set; }
+        public int HomeLocationId { get => mHomeLocationId; set { mHomeLocationId = value; OnPropertyChanged(nameof(HomeLocationId)); } }
 
         [IsDbForeignKey]
         [DataMember]
-        public int? ShiftId { get; set; }
+        public int? ShiftId { get => mShiftId; set { mShiftId = value; OnPropertyChanged(nameof(ShiftId)); } }
 
         [DataMember]
-        public DateTime? ImageUpdated { get; set; }
-
-        [IsDbNullable]
-        [DataMember]
-        public string Email { get; set; }
+        public DateTime? ImageUpdated { get => mImageUpdated; set { mImageUpdated = value; OnPropertyChanged(nameof(ImageUpdated)); } }
 
         [IsDbNullable]
         [DataMember]
-        public string CellPhone { get; set; }
-
-        [DataMember]
-        public int? Carrier { get; set; }
-
-        [DataMember]
-        public Languages? Language { get; set; }
+        public string Email { get => mEmail; set { mEmail = value; OnPropertyChanged(nameof(Email)); } }
 
         [IsDbNullable]
         [DataMember]
-        public string Badge { get; set; }
+        public string CellPhone { get => mCellPhone; set { mCellPhone = value; OnPropertyChanged(nameof(CellPhone)); } }
 
         [DataMember]
-        public WcfTemporaryBadge TemporaryBadge { get; set; }
+        public int? Carrier { get => mCarrier; set { mCarrier = value; OnPropertyChanged(nameof(Carrier)); } }
+
+        [DataMember]
+        public Languages? Language { get => mLanguage; set { mLanguage = value; OnPropertyChanged(nameof(Language)); } }
+
+        [IsDbNullable]
+        [DataMember]
+        public string Badge { get => mBadge; set { mBadge = value; OnPropertyChanged(nameof(Badge)); } }
+
+        [DataMember]
+        public WcfTemporaryBadge TemporaryBadge { get => mTemporaryBadge; set { mTemporaryBadge = value; OnPropertyChanged(nameof(TemporaryBadge)); } }
 
         /// <summary>
         /// Builds the name shown for the employee from the name parts
@@ -119,6 +139,9 @@ namespace ToolControlSystem.Wcf
 
         [DataMember]
         public DateTime EndTime { get; set; }
+
+        [DataMember]
+        public int EmployeeId { get; set; }
     }
 
     /// <summary>

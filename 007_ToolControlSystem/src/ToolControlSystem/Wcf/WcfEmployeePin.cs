@@ -12,5 +12,8 @@ namespace ToolControlSystem.Wcf
             EmployeeId = employeeId;
             Pin = pin;
         }
+
+        //  A new PIN to store, or the stored one to delete
+        public bool NeedsServiceUpdate => Pin != null || Delete;
     }
 }
