@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
 using ToolControl.Database.Update;
+using ToolControl.Database.Validators;
+using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
 using Xunit;
@@ -49,6 +51,42 @@ namespace ToolControl.Tests.Database
             Assert.False(new EmployeesGroupsDb(mRig.Connection).GetEmployeeMembersWithDisplayForGroup(3, 8, true).Single(m => m.ObjectId == 7).IsVisible);
             Assert.True(new LocationTreeDb(mRig.Connection).PermissionCheck(7, Permissions.EmployeeInfoView));
             Assert.False(new LocationTreeDb(mRig.Connection).PermissionCheck(8, Permissions.EmployeeInfoView));
+        }
+
+        [Fact]
+        public void GroupLocationTree_OffersWhatTheGranterMayGive_ShowsWhatTheGroupHolds_AndCallsBackOnAChoice()
+        {
+            mRig.Execute("INSERT INTO Groups_Locations_Profiles (GroupId, LocationId, ProfileId) VALUES (3, 2, 6)");
+            var changed = 0;
+            var picker = new GroupsLocationsProfilesDb(mRig.Connection).GetLocationsTreeProfilePickerForGroup(3, 7, () => changed++).Single(p => p.Id == 2);
+
+            Assert.Equal(new[] { -1, 6 }, picker.GrantableProfiles.Select(p => p.Id));
+            Assert.Equal(6, picker.SelectedProfile.Id);
+            picker.SelectedProfile = picker.GrantableProfiles[0];
+            Assert.Equal(1, changed);
+        }
+
+        [Fact]
+        public void ResponsibleEmployeeChoices_HoldAProfileThereOrAbove_OwnOrThroughAGroup()
+        {
+            new EmployeeDb(mRig.Connection).Add(new WcfEmployee { Id = 9, LastName = "Ng", HomeLocationId = 1 });
+            mRig.Execute("INSERT INTO Employees_Groups (EmployeeId, GroupId) VALUES (9, 3); INSERT INTO Groups_Locations_Profiles (GroupId, LocationId, ProfileId) VALUES (3, 2, 6)");
+            var db = new EmployeeDb(mRig.Connection);
+
+            Assert.Equal(new[] { 7, 8, 9 }, db.GetEmployeesNameIdWithProfileForLocation(2).Select(e => e.Id).Where(id => id >= 7).OrderBy(id => id));
+            Assert.Equal(new[] { 7 }, db.GetEmployeesNameIdWithProfileForLocation(1).Select(e => e.Id).Where(id => id >= 7));
+        }
+
+        [Fact]
+        public void EmployeeEditorRefusesABadgeOrUserNameAnotherEmployeeHolds()
+        {
+            mRig.Execute("INSERT INTO Badges (EmployeeId, Badge, Temporary) VALUES (8, 'B-8', 0); UPDATE Employees SET UserName = 'kim' WHERE ID = 8");
+
+            Assert.True(WcfEmployeeValidator.ValidateBadge("B-8", 8, mRig.Connection, false, out _));
+            Assert.False(WcfEmployeeValidator.ValidateBadge("B-8", 7, mRig.Connection, false, out ValidationError error));
+            Assert.Equal((FieldTypes.Badge, 8), (error.Field, error.UniqueOwnerId));
+            Assert.False(WcfEmployeeValidator.ValidateUserName("kim", 7, mRig.Connection, false, out error));
+            Assert.Equal(FieldTypes.UserName, error.Field);
         }
     }
 }

@@ -38,6 +38,12 @@ namespace GuiShared.ViewModels
         {
         }
 
+        /// <param name="dialogType">YesNoCancel: the callback gets true for yes, false for cancel</param>
+        public DialogOverlayVM(string message, IDisplayManagerBase info, Action<bool> callback, DialogType dialogType)
+            : this(message, info, callback, GUIStrings.Yes, GUIStrings.Cancel)
+        {
+        }
+
         public string Message { get; }
         public string YesText { get; }
         public string NoText { get; }

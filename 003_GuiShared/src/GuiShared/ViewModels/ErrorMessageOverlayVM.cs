@@ -23,6 +23,11 @@ namespace GuiShared.ViewModels
         {
         }
 
+        public ErrorMessageOverlayVM(ToolControlException exception, IDisplayManagerBase info, Action callback = null)
+            : this(exception.Condition, info, callback)
+        {
+        }
+
         public ErrorMessageOverlayVM(string message, IDisplayManagerBase info, Action callback = null, string details = null)
             : base(message, info, callback)
         {
