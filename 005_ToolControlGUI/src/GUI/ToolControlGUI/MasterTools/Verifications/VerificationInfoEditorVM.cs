@@ -1,0 +1,139 @@
+using System;
+using System.Windows.Media;
+using Common;
+using ToolControl.Database;
+using ToolControl.Database.Getters;
+using ToolControlGUI.AdminClient;
+using ToolControlSystem.Enums;
+using ToolControlSystem.Wcf;
+
+namespace ToolControlGUI.MasterTools.Verifications
+{
+    public class VerificationInfoEditorVM : NotifyPropertyChangedBase, IObjectEditorSubUI, IDisposable
+    {
+        private readonly IDisplayManagerInfo mInfo;
+        private WcfVerification mVerification;
+        private ImageSource mImageSource;
+        private bool mCanEditInfo;
+        private bool mIsNew;
+
+        public event Action Changed;
+        public event Action ConflictingUpdate;
+
+        public VerificationInfoEditorVM(IDisplayManagerInfo info)
+        {
+            mInfo = info;
+        }
+
+        public WcfVerification Verification
+        {
+            get => mVerification;
+            private set
+            {
+                mVerification = value;
+                NewImageFilePath = null;
+                ImageSource = new VerificationImageGetter(value, mInfo).ImageSource;
+                OnPropertyChanged(nameof(Verification));
+                OnPropertyChanged(nameof(Name));
+                OnPropertyChanged(nameof(Description));
+                OnPropertyChanged(nameof(DualUserVerify));
+            }
+        }
+
+        public string NewImageFilePath { get; set; }
+
+        public ImageSource ImageSource
+        {
+            get => mImageSource;
+            private set
+            {
+                mImageSource = value;
+                OnPropertyChanged(nameof(ImageSource));
+            }
+        }
+
+        public string Name
+        {
+            get => mVerification?.Name;
+            set
+            {
+                mVerification.Name = value;
+                OnEdited(nameof(Name));
+            }
+        }
+
+        public string Description
+        {
+            get => mVerification?.Description;
+            set
+            {
+                mVerification.Description = value;
+                OnEdited(nameof(Description));
+            }
+        }
+
+        public bool DualUserVerify
+        {
+            get => mVerification?.DualUserVerify == true;
+            set
+            {
+                mVerification.DualUserVerify = value;
+                OnEdited(nameof(DualUserVerify));
+            }
+        }
+
+        public bool CanEditInfo
+        {
+            get => mCanEditInfo;
+            private set
+            {
+                mCanEditInfo = value;
+                OnPropertyChanged(nameof(CanEditInfo));
+            }
+        }
+
+        public bool IsNew
+        {
+            get => mIsNew;
+            private set
+            {
+                mIsNew = value;
+                OnPropertyChanged(nameof(IsNew));
+            }
+        }
+
+        public void ChangeSelection(int id, bool[] permissions)
+        {
+            CanEditInfo = permissions?[(int)Permissions.VerificationsEdit] == true;
+            IsNew = false;
+            using (var con = DalFactory.GetDbConnection(mInfo.DbConnectionString))
+            {
+                con.Open();
+                Verification = new WcfVerificationGetter(con).GetByPrimaryKey(id);
+            }
+        }
+
+        public void CreateNew(int homeLocationId, bool[] permissions)
+        {
+            CanEditInfo = permissions?[(int)Permissions.VerificationsEdit] == true;
+            Verification = new WcfVerification { Id = -1, Name = string.Empty, Description = string.Empty };
+            IsNew = true;
+        }
+
+        public WcfVerification GetUpdate()
+        {
+            return mVerification;
+        }
+
+        private void OnEdited(string propertyName)
+        {
+            OnPropertyChanged(propertyName);
+            Changed?.Invoke();
+        }
+
+        public void Dispose()
+        {
+            mVerification = null;
+        }
+    }
+}
