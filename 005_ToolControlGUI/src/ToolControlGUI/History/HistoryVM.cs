@@ -27,7 +27,6 @@ using ToolControl.Database.Update;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Shared.FileManagement;
 using ToolControlGUI.Shared.Images;
-using ToolControlGUI.WpfResources;
 using ToolControlOperations;
 using ToolControlReports;
 using ToolControlSystem;

@@ -439,5 +439,7 @@ namespace ToolControlSystem.LocalizedText
         public static string LastDayOfMonth => ResourceManager.GetString("LastDayOfMonth", resourceCulture);
         public static string EndDateBeforeStartDate => ResourceManager.GetString("EndDateBeforeStartDate", resourceCulture);
         public static string DiscardChanges => ResourceManager.GetString("DiscardChanges", resourceCulture);
+        public static string FilteredBy => ResourceManager.GetString("FilteredBy", resourceCulture);
+        public static string RunTime => ResourceManager.GetString("RunTime", resourceCulture);
     }
 }

@@ -1,0 +1,9 @@
+namespace ToolControlGUI.Shared.FileManagement
+{
+    public enum FilePickerTypes
+    {
+        OpenFile,
+        Spreadsheet,
+        Image
+    }
+}
