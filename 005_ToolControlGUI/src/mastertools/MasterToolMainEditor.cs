@@ -5,7 +5,6 @@ using System.Windows;
 using ToolControlGUI.AdminClient;
 using ToolControlGUI.MasterTools.MasterMaintenances;
 using ToolControlGUI.MasterTools.ParentChild;
-using ToolControlGUI.MasterTools.Tools;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Shared.FileManagement.Attachments;
 using ToolControlGUI.Shared.Images;
@@ -15,6 +14,7 @@ using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
 using GuiShared.GuiUpdaters;
 using ToolControlSystem;
+using Enums = ToolControlSystem.Enums;
 
 namespace ToolControlGUI.MasterTools
 {

@@ -720,5 +720,11 @@ namespace ToolControlSystem.Enums
         IssuedToolEdit_ChangeWorkLocationCommand,
         IssuedToolEdit_SaveCommand,
         IssuedToolEdit_CancelCommand,
+        MasterToolsManagerAdd,
+        MasterToolsManagerSave,
+        MasterToolsManagerDelete,
+        MasterToolsManagerSelection,
+        MasterToolsManagerCancel,
+        MasterToolsManagerRefresh,
     }
 }
