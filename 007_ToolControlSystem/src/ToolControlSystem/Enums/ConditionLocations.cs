@@ -726,5 +726,8 @@ namespace ToolControlSystem.Enums
         MasterToolsManagerSelection,
         MasterToolsManagerCancel,
         MasterToolsManagerRefresh,
+        MultiItemSelect_SelectCommand,
+        MultiItemSelect_AcceptCommand,
+        ToolStatusAssignToList_StatusTypeSelectedCommand,
     }
 }

@@ -261,5 +261,10 @@ namespace ToolControlSystem.Interfaces
         [OperationContract]
         [FaultContract(typeof(CustomFault))]
         void ToolResponsibilityUpdate(WcfToolResponsibilityUpdate update, int targetDeviceLocationId);
+
+        //  The tools confirmed in a tracking bag, those found not in it, and the statuses set on the missing ones
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        void ConfirmTools(List<int> confirmedToolInProcessIds, List<int> notInBagToolInProcessIds, List<WcfToolStatusUpdate> statusUpdates);
     }
 }

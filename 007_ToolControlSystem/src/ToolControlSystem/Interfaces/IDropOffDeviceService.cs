@@ -12,5 +12,10 @@ namespace ToolControlSystem.Interfaces
         [OperationContract]
         [FaultContract(typeof(CustomFault))]
         WcfDropOffDeviceLogInInfo LogIn(AuthenticationCredentialTypes credentialType, string credential, string password = null);
+
+        //  Ends the employee session LogIn began
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        void LogOut();
     }
 }

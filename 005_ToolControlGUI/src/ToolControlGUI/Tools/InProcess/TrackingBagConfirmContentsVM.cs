@@ -127,7 +127,7 @@ namespace ToolControlGUI.Tools.InProcess {
                 List<WcfToolInProcess> GetToolsFrom(IEnumerable<IToolDisplay> tds) =>
                     tds.Select(c =>
                         c is PersonalTools.DropOffPersonalTool pc
-                            ? mTrackingBag.ToolsInProcess.First(tip => tip.PersonalToolID == pc.PersonalTool.Id)
+                            ? mTrackingBag.ToolsInProcess.First(tip => tip.PersonalToolId == pc.PersonalTool.Id)
                             : c is ToolDisplay tc
                                 ? mTrackingBag.ToolsInProcess.First(tip => tip.ToolID == tc.Id)
                                 : throw new System.NotSupportedException()).ToList();
