@@ -1,10 +1,17 @@
 using System;
+using System.Windows.Input;
 using System.Windows.Media;
 using Common;
+using GuiShared;
+using GuiShared.ViewModels;
 using ToolControl.Database;
 using ToolControl.Database.Getters;
 using ToolControlGUI.AdminClient;
+using ToolControlGUI.Shared;
+using ToolControlGUI.Shared.FileManagement;
+using ToolControlSystem;
 using ToolControlSystem.Enums;
+using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
 
 namespace ToolControlGUI.MasterTools.Verifications
@@ -23,7 +30,14 @@ namespace ToolControlGUI.MasterTools.Verifications
         public VerificationInfoEditorVM(IDisplayManagerInfo info)
         {
             mInfo = info;
+            ChangeImageCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ChangePhotoCommand, HandlerType.Gui)
+            {
+                CanExecuteDelegate = x => mVerification != null && CanEditInfo,
+                ExecuteDelegate = x => new FilePickerOverlayVM(GUIStrings.SelectNewValue + ": " + GUIStrings.VerificationImage, FilePickerTypes.OpenFile, true, OnNewImageSelected, mInfo).Launch()
+            };
         }
+
+        public ICommand ChangeImageCommand { get; }
 
         public WcfVerification Verification
         {
@@ -40,7 +54,7 @@ namespace ToolControlGUI.MasterTools.Verifications
             }
         }
 
-        public string NewImageFilePath { get; set; }
+        public string NewImageFilePath { get; private set; }
 
         public ImageSource ImageSource
         {
@@ -123,6 +137,27 @@ namespace ToolControlGUI.MasterTools.Verifications
         public WcfVerification GetUpdate()
         {
             return mVerification;
+        }
+
+        private void OnNewImageSelected(string path)
+        {
+            if (path == null)
+            {
+                return;
+            }
+            Log.Write("User selected verification image " + path);
+            var getter = new VerificationImageGetter(mVerification, mInfo, path);
+            var image = getter.ImageSource;
+            if (getter.InvalidImageFile)
+            {
+                new ErrorMessageOverlayVM(new ConditionInfo(ConditionCodes.ImageFileFormatInvalid, ConditionLocations.ChangePhotoCommand, GUIStrings.ImageFileFormatErrorMessage), mInfo).Launch();
+                return;
+            }
+            ImageSource = image;
+            DateTime now = DateTime.UtcNow;
+            mVerification.ImageUpdated = new DateTime(now.Ticks - now.Ticks % TimeSpan.TicksPerSecond, DateTimeKind.Utc);
+            NewImageFilePath = path;
+            Changed?.Invoke();
         }
 
         private void OnEdited(string propertyName)
