@@ -720,5 +720,14 @@ namespace ToolControlSystem.Enums
         IssuedToolEdit_ChangeWorkLocationCommand,
         IssuedToolEdit_SaveCommand,
         IssuedToolEdit_CancelCommand,
+        MasterToolsManagerAdd,
+        MasterToolsManagerSave,
+        MasterToolsManagerDelete,
+        MasterToolsManagerSelection,
+        MasterToolsManagerCancel,
+        MasterToolsManagerRefresh,
+        MultiItemSelect_SelectCommand,
+        MultiItemSelect_AcceptCommand,
+        ToolStatusAssignToList_StatusTypeSelectedCommand,
     }
 }

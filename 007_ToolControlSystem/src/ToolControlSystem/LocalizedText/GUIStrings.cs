@@ -442,5 +442,7 @@ namespace ToolControlSystem.LocalizedText
         public static string Attachments => ResourceManager.GetString("Attachments", resourceCulture);
         public static string ObjectId => ResourceManager.GetString("ObjectId", resourceCulture);
         public static string AttachmentFile => ResourceManager.GetString("AttachmentFile", resourceCulture);
+        public static string FilteredBy => ResourceManager.GetString("FilteredBy", resourceCulture);
+        public static string RunTime => ResourceManager.GetString("RunTime", resourceCulture);
     }
 }
