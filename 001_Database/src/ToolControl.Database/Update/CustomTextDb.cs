@@ -28,18 +28,11 @@ namespace ToolControl.Database.Update
         /// </summary>
         public void Add(WcfCustomText text)
         {
-            var values = Values(text);
-            if (mUseDbIdentity)
-            {
-                text.Id = InsertIdentity(mDbConnection, "CustomText", "ID", values);
-                return;
-            }
-            if (text.Id <= 0)
+            if (!mUseDbIdentity && text.Id <= 0)
             {
                 text.Id = new WcfCustomTextGetter(mDbConnection).GetMaxId() + 1;
             }
-            values.Add(("ID", P("@id", SqlDbType.Int, text.Id)));
-            Insert(mDbConnection, "CustomText", values);
+            text.Id = InsertWithId(mDbConnection, mUseDbIdentity, "CustomText", Values(text), text.Id);
         }
 
         public void Add(List<WcfCustomText> items)

@@ -23,15 +23,7 @@ namespace ToolControl.Database.Update
         public void Add(WcfDefaultTool defaultTool)
         {
             var values = Values(defaultTool);
-            if (mUseDbIdentity)
-            {
-                defaultTool.Id = InsertIdentity(mDbConnection, "DefaultTools", "ID", values);
-            }
-            else
-            {
-                values.Add(("ID", P("@id", SqlDbType.Int, defaultTool.Id)));
-                Insert(mDbConnection, "DefaultTools", values);
-            }
+            defaultTool.Id = InsertWithId(mDbConnection, mUseDbIdentity, "DefaultTools", values, defaultTool.Id);
         }
 
         public void Add(List<WcfDefaultTool> items)

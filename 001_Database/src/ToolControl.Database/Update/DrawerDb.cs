@@ -26,15 +26,7 @@ namespace ToolControl.Database.Update
         public void Add(WcfPocket pocket)
         {
             var values = Values(pocket);
-            if (mUseDbIdentity)
-            {
-                pocket.ID = InsertIdentity(mDbConnection, "Pockets", "ID", values);
-            }
-            else
-            {
-                values.Add(("ID", P("@id", SqlDbType.Int, pocket.ID)));
-                Insert(mDbConnection, "Pockets", values);
-            }
+            pocket.ID = InsertWithId(mDbConnection, mUseDbIdentity, "Pockets", values, pocket.ID);
         }
 
         public void Add(List<WcfPocket> items)
@@ -84,15 +76,7 @@ namespace ToolControl.Database.Update
         public void Add(WcfRoi roi)
         {
             var values = Values(roi);
-            if (mUseDbIdentity)
-            {
-                roi.ID = InsertIdentity(mDbConnection, "ROIs", "ID", values);
-            }
-            else
-            {
-                values.Add(("ID", P("@id", SqlDbType.Int, roi.ID)));
-                Insert(mDbConnection, "ROIs", values);
-            }
+            roi.ID = InsertWithId(mDbConnection, mUseDbIdentity, "ROIs", values, roi.ID);
         }
 
         public void Add(List<WcfRoi> items)

@@ -64,15 +64,7 @@ namespace ToolControl.Database.Update
         public void Add(WcfEmployee employee)
         {
             var values = Values(employee);
-            if (mUseDbIdentity)
-            {
-                employee.Id = InsertIdentity(mDbConnection, "Employees", "ID", values);
-            }
-            else
-            {
-                values.Add(("ID", P("@id", SqlDbType.Int, employee.Id)));
-                Insert(mDbConnection, "Employees", values);
-            }
+            employee.Id = InsertWithId(mDbConnection, mUseDbIdentity, "Employees", values, employee.Id);
             WriteBadges(employee);
         }
 

@@ -24,15 +24,7 @@ namespace ToolControl.Database.Update
         public void Add(WcfLocation location)
         {
             var values = Values(location);
-            if (mUseDbIdentity)
-            {
-                location.Id = InsertIdentity(mDbConnection, "Locations", "ID", values);
-            }
-            else
-            {
-                values.Add(("ID", P("@id", SqlDbType.Int, location.Id)));
-                Insert(mDbConnection, "Locations", values);
-            }
+            location.Id = InsertWithId(mDbConnection, mUseDbIdentity, "Locations", values, location.Id);
             TagsTable.SetTag(mDbConnection, "LocationID", location.Id, location.Tag);
         }
 

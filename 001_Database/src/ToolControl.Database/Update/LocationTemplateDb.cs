@@ -90,15 +90,7 @@ namespace ToolControl.Database.Update
                 ("Name", P("@name", SqlDbType.NVarChar, generic.Name)),
                 ("Types", P("@types", SqlDbType.Int, (int)generic.Types)),
             };
-            if (mUseDbIdentity)
-            {
-                generic.Id = InsertIdentity(mDbConnection, "LocationGenerics", "ID", values);
-            }
-            else
-            {
-                values.Add(("ID", P("@id", SqlDbType.Int, generic.Id)));
-                Insert(mDbConnection, "LocationGenerics", values);
-            }
+            generic.Id = InsertWithId(mDbConnection, mUseDbIdentity, "LocationGenerics", values, generic.Id);
         }
 
         public void Add(List<WcfLocationGeneric> items)
@@ -175,15 +167,7 @@ namespace ToolControl.Database.Update
         public void Add(WcfTemplateUpdate template)
         {
             var values = new List<(string, DbParameter)> { ("Name", P("@name", SqlDbType.NVarChar, template.Name)) };
-            if (mUseDbIdentity)
-            {
-                template.Id = InsertIdentity(mDbConnection, "LocationTemplates", "ID", values);
-            }
-            else
-            {
-                values.Add(("ID", P("@id", SqlDbType.Int, template.Id)));
-                Insert(mDbConnection, "LocationTemplates", values);
-            }
+            template.Id = InsertWithId(mDbConnection, mUseDbIdentity, "LocationTemplates", values, template.Id);
         }
 
         public void Add(List<WcfTemplateUpdate> items)

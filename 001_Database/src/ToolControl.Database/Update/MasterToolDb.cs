@@ -28,15 +28,7 @@ namespace ToolControl.Database.Update
         public void Add(WcfMasterTool masterTool)
         {
             var values = Values(masterTool);
-            if (mUseDbIdentity)
-            {
-                masterTool.Id = InsertIdentity(mDbConnection, "MasterTools", "ID", values);
-            }
-            else
-            {
-                values.Add(("ID", P("@id", SqlDbType.Int, masterTool.Id)));
-                Insert(mDbConnection, "MasterTools", values);
-            }
+            masterTool.Id = InsertWithId(mDbConnection, mUseDbIdentity, "MasterTools", values, masterTool.Id);
             TagsTable.SetTag(mDbConnection, "MasterToolID", masterTool.Id, masterTool.Tag);
         }
 

@@ -79,15 +79,7 @@ namespace ToolControl.Database.Update
         public void Add(WcfProfile profile)
         {
             var values = Values(profile);
-            if (mUseDbIdentity)
-            {
-                profile.Id = InsertIdentity(mDbConnection, "Profiles", "ID", values);
-            }
-            else
-            {
-                values.Add(("ID", P("@id", SqlDbType.Int, profile.Id)));
-                Insert(mDbConnection, "Profiles", values);
-            }
+            profile.Id = InsertWithId(mDbConnection, mUseDbIdentity, "Profiles", values, profile.Id);
         }
 
         public void Update(WcfProfile profile)

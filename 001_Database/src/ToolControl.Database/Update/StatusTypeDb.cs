@@ -154,15 +154,7 @@ namespace ToolControl.Database.Update
             new CustomTextDb(mDbConnection, mUseDbIdentity).Add(verification.CustomText);
             var values = Values(verification);
             values.Add(("CustomTextID", P("@customTextId", SqlDbType.Int, verification.CustomText.Id)));
-            if (mUseDbIdentity)
-            {
-                verification.Id = InsertIdentity(mDbConnection, "Verifications", "ID", values);
-            }
-            else
-            {
-                values.Add(("ID", P("@id", SqlDbType.Int, verification.Id)));
-                Insert(mDbConnection, "Verifications", values);
-            }
+            verification.Id = InsertWithId(mDbConnection, mUseDbIdentity, "Verifications", values, verification.Id);
         }
 
         public void Add(List<WcfVerification> items)
@@ -202,15 +194,7 @@ namespace ToolControl.Database.Update
         {
             new CustomTextDb(mDbConnection, mUseDbIdentity).Add(maintenanceType.CustomText);
             var values = new List<(string, DbParameter)> { ("CustomTextID", P("@customTextId", SqlDbType.Int, maintenanceType.CustomText.Id)) };
-            if (mUseDbIdentity)
-            {
-                maintenanceType.Id = InsertIdentity(mDbConnection, "MaintenanceTypes", "ID", values);
-            }
-            else
-            {
-                values.Add(("ID", P("@id", SqlDbType.Int, maintenanceType.Id)));
-                Insert(mDbConnection, "MaintenanceTypes", values);
-            }
+            maintenanceType.Id = InsertWithId(mDbConnection, mUseDbIdentity, "MaintenanceTypes", values, maintenanceType.Id);
         }
 
         public void Add(List<WcfMaintenanceType> maintenanceTypes)

@@ -118,15 +118,7 @@ namespace ToolControl.Database.Update
         public void Add(WcfMasterMaintenance maintenance)
         {
             var values = Values(maintenance);
-            if (mUseDbIdentity)
-            {
-                maintenance.Id = InsertIdentity(mDbConnection, "MasterMaintenance", "ID", values);
-            }
-            else
-            {
-                values.Add(("ID", P("@id", SqlDbType.Int, maintenance.Id)));
-                Insert(mDbConnection, "MasterMaintenance", values);
-            }
+            maintenance.Id = InsertWithId(mDbConnection, mUseDbIdentity, "MasterMaintenance", values, maintenance.Id);
         }
 
         public void Add(List<WcfMasterMaintenance> items)
@@ -314,15 +306,7 @@ namespace ToolControl.Database.Update
         public void Add(WcfCompartment compartment)
         {
             var values = Values(compartment);
-            if (mUseDbIdentity)
-            {
-                compartment.ID = InsertIdentity(mDbConnection, "Compartments", "ID", values);
-            }
-            else
-            {
-                values.Add(("ID", P("@id", SqlDbType.Int, compartment.ID)));
-                Insert(mDbConnection, "Compartments", values);
-            }
+            compartment.ID = InsertWithId(mDbConnection, mUseDbIdentity, "Compartments", values, compartment.ID);
         }
 
         public void Add(List<WcfCompartment> items)

@@ -25,15 +25,7 @@ namespace ToolControl.Database.Update
         public void Add(WcfTool tool)
         {
             var values = Values(tool);
-            if (mUseDbIdentity)
-            {
-                tool.ID = InsertIdentity(mDbConnection, "Tools", "ID", values);
-            }
-            else
-            {
-                values.Add(("ID", P("@id", SqlDbType.Int, tool.ID)));
-                Insert(mDbConnection, "Tools", values);
-            }
+            tool.ID = InsertWithId(mDbConnection, mUseDbIdentity, "Tools", values, tool.ID);
             TagsTable.SetTag(mDbConnection, "ToolID", tool.ID, tool.Tag);
         }
 
