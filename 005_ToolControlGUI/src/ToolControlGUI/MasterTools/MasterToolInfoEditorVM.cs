@@ -160,8 +160,7 @@ namespace ToolControlGUI.MasterTools
                 return;
             }
             MasterToolImageSource = image;
-            DateTime now = DateTime.UtcNow;
-            mMasterTool.ImageUpdated = new DateTime(now.Ticks - now.Ticks % TimeSpan.TicksPerSecond, DateTimeKind.Utc);
+            mMasterTool.ImageUpdated = DateTimeTrimmer.TrimToSeconds(DateTime.UtcNow);
             NewImageFilePath = path;
         }
 

@@ -154,8 +154,7 @@ namespace ToolControlGUI.MasterTools.Verifications
                 return;
             }
             ImageSource = image;
-            DateTime now = DateTime.UtcNow;
-            mVerification.ImageUpdated = new DateTime(now.Ticks - now.Ticks % TimeSpan.TicksPerSecond, DateTimeKind.Utc);
+            mVerification.ImageUpdated = DateTimeTrimmer.TrimToSeconds(DateTime.UtcNow);
             NewImageFilePath = path;
             Changed?.Invoke();
         }
