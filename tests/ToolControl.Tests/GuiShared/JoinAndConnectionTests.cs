@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Security.Cryptography;
 using Common.EventAggregator;
 using GuiShared;
@@ -25,22 +24,9 @@ namespace ToolControl.Tests.GuiShared
     //  A device joining the service and keeping its connection: the device database (location 2, its tool 1) with the service played by a proxy
     public class JoinAndConnectionTests : IDisposable
     {
-        public class Answers : DispatchProxy
-        {
-            public Func<string, object[], object> Answer;
-            protected override object Invoke(MethodInfo method, object[] args) => Answer(method.Name, args);
-        }
-
         private readonly UpdateRig mRig = new UpdateRig("LH000042");
 
         public void Dispose() => mRig.Dispose();
-
-        private static T Proxy<T>(Func<string, object[], object> answer)
-        {
-            var proxy = DispatchProxy.Create<T, Answers>();
-            ((Answers)(object)proxy).Answer = answer;
-            return proxy;
-        }
 
         private void AddLocation(int id, int parentId)
         {
@@ -70,7 +56,7 @@ namespace ToolControl.Tests.GuiShared
         public void Compartments_ChangedAtTheDevice_AreSent_AndTakeTheServiceIds()
         {
             mRig.Run(new CompartmentUpdater(new List<WcfCompartmentUpdate> { new WcfCompartmentUpdate(new WcfCompartment(0, 2, CompartmentTypes.Tool, 7, 1), false) }, mRig.DeviceEventInfo));
-            var service = Proxy<IDeviceService>((op, args) => ((List<WcfCompartmentUpdate>)args[0])
+            var service = Answers.Create<IDeviceService>((op, args) => ((List<WcfCompartmentUpdate>)args[0])
                 .Select(sent => new WcfCompartmentUpdate(new WcfCompartment(sent.ID + 100000, sent.LocationID, sent.Type, sent.CompartmentNumber, sent.ToolID), false)).ToList());
 
             CompartmentPendingUpdateHandler.Execute(mRig.Connection, new PendingUpdateDb(mRig.Connection), service);
@@ -102,7 +88,7 @@ namespace ToolControl.Tests.GuiShared
             var events = new EventManager();
             var announced = new List<int>();
             events.GetEvent<ToolUpdateEvent>().Subscribe(ids => announced.AddRange(ids));
-            var info = Proxy<IDeviceInfoBase>((op, args) => op == "get_DbConnectionString" ? mRig.ConnectionString
+            var info = Answers.Create<IDeviceInfoBase>((op, args) => op == "get_DbConnectionString" ? mRig.ConnectionString
                 : op == "get_EventManager" ? events : (object)new WcfLocation(LocationTypes.LockerHub) { Id = 2 });
 
             DeviceStatusHelper.UpdateDeviceStatusState(true, ToolStatuses.DISCONNECTED_FROM_SERVICE, info, 1);

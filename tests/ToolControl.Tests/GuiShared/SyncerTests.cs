@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using System.ServiceModel;
 using GuiShared.ServiceInterface;
 using ToolControl.Database.Update;
@@ -17,28 +16,15 @@ namespace ToolControl.Tests.GuiShared
     //  A device's local rows go to the service, played here by a proxy that answers as the server does: with the service's ids
     public class SyncerTests : IDisposable
     {
-        public class ServiceAnswers : DispatchProxy
-        {
-            public Func<string, object[], object> Answer;
-            protected override object Invoke(MethodInfo method, object[] args) => Answer(method.Name, args);
-        }
-
         private readonly UpdateRig mRig = new UpdateRig("LH000042");
 
         public void Dispose() => mRig.Dispose();
-
-        private static IDeviceService Service(Func<string, object[], object> answer)
-        {
-            var service = DispatchProxy.Create<IDeviceService, ServiceAnswers>();
-            ((ServiceAnswers)(object)service).Answer = answer;
-            return service;
-        }
 
         [Fact]
         public void PartNumbers_LocalDefaultsAreSent_AndTheServiceIdsReplaceTheLocalOnes()
         {
             mRig.AddTool(10, 10, IssueBehavior.Durable);
-            var service = Service((op, args) => ((List<WcfNewToolMasterInfo>)args[0]).Select(sent => new WcfDevicePartNumberSyncInfo
+            var service = Answers.Create<IDeviceService>((op, args) => ((List<WcfNewToolMasterInfo>)args[0]).Select(sent => new WcfDevicePartNumberSyncInfo
             {
                 DeviceDefaultTool = sent,
                 ServiceDefaultTool = new WcfDefaultTool(sent.Id + 100000, sent.PartNumber, sent.Description, sent.MasterIdDefault + 100000, sent.IssueBehavior),
@@ -56,7 +42,7 @@ namespace ToolControl.Tests.GuiShared
         public void Tools_LocalToolsAreSent_AndTakeTheServiceIds()
         {
             mRig.AddTool(10, 100020, IssueBehavior.Durable);
-            var service = Service((op, args) => ((List<WcfToolUpdate>)args[0])
+            var service = Answers.Create<IDeviceService>((op, args) => ((List<WcfToolUpdate>)args[0])
                 .Select(sent => new WcfToolUpdate { ToolID = sent.ToolID, Tool = new WcfTool(sent.Tool) { ID = sent.ToolID + 100000 } }).ToList());
 
             new DeviceToolSyncer().SyncWithService(service, mRig.ConnectionString, 1, null);
@@ -70,7 +56,7 @@ namespace ToolControl.Tests.GuiShared
         {
             var conflict = new ValidationError(10, FieldTypes.CustomerId, 100099, "C-1");
             var sentAgain = new List<WcfToolUpdate>();
-            var service = Service((op, args) =>
+            var service = Answers.Create<IDeviceService>((op, args) =>
             {
                 var updates = (List<WcfToolUpdate>)args[0];
                 if (updates[0].Tool.CustomerID != null)
@@ -98,7 +84,7 @@ namespace ToolControl.Tests.GuiShared
             new RoiDb(mRig.Connection, false).Add(new WcfRoi { ID = 20 });
             new PocketsDb(mRig.Connection, false).Add(new WcfPocket { ID = 30, LocationID = 2, Drawer = 1, ROIID = 20, MasterToolID = 100020, FoamFilePartNumber = "F-1" });
             mRig.Execute("UPDATE Tools SET PocketID = 30 WHERE ID = 10");
-            var service = Service((op, args) =>
+            var service = Answers.Create<IDeviceService>((op, args) =>
             {
                 var drawer = (WcfDeviceDrawerSyncInfo)args[0];
                 var pocket = Assert.Single(drawer.PocketInfo);
