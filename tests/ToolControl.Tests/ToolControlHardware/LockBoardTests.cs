@@ -93,8 +93,10 @@ namespace ToolControl.Tests.ToolControlHardware
             rig.Pc.CommandSend(HardwareCommands.SetSystemMode, new[] { mode });
 
             byte reply = 0;
-            for (int poll = 0; poll < 50 && reply != (mode | 0x80); poll++)
+            var deadline = System.DateTime.UtcNow.AddSeconds(10);
+            while (reply != (mode | 0x80) && System.DateTime.UtcNow < deadline)
             {
+                await Task.Delay(20);
                 rig.Camera.Send(new[] { (byte)CameraCommands.RequestMode }, 1, board);
                 IPEndPoint from = null;
                 reply = rig.Camera.Receive(ref from)[0];
