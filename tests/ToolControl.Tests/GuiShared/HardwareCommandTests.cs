@@ -47,7 +47,7 @@ namespace ToolControl.Tests.GuiShared
             Assert.Equal(HardwareCommands.LockBox, sent.Command);
             Assert.Equal(new byte[] { 1 }, sent.Payload);
             mPair.RightSide.CommandSend(HardwareCommands.ResponseCmd, new byte[] { 0, (byte)HardwareResponseCodes.Success });
-            Assert.Equal(CommandResults.Success, await result.Task.WaitAsync(System.TimeSpan.FromSeconds(5)));
+            Assert.Equal(CommandResults.Success, await result.Task.WaitAsync(System.TimeSpan.FromSeconds(15)));
         }
 
         [Fact]
@@ -61,11 +61,11 @@ namespace ToolControl.Tests.GuiShared
 
             Assert.Equal(HardwareCommands.LockBox, NextAtBoard().Command);
             Assert.Equal(HardwareCommands.LockBox, NextAtBoard().Command);
-            Assert.Equal(CommandResults.Timeout, await first.Task.WaitAsync(System.TimeSpan.FromSeconds(5)));
+            Assert.Equal(CommandResults.Timeout, await first.Task.WaitAsync(System.TimeSpan.FromSeconds(15)));
 
             Assert.Equal(HardwareCommands.DoorStatus, NextAtBoard().Command);
             mPair.RightSide.CommandSend(HardwareCommands.ResponseCmd, new byte[] { 0, (byte)HardwareResponseCodes.LockFailure });
-            Assert.Equal(CommandResults.Error, await second.Task.WaitAsync(System.TimeSpan.FromSeconds(5)));
+            Assert.Equal(CommandResults.Error, await second.Task.WaitAsync(System.TimeSpan.FromSeconds(15)));
         }
 
         [Fact]

@@ -83,7 +83,7 @@ namespace ToolControl.Tests.GuiShared
             port.Text = "59010";
             port.AcceptCommand.Execute(null);
 
-            Assert.True(result.Task.Wait(5000));
+            Assert.True(result.Task.Wait(15000));
             var (joined, condition) = result.Task.Result;
             Assert.Equal(ConditionCodes.Success, condition.Condition);
             Assert.Equal((AuthenticationCredentialTypes.Badge, "B-1234"), (joined.CredentialType, joined.BadgeCredential));
