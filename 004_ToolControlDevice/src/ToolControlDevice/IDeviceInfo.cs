@@ -1,0 +1,17 @@
+using GuiShared;
+using ToolControlDevice.StateManagers;
+using ToolControlGUI;
+using ToolControlSystem;
+
+namespace ToolControlDevice
+{
+    //  The device program's info object as its screens and hardware use it
+    public interface IDeviceInfo : IDeviceInfoBase, IDisplayManagerInfo
+    {
+        new EventLogInfo EventInfo { get; }
+        IStateManager HardwareLayer { get; }
+        bool[] CurrentEmployeePermissionsAtDevice { get; }
+
+        bool IsOverlayShowing();
+    }
+}
