@@ -1,6 +1,5 @@
 using Common;
 using GuiShared;
-using GuiShared.Overlay;
 using System.Windows;
 using System.Windows.Controls;
 using ToolControl.Database;

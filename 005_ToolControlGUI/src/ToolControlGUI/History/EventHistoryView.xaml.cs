@@ -5,7 +5,6 @@ using System.Windows.Media.Effects;
 using ToolControlGUI.Shared;
 using ToolControlGUI.WpfResources;
 using ToolControlOperations;
-using ToolControlReports.Enums;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
 
