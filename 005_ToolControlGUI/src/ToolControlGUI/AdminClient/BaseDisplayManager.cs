@@ -20,7 +20,7 @@ using ToolControlSystem.Interfaces;
 namespace ToolControlGUI.AdminClient
 {
     //  A manager screen: the list of objects the employee may see, a search, and the editor of the selected one
-    public abstract class BaseDisplayManager : NotifyPropertyChangedBase, IDisposable, IBasicScreenNavigation
+    public abstract class BaseDisplayManager : NotifyPropertyChangedBase, IDisposable, IBasicScreenNavigation, IAdminTabItem
     {
         protected readonly IDisplayManagerInfo mInfo;
         protected readonly AdminDisplayManagerConfig mConfig;
@@ -69,6 +69,8 @@ namespace ToolControlGUI.AdminClient
         public ObservableCollection<IScreenObject> CollectionItems { get; }
         public ICollectionView ScreenObjectCollectionView { get; }
         public bool IsChanged => DetailsControl?.IsChanged ?? false;
+        public bool IsSelected { get; set; }
+        public bool IsFiltered => !string.IsNullOrEmpty(mFilterText);
 
         public ICommand AddCommand { get; }
         public ICommand SaveCommand { get; }
@@ -223,6 +225,22 @@ namespace ToolControlGUI.AdminClient
         private void ExecuteSave()
         {
             DetailsControl.GetUpdate(RunUpdate);
+        }
+
+        public bool SaveChanges()
+        {
+            ExecuteSave();
+            return !IsChanged;
+        }
+
+        public void ClearChanges()
+        {
+            ExecuteCancel();
+        }
+
+        public void ClearFilters()
+        {
+            FilterText = null;
         }
 
         private void ExecuteDeleteOrRestore()

@@ -1,0 +1,128 @@
+using System;
+using System.Collections.Generic;
+using System.Data.Common;
+using System.IO;
+using Common;
+using Common.EventAggregator;
+using GuiShared;
+using GuiShared.Device.Hardware.EmbeddedDisplay;
+using GuiShared.Events;
+using GuiShared.Printers;
+using GuiShared.ServiceInterface;
+using ToolControl.Database;
+using ToolControl.Database.Getters;
+using ToolControl.Database.Update;
+using ToolControlOperations;
+using ToolControlSystem;
+using ToolControlSystem.Enums;
+using ToolControlSystem.Interfaces;
+using ToolControlSystem.Wcf;
+
+namespace ToolControlGUI.AdminClient
+{
+    //  The admin client's info object: its SQLite database (made with the admin schema the first time), the service
+    //  channel as 003 makes it, the error handler and command factory, and the employee signed in
+    public class AdminDisplayManagerInfo : IDisplayManagerInfo, IObservableCollectionFactory
+    {
+        private readonly ServiceOperationWrapper mServiceWrapper;
+        private readonly IDeviceService mServiceInterface;
+
+        public AdminDisplayManagerInfo(string databaseFile, ServiceConnectionParameters serviceParameters)
+        {
+            EventManager = new EventManager();
+            ErrorHandlerFactory = HandleErrors;
+            CommandFactory = new CommandFactory(ErrorHandlerFactory);
+            mServiceWrapper = new ServiceOperationWrapper(this);
+
+            DalFactory.SQLEngine = DalFactory.SQLEngineType.SQLite;
+            bool isNew = !File.Exists(databaseFile);
+            DbConnectionString = DalFactory.CreateSqliteFileDatabaseConnectionString(databaseFile);
+            if (isNew)
+            {
+                Log.Write($"Creating the admin database {databaseFile}");
+                using (var dbConnection = DalFactory.GetDbConnection(DbConnectionString))
+                {
+                    dbConnection.Open();
+                    var tables = new TableCreation(dbConnection, TableCreation.DatabaseTargets.Admin);
+                    tables.CreateDatabaseTablesFromScratch();
+                    tables.DefaultTableInitialization();
+                }
+            }
+
+            if (serviceParameters.IsValid())
+            {
+                Log.Write($"Service at {serviceParameters.LogInfo()}");
+                var connector = new DeviceServiceConnector();
+                var callbacks = new ServiceCallbacks(this, Environment.MachineName, (location, condition) => Log.Write(condition.DevInfo()));
+                mServiceInterface = connector.MakeDeviceChannelFactory(serviceParameters, callbacks).CreateChannel();
+            }
+            else
+            {
+                Log.Write("No service parameters, the admin client runs on its database alone");
+            }
+            Printers = AdminPreferencesFileHelper.GetFromFile()?.Printers ?? new List<PrinterConfig>();
+        }
+
+        public IEventAggregator EventManager { get; }
+        public GuiTypes GuiType => GuiTypes.AdminClient;
+        public DbConnectionStringBuilder DbConnectionString { get; }
+        public IUserDefinedFieldCacheProvider UserDefinedFieldCache => null;
+        public WcfEmployee CurrentEmployee { get; private set; }
+        public bool IsEmployeeLoggedIn => CurrentEmployee != null;
+        public WcfLocation CurrentLocation { get; private set; }
+        public EventLogInfo EventInfo { get; } = new EventLogInfo();
+        public string SelectedLanguage => System.Globalization.CultureInfo.CurrentUICulture.Name;
+        public List<PrinterConfig> Printers { get; }
+
+        public IDeviceService ServiceInterface => mServiceInterface;
+        public ServiceOperationWrapper ServiceWrapper => mServiceWrapper;
+        public WcfServiceInfo ServiceInfo => null;
+        public IFileStreamService StreamInterface => null;
+        public string StreamToken { get; set; }
+
+        public CommandFactory CommandFactory { get; }
+        public ErrorHandlerDelegate ErrorHandlerFactory { get; }
+        public EmbeddedDisplayManager EmbeddedDisplay => null;
+        public IObservableCollectionFactory ObservableCollectionFactory => this;
+
+        public ObservableCollectionRangeBase<T> Create<T>()
+        {
+            return new ObservableCollectionRange<T>();
+        }
+
+        //  Signs in the employee holding the badge at the top location; false when no active employee holds it
+        public bool Login(string badge)
+        {
+            using (var dbConnection = DalFactory.GetDbConnection(DbConnectionString))
+            {
+                dbConnection.Open();
+                var employee = new EmployeeDb(dbConnection).GetByBadge(badge);
+                if (employee == null)
+                {
+                    Log.Write(Log.Type.Activity, "Login refused: no active employee holds the badge");
+                    return false;
+                }
+                CurrentEmployee = employee;
+                CurrentLocation = new WcfLocationGetter(dbConnection).GetByPrimaryKey(ToolControlSystem.EventLog.EventLog.ROOT_LOCATION_ID);
+            }
+            EventInfo.CurrentEmployeeId = CurrentEmployee.Id;
+            EventInfo.DeviceLocationId = CurrentLocation.Id;
+            Log.Write(Log.Type.Activity, $"Employee {CurrentEmployee.Id} signed in");
+            EventManager.GetEvent<CurrentEmployeeUpdatedEvent>().Publish(CurrentEmployee);
+            EventManager.GetEvent<CurrentLocationUpdatedEvent>().Publish(CurrentLocation);
+            return true;
+        }
+
+        private void HandleErrors(Action action, ConditionLocations location, HandlerType handlerType)
+        {
+            if (handlerType == HandlerType.Code)
+            {
+                action();
+            }
+            else
+            {
+                ExceptionHelper.ExceptionDisplayHandler(location, this, action);
+            }
+        }
+    }
+}

@@ -1,0 +1,100 @@
+using System;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+using Common;
+using Common.EventAggregator.Events;
+using GuiShared.Events;
+using ToolControlGUI.AdminClient;
+using ToolControlGUI.Employees.Groups;
+using ToolControlGUI.History;
+using ToolControlGUI.Licensing;
+using ToolControlGUI.Locations.Templates;
+using ToolControlGUI.MasterTools.MaintenanceTypes;
+using ToolControlGUI.MasterTools.Units;
+using ToolControlGUI.Shared;
+using ToolControlSystem.DisplayClasses;
+using ToolControlSystem.LocalizedText;
+
+namespace ToolControlGUI
+{
+    //  The admin client's window: sign in by badge, the licence check, then one tab per manager screen
+    public partial class MainWindow : Window
+    {
+        private readonly AdminDisplayManagerInfo mInfo;
+        private readonly OverlayManager mOverlayManager;
+        private readonly TabController mTabController;
+
+        public MainWindow(AdminDisplayManagerInfo info)
+        {
+            InitializeComponent();
+            mInfo = info;
+            mOverlayManager = new OverlayManager(info);
+            OverlayHost.DataContext = mOverlayManager;
+            mTabController = new TabController(MainTabControl, info, mOverlayManager);
+            info.EventManager.GetEvent<HotLinkRequestEvent>().Subscribe(hotLink => mTabController.OnHotLinkRequestEvent(hotLink, ExecuteHotLink), ThreadOption.UIThread, true);
+        }
+
+        private void OnLoginClick(object sender, RoutedEventArgs e)
+        {
+            if (!mInfo.Login(BadgeBox.Password))
+            {
+                BadgeBox.Clear();
+                return;
+            }
+            LoginPanel.IsEnabled = false;
+            Task.Run(() => LicenseCheck.Check(mInfo,
+                () => Dispatcher.Invoke(AddTabs),
+                () => Dispatcher.Invoke(Close)));
+        }
+
+        private void AddTabs()
+        {
+            AddTab(GUIStrings.History, () => new HistoryVM(mInfo), () => new EventHistoryView());
+            AddTab(GUIStrings.Groups, () => new GroupsManager(mInfo));
+            AddTab(GUIStrings.Templates, () => new TemplatesManager(mInfo));
+            AddTab(GUIStrings.Units, () => new UnitsManager(mInfo));
+            AddTab(GUIStrings.MaintenanceTypes, () => new MaintenanceTypesManager(mInfo));
+            MainTabControl.SelectedIndex = 0;
+        }
+
+        private void AddTab(string header, Func<IAdminTabItem> createTabItem, Func<FrameworkElement> createView = null)
+        {
+            MainTabControl.Items.Add(new TabItem { Header = header, Tag = Tuple.Create(createTabItem, createView) });
+        }
+
+        private void OnTabControlSelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            mTabController.OnTabControlSelectionChanged(sender, e, SetTabContent);
+        }
+
+        private void SetTabContent(TabItem tab)
+        {
+            if (tab == null || tab.Content != null)
+            {
+                return;
+            }
+            var factories = (Tuple<Func<IAdminTabItem>, Func<FrameworkElement>>)tab.Tag;
+            var tabItem = factories.Item1();
+            var view = factories.Item2?.Invoke() ?? new ContentControl { Content = tabItem };
+            view.DataContext = tabItem;
+            tab.Content = view;
+        }
+
+        private void ExecuteHotLink(HotLinkNavigationInfo hotLink)
+        {
+            var tabItem = mTabController.GetAdminTabContentFromTab(MainTabControl.SelectedItem as TabItem);
+            tabItem?.ExecuteHotLink(hotLink);
+        }
+
+        protected override void OnClosed(EventArgs e)
+        {
+            foreach (TabItem tab in MainTabControl.Items)
+            {
+                mTabController.GetAdminTabContentFromTab(tab)?.Dispose();
+            }
+            Log.Write("Admin client closed");
+            base.OnClosed(e);
+        }
+    }
+}
