@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using System.Windows;
 using Common;
 using ToolControlGUI.AdminClient;
@@ -13,6 +14,7 @@ namespace ToolControlGUI
         protected override void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
+            ThreadHelper.UIContext = SynchronizationContext.Current;
             var args = e.Args;
             string databaseFile = args.Length > 0 ? args[0]
                 : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ToolControl", "AdminClient.db");

@@ -14,6 +14,7 @@ using ToolControlGUI.MasterTools.MaintenanceTypes;
 using ToolControlGUI.MasterTools.Units;
 using ToolControlGUI.Shared;
 using ToolControlSystem.DisplayClasses;
+using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
 
 namespace ToolControlGUI
@@ -50,17 +51,17 @@ namespace ToolControlGUI
 
         private void AddTabs()
         {
-            AddTab(GUIStrings.History, () => new HistoryVM(mInfo), () => new EventHistoryView());
-            AddTab(GUIStrings.Groups, () => new GroupsManager(mInfo));
-            AddTab(GUIStrings.Templates, () => new TemplatesManager(mInfo));
-            AddTab(GUIStrings.Units, () => new UnitsManager(mInfo));
-            AddTab(GUIStrings.MaintenanceTypes, () => new MaintenanceTypesManager(mInfo));
+            AddTab(GUIStrings.History, HotLinkTargetTypes.HistoryTabForensics, () => new HistoryVM(mInfo), () => new EventHistoryView());
+            AddTab(GUIStrings.Groups, HotLinkTargetTypes.GroupsTab, () => new GroupsManager(mInfo));
+            AddTab(GUIStrings.Templates, null, () => new TemplatesManager(mInfo));
+            AddTab(GUIStrings.Units, null, () => new UnitsManager(mInfo));
+            AddTab(GUIStrings.MaintenanceTypes, null, () => new MaintenanceTypesManager(mInfo));
             MainTabControl.SelectedIndex = 0;
         }
 
-        private void AddTab(string header, Func<IAdminTabItem> createTabItem, Func<FrameworkElement> createView = null)
+        private void AddTab(string header, HotLinkTargetTypes? hotLinkTarget, Func<IAdminTabItem> createTabItem, Func<FrameworkElement> createView = null)
         {
-            MainTabControl.Items.Add(new TabItem { Header = header, Tag = Tuple.Create(createTabItem, createView) });
+            MainTabControl.Items.Add(new TabItem { Header = header, Tag = Tuple.Create(hotLinkTarget, createTabItem, createView) });
         }
 
         private void OnTabControlSelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -74,17 +75,25 @@ namespace ToolControlGUI
             {
                 return;
             }
-            var factories = (Tuple<Func<IAdminTabItem>, Func<FrameworkElement>>)tab.Tag;
-            var tabItem = factories.Item1();
-            var view = factories.Item2?.Invoke() ?? new ContentControl { Content = tabItem };
+            var factories = (Tuple<HotLinkTargetTypes?, Func<IAdminTabItem>, Func<FrameworkElement>>)tab.Tag;
+            var tabItem = factories.Item2();
+            var view = factories.Item3?.Invoke() ?? new ContentControl { Content = tabItem };
             view.DataContext = tabItem;
             tab.Content = view;
         }
 
         private void ExecuteHotLink(HotLinkNavigationInfo hotLink)
         {
-            var tabItem = mTabController.GetAdminTabContentFromTab(MainTabControl.SelectedItem as TabItem);
-            tabItem?.ExecuteHotLink(hotLink);
+            foreach (TabItem tab in MainTabControl.Items)
+            {
+                if (((Tuple<HotLinkTargetTypes?, Func<IAdminTabItem>, Func<FrameworkElement>>)tab.Tag).Item1 == hotLink.Type)
+                {
+                    MainTabControl.SelectedItem = tab;
+                    mTabController.GetAdminTabContentFromTab(tab)?.ExecuteHotLink(hotLink);
+                    return;
+                }
+            }
+            Log.Write($"No tab for the hot link {hotLink.LogInfo()}");
         }
 
         protected override void OnClosed(EventArgs e)

@@ -447,7 +447,6 @@ namespace ToolControlSystem.LocalizedText
         public static string Add => ResourceManager.GetString("Add", resourceCulture);
         public static string Save => ResourceManager.GetString("Save", resourceCulture);
         public static string Refresh => ResourceManager.GetString("Refresh", resourceCulture);
-        public static string Close => ResourceManager.GetString("Close", resourceCulture);
         public static string Groups => ResourceManager.GetString("Groups", resourceCulture);
         public static string Templates => ResourceManager.GetString("Templates", resourceCulture);
         public static string ShowDeactivated => ResourceManager.GetString("ShowDeactivated", resourceCulture);
