@@ -60,13 +60,18 @@ namespace ToolControlGUI.AdminClient
             {
                 Log.Write("No service parameters, the admin client runs on its database alone");
             }
+            using (var dbConnection = DalFactory.GetDbConnection(DbConnectionString))
+            {
+                dbConnection.Open();
+                UserDefinedFieldCache = new UserDefinedFieldCache(dbConnection);
+            }
             Printers = AdminPreferencesFileHelper.GetFromFile()?.Printers ?? new List<PrinterConfig>();
         }
 
         public IEventAggregator EventManager { get; }
         public GuiTypes GuiType => GuiTypes.AdminClient;
         public DbConnectionStringBuilder DbConnectionString { get; }
-        public IUserDefinedFieldCacheProvider UserDefinedFieldCache => null;
+        public IUserDefinedFieldCacheProvider UserDefinedFieldCache { get; }
         public WcfEmployee CurrentEmployee { get; private set; }
         public bool IsEmployeeLoggedIn => CurrentEmployee != null;
         public WcfLocation CurrentLocation { get; private set; }
