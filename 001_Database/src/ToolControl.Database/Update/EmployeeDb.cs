@@ -61,6 +61,26 @@ namespace ToolControl.Database.Update
                 ORDER BY e.DisplayName", dr => new NameId(Convert.ToInt32(dr[0]), Convert.ToString(dr[1])), P("@location", SqlDbType.Int, locationId));
         }
 
+        /// <summary>
+        /// The employees, active or not, homed at the location or below it
+        /// </summary>
+        public List<WcfEmployee> GetEmployeesForLocation(int locationId)
+        {
+            var ids = Read(mDbConnection, @"SELECT e.ID FROM Employees e INNER JOIN LocationsClosure lc ON lc.Descendant = e.HomeLocationID
+                WHERE lc.Ancestor = @location", dr => Convert.ToInt32(dr[0]), P("@location", SqlDbType.Int, locationId));
+            return new WcfEmployeeGetter(mDbConnection).FilterByPrimaryKeys(ids);
+        }
+
+        /// <summary>
+        /// The employee when homed at the location or below it, else null
+        /// </summary>
+        public WcfEmployee GetEmployeeForLocation(int employeeId, int locationId)
+        {
+            var homed = Scalar(mDbConnection, @"SELECT COUNT(*) FROM Employees e INNER JOIN LocationsClosure lc ON lc.Descendant = e.HomeLocationID
+                WHERE lc.Ancestor = @location AND e.ID = @employee", P("@location", SqlDbType.Int, locationId), P("@employee", SqlDbType.Int, employeeId));
+            return Convert.ToInt32(homed) > 0 ? GetById(employeeId) : null;
+        }
+
         public void Add(WcfEmployee employee)
         {
             var values = Values(employee);
