@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using ToolControl.Database.Getters;
 using ToolControl.Database.Update;
@@ -45,6 +46,19 @@ namespace ToolControl.Tests.Database
             Assert.Equal(new[] { 4 }, getter.FilterByHomeLocationAncestor(2).Select(g => g.Id));
             Assert.Null(getter.GetByIdAndHomeLocationAncestor(3, 2));
             Assert.Equal("Box", getter.GetByIdAndHomeLocationAncestor(4, 1).Name);
+        }
+
+        [Fact]
+        public void Employees_AreThoseHomedAtTheLocationOrUnderIt()
+        {
+            var employees = new EmployeeDb(mRig.Connection);
+            employees.Add(new WcfEmployee { Id = 7, LastName = "Lee", HomeLocationId = 2 });
+            employees.Add(new WcfEmployee { Id = 8, LastName = "Kim", HomeLocationId = 1 });
+
+            Assert.Equal(new[] { 7 }, employees.GetEmployeesForLocation(2).Select(e => e.Id));
+            Assert.Superset(new HashSet<int> { 7, 8 }, employees.GetEmployeesForLocation(1).Select(e => e.Id).ToHashSet());
+            Assert.Null(employees.GetEmployeeForLocation(8, 2));
+            Assert.Equal("Lee", employees.GetEmployeeForLocation(7, 1).LastName);
         }
     }
 }

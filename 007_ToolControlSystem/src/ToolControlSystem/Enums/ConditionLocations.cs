@@ -729,5 +729,7 @@ namespace ToolControlSystem.Enums
         MultiItemSelect_SelectCommand,
         MultiItemSelect_AcceptCommand,
         ToolStatusAssignToList_StatusTypeSelectedCommand,
+        CustodyBulkTransfer_SelectEmployeeCommand,
+        CustodyBulkTransfer_CancelCommand,
     }
 }
