@@ -1,5 +1,4 @@
 using System;
-using GuiShared;
 using ToolControlGUI.Tools.DisplayClasses;
 
 namespace ToolControlGUI.Tools.Verifications
@@ -7,14 +6,17 @@ namespace ToolControlGUI.Tools.Verifications
     public static class ToolVerifications
     {
         /// <summary>
-        /// Marks the verification the master tool asks for on the issue (beingIssued true) or the return (false) now pending;
+        /// Marks the verification the master tool asks for on the issue (beingIssued true) or the return (false) pending;
         /// null (the issue undone) clears both. A tool not pre-verified then gets the NeedsVerification status when saved
         /// </summary>
         public static void IssuedStateChange(this ToolDisplay tool, bool? beingIssued, IDisplayManagerInfo info, bool silentMode,
             Func<int, ToolDisplay> toolGetter = null)
         {
-            tool.VerificationInfo &= ~(VerificationStatusInfo.IssueVerifyRequired | VerificationStatusInfo.ReturnVerifyRequired);
-            if (beingIssued == true && tool.MasterTool.IssueVerify.HasValue)
+            if (beingIssued == null)
+            {
+                tool.VerificationInfo &= ~(VerificationStatusInfo.IssueVerifyRequired | VerificationStatusInfo.ReturnVerifyRequired);
+            }
+            else if (beingIssued == true && tool.MasterTool.IssueVerify.HasValue)
             {
                 tool.VerificationInfo |= VerificationStatusInfo.IssueVerifyRequired;
             }
