@@ -6,10 +6,12 @@ using Common;
 using Common.EventAggregator.Events;
 using GuiShared.Events;
 using ToolControlGUI.AdminClient;
+using ToolControlGUI.Employees;
 using ToolControlGUI.Employees.Groups;
 using ToolControlGUI.History;
 using ToolControlGUI.Licensing;
 using ToolControlGUI.Locations.Templates;
+using ToolControlGUI.MasterTools;
 using ToolControlGUI.MasterTools.MaintenanceTypes;
 using ToolControlGUI.MasterTools.Units;
 using ToolControlGUI.Shared;
@@ -52,6 +54,8 @@ namespace ToolControlGUI
         private void AddTabs()
         {
             AddTab(GUIStrings.History, HotLinkTargetTypes.HistoryTabForensics, () => new HistoryVM(mInfo), () => new EventHistoryView());
+            AddTab(GUIStrings.Employee, HotLinkTargetTypes.EmployeesTab, () => new EmployeesManager(mInfo));
+            AddTab(GUIStrings.MasterTools, HotLinkTargetTypes.ToolsTab, () => new MasterToolsManager(mInfo));
             AddTab(GUIStrings.Groups, HotLinkTargetTypes.GroupsTab, () => new GroupsManager(mInfo));
             AddTab(GUIStrings.Templates, null, () => new TemplatesManager(mInfo));
             AddTab(GUIStrings.Units, null, () => new UnitsManager(mInfo));
