@@ -8,6 +8,7 @@ using ToolControlHardware.Communication.Commands;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using Common;
+using LocalizedText = ToolControlSystem.LocalizedText;
 
 namespace ToolControlDevice.Hardware
 {

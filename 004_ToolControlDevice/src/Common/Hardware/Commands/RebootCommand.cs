@@ -1,5 +1,4 @@
 using GuiShared;
-using GuiShared.Data;
 using GuiShared.Device.Hardware;
 using GuiShared.Device.Hardware.Interfaces;
 

@@ -3,7 +3,6 @@ using System.Linq;
 
 using Common;
 using GuiShared;
-using GuiShared.Data;
 using GuiShared.Device.Hardware;
 using GuiShared.Device.Hardware.Interfaces;
 using ToolControlHardware.Communication.Commands;

@@ -27,6 +27,11 @@ namespace ToolControlDevice.Hardware.Commands
             mLogSuccessResponse = logSuccessResponse;
             TimeoutMillisecs = timeoutMillisecs;
         }
+
+        protected AbstractCommandProvider(HardwareCommands command, Action<CommandResults> callback, bool isExpectingResponse, int timeoutMillseconds, bool logSuccessResponse = true)
+            : this(command, callback, logSuccessResponse, timeoutMillseconds)
+        {
+        }
         
         public HardwareCommands GetHardwareCommand()
         {

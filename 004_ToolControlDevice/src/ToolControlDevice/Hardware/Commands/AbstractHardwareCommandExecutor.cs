@@ -4,7 +4,7 @@ using System.Linq;
 using Common;
 using GuiShared.Device.Hardware;
 using GuiShared.Device.Hardware.Interfaces;
-using ToolControlDevice.HwTester.Commands;
+using GuiShared.Device.Hardware.Commands;
 using ToolControlHardware.Communication.Commands;
 
 namespace ToolControlDevice.Hardware.Commands

@@ -1,5 +1,4 @@
 using System;
-using Common.CommsProtocol;
 using GuiShared.Device.Hardware;
 using ToolControlHardware.Communication.Commands;
 

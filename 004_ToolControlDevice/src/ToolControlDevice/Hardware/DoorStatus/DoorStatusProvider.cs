@@ -51,7 +51,7 @@ namespace ToolControlDevice.Hardware.DoorStatus
 
 		public void UnlockDoor(Action<CommandResults> callback)
 		{
-			mCommandExecutor.SendCommandToDevice(new UnlockDoorCommand(callback));
+			mCommandExecutor.SendCommandToDevice(new GuiShared.Device.Hardware.Commands.UnlockDoorCommand(callback));
 		}
 
 		public void DoorStatusRequest( Action<CommandResults> callback)

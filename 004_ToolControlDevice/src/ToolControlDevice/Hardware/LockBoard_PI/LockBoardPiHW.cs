@@ -1,6 +1,7 @@
 using GuiShared.Device.Hardware;
 using GuiShared.Device.Hardware.Mocks;
 using GuiShared.Device.Hardware.BatteryStatus;
+using GuiShared.Device.Hardware.LockStatus;
 using ToolControlDevice.Hardware.Commands;
 using ToolControlDevice.Hardware.DrawerState;
 using GuiShared.Device.Hardware.Interfaces;
@@ -23,7 +24,7 @@ namespace ToolControlDevice.Hardware.LockBoard_PI
 			DrawerStateChangeEventProvider = CreateMessageHandler(() => new DrawerStateChangeEventProvider());
 			LockStatusProvider = CreateMessageHandler(() => new LockStatusProvider());
 			BatteryStatusProvider =
-				CreateMessageHandler(() => new BatteryStatusProvider(this, batteryConfig));
+				CreateMessageHandler(() => new BatteryStatusProvider(this, batteryConfig, false));
 			mUpdateHandler = new BatteryStatusUpdateHandler(BatteryStatusProvider);
 		}
 
