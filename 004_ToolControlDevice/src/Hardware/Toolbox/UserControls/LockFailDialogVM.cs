@@ -33,11 +33,11 @@ namespace ToolControlDevice.Hardware.Toolbox.UserControls
         public bool EnableContinue { get; }
         public bool EnableCancel { get; }
         public string DeviceInfo { get; }
-        private readonly Hardware.Interfaces.IDeviceChangeStateTransitionHelper mItem;
+        private readonly GuiShared.Device.Hardware.Interfaces.IDeviceChangeStateTransitionHelper mItem;
         private readonly IDeviceInfo mDeviceInfo;
         private readonly ToolboxHardware mToolboxHardware;
         private readonly bool mInvokeCancelWhenDiagnosticsLaunched;
-        public LockFailDialogVM(IDeviceInfo deviceInfo, string errorMessage, string retryMessage, Hardware.Interfaces.IDeviceChangeStateTransitionHelper item,
+        public LockFailDialogVM(IDeviceInfo deviceInfo, string errorMessage, string retryMessage, GuiShared.Device.Hardware.Interfaces.IDeviceChangeStateTransitionHelper item,
             ToolboxHardware toolboxHardware, bool enableContinue = false, bool enableShutdown = false, bool enableCancel = true, bool invokeCancelWhenDiagnosticsLaunched = false, bool enableDiagnostics = true) : base(deviceInfo)
         {
             mDeviceInfo = deviceInfo;

@@ -11,13 +11,13 @@ namespace ToolControlDevice.Hardware.Toolbox.UserControls
 {
     public class ToolboxOverlayEventWrapper : AbstractOverlayEventWrapper
     {
-        private GuiShared.Device.Hardware.DrawerState.IDrawerStateChangeEventProvider mDrawerChangeProvider;
+        private GuiShared.Device.Hardware.Interfaces.IDrawerStateChangeEventProvider mDrawerChangeProvider;
         private readonly bool mCancelOnDrawerClosed;
         private readonly bool mCancelOnDrawerOpen;
         private readonly bool mCancelOnToolDetectStart;
         private readonly bool mCancelOnToolDetectFinish;
 
-        public ToolboxOverlayEventWrapper(AbstractOverlayVM overlay, IDeviceInfo info, GuiShared.Device.Hardware.DrawerState.IDrawerStateChangeEventProvider drawerChangeProvider,
+        public ToolboxOverlayEventWrapper(AbstractOverlayVM overlay, IDeviceInfo info, GuiShared.Device.Hardware.Interfaces.IDrawerStateChangeEventProvider drawerChangeProvider,
             Action cancelCallback, bool publishOverlay, bool cancelOnDrawerClosed = false, bool cancelOnDrawerOpened = false, bool cancelOnToolDetectStart = false, bool cancelOnToolDetectFinish = false, bool cancelOnCurrentEmployeeChanged = true)
             : base(overlay, info, cancelCallback, publishOverlay, cancelOnCurrentEmployeeChanged)
         {

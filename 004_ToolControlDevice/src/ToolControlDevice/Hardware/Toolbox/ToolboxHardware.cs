@@ -1,0 +1,105 @@
+using System;
+using System.Collections.Generic;
+using Common;
+using GuiShared.Device.Hardware;
+using GuiShared.Device.Hardware.Interfaces;
+using ToolControlHardware.Communication.Commands;
+using ToolControlSystem;
+using ToolControlSystem.Enums;
+using ToolControlSystem.Wcf;
+
+namespace ToolControlDevice.Hardware.Toolbox
+{
+    //  The smart toolbox as the device's main hardware: starts its hardware layer, and locks it through the lock board's system mode
+    public class ToolboxHardware : IMainHwInterface
+    {
+        public IDeviceInfo Info { get; }
+        public IToolboxHAL HardwareLayer { get; }
+        public WcfDeviceParameters DeviceParameters => Info.DeviceParameters;
+        public ConditionInfo InitializeResult { get; private set; }
+        public List<ConditionInfo> AdditionalConditions { get; } = new List<ConditionInfo>();
+        public bool LogOutPending { get; private set; }
+
+        public bool IsSimulator => false;
+        public bool SupportsLogin => true;
+        public bool SupportsLogout => true;
+        public string HwInfo => HardwareLayer.HwInfo;
+        public Action SystemChangesMenuProvider { get; set; }
+        public Action TroubleshootingMenuProvider { get; set; }
+
+        public ToolboxHardware(IDeviceInfo info, IToolboxHAL hardwareLayer)
+        {
+            Info = info;
+            HardwareLayer = hardwareLayer;
+        }
+
+        //------------------------------------------------------------------------------------------
+        public void Initialize(Action<ConditionInfo> resultCallback)
+        {
+            var initializer = HardwareLayer.GetInitializer(DeviceParameters);
+            initializer.Start(result =>
+            {
+                InitializeResult = result;
+                AdditionalConditions.Clear();
+                if (initializer is IHardwareInitializerExpanded expanded)
+                {
+                    AdditionalConditions.AddRange(expanded.AdditionalConditions);
+                }
+                resultCallback(result);
+            });
+        }
+
+        //------------------------------------------------------------------------------------------
+        public void SecureHardware(Action<ConditionCodes> resultCallback)
+        {
+            SetSystemMode(SystemModes.Lock, resultCallback);
+        }
+
+        //------------------------------------------------------------------------------------------
+        public void SwitchFromIdleToLowPower(Action<ConditionCodes> resultCallback)
+        {
+            SetSystemMode(SystemModes.Sleep, resultCallback);
+        }
+
+        //------------------------------------------------------------------------------------------
+        public void LogOut(bool useLowPowerMode, bool wasLoggedInWithErrorState, object hardwareMonitor, Action<ConditionCodes, object> resultCallback, bool suppressAlertWarning = false)
+        {
+            LogOutPending = true;
+            SecureHardware(result =>
+            {
+                LogOutPending = false;
+                resultCallback(result, hardwareMonitor);
+            });
+        }
+
+        //------------------------------------------------------------------------------------------
+        public void SetBatteryEjectMode(bool isEjectMode, bool isUserRequest, Action<ConditionCodes> resultCallback)
+        {
+            resultCallback(ConditionCodes.NotSupportedError);
+        }
+
+        //------------------------------------------------------------------------------------------
+        public void Shutdown(bool removePower, bool emergencyShutdown, Action<ConditionCodes> callback)
+        {
+            SetSystemMode(removePower ? SystemModes.Powerdown : SystemModes.Sleep, callback);
+        }
+
+        //------------------------------------------------------------------------------------------
+        private void SetSystemMode(SystemModes newMode, Action<ConditionCodes> resultCallback)
+        {
+            if (!HardwareLayer.SupportsSetSystemMode)
+            {
+                resultCallback(ConditionCodes.NONE);
+                return;
+            }
+            HardwareLayer.SendSetSystemMode(newMode, result =>
+            {
+                if (result != CommandResults.SUCCESS)
+                {
+                    Log.Write(Log.Type.Error, $"Toolbox system mode {newMode}: {result}");
+                }
+                resultCallback(result == CommandResults.SUCCESS ? ConditionCodes.NONE : ConditionCodes.HardwareCommandFailed);
+            });
+        }
+    }
+}
