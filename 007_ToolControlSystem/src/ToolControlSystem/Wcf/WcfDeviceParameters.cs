@@ -14,5 +14,7 @@ namespace ToolControlSystem.Wcf
         public int? ResumeJoinServiceCredentialType { get; set; }
         public string ResumeJoinServiceToken { get; set; }
         public string ResumeJoinServiceToken2 { get; set; }
+        public int LockDelayCount { get; set; }
+        public int UnlockDelayCount { get; set; }
     }
 }

@@ -163,7 +163,7 @@ namespace ToolControlDevice.Hardware.Toolbox.LockDiagnostics
 
         #region Footer Properties
 
-        public string Footer => Info.IdAndTimeStamp();
+        public string Footer => ((IDeviceInfo)Info).IdAndTimeStamp();
 
         #endregion
 
@@ -391,10 +391,10 @@ namespace ToolControlDevice.Hardware.Toolbox.LockDiagnostics
                 conn.Open();
                 var deviceParametersDb = new ToolControl.Database.Update.DeviceParametersDb(conn);
                 Log.Write($"Saving {nameof(LockDelayTime)} of {LockDelayTime} to database");
-                deviceParametersDb.UpdateSingleParameter(ParameterNamesDevice.PIVLockDelayCount, lTime: LockDelayTime);
+                deviceParametersDb.UpdateSingleParameter(ParameterNamesDevice.PIVLockDelayCount, valueLong: LockDelayTime);
 
                 Log.Write($"Saving {nameof(UnlockDelayTime)} of {UnlockDelayTime} to database");
-                deviceParametersDb.UpdateSingleParameter(ParameterNamesDevice.PIVUnlockDelayCount, lTime: UnlockDelayTime);
+                deviceParametersDb.UpdateSingleParameter(ParameterNamesDevice.PIVUnlockDelayCount, valueLong: UnlockDelayTime);
 
             }
 
