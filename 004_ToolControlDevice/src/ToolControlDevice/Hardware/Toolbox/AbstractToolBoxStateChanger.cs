@@ -13,9 +13,6 @@ using ToolControlSystem.Enums;
 using ToolControlGUI;
 using ToolControlGUI.Shared;
 using ToolControlSystem.EventLog.Events.Device;
-using ToolControlSystem.EventLog.Events.Sensor;
-using ToolControlSystem.IM.Setters;
-using ToolControlSystem.IM.Setters.AlarmSetters;
 using ToolControlSystem.LocalizedText;
 
 namespace ToolControlDevice.Hardware.Toolbox
