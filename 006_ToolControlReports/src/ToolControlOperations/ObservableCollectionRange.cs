@@ -26,6 +26,16 @@ namespace ToolControlOperations
             mChanged = changed;
         }
 
+        /// <summary>
+        /// changed is given the items at once and after every change
+        /// </summary>
+        public ObservableCollectionRange(IEnumerable<T> items, Action<IEnumerable<T>> changed)
+            : base(items)
+        {
+            mChanged = changed;
+            mChanged?.Invoke(this);
+        }
+
         public void AddRange(IEnumerable<T> items, bool notifyReset)
         {
             ModifyCollection(list =>

@@ -1,6 +1,5 @@
 using GuiShared;
 using GuiShared.Device.Hardware;
-using GuiShared.LocalizedStrings;
 using GuiShared.ViewModels;
 using System;
 using System.Collections.Generic;
@@ -10,10 +9,8 @@ using System.Windows.Input;
 using System.Windows.Media;
 using ToolControl.Database;
 using ToolControl.Database.Getters;
-using ToolControl.Database.Setters;
 using ToolControlGUI;
 using ToolControlGUI.Shared;
-using ToolControlGUI.Shared.StateTransitions;
 using ToolControlGUI.Tools.DisplayClasses;
 using ToolControlOperations;
 using ToolControlSystem;
@@ -21,12 +18,8 @@ using ToolControlSystem.Enums;
 using ToolControlSystem.EventLog;
 using ToolControlSystem.EventLog.Events;
 using ToolControlSystem.EventLog.Events.Device;
-using ToolControlSystem.EventLog.Events.Sensor;
-using ToolControlSystem.IM.Setters;
-using ToolControlSystem.IM.Setters.AlarmSetters;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
-using ToolControlSystem.Wcf.Database;
 using Rectangle = System.Drawing.Rectangle;
 
 namespace ToolControlDevice.Hardware.Toolbox
