@@ -24,6 +24,11 @@ namespace Common
             }
         }
 
+        public static XmlReader GetReader(Stream stream)
+        {
+            return XmlReader.Create(stream, new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null });
+        }
+
         public static void WriteToXmlFile<T>(T objectToWrite, string filePath)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(filePath)));

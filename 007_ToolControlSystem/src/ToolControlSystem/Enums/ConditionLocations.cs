@@ -729,5 +729,11 @@ namespace ToolControlSystem.Enums
         MultiItemSelect_SelectCommand,
         MultiItemSelect_AcceptCommand,
         ToolStatusAssignToList_StatusTypeSelectedCommand,
+        MainMenuVM_SystemChanges,
+        MainMenuVM_Troubleshooting,
+        MainMenuVM_NetworkSetup,
+        MainMenuVM_ChangeServiceConnection,
+        MainMenuVM_ImportTools,
+        NetworkSetupMenuVM_WirelessNetworks,
     }
 }

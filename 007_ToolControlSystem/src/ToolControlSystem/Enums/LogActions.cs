@@ -148,5 +148,6 @@ namespace ToolControlSystem.Enums
         ToolIssueVerificationDeclined,
         ToolReturnVerificationConfirmed,
         ToolReturnVerificationDeclined,
+        HardwareReinitForced,
     }
 }

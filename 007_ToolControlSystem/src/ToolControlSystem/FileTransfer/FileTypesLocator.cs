@@ -47,5 +47,21 @@ namespace ToolControlSystem.FileTransfer
         public string FileName { get; }
 
         public string FullPath => Path.Combine(Directory, FileName ?? string.Empty);
+
+        public void CreateDirectoryIfDoesNotExist()
+        {
+            System.IO.Directory.CreateDirectory(Directory);
+        }
+
+        public void DeleteFilesInDirectory(string searchPattern)
+        {
+            if (System.IO.Directory.Exists(Directory))
+            {
+                foreach (string file in System.IO.Directory.GetFiles(Directory, searchPattern))
+                {
+                    File.Delete(file);
+                }
+            }
+        }
     }
 }

@@ -39,5 +39,21 @@ namespace ToolControlSystem.EventLog.Events.Device
                 DataIdIs = info.DeviceLocationId,
             };
         }
+
+        //  A technician forced the device's hardware to start again from the menu
+        public static WcfEventLog HardwareReinitForced(EventLogInfo info)
+        {
+            return new WcfEventLog
+            {
+                EventTime = DateTime.UtcNow,
+                ActionID = LogActions.HardwareReinitForced,
+                DeviceID = info.DeviceLocationId,
+                LocationSourceID = info.DeviceLocationId,
+                LocationDestID = info.DeviceLocationId,
+                EmployeeID = info.CurrentEmployeeId,
+                DataType = EventLogDataTypes.Device,
+                DataIdIs = info.DeviceLocationId,
+            };
+        }
     }
 }
