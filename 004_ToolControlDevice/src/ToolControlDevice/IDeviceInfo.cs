@@ -13,5 +13,6 @@ namespace ToolControlDevice
         bool[] CurrentEmployeePermissionsAtDevice { get; }
 
         bool IsOverlayShowing();
+        ConfigOverrides ConfigOverrides { get; }
     }
 }

@@ -24,5 +24,6 @@ namespace ToolControlSystem.Enums
         TOKEN,
         ToolBoxLocked,
         UpgradeSerialNumber,
+        HardwareConfig,
     }
 }

@@ -14,5 +14,6 @@ namespace ToolControlSystem.Wcf
         public int? ResumeJoinServiceCredentialType { get; set; }
         public string ResumeJoinServiceToken { get; set; }
         public string ResumeJoinServiceToken2 { get; set; }
+        public ToolControlSystem.Enums.DeviceHardwareTypes HardwareConfig { get; set; }
     }
 }
