@@ -15,7 +15,7 @@ namespace GuiShared.ViewModels
         public string WaitMessage { get; }
         public override bool IsChanged { get; set; }
 
-        public PleaseWaitVM(Action theWork, string waitMessage, IDisplayManagerBase info, ConditionLocations location, Action successAction, Action<ConditionCodes> exceptionAction, bool promptOnExit = true)
+        public PleaseWaitVM(Action theWork, string waitMessage, IDisplayManagerBase info, ConditionLocations location, Action successAction = null, Action<ConditionCodes> exceptionAction = null, bool promptOnExit = true)
             : this(theWork, waitMessage, info, successAction, exceptionAction, promptOnExit)
         {
             mConditionLocation = location;

@@ -1,9 +1,7 @@
 using GuiShared;
 using GuiShared.Device.Login;
-using ToolControlGUI.Device;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
-using ToolControlSystem.ToolControlExceptions;
 using ToolControlSystem.Wcf;
 
 namespace ToolControlDevice.Login

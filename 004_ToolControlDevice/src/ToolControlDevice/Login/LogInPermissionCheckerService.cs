@@ -8,7 +8,6 @@ using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.LocalizedText;
-using ToolControlSystem.ToolControlExceptions;
 using ToolControlSystem.Wcf;
 
 namespace ToolControlDevice.Login

@@ -1,5 +1,4 @@
 using System.Windows.Controls;
-using Common.Wpf;
 using GuiShared;
 using ToolControlGUI;
 
