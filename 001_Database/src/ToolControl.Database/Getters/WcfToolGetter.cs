@@ -43,6 +43,16 @@ namespace ToolControl.Database.Getters
                 new List<DbParameter> { DalFactory.GetDbParameter("@locationId", SqlDbType.Int, deviceLocationId) });
         }
 
+        /// <summary>
+        /// The tools of a kit (at any depth under its top parent) whose master tool requires a certification
+        /// </summary>
+        public List<WcfTool> FilterByChildrenOfTopParentRequiringCertification(int topParentId)
+        {
+            return Get(GetDbQuery(Alias + ".ID IN (SELECT ChildId FROM ToolsParentChild WHERE TopParentId = @topParentId) AND "
+                + Alias + ".MasterToolID IN (SELECT MasterToolID FROM MasterTools_Certifications)"),
+                new List<DbParameter> { DalFactory.GetDbParameter("@topParentId", SqlDbType.Int, topParentId) });
+        }
+
         public List<WcfTool> FilterByLocationId(int homeLocationId)
         {
             return Get(GetDbQuery(Alias + ".HomeLocationID = @locationId"),

@@ -16,18 +16,21 @@ namespace GuiShared.ViewModels
 
         /// <param name="writeToFile">log the message (as DialogOverlayVM)</param>
         /// <param name="speakMessage">have the message spoken when it shows</param>
+        /// <param name="touchButtonText">the message itself is the button that closes it</param>
         public MessageOverlayVM(string message, IDisplayManagerBase info, Action callback = null, int messageAutoTimeout = 0,
-            bool writeToFile = true, bool speakMessage = false)
+            bool writeToFile = true, bool speakMessage = false, bool touchButtonText = false)
             : base(info, messageAutoTimeout)
         {
             Message = message;
             mCallback = callback;
             mWriteToFile = writeToFile;
             mSpeakMessage = speakMessage;
+            TouchButtonText = touchButtonText;
             CloseCommand = info.CommandFactory.Create(x => Close(), ConditionLocations.SelectCommand, HandlerType.DisplayOverlay_Background, writeToFile);
         }
 
         public string Message { get; protected set; }
+        public bool TouchButtonText { get; }
         public ICommand CloseCommand { get; }
 
         public override void Activate()
