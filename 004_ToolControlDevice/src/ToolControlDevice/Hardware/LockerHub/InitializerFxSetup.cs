@@ -8,7 +8,6 @@ using ToolControl.Database;
 using ToolControl.Database.Getters;
 using ToolControlDevice.Hardware.LockerHub.Configuration;
 using ToolControlGUI;
-using ToolControlGUI.DisplayManagerProperties;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;

@@ -1,0 +1,12 @@
+using System;
+using ToolControlSystem.Enums;
+
+namespace ToolControlDevice.Hardware.LockerHub
+{
+    //  The locker hub's hardware layer as the main hardware uses it
+    public interface ILockerHubHAL
+    {
+        string CbiVersion { get; }
+        void Shutdown(Action<ConditionCodes> callback);
+    }
+}
