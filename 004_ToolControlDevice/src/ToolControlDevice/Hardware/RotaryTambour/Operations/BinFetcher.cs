@@ -9,8 +9,6 @@ using ToolControlHardware.Communication.Commands;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 
-using ToolControlDevice.Hardware.RotaryTambour.Operations.monitors;
-using ToolControlSystem.Localization;
 
 namespace ToolControlDevice.Hardware.RotaryTambour.Operations;
 

@@ -10,11 +10,8 @@ using ToolControlHardware.Communication.Commands;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 
-using ToolControlDevice.Hardware.RotaryTambour.Operations.monitors;
-using ToolControlSystem.Localization;
 using Common;
 
-using ToolControlOperations.Operations.ProcessMonitors;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -10,8 +10,6 @@ using ToolControlSystem.Enums;
 
 using ToolControlDevice.Hardware.RotaryTambour.Commands;
 
-using ToolControlDevice.Hardware.RotaryTambour.Operations.monitors;
-using ToolControlSystem.Localization;
 
 namespace ToolControlDevice.Hardware.RotaryTambour.Operations;
 
