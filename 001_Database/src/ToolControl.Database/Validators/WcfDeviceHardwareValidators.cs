@@ -75,6 +75,27 @@ namespace ToolControl.Database.Validators
                 }
             }
         }
+
+        /// <summary>
+        /// The rotary tambour's stacks: stack 0 holds the odd columns, stacks 1 to 3 eight columns each
+        /// </summary>
+        public static IEnumerable<int> GetValidStackAddressesForRotaryTambour()
+        {
+            return Enumerable.Range(0, 4);
+        }
+
+        public static IEnumerable<int> GetValidColumnsForRotaryTambourStackAddress(int stackAddress)
+        {
+            return stackAddress == 0 ? new[] { 1, 2, 3, 10, 11, 12, 13, 14, 15 } : Enumerable.Range(1, 8);
+        }
+
+        /// <summary>
+        /// An extra large bin in column 1 reaches through to column 5 (middle divider removed): only the eight-column stacks
+        /// </summary>
+        public static bool RotaryTambourStackAddressSupportsExtraLargeBins(int stackAddress)
+        {
+            return stackAddress != 0 && GetValidStackAddressesForRotaryTambour().Contains(stackAddress);
+        }
     }
 
     public static class WcfCompartmentUpdateValidator

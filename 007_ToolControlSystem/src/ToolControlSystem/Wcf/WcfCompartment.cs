@@ -91,6 +91,11 @@ namespace ToolControlSystem.Wcf
             return ((compartmentAddress >> 22) & 0x3F, (compartmentAddress >> 14) & 0xFF, (compartmentAddress >> 7) & 0x7F, (compartmentAddress >> 1) & 0x3F);
         }
 
+        public static string FormatTambourColumnLikeSticker(int stack, int column)
+        {
+            return $"{stack}-{column}";
+        }
+
         public virtual string LogInfo()
         {
             var info = new StringBuilder();
