@@ -2,7 +2,6 @@ using GuiShared;
 using GuiShared.Device.Login;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
-using ToolControlSystem.ToolControlExceptions;
 using ToolControlSystem.Wcf;
 
 namespace ToolControlDevice.Login
