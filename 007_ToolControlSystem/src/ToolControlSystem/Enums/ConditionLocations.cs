@@ -729,5 +729,6 @@ namespace ToolControlSystem.Enums
         MultiItemSelect_SelectCommand,
         MultiItemSelect_AcceptCommand,
         ToolStatusAssignToList_StatusTypeSelectedCommand,
+        ToolReturnWorkFlow_NextTask,
     }
 }

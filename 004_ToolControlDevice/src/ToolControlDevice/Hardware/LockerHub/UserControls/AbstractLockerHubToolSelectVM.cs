@@ -3,7 +3,6 @@ using System.Linq;
 using Common;
 using GuiShared;
 using GuiShared.Events;
-using ToolControlDevice.Hardware.R2T;
 using ToolControlDevice.StateManagers;
 using ToolControlGUI.HardwareInterfaces;
 using ToolControlGUI.Tools.DisplayClasses;

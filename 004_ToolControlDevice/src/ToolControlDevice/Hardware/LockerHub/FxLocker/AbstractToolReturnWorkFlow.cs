@@ -1,0 +1,115 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using Common;
+using ToolControlDevice.StateManagers;
+using ToolControlGUI;
+using ToolControlGUI.Shared;
+using ToolControlSystem;
+using ToolControlSystem.Enums;
+
+namespace ToolControlDevice.Hardware.LockerHub.FxLocker
+{
+    //  A locker hub work flow: its tasks run one after another, each one ends by calling NextTask; a condition other than
+    //  success drops the tasks left, AlterTaskList replaces them. When none is left the work flow is completed
+    public abstract class AbstractToolReturnWorkFlow
+    {
+        protected readonly IDeviceInfo mInfo;
+        private readonly object mTaskLock = new object();
+        private Queue<Action> mTasks = new Queue<Action>();
+        private bool mIsCompleted;
+
+        protected AbstractToolReturnWorkFlow(IDeviceInfo info)
+        {
+            mInfo = info;
+        }
+
+        protected abstract List<Action> MakeTaskList();
+
+        public void Start()
+        {
+            lock (mTaskLock)
+            {
+                mIsCompleted = false;
+            }
+            AlterTaskList(MakeTaskList());
+            NextTask();
+        }
+
+        protected void AlterTaskList(List<Action> tasks)
+        {
+            lock (mTaskLock)
+            {
+                mTasks = new Queue<Action>(tasks ?? new List<Action>());
+            }
+        }
+
+        protected void NextTask(ConditionInfo condition = null, bool runInBackground = false)
+        {
+            Action task = null;
+            lock (mTaskLock)
+            {
+                if (mIsCompleted)
+                {
+                    return;
+                }
+                if (condition != null && condition.Condition != ConditionCodes.Success)
+                {
+                    Log.Write($"{GetType().Name} ends: {condition.DevInfo()}");
+                    mTasks.Clear();
+                }
+                if (mTasks.Count > 0)
+                {
+                    task = mTasks.Dequeue();
+                }
+                else
+                {
+                    mIsCompleted = true;
+                }
+            }
+
+            if (task == null)
+            {
+                OnWorkFlowCompleted();
+            }
+            else if (runInBackground)
+            {
+                ThreadHelper.BackgroundTaskWithDisplayHandler(ConditionLocations.ToolReturnWorkFlow_NextTask, mInfo, task,
+                    () => NextTask(new ConditionInfo(ConditionCodes.GeneralExceptionFromApp, ConditionLocations.ToolReturnWorkFlow_NextTask)));
+            }
+            else
+            {
+                task();
+            }
+        }
+
+        protected virtual void OnWorkFlowCompleted()
+        {
+            Log.Write($"{GetType().Name} completed");
+        }
+
+        //  Shows the session summary made with (declareEmptyCallback: the user goes on, endingCallback: the user ends the session)
+        //  and, off the UI thread, waits until it closes. Ending the session drops the tasks left and logs the employee out
+        protected void LaunchSummaryScreenAndWait(Func<(Func<bool> declareEmptyCallback, Action endingCallback), AbstractOverlayVM> summaryFactory)
+        {
+            var closed = new ManualResetEventSlim();
+            AbstractOverlayVM summary = summaryFactory((
+                () =>
+                {
+                    closed.Set();
+                    return true;
+                },
+                () =>
+                {
+                    AlterTaskList(null);
+                    closed.Set();
+                    (mInfo.HardwareLayer as ISmartDeviceStateManager)?.LogOutCommand?.Execute(null);
+                }));
+            summary.Launch();
+            if (SynchronizationContext.Current != ThreadHelper.UIContext)
+            {
+                closed.Wait();
+            }
+        }
+    }
+}
