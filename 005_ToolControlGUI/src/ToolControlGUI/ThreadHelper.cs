@@ -23,6 +23,11 @@ namespace ToolControlGUI
             return ErrorHandlerFactory.BackgroundTaskWithDisplayHandler(location, info, action, errorCallback);
         }
 
+        public static Task BackgroundTaskWithErrorCallback(ConditionLocations location, Action<ToolControlSystem.ConditionInfo> errorCallback, Action action)
+        {
+            return ErrorHandlerFactory.BackgroundTaskWithErrorCallback(location, errorCallback, action);
+        }
+
         public static Task LaunchOnUIThreadNoExceptionHandlingAsync(Action action)
         {
             var context = UIContext;

@@ -14,7 +14,6 @@ using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
 using ToolControlDevice.Hardware.LockerHub.Configuration;
 using ToolControlDevice.Hardware.LockerHub.FxLocker;
-using ToolControlDevice.LockerHub;
 using GuiShared;
 using GuiShared.ViewModels;
 using GuiShared.GuiUpdaters;
