@@ -1,4 +1,5 @@
 using System;
+using ToolControlSystem.Enums;
 using System.Globalization;
 using ToolControlSystem.Wcf;
 
@@ -29,6 +30,12 @@ namespace ToolControlSystem.FileTransfer
         public static string GetFileName(DateTime timeStamp, string serialNumber, int toolId, string prefix)
         {
             return $"{prefix}_{serialNumber}_{GetTimeStampString(timeStamp)}_{toolId}.jpg";
+        }
+
+        //  A rotary tambour's image of a bin's tool, named by the image mode that took it
+        public static string GetFileName(DateTime timeStamp, string serialNumber, int toolId, TambourImageModes mode)
+        {
+            return GetFileName(timeStamp, serialNumber, toolId, mode.ToString());
         }
 
         //  A verification's image of a tool

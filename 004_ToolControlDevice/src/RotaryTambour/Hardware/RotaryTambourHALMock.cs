@@ -869,7 +869,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour
 
 		#endregion
 
-		IWebCameraProvider IWebCamParent.WebCameraInterface { get => base.WebCameraInterface; set => base.WebCameraInterface = value; }
+		ISecurityCameraProvider IWebCamParent.WebCameraInterface { get => base.WebCameraInterface; set => base.WebCameraInterface = value; }
 
 		void ILockerHubHAL.Shutdown(Action<ConditionCodes> callback) => base.Shutdown(callback);
 

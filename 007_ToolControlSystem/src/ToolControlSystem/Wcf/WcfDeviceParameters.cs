@@ -8,6 +8,7 @@ namespace ToolControlSystem.Wcf
         public string SerialNumber { get; set; }
         public string DeviceTokenString { get; set; }
         public bool Locked { get; set; }
+        public bool SecurityCamerasEnabled { get; set; }
         public ServiceConnectionParameters ServiceConnectionParams { get; set; } = new ServiceConnectionParameters(null, 0, false);
         public NameId PrinterLabel { get; set; }
         public NameId PrinterReceipt { get; set; }

@@ -1,14 +1,12 @@
 using ToolControlDevice.Hardware.LockerHub;
-using ToolControlGUI.HardwareInterfaces.WebCam;
+using ToolControlDevice.Hardware.WebCam;
 
 namespace ToolControlDevice.Hardware.RotaryTambour
 {
-    //  The rotary tambour's hardware layer: its control board, its camera, and the locker hub when one is attached
-    public interface IRotaryTambourHAL : ILockerHubHAL
+    //  The rotary tambour's hardware layer: its control board and its camera (set by their initializers), and the locker hub when one is attached
+    public interface IRotaryTambourHAL : ILockerHubHAL, IRotaryTambourHalInitializer, IWebCamParent
     {
         bool LockerHubAttached { get; }
-        IRotaryTambourController RotaryControlInterface { get; }
-        IWebCameraProvider WebCameraInterface { get; }
         IHardwareInitializer GetInitializer(IDeviceInfo deviceInfo, ILockerHubMainHw hw);
     }
 }

@@ -5,6 +5,6 @@ namespace ToolControlDevice.Hardware.WebCam
     //  A hardware layer that holds a web camera, set by the camera initializer
     public interface IWebCamParent
     {
-        IWebCameraProvider WebCameraInterface { get; set; }
+        ISecurityCameraProvider WebCameraInterface { get; set; }
     }
 }

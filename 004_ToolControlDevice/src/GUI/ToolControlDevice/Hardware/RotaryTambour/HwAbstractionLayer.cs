@@ -25,7 +25,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour
         public string BoardVersion { get; set; }
         public string CbiVersion { get; set; }
 
-        public IWebCameraProvider WebCameraInterface { get; set; }
+        public ISecurityCameraProvider WebCameraInterface { get; set; }
 
         public IHardwareInitializer GetInitializer(IDeviceInfo deviceInfo, ILockerHubMainHw hw)
         {

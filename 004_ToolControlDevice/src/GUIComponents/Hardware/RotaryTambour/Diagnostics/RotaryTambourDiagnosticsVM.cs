@@ -867,7 +867,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Diagnostics
 
         #region Camera Support Defines
 
-        public IWebCameraProvider WebCameraInterface { get; set; }
+        public ISecurityCameraProvider WebCameraInterface { get; set; }
 
         public DeviceWebCameraDiagnosticsVM CameraDiagnosticsVM { get; set; }
 
