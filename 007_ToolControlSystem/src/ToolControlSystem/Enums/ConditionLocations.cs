@@ -730,5 +730,6 @@ namespace ToolControlSystem.Enums
         MultiItemSelect_AcceptCommand,
         ToolStatusAssignToList_StatusTypeSelectedCommand,
         ToolReturnWorkFlow_NextTask,
+        ToolReturnWorkFlow_GeneralTaskLaunchError,
     }
 }

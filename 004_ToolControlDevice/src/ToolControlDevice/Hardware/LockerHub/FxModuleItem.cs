@@ -17,6 +17,12 @@ namespace ToolControlDevice.Hardware.LockerHub
         {
             return type == FxModuleItemTypes.FlexhubFX;
         }
+
+        //  A flex hub door whose compartment can be switched between holding a tool, inventory and drop-offs
+        public static bool SupportsModeToggle(this FxModuleItemTypes type)
+        {
+            return type == FxModuleItemTypes.FlexhubFX;
+        }
     }
 
     //  One item of a locker hub module (a compartment door, a drop chute, a drawer) at its board address

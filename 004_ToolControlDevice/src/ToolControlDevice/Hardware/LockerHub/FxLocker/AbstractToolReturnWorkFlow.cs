@@ -83,6 +83,12 @@ namespace ToolControlDevice.Hardware.LockerHub.FxLocker
             }
         }
 
+        //  The error callback of a task's background work: the error was shown, the work flow ends
+        protected void GeneralTaskLaunchErrorHandler()
+        {
+            NextTask(new ConditionInfo(ConditionCodes.GeneralExceptionFromApp, ConditionLocations.ToolReturnWorkFlow_GeneralTaskLaunchError));
+        }
+
         protected virtual void OnWorkFlowCompleted()
         {
             Log.Write($"{GetType().Name} completed");
