@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.ServiceModel;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
@@ -17,5 +18,10 @@ namespace ToolControlSystem.Interfaces
         [OperationContract]
         [FaultContract(typeof(CustomFault))]
         void LogOut();
+
+        //  The tools in process at the location or on their way to it
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        List<WcfToolInProcess> ToolsInProcessFilterByLocationIdOrDestLocationId(int locationId);
     }
 }
