@@ -735,5 +735,7 @@ namespace ToolControlSystem.Enums
         MainMenuVM_ChangeServiceConnection,
         MainMenuVM_ImportTools,
         NetworkSetupMenuVM_WirelessNetworks,
+        ToolReturnWorkFlow_NextTask,
+        ToolReturnWorkFlow_GeneralTaskLaunchError,
     }
 }
