@@ -1,6 +1,5 @@
 using GuiShared;
 using GuiShared.Device.Hardware.Interfaces;
-using GuiShared.Device.Hardware.Interfaces.HardwareInterfaces;
 using GuiShared.ViewModels;
 using ToolControlDevice.Hardware.RotaryTambour.Commands;
 using System.Threading;
@@ -39,7 +38,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Operations
             mInfo = deviceInfo;
             mHw = hw;
 
-            mInfo.EventManager.GetEvent<Events.ChangeDeviceOperatingModeEvent>().Subscribe(OnDeviceOperatingModeChanged, ThreadOption.BackgroundThread, true);
+            mInfo.EventManager.GetEvent<GuiShared.Events.ChangeDeviceOperatingModeEvent>().Subscribe(OnDeviceOperatingModeChanged, ThreadOption.BackgroundThread, true);
 
             CheckForInitialDoorStatus();
         }
@@ -47,7 +46,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Operations
         public void Dispose()
         {
             mSuspendPollingForDiagnosticsMode = true;
-            mInfo.EventManager.GetEvent<Events.ChangeDeviceOperatingModeEvent>().Unsubscribe(OnDeviceOperatingModeChanged);
+            mInfo.EventManager.GetEvent<GuiShared.Events.ChangeDeviceOperatingModeEvent>().Unsubscribe(OnDeviceOperatingModeChanged);
         }
 
         /// <summary>
