@@ -731,5 +731,13 @@ namespace ToolControlSystem.Enums
         ToolStatusAssignToList_StatusTypeSelectedCommand,
         CustodyBulkTransfer_SelectEmployeeCommand,
         CustodyBulkTransfer_CancelCommand,
+        MainMenuVM_SystemChanges,
+        MainMenuVM_Troubleshooting,
+        MainMenuVM_NetworkSetup,
+        MainMenuVM_ChangeServiceConnection,
+        MainMenuVM_ImportTools,
+        NetworkSetupMenuVM_WirelessNetworks,
+        ToolReturnWorkFlow_NextTask,
+        ToolReturnWorkFlow_GeneralTaskLaunchError,
     }
 }
