@@ -731,5 +731,11 @@ namespace ToolControlSystem.Enums
         ToolStatusAssignToList_StatusTypeSelectedCommand,
         ToolReturnWorkFlow_NextTask,
         ToolReturnWorkFlow_GeneralTaskLaunchError,
+        MainMenuVM_SystemChanges,
+        MainMenuVM_Troubleshooting,
+        MainMenuVM_NetworkSetup,
+        MainMenuVM_ChangeServiceConnection,
+        MainMenuVM_ImportTools,
+        NetworkSetupMenuVM_WirelessNetworks,
     }
 }

@@ -17,5 +17,6 @@ namespace ToolControlSystem.Wcf
         public string ResumeJoinServiceToken2 { get; set; }
         public int LockDelayCount { get; set; }
         public int UnlockDelayCount { get; set; }
+        public ToolControlSystem.Enums.DeviceHardwareTypes HardwareConfig { get; set; }
     }
 }
