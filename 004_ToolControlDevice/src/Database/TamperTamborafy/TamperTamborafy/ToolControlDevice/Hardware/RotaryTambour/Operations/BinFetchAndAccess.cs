@@ -1,6 +1,5 @@
 using GuiShared;
 using System;
-using ToolControlDevice.Devices.ToolLocationDevices;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 

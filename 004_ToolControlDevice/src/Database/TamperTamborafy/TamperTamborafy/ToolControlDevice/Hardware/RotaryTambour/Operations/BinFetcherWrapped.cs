@@ -1,10 +1,8 @@
 using GuiShared;
-using GuiShared.Enums;
 using GuiShared.ViewModels;
 using System;
 using System.Threading;
 using ToolControlDevice.Hardware.RotaryTambour.Operations;
-using ToolControlHardware.Interfaces;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 

@@ -2,7 +2,6 @@ using GuiShared;
 using System;
 using System.Windows.Media.Imaging;
 using ToolControlDevice.Hardware.RotaryTambour.Commands;
-using ToolControlHardware.Interfaces;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 
