@@ -1,6 +1,5 @@
 using GuiShared;
 using GuiShared.Device.Hardware.Interfaces;
-using GuiShared.Device.Hardware.Interfaces.HardwareInterfaces;
 using GuiShared.ViewModels;
 using ToolControlDevice.Hardware.RotaryTambour.Commands;
 using System.Threading;

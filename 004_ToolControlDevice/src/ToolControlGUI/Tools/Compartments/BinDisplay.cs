@@ -16,6 +16,8 @@ namespace ToolControlGUI.Tools.Compartments
         public const int XL_BACK_COLUMN = 5;
 
         private RotaryTambourBinTypes mBinType;
+        private int mShelfHeight;
+        private int mBinHeight;
         private Brush mBackgroundBrush;
 
         //------------------------------------------------------------------------------------------
@@ -61,8 +63,25 @@ namespace ToolControlGUI.Tools.Compartments
 
         public int StackAddress { get; }
         public int ColumnAddress { get; }
-        public int ShelfHeight { get; }
-        public int BinHeight { get; }
+        public int ShelfHeight
+        {
+            get { return mShelfHeight; }
+            set
+            {
+                mShelfHeight = value;
+                OnPropertyChanged(nameof(ShelfHeight));
+            }
+        }
+
+        public int BinHeight
+        {
+            get { return mBinHeight; }
+            set
+            {
+                mBinHeight = value;
+                OnPropertyChanged(nameof(BinHeight));
+            }
+        }
         public RotaryTambourBinSizes BinSize { get; }
         public int? CompartmentNumber { get; }
         public ToolDisplay Tool { get; }
