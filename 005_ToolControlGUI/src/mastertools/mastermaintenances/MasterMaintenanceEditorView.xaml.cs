@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using GuiShared;
-using GuiShared.Grid;
 using ToolControl.Database;
 using ToolControl.Database.Getters;
 using ToolControlGUI.AdminClient;

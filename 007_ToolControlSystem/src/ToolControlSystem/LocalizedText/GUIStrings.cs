@@ -450,5 +450,20 @@ namespace ToolControlSystem.LocalizedText
         public static string Groups => ResourceManager.GetString("Groups", resourceCulture);
         public static string Templates => ResourceManager.GetString("Templates", resourceCulture);
         public static string ShowDeactivated => ResourceManager.GetString("ShowDeactivated", resourceCulture);
+        public static string Edit => ResourceManager.GetString("Edit", resourceCulture);
+        public static string Close => ResourceManager.GetString("Close", resourceCulture);
+        public static string Undo => ResourceManager.GetString("Undo", resourceCulture);
+        public static string DualUserVerify => ResourceManager.GetString("DualUserVerify", resourceCulture);
+        public static string IssueVerify => ResourceManager.GetString("IssueVerify", resourceCulture);
+        public static string ReturnVerify => ResourceManager.GetString("ReturnVerify", resourceCulture);
+        public static string RecordChildEvents => ResourceManager.GetString("RecordChildEvents", resourceCulture);
+        public static string StatusOnTemplateMismatch => ResourceManager.GetString("StatusOnTemplateMismatch", resourceCulture);
+        public static string ReorderPoint => ResourceManager.GetString("ReorderPoint", resourceCulture);
+        public static string ReorderQuantity => ResourceManager.GetString("ReorderQuantity", resourceCulture);
+        public static string Override => ResourceManager.GetString("Override", resourceCulture);
+        public static string Absent => ResourceManager.GetString("Absent", resourceCulture);
+        public static string Present => ResourceManager.GetString("Present", resourceCulture);
+        public static string ToolInstanceFieldImporter => ResourceManager.GetString("ToolInstanceFieldImporter", resourceCulture);
+        public static string MkmImporter => ResourceManager.GetString("MkmImporter", resourceCulture);
     }
 }

@@ -8,7 +8,6 @@ using ToolControl.Database.Getters;
 using ToolControlSystem;
 using ToolControlSystem.Wcf;
 using ToolControlSystem.Enums;
-using ToolControlGUI.Inventories.UpdatePage;
 using ToolControl.Database.Update;
 using GuiShared;
 using GuiShared.ViewModels;

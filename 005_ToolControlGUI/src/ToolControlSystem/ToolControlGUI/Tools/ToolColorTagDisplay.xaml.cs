@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using ToolControlSystem.Localization;
 
 namespace ToolControlGUI.Tools {
     /// <summary>
