@@ -7,16 +7,13 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Input;
 using ToolControl.Database.DisplayClasses;
-using ToolControlOperations.Database.Operations;
 using Common;
 using Common.EventAggregator.Events;
 using GuiShared;
 using GuiShared.Events;
-using GuiShared.Utility;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.LocalizedText;
 using ToolControlGUI.PersonalTools;
-using ToolControlGUI.PersonalTools.SignOut;
 using System.Data.Common;
 
 using ToolControl.Database;
