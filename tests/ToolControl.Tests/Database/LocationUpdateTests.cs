@@ -39,6 +39,17 @@ namespace ToolControl.Tests.Database
         }
 
         [Fact]
+        public void AdminAncestorIsTheNearestOrgLocation()
+        {
+            mRig.Run(new LocationUpdater(new WcfLocationUpdate { Location = new WcfLocation(LocationTypes.OrgLocation) { Id = 10, Name = "Plant" }, ParentId = 1 }, false, null));
+            mRig.Run(new LocationUpdater(new WcfLocationUpdate { Location = new WcfLocation(LocationTypes.ToolCrib) { Id = 11, Name = "Crib" }, ParentId = 10 }, false, null));
+            var treeDb = new ToolControl.Database.Update.LocationTreeDb(mRig.Connection);
+
+            Assert.Equal(10, treeDb.GetAdminAncestorId(11));
+            Assert.Equal(10, treeDb.GetAdminAncestorId(10));
+        }
+
+        [Fact]
         public void TreeUpdaterReplacesTree()
         {
             mRig.Run(new LocationUpdater(new WcfLocationUpdate { Location = new WcfLocation(LocationTypes.Location) { Id = 10, Name = "Crib" }, ParentId = 1 }, false, null));

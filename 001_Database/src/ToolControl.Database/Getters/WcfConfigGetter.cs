@@ -91,7 +91,7 @@ namespace ToolControl.Database.Getters
                 SuppressWorkLocationsPrompt = ReadBoolean(dr, "SuppressWorkLocationsPrompt"),
                 ToolCribNoAttendantSessions = ReadBoolean(dr, "ToolCribNoAttendantSessions"),
                 LockerHubAllowMultiSelectReturn = ReadBoolean(dr, "LockerHubAllowMultiSelectReturn"),
-                ToolScanActions = ReadInt(dr, "ToolScanActions"),
+                ToolScanActions = (ToolScanActionOptions)ReadInt(dr, "ToolScanActions"),
                 ToolConfirms = ReadInt(dr, "ToolConfirms"),
                 RebootDayTimeMinutes = ReadNullableInt(dr, "RebootDayTimeMinutes"),
                 WorkOrderUiOption = (WorkOrderUiOptions)ReadInt(dr, "WorkOrderUiOption"),

@@ -71,7 +71,7 @@ namespace ToolControl.Database.Update
                 ("SuppressWorkLocationsPrompt", P("@suppressWorkLocationsPrompt", SqlDbType.Bit, c.SuppressWorkLocationsPrompt)),
                 ("ToolCribNoAttendantSessions", P("@toolCribNoAttendantSessions", SqlDbType.Bit, c.ToolCribNoAttendantSessions)),
                 ("LockerHubAllowMultiSelectReturn", P("@lockerHubAllowMultiSelectReturn", SqlDbType.Bit, c.LockerHubAllowMultiSelectReturn)),
-                ("ToolScanActions", P("@toolScanActions", SqlDbType.Int, c.ToolScanActions)),
+                ("ToolScanActions", P("@toolScanActions", SqlDbType.Int, (int)c.ToolScanActions)),
                 ("ToolConfirms", P("@toolConfirms", SqlDbType.Int, c.ToolConfirms)),
                 ("RebootDayTimeMinutes", P("@rebootDayTimeMinutes", SqlDbType.Int, c.RebootDayTimeMinutes)),
                 ("WorkOrderUiOption", P("@workOrderUiOption", SqlDbType.Int, (int)c.WorkOrderUiOption)),

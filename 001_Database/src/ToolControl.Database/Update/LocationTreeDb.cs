@@ -137,6 +137,15 @@ namespace ToolControl.Database.Update
         }
 
         /// <summary>
+        /// The nearest organisation location holding the location (or the location itself), -1 if none
+        /// </summary>
+        public int GetAdminAncestorId(int locationId)
+        {
+            return Convert.ToInt32(Scalar(mDbConnection, @"SELECT l.ID FROM LocationsClosure lc INNER JOIN Locations l ON l.ID = lc.Ancestor
+                WHERE lc.Descendant = @id AND l.LocationType = @type ORDER BY lc.Depth", P("@id", SqlDbType.Int, locationId), P("@type", SqlDbType.Int, (int)LocationTypes.OrgLocation)) ?? -1);
+        }
+
+        /// <summary>
         /// SQL true for a location (by its alias) that files its own events under itself: a device
         /// </summary>
         public static string GenerateNonMoveableLocationTypesSqlFilter(string alias)

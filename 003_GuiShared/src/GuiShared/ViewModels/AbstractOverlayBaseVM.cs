@@ -30,6 +30,11 @@ namespace GuiShared.ViewModels
         public virtual bool IsChanged { get; set; }
 
         /// <summary>
+        /// The overlay is the one shown on top of the others (the program's overlay manager keeps it)
+        /// </summary>
+        public bool IsTop { get; set; }
+
+        /// <summary>
         /// The overlay can save or drop its changes when the program leaves it (SaveChanges, ClearChanges)
         /// </summary>
         public virtual bool SupportsSaveClearChanges => false;

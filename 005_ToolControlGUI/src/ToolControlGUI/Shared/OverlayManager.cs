@@ -54,6 +54,7 @@ namespace ToolControlGUI.Shared
                 lock (mLock)
                 {
                     Overlays.Add(overlay);
+                    Overlays.ToList().ForEach(o => o.IsTop = o == Overlays.LastOrDefault());
                 }
                 OnPropertyChanged(nameof(CurrentOverlay));
                 overlay.Activate();
@@ -69,6 +70,7 @@ namespace ToolControlGUI.Shared
                 lock (mLock)
                 {
                     Overlays.Remove(overlay);
+                    Overlays.ToList().ForEach(o => o.IsTop = o == Overlays.LastOrDefault());
                 }
                 OnPropertyChanged(nameof(CurrentOverlay));
             });

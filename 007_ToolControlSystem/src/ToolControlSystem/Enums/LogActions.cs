@@ -149,5 +149,7 @@ namespace ToolControlSystem.Enums
         ToolReturnVerificationConfirmed,
         ToolReturnVerificationDeclined,
         HardwareReinitForced,
+        ToolCribAttendantLogin,
+        ToolCribAttendantLogout,
     }
 }

@@ -266,5 +266,18 @@ namespace ToolControlSystem.Interfaces
         [OperationContract]
         [FaultContract(typeof(CustomFault))]
         void ConfirmTools(List<int> confirmedToolInProcessIds, List<int> notInBagToolInProcessIds, List<WcfToolStatusUpdate> statusUpdates);
+
+        //  The tracking bag with the tag (null when no bag has it), and the personal tools and tools that travel in a bag
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        WcfTrackingBag TrackingBagGet(string tag);
+
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        List<WcfPersonalTool> PersonalToolsGetByTrackingId(int trackingId);
+
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        WcfToolDisplay[] GetToolsByTrackingId(int trackingId);
     }
 }

@@ -91,7 +91,7 @@ namespace ToolControlSystem.Wcf
         public bool LockerHubAllowMultiSelectReturn { get; set; }
 
         [DataMember]
-        public int ToolScanActions { get; set; }
+        public ToolScanActionOptions ToolScanActions { get; set; }
 
         [DataMember]
         public int ToolConfirms { get; set; }

@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Input;
 using ToolControlGUI.HardwareInterfaces;
 using ToolControlDevice.OverlayControls.Menu;
-using ToolControlDevice.OverlayControls.Modal;
 using ToolControlDevice.ToolCrib;
 using ToolControlGUI;
 using ToolControlGUI.Dashboard;
@@ -15,39 +14,26 @@ using ToolControlGUI.Locations.WorkLocations;
 using ToolControlGUI.Licensing;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Shared.Importers;
-using ToolControlGUI.Storage;
-using ToolControlGUI.ToolCrib.Carousel;
 using ToolControlGUI.ToolCrib.TrackingBags;
 using ToolControlGUI.Tools;
 using ToolControlGUI.Tools.DisplayClasses;
 using ToolControlGUI.Tools.Importer;
 using ToolControlGUI.TrackingBags;
-using ToolControlGUI.VM;
 using Common.EventAggregator.Events;
-using ToolControlHardware.DeviceClasses;
-using ToolControlHardware.DeviceInterfaces.AdminModeInterfaces;
-using ToolControlHardware.DeviceInterfaces.DeviceParameters;
-using ToolControlHardware.DeviceInterfaces.SingleThreadedDevice;
 using GuiShared;
 using GuiShared.Events;
 using GuiShared.ViewModels;
 using ToolControl.Database.Update;
 using ToolControlGUI.ToolCrib.Signatures;
 using System.Data.Common;
-using Common.BaseExceptionHandling;
 using Common.Timers;
 using ToolControl.Database;
 using ToolControl.Database.DisplayClasses;
-using ToolControl.Database.Select;
-using ToolControlDevice.ToolCrib.Settings;
 
 using GuiShared.Device;
 using GuiShared.Device.Hardware;
+using GuiShared.Device.Login;
 using GuiShared.Device.Hardware.Interfaces;
-using GuiShared.Device.Hardware.Interfaces.Tool;
-using GuiShared.EventManagement;
-using GuiShared.EventManagement.EventClasses;
-using GuiShared.EventManagement.Events;
 using ToolControlSystem;
 
 using Common;
@@ -56,15 +42,11 @@ using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
 using ToolControlSystem.EventLog.Events.Device;
 using ToolControlSystem.Interfaces;
-using ToolControlGUI.Printing;
-using DeviceLocationsAndGroups = ToolControl.Database.DisplayClasses.DeviceLocationsAndGroups;
 using DataTable = System.Data.DataTable;
 using DataTableReader = System.Data.DataTableReader;
 using ToolControlGUI.ToolCrib;
-using ToolControlGUI.ToolCrib.Printing;
 using ToolControlDevice.StateManagers;
 using ToolControlSystem.EventLog;
-using Common.HardwareInterface;
 using ToolControlSystem.LocalizedEnums;
 
 namespace ToolControlDevice.StateManagers
@@ -905,9 +887,7 @@ namespace ToolControlDevice.StateManagers
 				new ToolImporter(mDeviceInfo.DeviceLocation.Id,
 								 mDeviceInfo
 				).StartImportProcessWithPermissionsCheck(
-									 mDeviceInfo.CurrentEmployeePermissionsAtDevice,
-									 null,
-									 null);
+									 mDeviceInfo.CurrentEmployeePermissionsAtDevice);
 			});
 		}
 

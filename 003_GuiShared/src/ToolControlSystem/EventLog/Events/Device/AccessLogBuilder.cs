@@ -28,6 +28,17 @@ namespace ToolControlSystem.EventLog.Events.Device
             return Create(info, LogActions.DeviceMenuOnlyAccessEnded, info.CurrentEmployeeId);
         }
 
+        //  The tool crib's attendant (the current employee) logged in or out
+        public static WcfEventLog ToolCribAttendantLogin(EventLogInfo info)
+        {
+            return Create(info, LogActions.ToolCribAttendantLogin, info.CurrentEmployeeId);
+        }
+
+        public static WcfEventLog ToolCribAttendantLogout(EventLogInfo info)
+        {
+            return Create(info, LogActions.ToolCribAttendantLogout, info.CurrentEmployeeId);
+        }
+
         private static WcfEventLog Create(EventLogInfo info, LogActions action, int? employeeId)
         {
             return new WcfEventLog
