@@ -450,5 +450,6 @@ namespace ToolControlSystem.LocalizedText
         public static string Groups => ResourceManager.GetString("Groups", resourceCulture);
         public static string Templates => ResourceManager.GetString("Templates", resourceCulture);
         public static string ShowDeactivated => ResourceManager.GetString("ShowDeactivated", resourceCulture);
+        public static string SignaturePadNotConnected => ResourceManager.GetString("SignaturePadNotConnected", resourceCulture);
     }
 }
