@@ -916,7 +916,7 @@ namespace ToolControlDevice.StateManagers
 
 			var trackingBagsManager = new TrackingBagsEditorVM(mDeviceInfo
 				, mDeviceInfo.CurrentEmployeePermissionsAtDevice[(int)ToolControlSystem.Enums.Permissions.CanManageTrackingBags]
-				, mDeviceInfo.DeviceParameters.ServiceParameters
+				, mDeviceInfo.DeviceParameters.ServiceConnectionParams
 				, null
 				, true, null);
 		}
