@@ -465,5 +465,6 @@ namespace ToolControlSystem.LocalizedText
         public static string Present => ResourceManager.GetString("Present", resourceCulture);
         public static string ToolInstanceFieldImporter => ResourceManager.GetString("ToolInstanceFieldImporter", resourceCulture);
         public static string MkmImporter => ResourceManager.GetString("MkmImporter", resourceCulture);
+        public static string SignaturePadNotConnected => ResourceManager.GetString("SignaturePadNotConnected", resourceCulture);
     }
 }
