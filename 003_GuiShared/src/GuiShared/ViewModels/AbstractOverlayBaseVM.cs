@@ -68,6 +68,14 @@ namespace GuiShared.ViewModels
         }
 
         /// <summary>
+        /// The inactivity time stands still until ResetInactivityTimer
+        /// </summary>
+        public void PauseInactivityTimer()
+        {
+            mInactivityTimer?.Stop();
+        }
+
+        /// <summary>
         /// No input for InactivityTimeoutSeconds: the overlay ends as timed out
         /// </summary>
         protected virtual void OnInactivityTimerExpired()

@@ -146,5 +146,7 @@ namespace ToolControlSystem.Enums
         UpdateTempBadge = TempBadgeEdit,
         UpdatePhoto = EmployeePhotoEdit,
         EditKits = MasterToolsEdit,
+        BypassToolLockOut = BypassToolStatusIssueLockOut,
+        ReturnToolsCheckedOutByOtherEmployees = ToolReturnDeviceOtherUserToolDrop,
     }
 }

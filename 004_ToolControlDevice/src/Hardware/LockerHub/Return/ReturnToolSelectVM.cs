@@ -16,6 +16,13 @@ namespace ToolControlDevice.Hardware.LockerHub.Return
     {
         private readonly List<ToolDisplay> mFullToolsInCompartmentsList;
 
+        internal ReturnToolSelectVM(IDeviceInfo info, List<ToolDisplay> tools, List<ToolDisplay> preselectedTools, List<ToolDisplay> fullToolsInCompartmentsList,
+            bool supportsScanToSelect, System.Action<List<ToolDisplay>> callback, int inactivityTimeoutSeconds = 0)
+            : base(info, GUIStrings.SelectForReturn, tools, preselectedTools, supportsScanToSelect, callback, inactivityTimeoutSeconds)
+        {
+            mFullToolsInCompartmentsList = fullToolsInCompartmentsList;
+        }
+
         protected override void HandleOffListToolScan(ToolDisplay tool)
         {
             if (tool.IsIssued)
@@ -30,7 +37,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Return
                         toolCanBeReturned = true;
                     }
 
-                    else if (mDeviceInfo.CurrentEmployeePermissionsAtDevice[(int)WcfPermissions.ReturnToolsCheckedOutByOtherEmployees])
+                    else if (mDeviceInfo.CurrentEmployeePermissionsAtDevice[(int)Permissions.ReturnToolsCheckedOutByOtherEmployees])
                     {
                         toolCanBeReturned = true;
                     }

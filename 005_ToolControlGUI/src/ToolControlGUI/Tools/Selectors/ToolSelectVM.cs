@@ -1,11 +1,12 @@
+using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Input;
 using GuiShared;
 using GuiShared.ViewModels;
 using ToolControl.Database.DisplayClasses;
 using ToolControlGUI.Shared;
+using ToolControlOperations;
 using ToolControlSystem.Enums;
 
 namespace ToolControlGUI.Tools.Selectors
@@ -14,15 +15,21 @@ namespace ToolControlGUI.Tools.Selectors
     public abstract class ToolSelectVM<T> : AbstractOverlayVM where T : IToolDisplay
     {
         protected ToolSelectVM(IDisplayManagerInfo info, string title, string notSelectedHeader, string selectedHeader, string finishText,
-            IEnumerable<T> tools, int inactivityTimeoutSeconds = 0)
+            IEnumerable<T> tools, int inactivityTimeoutSeconds = 0, IEnumerable<T> preselectedTools = null, Action<List<T>> selectedCallback = null)
             : base(info, inactivityTimeoutSeconds)
         {
+            mSelectedCallback = selectedCallback;
             Title = title;
             NotSelectedHeader = notSelectedHeader;
             SelectedHeader = selectedHeader;
             FinishText = finishText;
-            NotSelectedCollection = new ObservableCollection<T>(tools ?? Enumerable.Empty<T>());
-            SelectedCollection = new ObservableCollection<T>();
+            NotSelectedCollection = new ObservableCollectionRange<T>(tools ?? Enumerable.Empty<T>());
+            SelectedCollection = new ObservableCollectionRange<T>();
+            foreach (T tool in preselectedTools ?? Enumerable.Empty<T>())
+            {
+                NotSelectedCollection.Remove(tool);
+                SelectedCollection.Add(tool);
+            }
 
             SelectCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ToolSelect_SelectCommand, HandlerType.Feedback, true)
             {
@@ -35,7 +42,11 @@ namespace ToolControlGUI.Tools.Selectors
             FinishCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ToolSelect_FinishCommand, HandlerType.Feedback, true)
             {
                 CanExecuteDelegate = x => FinishCommandCanExecute(),
-                ExecuteDelegate = x => AcceptResults()
+                ExecuteDelegate = x => FinishCommandExecute()
+            };
+            SelectAllCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ToolSelect_SelectCommand, HandlerType.Feedback, true)
+            {
+                ExecuteDelegate = x => SelectAllCommandExecute()
             };
             CancelCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.CancelCommand, HandlerType.Feedback, true)
             {
@@ -52,11 +63,14 @@ namespace ToolControlGUI.Tools.Selectors
         public string SelectedHeader { get; }
         public string FinishText { get; }
 
-        public ObservableCollection<T> NotSelectedCollection { get; }
-        public ObservableCollection<T> SelectedCollection { get; }
+        private readonly Action<List<T>> mSelectedCallback;
+
+        public ObservableCollectionRange<T> NotSelectedCollection { get; }
+        public ObservableCollectionRange<T> SelectedCollection { get; }
 
         public ICommand SelectCommand { get; }
         public ICommand ClearCommand { get; }
+        public ICommand SelectAllCommand { get; }
         public ICommand FinishCommand { get; }
         public ICommand CancelCommand { get; }
         public ICommand ResetInactivityTimerCommand { get; }
@@ -64,7 +78,7 @@ namespace ToolControlGUI.Tools.Selectors
         public virtual ICommand EditNotSelectedInstanceCommand => SelectCommand;
         public virtual ICommand EditSelectedInstanceCommand => ClearCommand;
 
-        protected void SelectCommandExecute(T tool)
+        protected virtual void SelectCommandExecute(T tool)
         {
             ResetInactivityTimer();
             if (NotSelectedCollection.Remove(tool))
@@ -82,6 +96,19 @@ namespace ToolControlGUI.Tools.Selectors
             }
         }
 
+        protected virtual void SelectAllCommandExecute()
+        {
+            foreach (T tool in NotSelectedCollection.ToList())
+            {
+                SelectCommandExecute(tool);
+            }
+        }
+
+        protected virtual void FinishCommandExecute()
+        {
+            AcceptResults();
+        }
+
         protected virtual bool FinishCommandCanExecute()
         {
             return !IsFinished;
@@ -92,6 +119,17 @@ namespace ToolControlGUI.Tools.Selectors
         {
             FinishType = OverlayFinishTypes.Submitted;
             OnFinished();
+        }
+
+        //  The callback is given the selected tools when the selection is taken, null when the overlay ends otherwise
+        protected override void OnFinished()
+        {
+            bool wasFinished = IsFinished;
+            base.OnFinished();
+            if (!wasFinished)
+            {
+                mSelectedCallback?.Invoke(FinishType == OverlayFinishTypes.Submitted ? SelectedCollection.ToList() : null);
+            }
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Common;
 using GuiShared;
@@ -20,6 +21,17 @@ namespace ToolControlDevice.Hardware.LockerHub.UserControls
         private readonly bool mSupportsTagScanToSelect;
         private readonly bool mSupportsCompartmentScanToSelect;
         protected readonly IDeviceInfo mDeviceInfo;
+
+        protected AbstractLockerHubToolSelectVM(IDeviceInfo info, string title, IEnumerable<ToolDisplay> tools, IEnumerable<ToolDisplay> preselectedTools,
+            bool supportsScanToSelect, Action<List<ToolDisplay>> callback, int inactivityTimeoutSeconds)
+            : base(info, title, GUIStrings.Tools, GUIStrings.SelectedItems, GUIStrings.Accept, tools, inactivityTimeoutSeconds, preselectedTools, callback)
+        {
+            mDeviceInfo = info;
+            mScannerLock = new object();
+            mSupportsTagScanToSelect = supportsScanToSelect;
+            mSupportsCompartmentScanToSelect = supportsScanToSelect;
+            Info.EventManager.GetEvent<ProcessedScanEvent>().Subscribe(OnProcessedScanEvent);
+        }
 
         protected override void OnFinished()
         {

@@ -84,7 +84,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Issue
                     extraLockedOutToolsMessage += message;
                 }
                
-                if (deviceInfo.CurrentEmployeePermissionsAtDevice[(int)PermissionId.BypassToolLockOut])
+                if (deviceInfo.CurrentEmployeePermissionsAtDevice[(int)Permissions.BypassToolLockOut])
                 {
                     Log.Write($"{lockedOutTools.Count} of the selected tools have a status lockout, user has permissions, prompting for action:\n{extraLockedOutToolsMessage}");
 
@@ -118,8 +118,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Issue
                     (
                         GUIStrings.IssuedToolStatusLockoutForbiddenWarning + ":\n" + extraLockedOutToolsMessage,
                         deviceInfo,
-                        () => { cancelCallback?.Invoke(lockedOutTools); },
-                        clearSelectionOnClose: true
+                        () => { cancelCallback?.Invoke(lockedOutTools); }
                     ).Launch();
                 }
             }

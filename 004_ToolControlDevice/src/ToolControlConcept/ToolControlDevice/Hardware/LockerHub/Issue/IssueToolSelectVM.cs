@@ -11,6 +11,7 @@ using ToolControl.Database.DisplayClasses;
 using GuiShared.Events;
 using ToolControlSystem.Enums;
 using ToolControlSystem;
+using ToolControlSystem.LocalizedText;
 
 namespace ToolControlDevice.Hardware.LockerHub.Issue
 {
@@ -19,6 +20,15 @@ namespace ToolControlDevice.Hardware.LockerHub.Issue
         private int mInactivityTimeoutSeconds;
         private readonly IssuedToolCertificationChecker mCertificationChecker;
         private readonly List<ToolDisplay> mFullToolList;
+
+        internal IssueToolSelectVM(IDeviceInfo info, List<ToolDisplay> tools, List<ToolDisplay> preselectedTools, List<ToolDisplay> fullToolList,
+            bool supportsScanToSelect, Action<List<ToolDisplay>> callback, int inactivityTimeoutSeconds = 0)
+            : base(info, GUIStrings.ToolIssue, tools, preselectedTools, supportsScanToSelect, callback, inactivityTimeoutSeconds)
+        {
+            mInactivityTimeoutSeconds = inactivityTimeoutSeconds;
+            mFullToolList = fullToolList;
+            mCertificationChecker = new IssuedToolCertificationChecker(info, info.CurrentEmployee.Id);
+        }
 
         private void SelectWithCertificationCheck(ToolDisplay tool, Action callback=null)
         {

@@ -1,6 +1,8 @@
-using GuiShared.IdTech;
-using GuiShared.Login;
+using System;
+using System.Collections.Generic;
 using ToolControlGUI.Shared.SelectorLists;
+using ToolControlGUI.Tools.DisplayClasses;
+using ToolControlSystem.LocalizedText;
 using ToolControlGUI.Tools.Selectors;
 using ToolControlSystem.Interfaces;
 using System.Windows.Input;
@@ -13,6 +15,13 @@ namespace ToolControlDevice.Hardware.LockerHub.Delivery
     /// </summary>
     public class ToolDeliverySelectVM : ToolSelectVM<IDropOffToolDisplay>
     {
+        public ToolDeliverySelectVM(IDeviceInfo info, List<IDropOffToolDisplay> tools, bool selectAll, SelectableScreenObject employee,
+            Action<List<IDropOffToolDisplay>> callback, int inactivityTimeoutSeconds = 0)
+            : base(info, GUIStrings.Deliver + ": " + employee.DisplayName, GUIStrings.Tools, GUIStrings.SelectedItems, GUIStrings.Deliver,
+                tools, inactivityTimeoutSeconds, selectAll ? tools : null, callback)
+        {
+        }
+
         /// <summary>
         /// Gets edit not selected instance command.
         /// </summary>
