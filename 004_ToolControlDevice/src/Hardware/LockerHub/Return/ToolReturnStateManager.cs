@@ -568,7 +568,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Return
                         userStatusBackground = (System.Windows.Media.Brush)Application.Current.FindResource("StdWarningBrush");
                     }
 
-                    LaunchSummaryScreenAndWait(x => SessionSummaryFactory.CreateToolIssueSessionSummaryVM(mUpdateList, mInfo, new List<IToolDisplay>(), 5, x.Item2, printReceiptCallback, x.Item1, couldRequireOutOfBox: false, userCanOptOutOfOutOfBox: false, includeTransactionCloseOut: true, scanAction: scanCallback, userStatusText: userStatusText, userStatusBackground: userStatusBackground));
+                    LaunchSummaryScreenAndWait(x => SessionSummaryFactory.CreateToolIssueSessionSummaryVM(mUpdateList, mInfo, new List<IToolDisplay>(), 5, x.Item2, printReceiptCallback, x.Item1, false, false, true, scanCallback, userStatusText, userStatusBackground));
                 }
                 finally
                 {

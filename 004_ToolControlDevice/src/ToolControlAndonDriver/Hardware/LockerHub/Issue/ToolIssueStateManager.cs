@@ -600,7 +600,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Issue
             Func<bool>? declareEmptyCallback = mDoorCondition == ConditionCodes.Success ? x.declareEmptyCallback : null;
             return SessionSummaryFactory.CreateToolIssueSessionSummaryVM(mUpdateList, mInfo, new List<IToolDisplay>(), 5,
                                                                          x.endingCallback, printReceiptCallback, declareEmptyCallback,
-                                                                         scanCallback: scanCallback, statusText: userStatusText, statusColor: userStatusBackground);
+                                                                         scanCallback: scanCallback, customText: userStatusText, customTextBackground: userStatusBackground);
             });
             }
          finally

@@ -463,7 +463,7 @@ namespace ToolControlDevice.Hardware.LockerHub.DropOff
                     }
 
                     LaunchSummaryScreenAndWait(
-                        x => SessionSummaryFactory.CreateToolDropOffSessionSummaryVM(mSelectedTools, mInfo, x.Item1, printReceiptCallback, overlayCloseSecs: 10, loadCallback: x.Item2));
+                        x => SessionSummaryFactory.CreateToolDropOffSessionSummaryVM(mSelectedTools, mInfo, x.Item1, printReceiptCallback, timeoutSeconds: 10, callback: x.Item2));
                 }
                 finally { NextTask(mDropChuteErrorInfo); }
             }, null);
