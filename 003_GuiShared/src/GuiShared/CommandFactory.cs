@@ -13,6 +13,7 @@ namespace GuiShared
     {
         private readonly ErrorHandlerDelegate mErrorHandler;
         private readonly SynchronizationContext mUiContext;
+        private readonly System.Collections.Generic.List<WeakReference<FactoryCommand>> mCommands = new System.Collections.Generic.List<WeakReference<FactoryCommand>>();
 
         public CommandFactory(ErrorHandlerDelegate errorHandler)
         {
@@ -45,6 +46,21 @@ namespace GuiShared
             return Create(p => executeMethod(), source, property, canExecute, valueLocation, handlerType, tracK);
         }
 
+        public void RefreshCommandCanExecute()
+        {
+            lock (mCommands)
+            {
+                mCommands.RemoveAll(w => !w.TryGetTarget(out _));
+                foreach (var reference in mCommands)
+                {
+                    if (reference.TryGetTarget(out var command))
+                    {
+                        command.RaiseCanExecuteChanged();
+                    }
+                }
+            }
+        }
+
         private class FactoryCommand : ICommand
         {
             private readonly CommandFactory mFactory;
@@ -64,6 +80,10 @@ namespace GuiShared
                 mLocation = location;
                 mHandlerType = handlerType;
                 mTrack = track;
+                lock (factory.mCommands)
+                {
+                    factory.mCommands.Add(new WeakReference<FactoryCommand>(this));
+                }
             }
 
             public bool CanExecute(object parameter)

@@ -9,7 +9,6 @@ using GuiShared;
 using GuiShared.Device.Hardware.Interfaces;
 using GuiShared.ViewModels;
 using ToolControlDevice.Hardware.CommandsAutoCrib;
-using ToolControlDevice.Hardware.CommandsAutoCrib.AutoCribFingers;
 using ToolControlDevice.Hardware.LockerHub;
 using ToolControlDevice.Hardware.LockerHub.Configuration;
 using ToolControlDevice.Hardware.LockerHub.DropChute;
@@ -17,14 +16,13 @@ using ToolControlDevice.Hardware.LockerHub.FxLocker;
 using ToolControlDevice.Hardware.RotaryTambour.Commands;
 using ToolControlDevice.Hardware.RotaryTambour.Operations;
 using ToolControlDevice.Hardware.RotaryTambour.UserControls;
+using ToolControlDevice.Hardware.WebCam;
 using ToolControlGUI;
 using ToolControlHardware.Communication.Commands;
-using ToolControlGUI.HardwareInterfaces.Access;
 using ToolControlGUI.HardwareInterfaces.WebCam;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Tools.Compartments;
 using ToolControlSystem.Enums;
-using ToolControlSystem.Wcf.DeviceInfoRetrieval;
 using static ToolControlDevice.Hardware.RotaryTambour.Operations.BinFetcher;
 
 namespace ToolControlDevice.Hardware.RotaryTambour
@@ -62,14 +60,14 @@ namespace ToolControlDevice.Hardware.RotaryTambour
 
 			SelectedColumnDisplay = ColumnDisplays[0];
 
-			mDeviceInfo.EventManager.GetEvent<Events.SimulatorDrawerTrainingInfoEvent>().Subscribe(OnSimulatorTriggerEvent);
+			mDeviceInfo.EventManager.GetEvent<GuiShared.Events.SimulatorDrawerTrainingInfoEvent>().Subscribe(OnSimulatorTriggerEvent);
 
 		}
 
 		public override void Dispose()
 		{
 			Log.Write("Mock Dispose");
-			mDeviceInfo.EventManager.GetEvent<Events.SimulatorDrawerTrainingInfoEvent>().Unsubscribe(OnSimulatorTriggerEvent);
+			mDeviceInfo.EventManager.GetEvent<GuiShared.Events.SimulatorDrawerTrainingInfoEvent>().Unsubscribe(OnSimulatorTriggerEvent);
 			base.Dispose();
 
 		}

@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using Common.EventAggregator.EventAggregation;
 using System.Windows.Input;
 using System.Collections.Generic;
 using GuiShared;
@@ -10,10 +9,9 @@ using GuiShared.Events;
 using ToolControlSystem;
 using ToolControlSystem.EventLog.Events.Device;
 using ToolControlSystem.Enums;
-using ToolControlDevice.Hardware.CommandsDralaNix;
+using ToolControlDevice.Hardware.CommandsAutoCrib;
 using ToolControlDevice.Hardware.RotaryTambour.Commands;
 using ToolControlDevice.Hardware.RotaryTambour.Operations;
-using ToolControlDevice.Hardware.RotaryTambour.Operations.BinFetcher;
 using ToolControlGUI;
 using ToolControlGUI.HardwareInterfaces.WebCam;
 using ToolControlGUI.Shared;
@@ -835,7 +833,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Diagnostics
             ThreadHelper.RefreshCommandCanExecute();
         }
 
-        private void SendCommand(AbstractDralaNixCommandProvider command)
+        private void SendCommand(AbstractAutoCribCommandProvider command)
         {
             var hardware = mHardware;
             if (hardware == null)

@@ -61,7 +61,7 @@ public class ColumnDisplay : Common.NotifyPropertyChangedBase, IComparable
         return ledAddresses;
     }
 
-    public static List<ColumnDisplay> RotaryTambourDisplayBuilder(IDisplayManagerBase info, List<ToolDisplay> assignedTools)
+    public static List<ColumnDisplay> RotaryTambourDisplayBuilder(IDisplayManagerBase info, List<ToolDisplay> assignedTools = null)
     {
         List<WcfCompartment> compartments;
         using (DbConnection connection = DalFactory.GetDbConnection(info.DbConnectionString))

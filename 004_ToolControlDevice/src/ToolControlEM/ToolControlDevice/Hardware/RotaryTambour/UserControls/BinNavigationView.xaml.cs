@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Common;
 using ToolControlSystem;
-using ToolControlDevice.Hardware.RotaryTambour.Operations.BinFetcher;
 
 namespace ToolControlDevice.Hardware.RotaryTambour.UserControls
 {
