@@ -739,5 +739,6 @@ namespace ToolControlSystem.Enums
         NetworkSetupMenuVM_WirelessNetworks,
         ToolReturnWorkFlow_NextTask,
         ToolReturnWorkFlow_GeneralTaskLaunchError,
+        ToolboxInitializer,
     }
 }

@@ -1,0 +1,63 @@
+using System;
+using System.Collections.Generic;
+using GuiShared.Device.Hardware;
+using GuiShared.Device.Hardware.Interfaces;
+using ToolControlDevice.Hardware.CameraBoard;
+using ToolControlDevice.Hardware.Commands;
+using ToolControlDevice.Hardware.LockBoard_PI;
+using ToolControlHardware.Communication.Commands;
+using ToolControlSystem.Enums;
+using ToolControlSystem.Wcf;
+
+namespace ToolControlDevice.Hardware.Toolbox
+{
+    //  The smart toolbox's hardware layer over its lock board program (LockBoardPiHW on the board's socket)
+    public class ToolboxHAL : IToolboxHAL, IDisposable
+    {
+        private readonly string mAddress;
+        private readonly int mPort;
+
+        public LockBoardPiHW LockBoard { get; private set; }
+
+        public IDrawerStateChangeEventProvider DrawerStateChangeProvider => LockBoard?.DrawerStateChangeEventProvider;
+        public ILockStatusProvider LockStatusInterface => LockBoard?.LockStatusProvider;
+        public IHardwareCommandExecuter SetSystemModeInterface => LockBoard;
+        public List<CameraCalibrationData> CameraCalibrationDataSet { get; } = new List<CameraCalibrationData>();
+        public bool SupportsSetSystemMode => LockBoard != null;
+        public string HwInfo => $"Lock board PI {mAddress}:{mPort}";
+
+        public ToolboxHAL(string address, int port)
+        {
+            mAddress = address;
+            mPort = port;
+        }
+
+        //------------------------------------------------------------------------------------------
+        public void SendSetSystemMode(SystemModes newMode, Action<CommandResults> callback)
+        {
+            LockBoard.SendCommandToDevice(new SetSystemModeCommand(newMode, callback));
+        }
+
+        //------------------------------------------------------------------------------------------
+        public IHardwareInitializer GetInitializer(WcfDeviceParameters deviceParameters)
+        {
+            return new ToolboxInitializer(this);
+        }
+
+        //------------------------------------------------------------------------------------------
+        internal HardwareInterface CreateLockBoard()
+        {
+            LockBoard?.Dispose();
+            var hwInterface = new HardwareInterface(mAddress, mPort);
+            LockBoard = new LockBoardPiHW(hwInterface, BatteryControlConfig.None);
+            return hwInterface;
+        }
+
+        //------------------------------------------------------------------------------------------
+        public void Dispose()
+        {
+            LockBoard?.Dispose();
+            LockBoard = null;
+        }
+    }
+}
