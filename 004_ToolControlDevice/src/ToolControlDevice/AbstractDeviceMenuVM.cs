@@ -23,12 +23,24 @@ namespace ToolControlDevice
             mPostExitAction = postExitAction;
             Title = title;
             mMenuOptionsCollection = info.ObservableCollectionFactory.Create<IMenuButtonProvider>();
-            BackCommand = info.CommandFactory.Create(x => HardCancel(OverlayFinishTypes.Cancelled), ConditionLocations.CancelCommand, HandlerType.DisplayOverlay_Background, true);
+            BackCommand = info.CommandFactory.Create(x => CancelCommandExecute(), ConditionLocations.CancelCommand, HandlerType.DisplayOverlay_Background, true);
+            FinishCommand = info.CommandFactory.Create(x => FinishCommandExecute(), ConditionLocations.CancelCommand, HandlerType.DisplayOverlay_Background, true);
         }
 
         public string Title { get; }
         public ObservableCollectionRangeBase<IMenuButtonProvider> MenuOptions => mMenuOptionsCollection;
         public ICommand BackCommand { get; }
+        public ICommand FinishCommand { get; }
+
+        protected virtual void FinishCommandExecute()
+        {
+            HardCancel(OverlayFinishTypes.Submitted);
+        }
+
+        protected virtual void CancelCommandExecute()
+        {
+            HardCancel(OverlayFinishTypes.Cancelled);
+        }
 
         protected override void OnFinished()
         {

@@ -121,6 +121,11 @@ namespace ToolControlDevice
             return $"{Device?.SerialNumber} {DateTime.Now:yyyy-MM-dd HH:mm:ss}";
         }
 
+        public string IdAndTimeStamp(bool include6DigitId = false, bool waitTillDeviceIsFound = false)
+        {
+            return include6DigitId ? $"{Device?.SerialNumber} {Device?.ToolId:D6} {DateTime.Now:yyyy-MM-dd HH:mm:ss}" : IdAndTimeStamp();
+        }
+
         public void SaveEventLogToDatabase(WcfEventLog eventLog)
         {
             SaveEventLogsToDatabase(new List<WcfEventLog> { eventLog });

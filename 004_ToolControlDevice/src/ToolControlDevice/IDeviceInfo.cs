@@ -14,5 +14,6 @@ namespace ToolControlDevice
 
         bool IsOverlayShowing();
         ConfigOverrides ConfigOverrides { get; }
+        string IdAndTimeStamp(bool include6DigitId = false, bool waitTillDeviceIsFound = false);
     }
 }

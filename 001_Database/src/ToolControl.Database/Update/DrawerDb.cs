@@ -211,6 +211,44 @@ namespace ToolControl.Database.Update
                 BadScanDateTime = Convert.ToDateTime(dr["BadScanDateTime"]),
             }, P("@drawer", SqlDbType.Int, drawer)).FirstOrDefault();
         }
+
+        public void Add(WcfDrawerData d)
+        {
+            Add(new List<WcfDrawerData> { d });
+        }
+
+        public void Update(WcfDrawerData d)
+        {
+            NonQuery(mDbConnection, @"UPDATE DrawerData SET ValidCameraTraining = @validCamera, CameraTrainingDateTime = @cameraTime, ValidSignatureTraining = @validSignature,
+                FullSignatureTrainingDateTime = @fullSignatureTime, HasIndividualSignatureTraining = @hasIndividual, IndividualSignatureTrainingDateTime = @individualTime,
+                BadScan = @badScan, BadScanDateTime = @badScanTime WHERE DrawerNumber = @drawer",
+                P("@drawer", SqlDbType.Int, d.DrawerNumber), P("@validCamera", SqlDbType.Bit, d.ValidCameraTraining), P("@cameraTime", SqlDbType.DateTime, d.CameraTrainingDateTime),
+                P("@validSignature", SqlDbType.Bit, d.ValidSignatureTraining), P("@fullSignatureTime", SqlDbType.DateTime, d.FullSignatureTrainingDateTime),
+                P("@hasIndividual", SqlDbType.Bit, d.HasIndividualSignatureTraining), P("@individualTime", SqlDbType.DateTime, d.IndividualSignatureTrainingDateTime),
+                P("@badScan", SqlDbType.Bit, d.BadScan), P("@badScanTime", SqlDbType.DateTime, d.BadScanDateTime));
+        }
+
+        public List<WcfDrawerData> GetListOfAll()
+        {
+            return Read(mDbConnection, "SELECT DrawerNumber FROM DrawerData ORDER BY DrawerNumber", dr => Convert.ToInt32(dr[0])).Select(GetByDrawerNumber).ToList();
+        }
+
+        /// <summary>
+        /// A drawer is trained when its cameras and its signatures are; it has issued tools when a tool of one of its pockets is issued (to the employee, for his flags)
+        /// </summary>
+        public void RefreshDrawerStates(List<DisplayClasses.DrawerStateDisplay> drawerStates, int employeeId)
+        {
+            var drawers = GetListOfAll().ToDictionary(d => d.DrawerNumber);
+            var issued = Read(mDbConnection, @"SELECT p.Drawer, it.EmployeeID FROM IssuedTools it
+                INNER JOIN Tools t ON t.ID = it.ToolID INNER JOIN Pockets p ON p.ID = t.PocketID", dr => (Drawer: Convert.ToInt32(dr[0]), EmployeeId: Convert.ToInt32(dr[1])));
+            foreach (var state in drawerStates)
+            {
+                state.IsTrained = drawers.TryGetValue(state.Id, out var d) && d.ValidCameraTraining && d.ValidSignatureTraining;
+                state.HasIssuedTools = issued.Any(i => i.Drawer == state.Id);
+                state.EmployeeHasIssuedTools = issued.Any(i => i.Drawer == state.Id && i.EmployeeId == employeeId);
+                state.EmployeeIsValid = employeeId >= 0;
+            }
+        }
     }
 
     /// <summary>

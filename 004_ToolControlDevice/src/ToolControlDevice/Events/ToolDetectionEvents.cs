@@ -6,4 +6,5 @@ namespace ToolControlDevice.Events
 {
     public class ToolDetectionDataAvailableEvent : PubSubEvent<ToolDetectionSummaryData> { }
     public class ToolDetectionDataProcessingCompleteEvent : PubSubEvent<ToolBoxDrawerProcessingCompleteEventData> { }
+    public class DrawerTrainingSignaturesUpdatedEvent : PubSubEvent<int> { }
 }

@@ -740,5 +740,7 @@ namespace ToolControlSystem.Enums
         ToolReturnWorkFlow_NextTask,
         ToolReturnWorkFlow_GeneralTaskLaunchError,
         ToolboxInitializer,
+        ToolboxCalibrationNotAvailable,
+        MainMenuVM_EditEmployee,
     }
 }

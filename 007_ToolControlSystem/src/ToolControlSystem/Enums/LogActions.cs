@@ -149,5 +149,11 @@ namespace ToolControlSystem.Enums
         ToolReturnVerificationConfirmed,
         ToolReturnVerificationDeclined,
         HardwareReinitForced,
+        DrawerOpen,
+        DrawerClose,
+        DrawerFailedBadScan,
+        DrawerFailedIncompleteScan,
+        UnlockedStartedSpontaneous,
+        UnlockedCompletedSpontaneous,
     }
 }

@@ -5,7 +5,6 @@ namespace ToolControlDevice.Hardware.Toolbox.UserControls
 	using ToolControl.Database;
 	using ToolControl.Database.Update;
 	using ToolControlDevice.Hardware.Toolbox.DrawerTraining.SignatureTraining;
-	using ToolControlGUI.Components;
 	using ToolControlGUI.Shared;
 	using ToolControlSystem.Enums;
 	using GuiShared.ViewModels;

@@ -3,7 +3,7 @@ using ToolControlDevice.Hardware.Toolbox.Camera_Calibration.CameraChipConfig;
 using ToolControlDevice.Hardware.Toolbox.Camera_Calibration.ColorTagConfig;
 using ToolControlDevice.OverlayControls.Menu;
 using ToolControlGUI.Shared;
-using ToolControlGUI.ViewModels;
+using GuiShared.ViewModels;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
 

@@ -1,7 +1,7 @@
 using ToolControlDevice.Hardware.Toolbox.Configuration;
 using ToolControlDevice.OverlayControls.Menu;
 using ToolControlGUI.Shared;
-using ToolControlGUI.ViewModels;
+using GuiShared.ViewModels;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
 

@@ -3,11 +3,11 @@ using ToolControlDevice.Hardware.Toolbox.Camera_Calibration;
 using ToolControlDevice.Hardware.Toolbox.DrawerImageDiagnostics;
 using ToolControlDevice.OverlayControls.Menu;
 using ToolControlGUI.Shared;
-using ToolControlGUI.ViewModels;
+using GuiShared.ViewModels;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
 using ToolControlGUI;
-using GuiShared.Device.Hardware.LockDiagnostics;
+using ToolControlDevice.Hardware.Toolbox.LockDiagnostics;
 
 namespace ToolControlDevice.Hardware.Toolbox.UserControls
 {
@@ -69,10 +69,10 @@ namespace ToolControlDevice.Hardware.Toolbox.UserControls
             return new MenuItemWrappedAccess(GUIStrings.Lock + ": " + GUIStrings.Diagnostics, info, Permissions.Technician, ConditionLocations.Locked_Object14,
                 cb =>
                 {
-                    AbstractOverlayVM lockDiagnosticsVm = new LockBoardLockDiagnosticsVM(info, toolboxHardware?.HardwareLayer?.SetSystemModeInterface, toolboxHardware?.HardwareLayer?.HwInfo, cb);
+                    AbstractOverlayBaseVM lockDiagnosticsVm = new LockDiagnosticsVM(info, toolboxHardware, cb);
                     lockDiagnosticsVm.Launch();
                 },
-                () => LockBoardLockDiagnosticsVM.PreConditionCheck(toolboxHardware?.HardwareLayer?.SetSystemModeInterface), chainedCallback
+                () => LockDiagnosticsVM.PreConditionCheck(toolboxHardware), chainedCallback
             );
         }
     }

@@ -169,7 +169,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                 };
             var displayVm = new global::ToolControlGUI.Tools.ToolLocatorVM(info, roiList, drawerNumber, serialNumber, userPrompt, true, true, varationImage: toolDetails, userFunctions: userFunctions);
 
-            mOverlayWrapper = new ToolboxOverlayEventWrapper(displayVm, info, drawerChangeEventProvider, OnOverlayCancelledEvent, cancelOnToolResults: cancelOnToolResults, doorOpenCancels: true);
+            mOverlayWrapper = new ToolboxOverlayEventWrapper(displayVm, info, drawerChangeEventProvider, OnOverlayCancelledEvent, true, cancelOnDrawerOpened: true, cancelOnToolDetectFinish: cancelOnToolResults);
       
             info.EventManager.GetEvent<GuiShared.Events.SoundRequestEvent>().Publish(new GuiShared.SoundInfo(SoundFiles.LocationResults, null, default(GuiShared.SoundInfo.PlayOptions)));
             

@@ -5,6 +5,7 @@ using GuiShared.ViewModels;
 using ToolControl.Database;
 using ToolControlDevice.ITNetworking;
 using ToolControlGUI.AdminClient;
+using ToolControlGUI.Employees;
 using ToolControlGUI.Shared;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
@@ -55,6 +56,12 @@ namespace ToolControlDevice.OverlayControls.Menu
         {
             return new MenuItemWrappedAccess(GUIStrings.Import + ": " + GUIStrings.Tools, info, Permissions.AddRemoveModifyToolsBinsEtc, ConditionLocations.MainMenuVM_ImportTools,
                 cb => new StandardOverlayVM(info, GUIStrings.Import, new ImportSelectorVM(info), false, HelpMenuKey.None, false, 0, true, cb).Launch());
+        }
+
+        public static IMenuButtonProvider GetEditEmployeeMenuButton(IDeviceInfo info)
+        {
+            return new MenuItemWrappedAccess(GUIStrings.Change + ": " + GUIStrings.Employee, info, Permissions.EmployeeInfoEdit, ConditionLocations.MainMenuVM_EditEmployee,
+                cb => new StandardOverlayVM(info, GUIStrings.Employee, new EmployeesManager(info), false, HelpMenuKey.None, false, 0, true, cb).Launch());
         }
     }
 }

@@ -28,6 +28,45 @@ namespace ToolControlSystem.EventLog.Events.Device
             return Create(info, LogActions.DeviceMenuOnlyAccessEnded, info.CurrentEmployeeId);
         }
 
+        //  A drawer of a toolbox opened, closed, or closed with a bad or an incomplete scan: the drawer number is the data
+        public static WcfEventLog DrawerOpen(int drawerNumber, EventLogInfo info)
+        {
+            return CreateForDrawer(info, LogActions.DrawerOpen, drawerNumber);
+        }
+
+        public static WcfEventLog DrawerClose(int drawerNumber, EventLogInfo info)
+        {
+            return CreateForDrawer(info, LogActions.DrawerClose, drawerNumber);
+        }
+
+        public static WcfEventLog DrawerFailedBadScan(int drawerNumber, EventLogInfo info)
+        {
+            return CreateForDrawer(info, LogActions.DrawerFailedBadScan, drawerNumber);
+        }
+
+        public static WcfEventLog DrawerFailedIncompleteScan(int drawerNumber, EventLogInfo info)
+        {
+            return CreateForDrawer(info, LogActions.DrawerFailedIncompleteScan, drawerNumber);
+        }
+
+        //  The device was found unlocked without a user unlocking it, and its relock
+        public static WcfEventLog UnlockedStartedSpontaneous(EventLogInfo info)
+        {
+            return Create(info, LogActions.UnlockedStartedSpontaneous, info.CurrentEmployeeId);
+        }
+
+        public static WcfEventLog UnlockedCompletedSpontaneous(EventLogInfo info)
+        {
+            return Create(info, LogActions.UnlockedCompletedSpontaneous, info.CurrentEmployeeId);
+        }
+
+        private static WcfEventLog CreateForDrawer(EventLogInfo info, LogActions action, int drawerNumber)
+        {
+            var log = Create(info, action, info.CurrentEmployeeId);
+            log.Data = drawerNumber.ToString();
+            return log;
+        }
+
         private static WcfEventLog Create(EventLogInfo info, LogActions action, int? employeeId)
         {
             return new WcfEventLog
