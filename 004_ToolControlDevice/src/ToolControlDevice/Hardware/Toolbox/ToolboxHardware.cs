@@ -19,6 +19,7 @@ namespace ToolControlDevice.Hardware.Toolbox
         public ConditionInfo InitializeResult { get; private set; }
         public List<ConditionInfo> AdditionalConditions { get; } = new List<ConditionInfo>();
         public bool LogOutPending { get; private set; }
+        public int CameraTargetIntensity { get; set; }
 
         public bool IsSimulator => false;
         public bool SupportsLogin => true;
@@ -40,6 +41,11 @@ namespace ToolControlDevice.Hardware.Toolbox
             initializer.Start(result =>
             {
                 InitializeResult = result;
+                if (HardwareLayer.LockStatusInterface != null)
+                {
+                    HardwareLayer.LockStatusInterface.UnexpectedIsLockedStatusChange -= OnUnexpectedIsLockedStatusChange;
+                    HardwareLayer.LockStatusInterface.UnexpectedIsLockedStatusChange += OnUnexpectedIsLockedStatusChange;
+                }
                 AdditionalConditions.Clear();
                 if (initializer is IHardwareInitializerExpanded expanded)
                 {
@@ -47,6 +53,12 @@ namespace ToolControlDevice.Hardware.Toolbox
                 }
                 resultCallback(result);
             });
+        }
+
+        //------------------------------------------------------------------------------------------
+        private void OnUnexpectedIsLockedStatusChange(bool isLocked)
+        {
+            Info.EventManager.GetEvent<Events.SpontaneousLockStateChangeEvent>().Publish(isLocked);
         }
 
         //------------------------------------------------------------------------------------------
