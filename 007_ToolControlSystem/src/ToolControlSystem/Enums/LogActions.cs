@@ -155,5 +155,7 @@ namespace ToolControlSystem.Enums
         DrawerFailedIncompleteScan,
         UnlockedStartedSpontaneous,
         UnlockedCompletedSpontaneous,
+        AuditConfirmed,
+        AuditDeclined,
     }
 }
