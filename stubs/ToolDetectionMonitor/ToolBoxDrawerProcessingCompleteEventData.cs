@@ -6,5 +6,6 @@ namespace ToolDetectionMonitor
     {
         public int Drawer { get; set; }
         public bool AllReturnsConfirmedForDrawer { get; set; }
+        public bool ToolIssuedOrReturned { get; set; }
     }
 }

@@ -17,7 +17,6 @@ using ToolControlDevice.Hardware.Toolbox.Audit;
 using ToolControlDevice.Hardware.Toolbox.LockDiagnostics;
 using ToolControlDevice.Login;
 using ToolControlDevice.Tools;
-using ToolControlDevice.Screens.MainMenu;
 using ToolControlGUI.Tools.DisplayClasses;
 
 namespace ToolControlDevice.StateManagers
