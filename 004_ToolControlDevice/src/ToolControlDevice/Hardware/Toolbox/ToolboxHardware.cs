@@ -25,8 +25,8 @@ namespace ToolControlDevice.Hardware.Toolbox
         public bool SupportsLogin => true;
         public bool SupportsLogout => true;
         public string HwInfo => HardwareLayer.HwInfo;
-        public Action SystemChangesMenuProvider { get; set; }
-        public Action TroubleshootingMenuProvider { get; set; }
+        public Action SystemChangesMenuProvider => () => new UserControls.ToolboxSystemChangesMenuVM(Info, this).Launch();
+        public Action TroubleshootingMenuProvider => () => new UserControls.ToolboxTroubleshootingMenuVM(Info, this).Launch();
 
         public ToolboxHardware(IDeviceInfo info, IToolboxHAL hardwareLayer)
         {
