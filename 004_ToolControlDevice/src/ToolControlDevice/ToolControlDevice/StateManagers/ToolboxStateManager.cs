@@ -165,10 +165,10 @@ public class ToolboxStateManager : AbstractDeviceStateManager, ISmartDeviceState
 	{
 		if (currentState == StateManagerStates.Normal || currentState == StateManagerStates.ReliableShutdownIssued)
 		{
-			mDeviceInfo.EventManager.GetEvent<LogInScanRouteRequestEvent>().Publish(new LogInScanRouteRequest(isActive: true, "unsecured state block", "ToolboxStateManager"));
+			mDeviceInfo.EventManager.GetEvent<LogInScanRouteRequestEvent>().Publish(new LogInScanRouteRequest(isSubscribing: true, "unsecured state block", "ToolboxStateManager"));
 			if (HardwareMonitor != null)
 			{
-				((DrawerStateMonitor)(object)HardwareMonitor).ToolboxUnsecuredStateUpdated(nowUnsecured: true);
+				((DrawerStateMonitor)(object)HardwareMonitor).ToolboxUnsecuredStateUpdated(isUnsecured: true);
 			}
 			base.HardwareInterface.SecureHardware(OnUnlockedRecoveryResult);
 			return true;
@@ -180,10 +180,10 @@ public class ToolboxStateManager : AbstractDeviceStateManager, ISmartDeviceState
 	{
 		if (result == ConditionCodes.Success)
 		{
-			mDeviceInfo.EventManager.GetEvent<LogInScanRouteRequestEvent>().Publish(new LogInScanRouteRequest(isActive: false, "unsecured state block", "ToolboxStateManager"));
+			mDeviceInfo.EventManager.GetEvent<LogInScanRouteRequestEvent>().Publish(new LogInScanRouteRequest(isSubscribing: false, "unsecured state block", "ToolboxStateManager"));
 			if (HardwareMonitor != null)
 			{
-				((DrawerStateMonitor)(object)HardwareMonitor).ToolboxUnsecuredStateUpdated(nowUnsecured: false);
+				((DrawerStateMonitor)(object)HardwareMonitor).ToolboxUnsecuredStateUpdated(isUnsecured: false);
 			}
 			RequestStateChange(StateManagerStates.ReliableShutdownIssued);
 		}
@@ -218,7 +218,7 @@ public class ToolboxStateManager : AbstractDeviceStateManager, ISmartDeviceState
 			}
 			if (!flag)
 			{
-				drawerStateMonitor.ToolboxUnsecuredStateUpdated(nowUnsecured: false);
+				drawerStateMonitor.ToolboxUnsecuredStateUpdated(isUnsecured: false);
 			}
 			if (toolboxHardware.HardwareLayer.DrawerStateChangeProvider != null)
 			{
