@@ -739,5 +739,8 @@ namespace ToolControlSystem.Enums
         NetworkSetupMenuVM_WirelessNetworks,
         ToolReturnWorkFlow_NextTask,
         ToolReturnWorkFlow_GeneralTaskLaunchError,
+        ToolboxInitializer,
+        ToolboxCalibrationNotAvailable,
+        MainMenuVM_EditEmployee,
     }
 }

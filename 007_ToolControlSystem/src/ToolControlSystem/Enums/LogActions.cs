@@ -149,5 +149,13 @@ namespace ToolControlSystem.Enums
         ToolReturnVerificationConfirmed,
         ToolReturnVerificationDeclined,
         HardwareReinitForced,
+        DrawerOpen,
+        DrawerClose,
+        DrawerFailedBadScan,
+        DrawerFailedIncompleteScan,
+        UnlockedStartedSpontaneous,
+        UnlockedCompletedSpontaneous,
+        AuditConfirmed,
+        AuditDeclined,
     }
 }
