@@ -201,6 +201,8 @@ namespace ToolControlDevice
                 ResumeJoinServiceToken = parametersDb.Get(ParameterNamesDevice.ResumeJoinServiceToken)?.ValueText,
                 ResumeJoinServiceToken2 = parametersDb.Get(ParameterNamesDevice.ResumeJoinServiceToken2)?.ValueText,
                 HardwareConfig = (DeviceHardwareTypes)(parametersDb.Get(ParameterNamesDevice.HardwareConfig)?.ValueLong ?? 0),
+                SecurityCamerasEnabled = parametersDb.Get(ParameterNamesDevice.HasAllCameras)?.ValueBoolean ?? false,
+                HasLockerHub = parametersDb.Get(ParameterNamesDevice.HasLockerHub)?.ValueBoolean ?? false,
             };
         }
 

@@ -157,5 +157,6 @@ namespace ToolControlSystem.Enums
         UnlockedCompletedSpontaneous,
         AuditConfirmed,
         AuditDeclined,
+        DiagnosticsModeStarted,
     }
 }

@@ -18,5 +18,6 @@ namespace ToolControlSystem.Wcf
         public ToolControlSystem.Enums.DeviceHardwareTypes HardwareConfig { get; set; }
         public int LockDelayCount { get; set; }
         public int UnlockDelayCount { get; set; }
+        public bool HasLockerHub { get; set; }
     }
 }

@@ -55,5 +55,22 @@ namespace ToolControlSystem.EventLog.Events.Device
                 DataIdIs = info.DeviceLocationId,
             };
         }
+
+        //  A technician opened a diagnostics screen of the device's hardware (which one in details)
+        public static WcfEventLog DiagnosticsModeStarted(EventLogInfo info, string details)
+        {
+            return new WcfEventLog
+            {
+                EventTime = DateTime.UtcNow,
+                ActionID = LogActions.DiagnosticsModeStarted,
+                DeviceID = info.DeviceLocationId,
+                LocationSourceID = info.DeviceLocationId,
+                LocationDestID = info.DeviceLocationId,
+                EmployeeID = info.CurrentEmployeeId,
+                DataType = EventLogDataTypes.Device,
+                DataIdIs = info.DeviceLocationId,
+                Data = details,
+            };
+        }
     }
 }

@@ -13,6 +13,7 @@ using ToolControlDevice.Hardware.CommandsAutoCrib;
 using ToolControlDevice.Hardware.RotaryTambour.Commands;
 using ToolControlDevice.Hardware.RotaryTambour.Operations;
 using ToolControlGUI;
+using static ToolControlDevice.Hardware.RotaryTambour.Operations.BinFetcher;
 using ToolControlGUI.HardwareInterfaces.WebCam;
 using ToolControlGUI.Shared;
 using ToolControlHardware.Communication.Commands;

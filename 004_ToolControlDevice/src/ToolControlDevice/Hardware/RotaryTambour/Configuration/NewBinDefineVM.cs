@@ -254,7 +254,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
 		{
 			if (DoorIsClosed && mDeviceInfo.HardwareLayer?.HardwareInterface is RotaryTambourHardware rotaryTambourHardware)
 			{
-				new BinFetcherWrapped(progressInfo: mDeviceInfo, rotaryControlCommInterface: rotaryTambourHardware.HardwareLayer?.RotaryControlInterface, binStatusInfo: new BinFetcher.RotaryTambourBin(SelectedColumnDisplay.StackAddress, SelectedColumnDisplay.ColumnAddress, 0, 60), callback: OnBinFetcherResult).Start();
+				new BinFetcherWrapped(mDeviceInfo, rotaryTambourHardware.HardwareLayer?.RotaryControlInterface, new BinFetcher.RotaryTambourBin(SelectedColumnDisplay.StackAddress, SelectedColumnDisplay.ColumnAddress, 0, 60), OnBinFetcherResult).Start();
 			}
 		}
 

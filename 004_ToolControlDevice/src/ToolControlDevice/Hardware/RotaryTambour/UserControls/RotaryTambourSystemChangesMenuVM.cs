@@ -58,7 +58,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.UserControls
             {
                 conn.Open();
                 var dp = new DeviceParametersDb(conn);
-                dp.UpdateSingleParameter(ToolControlSystem.Enums.ParameterNamesDevice.HasLockerHub, booleanValue: isEnabled);
+                dp.UpdateSingleParameter(ToolControlSystem.Enums.ParameterNamesDevice.HasLockerHub, valueBoolean: isEnabled);
             }
         }
         /// <summary>

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows.Input;
 using System.Windows.Media;
 using GuiShared;
-using ToolControlDevice.DeviceManagers.GlobalResources.Controls;
 using ToolControlDevice.Hardware.LockerHub.FxLocker;
 using ToolControlDevice.Hardware.RotaryTambour.UserControls;
 using ToolControlGUI;

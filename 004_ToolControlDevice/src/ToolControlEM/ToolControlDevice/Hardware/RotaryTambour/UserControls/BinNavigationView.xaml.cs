@@ -2,6 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Common;
 using ToolControlSystem;
+using static ToolControlDevice.Hardware.RotaryTambour.Operations.BinFetcher;
 
 namespace ToolControlDevice.Hardware.RotaryTambour.UserControls
 {
