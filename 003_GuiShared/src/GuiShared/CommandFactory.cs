@@ -13,11 +13,13 @@ namespace GuiShared
     {
         private readonly ErrorHandlerDelegate mErrorHandler;
         private readonly SynchronizationContext mUiContext;
+        private readonly Action mRefreshOtherCommands;
         private readonly System.Collections.Generic.List<WeakReference<FactoryCommand>> mCommands = new System.Collections.Generic.List<WeakReference<FactoryCommand>>();
 
-        public CommandFactory(ErrorHandlerDelegate errorHandler)
+        public CommandFactory(ErrorHandlerDelegate errorHandler, Action refreshOtherCommands = null)
         {
             mErrorHandler = errorHandler;
+            mRefreshOtherCommands = refreshOtherCommands;
             mUiContext = SynchronizationContext.Current;
         }
 
@@ -48,6 +50,7 @@ namespace GuiShared
 
         public void RefreshCommandCanExecute()
         {
+            mRefreshOtherCommands?.Invoke();
             lock (mCommands)
             {
                 mCommands.RemoveAll(w => !w.TryGetTarget(out _));

@@ -35,7 +35,7 @@ namespace ToolControlDevice
         {
             EventManager = new EventManager();
             ErrorHandlerFactory = HandleErrors;
-            CommandFactory = new CommandFactory(ErrorHandlerFactory);
+            CommandFactory = new CommandFactory(ErrorHandlerFactory, ToolControlGUI.ThreadHelper.RefreshCommandCanExecute);
             ServiceWrapper = new ServiceOperationWrapper(this);
             Overlays = new OverlayManager(this);
 

@@ -742,5 +742,6 @@ namespace ToolControlSystem.Enums
         ToolboxInitializer,
         ToolboxCalibrationNotAvailable,
         MainMenuVM_EditEmployee,
+        RotaryTambourBinNavigationVM,
     }
 }

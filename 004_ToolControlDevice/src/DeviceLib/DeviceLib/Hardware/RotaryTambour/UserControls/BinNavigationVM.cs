@@ -19,7 +19,7 @@ using ToolControlDevice.Hardware.RotaryTambour;
 
 namespace ToolControlDevice.Hardware.RotaryTambour.UserControls
 {
-	public class BinNavigationVM : AbstractStandardDeviceOverlayBaseVM, IColumnDisplayIndicatorBinding
+	public class BinNavigationVM : ToolControlGUI.Shared.AbstractStandardDeviceOverlayVM, IColumnDisplayIndicatorBinding
 	{
 		private readonly AbstractLegendManager mLegendManager;
 		private ToolDisplayCache mToolDisplayCache;
@@ -37,6 +37,53 @@ namespace ToolControlDevice.Hardware.RotaryTambour.UserControls
 		protected OpenAndCloseDoorMonitor mDoorMonitor;
 		private bool mDoorIsClosed;
 		private bool mUserOption1IsEnabled;
+
+		public BinNavigationVM(IDeviceInfo deviceInfo, Action<object> callback, List<ColumnDisplay> columnDisplays = null, Action<BinDisplay, ColumnDisplay> binSelectedCallback = null,
+			BinDisplay targetBin = null, string title = null)
+			: base(title, deviceInfo, closedCallback: finishType => callback?.Invoke(finishType))
+		{
+			mDeviceInfo = deviceInfo;
+			mSelectedBinCallback = binSelectedCallback;
+			var hardware = deviceInfo.HardwareLayer?.HardwareInterface as RotaryTambourHardware;
+			mHardware = hardware?.HardwareLayer;
+			mDoorMonitor = hardware?.DoorController;
+			if (mDoorMonitor != null)
+			{
+				mDoorMonitor.DoorStateChangedEvent += OnDoorStateChanged;
+				mDoorMonitor.HardwareErrorEvent += OnDoorMonitorHardwareError;
+				mDoorIsClosed = !mDoorMonitor.DoorIsOpen.GetValueOrDefault();
+			}
+			mLegendManager = new BinAddLegendManager();
+			Legend = mLegendManager.Legend;
+
+			EditBinCommand = Command(EditBinCommandExecute, () => SupportsCommands && SelectedBin != null && SelectedBin.BinType != RotaryTambourBinTypes.FreeSpace);
+			AddBinCommand = Command(AddBinCommandExecute, () => SupportsCommands && SelectedBin?.BinType == RotaryTambourBinTypes.FreeSpace);
+			CustomCommand = Command(CustomCommandExecute, CustomCommandCanExecute);
+			NextColumnCommand = Command(NextColumnCommandExecute, () => true);
+			PreviousColumnCommand = Command(PreviousColumnCommandExecute, () => true);
+
+			if (columnDisplays == null)
+			{
+				LoadTambourBins();
+				PaintColumnDisplayBackgrounds();
+			}
+			else
+			{
+				ColumnDisplays = columnDisplays;
+			}
+			mSelectedColumnDisplayIndex = Math.Max(0, ColumnDisplays.FindIndex(cd => cd.StackAddress == targetBin?.StackAddress && cd.ColumnAddress == targetBin?.ColumnAddress));
+			SelectedColumnDisplay = ColumnDisplays[mSelectedColumnDisplayIndex];
+			SelectedBin = SelectedColumnDisplay.Bins.FirstOrDefault(b => b.ShelfHeight == targetBin?.ShelfHeight);
+		}
+
+		private ICommand Command(Action execute, Func<bool> canExecute)
+		{
+			return new ToolControlGUI.Shared.AdvancedCommand(mDeviceInfo.ErrorHandlerFactory, ConditionLocations.RotaryTambourBinNavigationVM, HandlerType.DisplayOverlay)
+			{
+				CanExecuteDelegate = x => canExecute(),
+				ExecuteDelegate = x => execute(),
+			};
+		}
 		public override void Activate()
 		{
 			BinSelectedAction(SelectedBin);
