@@ -13,10 +13,13 @@ namespace GuiShared
     {
         private readonly ErrorHandlerDelegate mErrorHandler;
         private readonly SynchronizationContext mUiContext;
+        private readonly Action mRefreshOtherCommands;
+        private readonly System.Collections.Generic.List<WeakReference<FactoryCommand>> mCommands = new System.Collections.Generic.List<WeakReference<FactoryCommand>>();
 
-        public CommandFactory(ErrorHandlerDelegate errorHandler)
+        public CommandFactory(ErrorHandlerDelegate errorHandler, Action refreshOtherCommands = null)
         {
             mErrorHandler = errorHandler;
+            mRefreshOtherCommands = refreshOtherCommands;
             mUiContext = SynchronizationContext.Current;
         }
 
@@ -45,6 +48,22 @@ namespace GuiShared
             return Create(p => executeMethod(), source, property, canExecute, valueLocation, handlerType, tracK);
         }
 
+        public void RefreshCommandCanExecute()
+        {
+            mRefreshOtherCommands?.Invoke();
+            lock (mCommands)
+            {
+                mCommands.RemoveAll(w => !w.TryGetTarget(out _));
+                foreach (var reference in mCommands)
+                {
+                    if (reference.TryGetTarget(out var command))
+                    {
+                        command.RaiseCanExecuteChanged();
+                    }
+                }
+            }
+        }
+
         private class FactoryCommand : ICommand
         {
             private readonly CommandFactory mFactory;
@@ -64,6 +83,10 @@ namespace GuiShared
                 mLocation = location;
                 mHandlerType = handlerType;
                 mTrack = track;
+                lock (factory.mCommands)
+                {
+                    factory.mCommands.Add(new WeakReference<FactoryCommand>(this));
+                }
             }
 
             public bool CanExecute(object parameter)

@@ -35,7 +35,7 @@ namespace ToolControlDevice
         {
             EventManager = new EventManager();
             ErrorHandlerFactory = HandleErrors;
-            CommandFactory = new CommandFactory(ErrorHandlerFactory);
+            CommandFactory = new CommandFactory(ErrorHandlerFactory, ToolControlGUI.ThreadHelper.RefreshCommandCanExecute);
             ServiceWrapper = new ServiceOperationWrapper(this);
             Overlays = new OverlayManager(this);
 
@@ -121,6 +121,11 @@ namespace ToolControlDevice
             return $"{Device?.SerialNumber} {DateTime.Now:yyyy-MM-dd HH:mm:ss}";
         }
 
+        public string IdAndTimeStamp(bool include6DigitId = false, bool waitTillDeviceIsFound = false)
+        {
+            return include6DigitId ? $"{Device?.SerialNumber} {Device?.ToolId:D6} {DateTime.Now:yyyy-MM-dd HH:mm:ss}" : IdAndTimeStamp();
+        }
+
         public void SaveEventLogToDatabase(WcfEventLog eventLog)
         {
             SaveEventLogsToDatabase(new List<WcfEventLog> { eventLog });
@@ -196,6 +201,8 @@ namespace ToolControlDevice
                 ResumeJoinServiceToken = parametersDb.Get(ParameterNamesDevice.ResumeJoinServiceToken)?.ValueText,
                 ResumeJoinServiceToken2 = parametersDb.Get(ParameterNamesDevice.ResumeJoinServiceToken2)?.ValueText,
                 HardwareConfig = (DeviceHardwareTypes)(parametersDb.Get(ParameterNamesDevice.HardwareConfig)?.ValueLong ?? 0),
+                SecurityCamerasEnabled = parametersDb.Get(ParameterNamesDevice.HasAllCameras)?.ValueBoolean ?? false,
+                HasLockerHub = parametersDb.Get(ParameterNamesDevice.HasLockerHub)?.ValueBoolean ?? false,
             };
         }
 

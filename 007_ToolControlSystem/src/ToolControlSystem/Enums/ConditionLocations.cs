@@ -740,5 +740,9 @@ namespace ToolControlSystem.Enums
         ToolReturnWorkFlow_NextTask,
         ToolReturnWorkFlow_GeneralTaskLaunchError,
         ToolCribTransactionCommitProcess_Start,
+        ToolboxInitializer,
+        ToolboxCalibrationNotAvailable,
+        MainMenuVM_EditEmployee,
+        RotaryTambourBinNavigationVM,
     }
 }

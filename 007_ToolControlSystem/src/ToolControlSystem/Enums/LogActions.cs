@@ -151,5 +151,14 @@ namespace ToolControlSystem.Enums
         HardwareReinitForced,
         ToolCribAttendantLogin,
         ToolCribAttendantLogout,
+        DrawerOpen,
+        DrawerClose,
+        DrawerFailedBadScan,
+        DrawerFailedIncompleteScan,
+        UnlockedStartedSpontaneous,
+        UnlockedCompletedSpontaneous,
+        AuditConfirmed,
+        AuditDeclined,
+        DiagnosticsModeStarted,
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using Common.EventAggregator.EventAggregation;
 using System.Windows.Input;
 using System.Collections.Generic;
 using GuiShared;
@@ -10,11 +9,11 @@ using GuiShared.Events;
 using ToolControlSystem;
 using ToolControlSystem.EventLog.Events.Device;
 using ToolControlSystem.Enums;
-using ToolControlDevice.Hardware.CommandsDralaNix;
+using ToolControlDevice.Hardware.CommandsAutoCrib;
 using ToolControlDevice.Hardware.RotaryTambour.Commands;
 using ToolControlDevice.Hardware.RotaryTambour.Operations;
-using ToolControlDevice.Hardware.RotaryTambour.Operations.BinFetcher;
 using ToolControlGUI;
+using static ToolControlDevice.Hardware.RotaryTambour.Operations.BinFetcher;
 using ToolControlGUI.HardwareInterfaces.WebCam;
 using ToolControlGUI.Shared;
 using ToolControlHardware.Communication.Commands;
@@ -835,7 +834,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Diagnostics
             ThreadHelper.RefreshCommandCanExecute();
         }
 
-        private void SendCommand(AbstractDralaNixCommandProvider command)
+        private void SendCommand(AbstractAutoCribCommandProvider command)
         {
             var hardware = mHardware;
             if (hardware == null)
