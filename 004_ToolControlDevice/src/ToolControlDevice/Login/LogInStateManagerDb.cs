@@ -8,14 +8,12 @@ using ToolControl.Database;
 using ToolControl.Database.Getters;
 using ToolControl.Database.Update;
 using ToolControlGUI;
-using ToolControlGUI.Device;
 using ToolControlGUI.HardwareInterfaces;
 using ToolControlGUI.Locations.WorkLocations;
 using ToolControlGUI.Tools;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
-using ToolControlSystem.ToolControlExceptions;
 using ToolControlSystem.Wcf;
 
 namespace ToolControlDevice.Login
@@ -30,7 +28,7 @@ namespace ToolControlDevice.Login
         {
             if (mInfo.DeviceLocation.LocationType != LocationTypes.WorkCell ||
                 mInfo.DeviceConfig.IssuedToolLockOut == IssuedToolLockOutMode.BypassAccess ||
-                mLoginPermissions[((int)ServicePermission.ByPass_LockOut_On_Issue)])
+                mLoginPermissions[((int)Permissions.BypassToolStatusIssueLockOut)])
             {
                 AdvanceLogInProcess(ConditionCodes.Ok);
                 return;
@@ -125,7 +123,7 @@ namespace ToolControlDevice.Login
 
         protected override void BiometricCheck()
         {
-            if (!mLoginPermissions[((int)ServicePermission.ByPass_Biometrics)])
+            if (!mLoginPermissions[((int)Permissions.DeviceBypassBiometricScan)])
             {
                 // not yet implemented, but server side permission is enabled
                 mInfo.EventManager.GetEvent<GuiShared.Events.SoundRequestEvent>().Publish(new GuiShared.SoundInfo(SoundFiles.None, $"Biometrics is not implemented"));
@@ -148,7 +146,7 @@ namespace ToolControlDevice.Login
 
         protected override void WorkLocationCheck()
         {
-            new WorkLocationSelectManager(mInfo, mInfo.DeviceLocation.Id, mLogInData.Employee, mInfo.EventInfo.DeviceParentLocationId, OnWorkLocationSelectResponse).Launch();
+            new WorkLocationSelectManager(mInfo, mInfo.DeviceLocation.Id, mLogInData.Employee, mInfo.EventInfo.DeviceParentLocationId, OnWorkLocationSelectResponse);
         }
 
         private void OnWorkLocationSelectResponse(ToolControlSystem.Wcf.WcfEmployee employee, int? workLocationParentId, ToolControlSystem.Wcf.WcfLocation workLocation, 

@@ -149,5 +149,6 @@ namespace ToolControlSystem.Enums
         ToolReturnVerificationConfirmed,
         ToolReturnVerificationDeclined,
         HardwareReinitForced,
+        AccessDeniedIssuedToolLockOut,
     }
 }

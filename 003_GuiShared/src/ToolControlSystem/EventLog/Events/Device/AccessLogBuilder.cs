@@ -28,6 +28,19 @@ namespace ToolControlSystem.EventLog.Events.Device
             return Create(info, LogActions.DeviceMenuOnlyAccessEnded, info.CurrentEmployeeId);
         }
 
+        //  An employee was refused for holding tools issued at another device: the tool the refusal is about, if one, and why (qualifier)
+        public static WcfEventLog AccessDeniedIssuedToolLockOut(EventLogInfo info, int employeeId, int? toolId, string qualifier)
+        {
+            var log = Create(info, LogActions.AccessDeniedIssuedToolLockOut, employeeId);
+            if (toolId.HasValue)
+            {
+                log.DataType = EventLogDataTypes.Tool;
+                log.DataIdIs = toolId.Value;
+            }
+            log.Data = qualifier;
+            return log;
+        }
+
         private static WcfEventLog Create(EventLogInfo info, LogActions action, int? employeeId)
         {
             return new WcfEventLog

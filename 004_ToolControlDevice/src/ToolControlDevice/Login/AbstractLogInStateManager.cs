@@ -1,0 +1,130 @@
+using System;
+using System.Data.Common;
+using Common;
+using GuiShared.Device.Hardware.Interfaces;
+using GuiShared.Device.Login;
+using GuiShared.ViewModels;
+using ToolControl.Database;
+using ToolControl.Database.Update;
+using ToolControlSystem.Enums;
+using ToolControlSystem.Wcf;
+
+namespace ToolControlDevice.Login
+{
+    //  The checks a log in at the device passes, one after the other, once the badge is accepted: the issued tool
+    //  lock out, the biometrics, the work location; then the device's banner. A check ends with AdvanceLogInProcess.
+    public abstract class AbstractLogInStateManager
+    {
+        private enum LogInSteps
+        {
+            IssuedToolLockOut,
+            Biometric,
+            WorkLocation,
+            Banner,
+            Complete,
+        }
+
+        protected readonly IDeviceInfo mInfo;
+        protected readonly IMainHwInterface mHardware;
+        protected LogInCompleteData mLogInData;
+        protected bool[] mLoginPermissions = new bool[0];
+        private LogInSteps mStep;
+        private Action<LogInCompleteData> mCallback;
+
+        protected AbstractLogInStateManager(IDeviceInfo info, IMainHwInterface hw)
+        {
+            mInfo = info;
+            mHardware = hw;
+        }
+
+        protected abstract void IssuedToolLockOutCheck();
+        protected abstract void BiometricCheck();
+        protected abstract void WorkLocationCheck();
+        protected abstract ValueTuple<string, double?> GetBannerText();
+
+        public void StartLogIn(WcfEmployee employee, Action<LogInCompleteData> callback)
+        {
+            mCallback = callback;
+            mLogInData = new LogInCompleteData { Employee = employee };
+            try
+            {
+                using (DbConnection conn = DalFactory.GetDbConnection(mInfo.DbConnectionString))
+                {
+                    conn.Open();
+                    mLoginPermissions = new ProfileDb(conn).GetEmployeeCombinedPermissions(employee.Id, mInfo.DeviceLocation.Id);
+                }
+            }
+            catch (Exception e)
+            {
+                Log.Write(e);
+                Complete(ConditionCodes.UnknownError);
+                return;
+            }
+            mStep = LogInSteps.IssuedToolLockOut;
+            RunStep();
+        }
+
+        protected void AdvanceLogInProcess(ConditionCodes result)
+        {
+            if (result != ConditionCodes.Ok)
+            {
+                Complete(result);
+                return;
+            }
+            mStep++;
+            RunStep();
+        }
+
+        private void RunStep()
+        {
+            try
+            {
+                switch (mStep)
+                {
+                    case LogInSteps.IssuedToolLockOut:
+                        IssuedToolLockOutCheck();
+                        break;
+                    case LogInSteps.Biometric:
+                        BiometricCheck();
+                        break;
+                    case LogInSteps.WorkLocation:
+                        if (mInfo.DeviceConfig.SuppressWorkLocationsPrompt)
+                            AdvanceLogInProcess(ConditionCodes.Ok);
+                        else
+                            WorkLocationCheck();
+                        break;
+                    case LogInSteps.Banner:
+                        ShowBanner();
+                        break;
+                    default:
+                        Complete(ConditionCodes.NoError);
+                        break;
+                }
+            }
+            catch (Exception e)
+            {
+                Log.Write(e);
+                Complete(ConditionCodes.UnknownError);
+            }
+        }
+
+        private void ShowBanner()
+        {
+            string banner = GetBannerText().Item1;
+            if (string.IsNullOrWhiteSpace(banner))
+            {
+                AdvanceLogInProcess(ConditionCodes.Ok);
+                return;
+            }
+            new MessageOverlayVM(banner, mInfo, () => AdvanceLogInProcess(ConditionCodes.Ok)).Launch();
+        }
+
+        private void Complete(ConditionCodes result)
+        {
+            mLogInData.Result = result;
+            var callback = mCallback;
+            mCallback = null;
+            callback?.Invoke(mLogInData);
+        }
+    }
+}
