@@ -149,6 +149,14 @@ namespace ToolControlSystem.Enums
         ToolReturnVerificationConfirmed,
         ToolReturnVerificationDeclined,
         HardwareReinitForced,
+        DrawerOpen,
+        DrawerClose,
+        DrawerFailedBadScan,
+        DrawerFailedIncompleteScan,
+        UnlockedStartedSpontaneous,
+        UnlockedCompletedSpontaneous,
+        AuditConfirmed,
+        AuditDeclined,
         AccessDeniedIssuedToolLockOut,
     }
 }
