@@ -40,7 +40,7 @@ namespace ToolControlGUI.Tools
             mInfo.EventManager.GetEvent<ToolUpdateEvent>().Subscribe(OnToolsUpdated, ThreadOption.UIThread, true);
         }
 
-        public WcfEmployee Employee { get; }
+        public virtual WcfEmployee Employee { get; }
         public int FilteredLocationId { get; }
         public ObservableCollectionRange<T> Tools { get; } = new ObservableCollectionRange<T>();
         public ICollectionView ToolsView { get; }

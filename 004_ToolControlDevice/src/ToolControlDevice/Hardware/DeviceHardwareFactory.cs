@@ -1,0 +1,28 @@
+using GuiShared.Device.Hardware.Interfaces;
+using ToolControlDevice.Hardware.Toolbox;
+using ToolControlHardware.LockBoardPi;
+using ToolControlSystem.Enums;
+using ToolControlSystem.Wcf;
+
+namespace ToolControlDevice.Hardware
+{
+    //  The device's main hardware by its hardware type
+    public static class DeviceHardwareFactory
+    {
+        //  the lock board program runs on this machine's side of the device, on its default port
+        private const string LOCK_BOARD_ADDRESS = "localhost";
+
+        public static IMainHwInterface GetMainHwInterface(IDeviceInfo deviceInfo, WcfDeviceParameters deviceParameters, bool isTestMode)
+        {
+            switch (deviceParameters.HardwareConfig)
+            {
+                case DeviceHardwareTypes.TOOLBOX_MORSE_SEQUENCED:
+                case DeviceHardwareTypes.TOOLBOX_MORSE_PARALLEL:
+                    return new ToolboxHardware(deviceInfo, new ToolboxHAL(LOCK_BOARD_ADDRESS, new LockBoardSettings().Port));
+
+                default:
+                    throw new System.NotImplementedException();
+            }
+        }
+    }
+}
