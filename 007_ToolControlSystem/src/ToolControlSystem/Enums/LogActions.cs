@@ -160,5 +160,6 @@ namespace ToolControlSystem.Enums
         AuditConfirmed,
         AuditDeclined,
         DiagnosticsModeStarted,
+        AccessDeniedIssuedToolLockOut,
     }
 }
