@@ -158,5 +158,7 @@ namespace ToolControlSystem.Enums
         AuditConfirmed,
         AuditDeclined,
         AccessDeniedIssuedToolLockOut,
+        ToolCribAttendantLogin,
+        ToolCribAttendantLogout,
     }
 }
