@@ -35,7 +35,15 @@ namespace GuiShared.Device
 			ShuttingDown,
 			Diagnostics,
 			DeviceUnsecured,
-			DeviceReserved
+			DeviceReserved,
+
+			// names the toolbox's state manager uses for the same states
+			Normal = LoggedIn,
+			ReliableShutdownIssued = Idle,
+			ReliableShutdownPending = LoggedIn,
+			SecurityError = DeviceUnsecured,
+			SensorsDeactivated = DeviceReserved,
+			LoggedInError = LoggingOut,
 		}
 
 		#region StateVariables

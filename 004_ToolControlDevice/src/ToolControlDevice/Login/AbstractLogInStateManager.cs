@@ -44,8 +44,15 @@ namespace ToolControlDevice.Login
 
         public void StartLogIn(WcfEmployee employee, Action<LogInCompleteData> callback)
         {
+            StartLogIn(new LogInCompleteData { Employee = employee }, callback);
+        }
+
+        //  a log in again with what an earlier one gave (the employee, the audit mode)
+        public void StartLogIn(LogInCompleteData logInData, Action<LogInCompleteData> callback)
+        {
+            var employee = logInData.Employee;
             mCallback = callback;
-            mLogInData = new LogInCompleteData { Employee = employee };
+            mLogInData = logInData;
             try
             {
                 using (DbConnection conn = DalFactory.GetDbConnection(mInfo.DbConnectionString))

@@ -243,7 +243,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Audit
 		private IStateManager HardwareLayer => mDeviceInfo.HardwareLayer;
 		public AbstractToolDisplayListVM ToolListManager => HardwareLayer.ToolListManager as AbstractToolDisplayListVM;
 		public DrawerStateMonitor HardwareMonitor => HardwareLayer.HardwareMonitor as DrawerStateMonitor;
-		private ToolboxHardware HardwareInterface => ((ToolboxStateManager)HardwareLayer).HardwareInterface;
+		private ToolboxHardware HardwareInterface => (ToolboxHardware)((ToolboxStateManager)HardwareLayer).HardwareInterface;
 
 		private readonly object mAllDrawersAuditedCallbackLockObject = new object();
 		private readonly object mDrawerAuditStatusLockObject = new object();
