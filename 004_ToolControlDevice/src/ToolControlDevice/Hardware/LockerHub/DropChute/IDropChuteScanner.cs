@@ -1,0 +1,8 @@
+using System;
+
+namespace ToolControlDevice.Hardware.LockerHub.DropChute
+{
+    public interface IDropChuteScanner : IDisposable
+    {
+    }
+}

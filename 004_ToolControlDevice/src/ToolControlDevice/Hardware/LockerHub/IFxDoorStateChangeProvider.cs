@@ -1,0 +1,6 @@
+namespace ToolControlDevice.Hardware.LockerHub
+{
+    public interface IFxDoorStateChangeProvider
+    {
+    }
+}
