@@ -2,16 +2,18 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Input;
 using GuiShared;
+using GuiShared.ViewModels;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Tools.DisplayClasses;
 using ToolControlSystem.Enums;
 
 namespace ToolControlDevice.Tools
 {
-    //  One tool picked from the tools of a rolled up line; the callback gets it, or null when cancelled
+    //  One tool picked from the tools of a rolled up line; the callback gets it, or null when the overlay ends otherwise
     public class UniqueToolSelectVM : AbstractStandardDeviceOverlayVM
     {
         private readonly Action<ToolDisplay> mCallback;
+        private ToolDisplay mSelectedTool;
 
         public UniqueToolSelectVM(string userInstructions, IDeviceInfo deviceInfo, ToolDisplayRollup rollup, Action<ToolDisplay> callback)
             : base(userInstructions, deviceInfo)
@@ -34,17 +36,21 @@ namespace ToolControlDevice.Tools
 
         private void Select(ToolDisplay tool)
         {
-            if (tool != null && !IsFinished)
+            if (tool != null)
             {
+                mSelectedTool = tool;
                 base.FinishCommandExecute();
-                mCallback?.Invoke(tool);
             }
         }
 
-        protected override void CancelCommandExecute()
+        protected override void OnFinished()
         {
-            base.CancelCommandExecute();
-            mCallback?.Invoke(null);
+            bool wasFinished = IsFinished;
+            base.OnFinished();
+            if (!wasFinished)
+            {
+                mCallback?.Invoke(FinishType == OverlayFinishTypes.Submitted ? mSelectedTool : null);
+            }
         }
     }
 }
