@@ -161,5 +161,6 @@ namespace ToolControlSystem.Enums
         AuditDeclined,
         DiagnosticsModeStarted,
         AccessDeniedIssuedToolLockOut,
+        RfidReaderReset,
     }
 }

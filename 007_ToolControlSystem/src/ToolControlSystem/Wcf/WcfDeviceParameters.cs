@@ -19,5 +19,8 @@ namespace ToolControlSystem.Wcf
         public int LockDelayCount { get; set; }
         public int UnlockDelayCount { get; set; }
         public bool HasLockerHub { get; set; }
+        public int RfidReadTimeMilliSecs { get; set; }
+        public string RfidReaderConfig { get; set; }
+        public int RechargeableHardwareConfig { get; set; }
     }
 }

@@ -1,14 +1,11 @@
 using System;
 using Common;
 using ToolControl.Database;
-using ToolControl.Database.Insert;
 using ToolControl.Database.Update;
 using ToolControlDevice.Hardware.BaseClasses;
 using GuiShared.Device.Hardware.BatteryControlBoard;
 using ToolControlDevice.Hardware.RfidReaders;
 using ToolControlDevice.Hardware.RfidReaders.ThingMagicReader;
-using ToolControlDevice.Hardware.StatusLights;
-using ToolControlDevice.PipeInterface;
 
 using ToolControlSystem;
 using ToolControlSystem.Enums;
@@ -16,14 +13,14 @@ using ToolControlSystem.Wcf;
 
 namespace ToolControlDevice.Hardware.Locker
 {
-    public class Initializer : GuiShared.ViewModels.IHardwareInitializer
+    public class Initializer : IHardwareInitializer
     {
         HwAbstractionLayer mHardwareResult;
         Action<ConditionInfo> mCallback;
 
         FirmwareVersions mVersionInfo;
 
-        GuiShared.ViewModels.IHardwareInitializer mCurrentInitializer;
+        IHardwareInitializer mCurrentInitializer;
 
         readonly WcfDeviceParameters mDeviceParameters;
 

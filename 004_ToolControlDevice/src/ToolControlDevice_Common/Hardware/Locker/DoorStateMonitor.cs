@@ -1,5 +1,6 @@
 using System;
 using Common;
+using GuiShared;
 using GuiShared.Device.Hardware;
 using ToolControlGUI;
 using ToolControlSystem;

@@ -3,6 +3,7 @@ using Common;
 using GuiShared.Device.Hardware;
 using GuiShared.Device.Hardware.BatteryStatus;
 using GuiShared.Device.Hardware.Commands;
+using ToolControlDevice.Hardware.Commands;
 using GuiShared.Device.Hardware.DoorStatus;
 using GuiShared.Device.Hardware.Interfaces;
 using GuiShared.ViewModels;
