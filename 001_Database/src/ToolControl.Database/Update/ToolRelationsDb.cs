@@ -226,7 +226,20 @@ namespace ToolControl.Database.Update
 
         public WcfIssuedTool GetById(int toolId)
         {
-            return Read(mDbConnection, "SELECT * FROM IssuedTools WHERE ToolID = @toolId", dr => new WcfIssuedTool
+            return Read(mDbConnection, "SELECT * FROM IssuedTools WHERE ToolID = @toolId", ReadIssuedTool, P("@toolId", SqlDbType.Int, toolId)).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// Every tool issued to the employee
+        /// </summary>
+        public List<WcfIssuedTool> GetListOfAllIssuedToEmployee(int employeeId)
+        {
+            return Read(mDbConnection, "SELECT * FROM IssuedTools WHERE EmployeeID = @employeeId", ReadIssuedTool, P("@employeeId", SqlDbType.Int, employeeId));
+        }
+
+        private static WcfIssuedTool ReadIssuedTool(DbDataReader dr)
+        {
+            return new WcfIssuedTool
             {
                 ToolId = Convert.ToInt32(dr["ToolID"]),
                 LoggingToolId = Convert.ToInt32(dr["LoggingToolID"]),
@@ -238,7 +251,7 @@ namespace ToolControl.Database.Update
                 InTransit = Convert.ToBoolean(dr["InTransit"]),
                 Quantity = Convert.ToDecimal(dr["Quantity"]),
                 IssueBehavior = (IssueBehavior)Convert.ToInt32(dr["IssueBehavior"]),
-            }, P("@toolId", SqlDbType.Int, toolId)).FirstOrDefault();
+            };
         }
 
         /// <summary>
