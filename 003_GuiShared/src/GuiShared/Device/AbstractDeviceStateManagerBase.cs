@@ -44,6 +44,11 @@ namespace GuiShared.Device
 			SecurityError = DeviceUnsecured,
 			SensorsDeactivated = DeviceReserved,
 			LoggedInError = LoggingOut,
+
+			// names the RFID locker's state manager uses for the same states
+			IdleState = Idle,
+			LogOutState = LoggingOut,
+			DeviceInUseState = LoggedIn,
 		}
 
 		#region StateVariables

@@ -20,6 +20,9 @@ namespace ToolControlDevice.Hardware
                 case DeviceHardwareTypes.TOOLBOX_MORSE_PARALLEL:
                     return new ToolboxHardware(deviceInfo, new ToolboxHAL(LOCK_BOARD_ADDRESS, new LockBoardSettings().Port));
 
+                case DeviceHardwareTypes.TOOL_LOCKER_ALLEN_BRADLEY_MORSE_CODE:
+                    return new Locker.LockerHardware(deviceInfo, new Locker.HwAbstractionLayer());
+
                 default:
                     throw new System.NotImplementedException();
             }

@@ -7,6 +7,7 @@ using ToolControlDevice.Tools;
 using GuiShared;
 using GuiShared.Events;
 using GuiShared.Device;
+using GuiShared.Device.Login;
 using GuiShared.Device.Hardware;
 using GuiShared.ViewModels;
 using Common.EventAggregator;
