@@ -26,5 +26,18 @@ namespace ToolControl.Tests.Database
 
             Assert.Equal(new[] { 10, 12 }, db.GetListOfAllIssuedToEmployee(1).Select(t => t.ToolId).OrderBy(id => id));
         }
+
+        [Fact]
+        public void TaggedToolsOfTheDeviceComeByTagWithTheirIssuedState()
+        {
+            foreach (var toolId in new[] { 10, 11, 12 })
+            {
+                mRig.AddTool(toolId, toolId, IssueBehavior.Durable);
+            }
+            mRig.Execute("INSERT INTO Tags (Tag, ToolID) VALUES ('B', 10), ('A', 11)");
+            new IssuedToolDb(mRig.Connection).Add(new WcfIssuedTool { ToolId = 10, LoggingToolId = 10, EmployeeId = 1, IssuedTime = DateTime.UtcNow, Quantity = 1 });
+
+            Assert.Equal(new[] { (11, "A", false), (10, "B", true) }, new IssuedToolDb(mRig.Connection).GetTaggedToolStatesOfDevice(2));
+        }
     }
 }

@@ -237,6 +237,17 @@ namespace ToolControl.Database.Update
             return Read(mDbConnection, "SELECT * FROM IssuedTools WHERE EmployeeID = @employeeId", ReadIssuedTool, P("@employeeId", SqlDbType.Int, employeeId));
         }
 
+        /// <summary>
+        /// The device's tagged tools sorted by tag, and whether each is issued
+        /// </summary>
+        public List<(int ToolId, string Tag, bool Issued)> GetTaggedToolStatesOfDevice(int deviceLocationId)
+        {
+            return Read(mDbConnection, @"SELECT tg.ToolID, tg.Tag, CASE WHEN it.ToolID IS NULL THEN 0 ELSE 1 END AS Issued FROM Tags tg
+                INNER JOIN Tools t ON t.ID = tg.ToolID LEFT JOIN IssuedTools it ON it.ToolID = tg.ToolID WHERE t.DeviceLocationID = @device",
+                dr => (Convert.ToInt32(dr["ToolID"]), (string)dr["Tag"], Convert.ToInt32(dr["Issued"]) == 1), P("@device", SqlDbType.Int, deviceLocationId))
+                .OrderBy(t => t.Item2).ToList();
+        }
+
         private static WcfIssuedTool ReadIssuedTool(DbDataReader dr)
         {
             return new WcfIssuedTool

@@ -1,8 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Common;
+using ToolControl.Database;
+using ToolControl.Database.Update;
 using GuiShared.Device.Hardware;
 using GuiShared.Device.Hardware.Interfaces;
+using ToolControlDevice.Hardware.BaseClasses;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
@@ -10,7 +14,7 @@ using ToolControlSystem.Wcf;
 namespace ToolControlDevice.Hardware.Locker
 {
     //  The RFID locker as the device's main hardware: its hardware layer (battery-control board and RFID reader);
-    //  the door locks itself when closed, and a closing door while someone is logged in ends the session once the tags are read
+    //  the door locks itself when closed, and a closing door while someone is logged in reads the tags against the tools' last state and ends the session
     public class LockerHardware : IMainHwInterface
     {
         private const int REMOVE_POWER_SECONDS = 30;
@@ -57,7 +61,17 @@ namespace ToolControlDevice.Hardware.Locker
             var hadToolUpdates = false;
             try
             {
-                hadToolUpdates = HardwareLayer.TagReaderInterface.ReadTags().ReadTagInfoList.Count > 0;
+                var readSet = HardwareLayer.TagReaderInterface.ReadTags();
+                List<ToolTagStateData> previousState;
+                using (var connection = DalFactory.GetDbConnection(Info.DbConnectionString))
+                {
+                    connection.Open();
+                    previousState = new IssuedToolDb(connection).GetTaggedToolStatesOfDevice(Info.EventInfo.DeviceLocationId)
+                        .Select(t => new ToolTagStateData { ID = t.ToolId, Tag = t.Tag, Issued = t.Issued }).ToList();
+                }
+                var results = ToolProcessor.ProcessTools(readSet, previousState);
+                Log.Write(results.LogInfo());
+                hadToolUpdates = results.ToolsToIssue.Count > 0 || results.ToolsToReturn.Count > 0;
             }
             catch (Exception e)
             {
