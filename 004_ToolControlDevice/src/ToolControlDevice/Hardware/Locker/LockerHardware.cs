@@ -1,0 +1,107 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Common;
+using ToolControl.Database;
+using ToolControl.Database.Update;
+using GuiShared.Device.Hardware;
+using GuiShared.Device.Hardware.Interfaces;
+using ToolControlDevice.Hardware.BaseClasses;
+using ToolControlSystem;
+using ToolControlSystem.Enums;
+using ToolControlSystem.Wcf;
+
+namespace ToolControlDevice.Hardware.Locker
+{
+    //  The RFID locker as the device's main hardware: its hardware layer (battery-control board and RFID reader);
+    //  the door locks itself when closed, and a closing door while someone is logged in reads the tags against the tools' last state and ends the session
+    public class LockerHardware : IMainHwInterface
+    {
+        private const int REMOVE_POWER_SECONDS = 30;
+
+        public IDeviceInfo Info { get; }
+        public ILockerHAL HardwareLayer { get; }
+        public WcfDeviceParameters DeviceParameters => Info.DeviceParameters;
+        public List<ConditionInfo> AdditionalConditions { get; } = new List<ConditionInfo>();
+
+        public bool IsSimulator => false;
+        public bool SupportsLogin => true;
+        public bool SupportsLogout => false;
+        public string HwInfo => "RFID locker " + DeviceParameters.RfidReaderConfig;
+        public Action SystemChangesMenuProvider => null;
+        public Action TroubleshootingMenuProvider => () => new TagInterfaceRepair(Info, HardwareLayer, null).Launch();
+
+        public LockerHardware(IDeviceInfo info, ILockerHAL hardwareLayer)
+        {
+            Info = info;
+            HardwareLayer = hardwareLayer;
+        }
+
+        //------------------------------------------------------------------------------------------
+        public void Initialize(Action<ConditionInfo> resultCallback)
+        {
+            HardwareLayer.GetInitializer(DeviceParameters).Start(result =>
+            {
+                if (HardwareLayer.DoorStatusInterface != null)
+                {
+                    HardwareLayer.DoorStatusInterface.DoorStatusUpdated -= OnDoorStatusUpdated;
+                    HardwareLayer.DoorStatusInterface.DoorStatusUpdated += OnDoorStatusUpdated;
+                }
+                resultCallback(result);
+            });
+        }
+
+        //------------------------------------------------------------------------------------------
+        private void OnDoorStatusUpdated(DoorStatusData status)
+        {
+            if (!status.IsClosed || !Info.IsEmployeeLoggedIn || HardwareLayer.TagReaderInterface == null)
+            {
+                return;
+            }
+            var hadToolUpdates = false;
+            try
+            {
+                var readSet = HardwareLayer.TagReaderInterface.ReadTags();
+                List<ToolTagStateData> previousState;
+                using (var connection = DalFactory.GetDbConnection(Info.DbConnectionString))
+                {
+                    connection.Open();
+                    previousState = new IssuedToolDb(connection).GetTaggedToolStatesOfDevice(Info.EventInfo.DeviceLocationId)
+                        .Select(t => new ToolTagStateData { ID = t.ToolId, Tag = t.Tag, Issued = t.Issued }).ToList();
+                }
+                var results = ToolProcessor.ProcessTools(readSet, previousState);
+                Log.Write(results.LogInfo());
+                hadToolUpdates = results.ToolsToIssue.Count > 0 || results.ToolsToReturn.Count > 0;
+            }
+            catch (Exception e)
+            {
+                Log.Write(e);
+            }
+            Info.EventManager.GetEvent<Events.RfidHardwareReadyForLogout>().Publish(hadToolUpdates);
+        }
+
+        //------------------------------------------------------------------------------------------
+        public void SecureHardware(Action<ConditionCodes> resultCallback)
+        {
+            resultCallback(ConditionCodes.NONE);
+        }
+
+        //------------------------------------------------------------------------------------------
+        public void LogOut(bool useLowPowerMode, bool wasLoggedInWithErrorState, object hardwareMonitor, Action<ConditionCodes, object> resultCallback, bool suppressAlertWarning = false)
+        {
+            resultCallback(ConditionCodes.NONE, hardwareMonitor);
+        }
+
+        //------------------------------------------------------------------------------------------
+        public void SetBatteryEjectMode(bool isEjectMode, bool isUserRequest, Action<ConditionCodes> resultCallback)
+        {
+            resultCallback(ConditionCodes.NotSupportedError);
+        }
+
+        //------------------------------------------------------------------------------------------
+        public void Shutdown(bool removePower, bool emergencyShutdown, Action<ConditionCodes> callback)
+        {
+            HardwareLayer.Shutdown(removePower ? REMOVE_POWER_SECONDS : 0, emergencyShutdown, callback);
+        }
+    }
+}
