@@ -5,6 +5,7 @@ using Common;
 using ToolControl.Database;
 using ToolControl.Database.Update;
 using GuiShared.Device.Hardware;
+using GuiShared.GuiUpdaters;
 using GuiShared.Device.Hardware.Interfaces;
 using ToolControlDevice.Hardware.BaseClasses;
 using ToolControlSystem;
@@ -72,6 +73,11 @@ namespace ToolControlDevice.Hardware.Locker
                 var results = ToolProcessor.ProcessTools(readSet, previousState);
                 Log.Write(results.LogInfo());
                 hadToolUpdates = results.ToolsToIssue.Count > 0 || results.ToolsToReturn.Count > 0;
+                if (hadToolUpdates)
+                {
+                    new ToolChangeLocalUpdater(results.GetUpdateList(Info.EventInfo, Info.DbConnectionString), Info.EventInfo, Info.UserDefinedFieldCache)
+                        .Execute(Info.CurrentEmployee.Id, Info.EventManager, Info.DbConnectionString);
+                }
             }
             catch (Exception e)
             {
