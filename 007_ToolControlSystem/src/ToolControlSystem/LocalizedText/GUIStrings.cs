@@ -466,5 +466,7 @@ namespace ToolControlSystem.LocalizedText
         public static string ToolInstanceFieldImporter => ResourceManager.GetString("ToolInstanceFieldImporter", resourceCulture);
         public static string MkmImporter => ResourceManager.GetString("MkmImporter", resourceCulture);
         public static string SignaturePadNotConnected => ResourceManager.GetString("SignaturePadNotConnected", resourceCulture);
+        public static string FullTraining => ResourceManager.GetString("FullTraining", resourceCulture);
+        public static string UpdateTrainingImage => ResourceManager.GetString("UpdateTrainingImage", resourceCulture);
     }
 }

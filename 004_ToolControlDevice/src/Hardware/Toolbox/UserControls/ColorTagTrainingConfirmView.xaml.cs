@@ -1,7 +1,6 @@
 namespace ToolControlDevice.Hardware.Toolbox.UserControls
 {
 	using System.Windows.Controls;
-	using ToolControlGUI.Components;
 
 	/// <summary>
 	/// Interaction logic for ColorTagTrainingConfirmView.xaml
