@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Threading;
 using Common;
 using GuiShared;
 using ToolControlDevice.Hardware.WebCam;
@@ -31,7 +30,7 @@ namespace ToolControlDevice.Hardware
 
         public IHardwareInitializer GetInitializer(WcfDeviceParameters deviceParameters)
         {
-            var initList = new List<Func<IHardwareInitializer>>() { () => new MockBoardInitializer(this) };
+            var initList = new List<Func<IHardwareInitializer>>() { () => new MockBoardInitializer(mSimulateInitWithWait, ConditionLocations.AutoCribInitFailed, () => SuccessfulInit = true) };
             if (deviceParameters.SecurityCamerasEnabled)
             {
                 initList.Add(() => new WebCamInitializer(this));
@@ -50,29 +49,6 @@ namespace ToolControlDevice.Hardware
             SuccessfulInit = false;
             WebCameraInterface?.Dispose();
             WebCameraInterface = null;
-        }
-
-        private class MockBoardInitializer : IHardwareInitializer
-        {
-            private readonly AbstractHALMockWithWebCam mMock;
-
-            public MockBoardInitializer(AbstractHALMockWithWebCam mock)
-            {
-                mMock = mock;
-            }
-
-            public event Action<string> StatusUpdated;
-
-            public void Start(Action<ConditionInfo> callback)
-            {
-                StatusUpdated?.Invoke(ToolControlSystem.LocalizedText.GUIStrings.Initializing);
-                if (mMock.mSimulateInitWithWait)
-                {
-                    Thread.Sleep(2000);
-                }
-                mMock.SuccessfulInit = true;
-                callback?.Invoke(new ConditionInfo(ConditionCodes.Normal, ConditionLocations.AutoCribInitFailed));
-            }
         }
     }
 }

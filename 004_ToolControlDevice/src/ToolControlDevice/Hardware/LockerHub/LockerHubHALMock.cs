@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using System.Threading;
 using Common;
 using GuiShared;
 using GuiShared.Device.Hardware.Interfaces;
@@ -50,13 +49,13 @@ namespace ToolControlDevice.Hardware.LockerHub
             return new HardwareInitializerCombined(new List<Func<IHardwareInitializer>>()
                 {
                     () => new InitializerFxSetup(deviceInfo, hw),
-                    () => new MockBoardInitializer(this)
+                    () => new MockBoardInitializer(mSimulateInitWithWait, ConditionLocations.LockerHubFxInit, () => mSuccessfulInit = true)
                 }, ConditionLocations.LockerHubFxInit);
         }
 
         public IHardwareInitializer GetDoorControlRecoveryInitializer(FxSetupDisplay setupInfo, bool bypassOpenDoorCheck)
         {
-            return new MockBoardInitializer(this);
+            return new MockBoardInitializer(mSimulateInitWithWait, ConditionLocations.LockerHubFxInit, () => mSuccessfulInit = true);
         }
 
         public void SendCommandToDevice(IGenericCommandProvider<HardwareCommands> provider)
@@ -79,29 +78,6 @@ namespace ToolControlDevice.Hardware.LockerHub
         public void Dispose()
         {
             mSuccessfulInit = false;
-        }
-
-        private class MockBoardInitializer : IHardwareInitializer
-        {
-            private readonly LockerHubHALMock mMock;
-
-            public MockBoardInitializer(LockerHubHALMock mock)
-            {
-                mMock = mock;
-            }
-
-            public event Action<string> StatusUpdated;
-
-            public void Start(Action<ConditionInfo> callback)
-            {
-                StatusUpdated?.Invoke(ToolControlSystem.LocalizedText.GUIStrings.Initializing);
-                if (mMock.mSimulateInitWithWait)
-                {
-                    Thread.Sleep(2000);
-                }
-                mMock.mSuccessfulInit = true;
-                callback?.Invoke(new ConditionInfo(ConditionCodes.Normal, ConditionLocations.LockerHubFxInit));
-            }
         }
     }
 }
