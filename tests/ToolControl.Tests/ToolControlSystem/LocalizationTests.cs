@@ -41,7 +41,19 @@ namespace ToolControl.Tests.ToolControlSystem
         {
             Assert.Equal("Tool instances: Must be empty", ChangeProhibitedReasons.MasterStillHasInstance.ToReasonString());
             Assert.Equal("Item not found", ChangeProhibitedReasons.ToolNotExists.ToReasonString());
-            Assert.Throws<NotImplementedException>(() => ChangeProhibitedReasons.Other.ToReasonString());
+
+            var refused = new MassEditItem<int>(ChangeProhibitedReasons.PickingUp);
+            Assert.True(refused.IsUnsupportedRequest);
+            Assert.Equal("Picking up", refused.ErrorType.ToReasonString());
+        }
+
+        [Fact]
+        public void EveryMassEditProhibitionReasonHasAText()
+        {
+            foreach (ChangeProhibitedReasons reason in Enum.GetValues(typeof(ChangeProhibitedReasons)))
+            {
+                Assert.False(string.IsNullOrEmpty(reason.ToReasonString()), reason.ToString());
+            }
         }
     }
 }

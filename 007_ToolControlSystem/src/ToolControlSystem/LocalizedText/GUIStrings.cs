@@ -468,5 +468,21 @@ namespace ToolControlSystem.LocalizedText
         public static string SignaturePadNotConnected => ResourceManager.GetString("SignaturePadNotConnected", resourceCulture);
         public static string FullTraining => ResourceManager.GetString("FullTraining", resourceCulture);
         public static string UpdateTrainingImage => ResourceManager.GetString("UpdateTrainingImage", resourceCulture);
+        public static string ComponentOfLargerTool => ResourceManager.GetString("ComponentOfLargerTool", resourceCulture);
+        public static string NoIssueTool => ResourceManager.GetString("NoIssueTool", resourceCulture);
+        public static string NotForLocalDevice => ResourceManager.GetString("NotForLocalDevice", resourceCulture);
+        public static string NotPersonalTool => ResourceManager.GetString("NotPersonalTool", resourceCulture);
+        public static string Other => ResourceManager.GetString("Other", resourceCulture);
+        public static string PickingUp => ResourceManager.GetString("PickingUp", resourceCulture);
+        public static string ToolDeactivated => ResourceManager.GetString("ToolDeactivated", resourceCulture);
+        public static string ToolDeletedDuringProcess => ResourceManager.GetString("ToolDeletedDuringProcess", resourceCulture);
+        public static string Filter => ResourceManager.GetString("Filter", resourceCulture);
+        public static string Export => ResourceManager.GetString("Export", resourceCulture);
+        public static string ExportOpenImage => ResourceManager.GetString("ExportOpenImage", resourceCulture);
+        public static string ExportCloseImage => ResourceManager.GetString("ExportCloseImage", resourceCulture);
+        public static string ExportEventImage => ResourceManager.GetString("ExportEventImage", resourceCulture);
+        public static string TestColumnChange => ResourceManager.GetString("TestColumnChange", resourceCulture);
+        public static string ClearForensicsMode => ResourceManager.GetString("ClearForensicsMode", resourceCulture);
+        public static string CustodyTransfer => ResourceManager.GetString("CustodyTransfer", resourceCulture);
     }
 }

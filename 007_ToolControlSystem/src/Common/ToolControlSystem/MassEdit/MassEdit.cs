@@ -44,6 +44,30 @@ namespace ToolControlSystem.MassEdit
 					return GUIStrings.ToolInstances + ": " + GUIStrings.MustBeEmpty;
 				case ChangeProhibitedReasons.UnexpectedValidationError:
 					return GUIStrings.UnknownError;
+				case ChangeProhibitedReasons.ComponentOfLargerToolNotBehavior:
+					return GUIStrings.ComponentOfLargerTool;
+				case ChangeProhibitedReasons.InvalidTag:
+					return GUIStrings.Invalid + ": " + GUIStrings.Tag;
+				case ChangeProhibitedReasons.NoIssueToolNotBehavior:
+					return GUIStrings.NoIssueTool;
+				case ChangeProhibitedReasons.NotForLocal:
+					return GUIStrings.NotForLocalDevice;
+				case ChangeProhibitedReasons.NotIssueBehavior:
+					return GUIStrings.ToolIsNotIssued;
+				case ChangeProhibitedReasons.NotPersonalTool:
+					return GUIStrings.NotPersonalTool;
+				case ChangeProhibitedReasons.Other:
+					return GUIStrings.Other;
+				case ChangeProhibitedReasons.PickingUp:
+					return GUIStrings.PickingUp;
+				case ChangeProhibitedReasons.PocketToolNotBehavior:
+					return GUIStrings.ToolAssignedToPocket;
+				case ChangeProhibitedReasons.ToolDeactivated:
+					return GUIStrings.ToolDeactivated;
+				case ChangeProhibitedReasons.ToolDeletedDuringProcess:
+					return GUIStrings.ToolDeletedDuringProcess;
+				case ChangeProhibitedReasons.ToolHasNoProcessStatus:
+					return GUIStrings.CantCompleteToolNotInProcess;
 
 				default:
 					throw new NotImplementedException();
