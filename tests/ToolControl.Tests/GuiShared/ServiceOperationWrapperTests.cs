@@ -1,5 +1,6 @@
 using System;
 using System.ServiceModel;
+using System.Transactions;
 using GuiShared.ServiceInterface;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
@@ -40,6 +41,33 @@ namespace ToolControl.Tests.GuiShared
             var error = new ValidationError(7, ValidationErrorTypes.NotUnique, FieldTypes.Tag, "T-1");
             wrapper.TryServiceOp(ConditionLocations.WCF, () => throw Fault(ConditionCodes.VALIDATION_ERROR, error), out var vEx, throwIfNoInterface: false);
             Assert.Same(error, Assert.Single(vEx.ValidationErrors));
+        }
+
+        [Fact]
+        public void TypedCall_ReportsTheOperationsOwnFailure_AsTheUnhandledConditionOfItsLocation()
+        {
+            void ServiceFault() => throw Fault(ConditionCodes.INVALID_TOKEN);
+            var wrapper = new ServiceOperationWrapper(null);
+            var tcEx = Assert.Throws<ToolControlException>(() => wrapper.TryServiceOp_Exception<Exception>(ConditionLocations.PersonalToolHotLinkOperation, () => { int.Parse("gone"); }, throwIfNoInterface: false));
+            Assert.Equal(ConditionCodes.UNHANDLED_EXCEPTION, tcEx.Condition.Condition);
+            Assert.Equal(ConditionLocations.PersonalToolHotLinkOperation, tcEx.Condition.Location);
+
+            tcEx = Assert.Throws<ToolControlException>(() => wrapper.TryServiceOp_Exception<Exception>(ConditionLocations.WCF, () => ServiceFault(), throwIfNoInterface: false));
+            Assert.Equal(ConditionCodes.INVALID_TOKEN, tcEx.Condition.Condition);
+        }
+
+        [Fact]
+        public void NewDbConnection_RunsTheOperationOutsideTheCallersTransaction()
+        {
+            var wrapper = new ServiceOperationWrapper(null);
+            Transaction seen = null;
+            using (new TransactionScope())
+            {
+                wrapper.TryServiceOp_Exception(ConditionLocations.WCF, () => seen = Transaction.Current, throwIfNoInterface: false);
+                Assert.NotNull(seen);
+                wrapper.TryServiceOp_Exception(ConditionLocations.WCF, () => seen = Transaction.Current, throwIfNoInterface: false, createNewDbConnection: true);
+                Assert.Null(seen);
+            }
         }
     }
 }

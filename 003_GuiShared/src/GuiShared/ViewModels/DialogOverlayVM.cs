@@ -18,14 +18,16 @@ namespace GuiShared.ViewModels
         /// <param name="writeToFile">log the question and the answer</param>
         /// <param name="speakMessage">have the question spoken when it shows</param>
         /// <param name="dialogHeight">height the view gives the dialog, 0 for its own</param>
+        /// <param name="overlayWidth">width the view gives the dialog, 0 for its own</param>
         public DialogOverlayVM(string message, IDisplayManagerBase info, Action<bool> callback, string yesText = null, string noText = null,
-            int timeoutSeconds = 0, bool writeToFile = true, bool speakMessage = false, double dialogHeight = 0)
+            int timeoutSeconds = 0, bool writeToFile = true, bool speakMessage = false, double dialogHeight = 0, double overlayWidth = 0)
             : base(info, timeoutSeconds)
         {
             Message = message;
             YesText = yesText ?? GUIStrings.Yes;
             NoText = noText ?? GUIStrings.No;
             DialogHeight = dialogHeight;
+            OverlayWidth = overlayWidth;
             mCallback = callback;
             mWriteToFile = writeToFile;
             mSpeakMessage = speakMessage;
@@ -48,6 +50,7 @@ namespace GuiShared.ViewModels
         public string YesText { get; }
         public string NoText { get; }
         public double DialogHeight { get; }
+        public double OverlayWidth { get; }
         public ICommand YesCommand { get; }
         public ICommand NoCommand { get; }
 

@@ -61,6 +61,14 @@ namespace ToolControlGUI.AdminClient
             RefreshCollection();
         }
 
+        protected BaseDisplayManager(IDisplayManagerInfo info, AdminDisplayManagerConfig config,
+            ConditionLocations selectionLocation, ConditionLocations addLocation, ConditionLocations copyLocation,
+            ConditionLocations refreshLocation, ConditionLocations deleteLocation, ConditionLocations importLocation,
+            ConditionLocations filterLocation, bool supportsImport)
+            : this(info, config, addLocation, addLocation, deleteLocation, selectionLocation, selectionLocation, refreshLocation, (ConditionLocations?)importLocation, supportsImport)
+        {
+        }
+
         public AbstractMainEditorVM DetailsControl => mConfig.DetailsControl;
         public bool SupportsDeactivate => mConfig.SupportsDeactivate;
         public bool SupportsImport { get; }

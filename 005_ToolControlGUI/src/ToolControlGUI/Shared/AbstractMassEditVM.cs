@@ -85,7 +85,7 @@ namespace ToolControlGUI.Shared
                 else
                 {
                     new DialogOverlayVM(additionalPromptString, Info,
-                            (bool x) => {OnUserSecondConfirmResponse(x, updates); }, GUIStrings.Confirm, GUIStrings.Cancel, 0, dialogHeight: 28)
+                            (bool x) => {OnUserSecondConfirmResponse(x, updates); }, GUIStrings.Confirm, GUIStrings.Cancel, 0, overlayWidth: 28)
                         .Launch();
                 }
             }

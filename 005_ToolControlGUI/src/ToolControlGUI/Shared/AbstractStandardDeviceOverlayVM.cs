@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Input;
 using GuiShared;
+using GuiShared.Events;
 using GuiShared.ViewModels;
 using ToolControlSystem.Enums;
 
@@ -64,6 +65,17 @@ namespace ToolControlGUI.Shared
         protected virtual bool AdvanceCommandCanExecute() => false;
         protected virtual void AdvanceCommandExecute() { }
         protected virtual bool KeyboardCommandCanExecute() => ShowKeyboard;
-        protected virtual void KeyboardCommandExecute() { }
+        protected virtual void KeyboardCommandExecute()
+        {
+            new TouchScreenKeyboardOverlayVM(Info, TouchScreenKeyboardKeySets.FullKeyboard, Title, string.Empty, OnKeyboardEntry, false).Launch();
+        }
+
+        private void OnKeyboardEntry(string text)
+        {
+            if (!string.IsNullOrEmpty(text))
+            {
+                Info.EventManager.GetEvent<UserScanReceivedEvent>().Publish(new UserScanData(text, UserScanSources.Keyboard));
+            }
+        }
     }
 }

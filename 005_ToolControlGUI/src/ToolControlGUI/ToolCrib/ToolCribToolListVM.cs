@@ -87,7 +87,7 @@ namespace ToolControlGUI.ToolCrib
 
         protected override IEnumerable<ToolDisplay> VerificationOnDemandCandidates(int? employeeId)
         {
-            return new List<ToolDisplay>(0);
+            return Tools.Where(t => t.IsIssuedForEmployee(employeeId) && t.VerificationInfo.IsVerificationNeeded()).ToList();
         }
 
         protected override void EditInstanceCommandExecute(object selectedItem)
@@ -100,6 +100,7 @@ namespace ToolControlGUI.ToolCrib
 
         protected override void LaunchToolSearchVM(FilterInventoryPreActivateModes mode)
         {
+            new ToolSearchAtDeviceVM(Tools, mInfo, mode, ShowCurrentUser && mode.IsCurrentUserFilterable() ? Employee?.Id : null, Employee).Launch();
         }
     }
 }

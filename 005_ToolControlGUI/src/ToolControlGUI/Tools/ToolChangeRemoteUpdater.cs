@@ -8,6 +8,7 @@ using ToolControl.Database.ChangeLogging;
 using ToolControl.Database.UpdateManagers;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
+using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
 
 namespace ToolControlGUI.Tools
@@ -18,6 +19,7 @@ namespace ToolControlGUI.Tools
     {
         readonly List<WcfToolChangeUpdate> mUpdates;
         readonly int mDeviceLocationId;
+        IUserDefinedFieldCacheProvider mUdfCache;
 
         public override ConditionLocations ConditionLocation { get; } = ConditionLocations.ToolsGui;
 
@@ -29,12 +31,13 @@ namespace ToolControlGUI.Tools
 
         protected override IDbUpdateManager GetUpdater()
         {
-            return null;
+            return new ToolChangeUpdater(mUpdates, new EventLogInfo { DeviceLocationId = mDeviceLocationId }, mUdfCache);
         }
 
-        public override List<ValidationError> Validate(LogInfo logInfo)
+        public override LogInfo Execute(IDisplayManagerBase info)
         {
-            return new List<ValidationError>(0);
+            mUdfCache = info.UserDefinedFieldCache;
+            return base.Execute(info);
         }
 
         protected override void FireEvents(IEventAggregator eventAggregator)

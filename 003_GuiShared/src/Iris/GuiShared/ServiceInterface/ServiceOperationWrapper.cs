@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net.Sockets;
 using System.ServiceModel;
 using System.ServiceModel.Security;
+using System.Transactions;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
@@ -55,13 +56,35 @@ namespace GuiShared.ServiceInterface
             return new ConditionInfo(ConditionCodes.PASS, location);
         }
 
-        public void TryServiceOp_Exception(ConditionLocations location, Action operation, bool skipAdminLogin = false, bool throwIfNoInterface = true)
+        public void TryServiceOp_Exception(ConditionLocations location, Action operation, bool skipAdminLogin = false, bool throwIfNoInterface = true, bool createNewDbConnection = false)
         {
+            if (createNewDbConnection)
+            {
+                using (new TransactionScope(TransactionScopeOption.Suppress))
+                {
+                    TryServiceOp_Exception(location, operation, skipAdminLogin, throwIfNoInterface);
+                }
+                return;
+            }
             TryServiceOp_Exception<object>(location, () =>
             {
                 operation.Invoke();
                 return default;
             }, skipAdminLogin, throwIfNoInterface);
+        }
+
+        public void TryServiceOp_Exception<TException>(ConditionLocations location, Action operation, bool skipAdminLogin = false, bool throwIfNoInterface = true)
+            where TException : Exception
+        {
+            try
+            {
+                TryServiceOp_Exception(location, operation, skipAdminLogin, throwIfNoInterface);
+            }
+            catch (TException ex) when (!(ex is ToolControlException))
+            {
+                Common.Log.Write(ex);
+                throw new ToolControlException(new ConditionInfo(ConditionCodes.UNHANDLED_EXCEPTION, location, ex.Message), ex);
+            }
         }
 
         protected virtual bool HandleAdminLoginRequired()

@@ -54,7 +54,7 @@ namespace ToolControlGUI.Shared
 									WcfPersonalTool personalTool = null;
 									try
 									{
-										info.ServiceWrapper.TryServiceOp_Exception(ConditionLocations.PersonalToolHotLinkOperation, () =>
+										info.ServiceWrapper.TryServiceOp_Exception<Exception>(ConditionLocations.PersonalToolHotLinkOperation, () =>
 										{
 											personalTool = info.ServiceInterface.GetPersonalTool(needsHomeLocationOption.Id);
 										});
@@ -286,7 +286,7 @@ namespace ToolControlGUI.Shared
 											WcfPersonalTool personalTool = null;
 											try
 											{
-												info.ServiceWrapper.TryServiceOp_Exception(ConditionLocations.PersonalToolInfoJumpToOperation, () =>
+												info.ServiceWrapper.TryServiceOp_Exception<Exception>(ConditionLocations.PersonalToolInfoJumpToOperation, () =>
 												{
 													personalTool = info.ServiceInterface.GetPersonalTool(jumpTarget.Id);
 												});
@@ -469,7 +469,7 @@ namespace ToolControlGUI.Shared
 										WcfPersonalTool personalTool = null;
 										try
 										{
-											info.ServiceWrapper.TryServiceOp_Exception(ConditionLocations.PersonalToolInfoJumpToOperation, () =>
+											info.ServiceWrapper.TryServiceOp_Exception<Exception>(ConditionLocations.PersonalToolInfoJumpToOperation, () =>
 											{
 												personalTool = info.ServiceInterface.GetPersonalTool(typeGroup.First().Id);
 											});
@@ -546,7 +546,7 @@ namespace ToolControlGUI.Shared
 										WcfPersonalTool personalTool = null;
 										try
 										{
-											info.ServiceWrapper.TryServiceOp_Exception(ConditionLocations.PersonalToolInfoJumpToOperation, () =>
+											info.ServiceWrapper.TryServiceOp_Exception<Exception>(ConditionLocations.PersonalToolInfoJumpToOperation, () =>
 											{
 												personalTool = info.ServiceInterface.GetPersonalTool(typeGroup.First().Id);
 											});

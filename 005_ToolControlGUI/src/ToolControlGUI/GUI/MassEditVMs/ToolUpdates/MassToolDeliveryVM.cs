@@ -42,7 +42,7 @@ namespace ToolControlGUI.Tools
                     mInfo.ServiceWrapper.TryServiceOp_Exception(ConditionLocations.PERSONAL_TOOL_GET, () =>
                     {
                         personalTool = mInfo.ServiceInterface.GetPersonalTool(target.Id);
-                    });
+                    }, createNewDbConnection: true);
                 }
                 catch (Exception)
                 {
@@ -174,7 +174,7 @@ namespace ToolControlGUI.Tools
                     mSelectedRecipient.Id,
                     mSelectedLocation.Id,
                     mInfo.GuiType.IsDevice());
-            });
+            }, createNewDbConnection: true);
         }
     }
 

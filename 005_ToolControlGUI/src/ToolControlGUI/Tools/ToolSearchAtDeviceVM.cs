@@ -5,29 +5,27 @@ using System.Linq;
 using System.Windows.Input;
 using GuiShared;
 using GuiShared.ViewModels;
-using ToolControlGUI;
 using ToolControlGUI.Shared;
-using ToolControlGUI.Tools;
 using ToolControlGUI.Tools.DisplayClasses;
 using ToolControlGUI.Tools.Filters;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
 
-namespace ToolControlDevice.Tools
+namespace ToolControlGUI.Tools
 {
     //  The device's tools found by the text typed (part number, serial number, customer id or tag); with an employee id only
     //  the tools issued to that employee; the one chosen opens in the tool editor
     public class ToolSearchAtDeviceVM : AbstractOverlayVM
     {
         private readonly List<ToolDisplay> mTools;
-        private readonly IDeviceInfo mDeviceInfo;
+        private readonly IDisplayManagerInfo mInfo;
         private readonly WcfEmployee mEmployee;
         private string mSearchText = string.Empty;
 
-        public ToolSearchAtDeviceVM(IEnumerable<ToolDisplay> tools, IDeviceInfo info, FilterInventoryPreActivateModes mode, int? employeeId, WcfEmployee employee)
+        public ToolSearchAtDeviceVM(IEnumerable<ToolDisplay> tools, IDisplayManagerInfo info, FilterInventoryPreActivateModes mode, int? employeeId, WcfEmployee employee)
             : base(info)
         {
-            mDeviceInfo = info;
+            mInfo = info;
             mEmployee = employee;
             mTools = tools.Where(t => AbstractToolDisplayListVM.ToolDisplayViewFilter(t, employeeId)).ToList();
             Results = new ObservableCollection<ToolDisplay>(mTools);
@@ -76,7 +74,7 @@ namespace ToolControlDevice.Tools
                 return;
             }
             HardCancel(OverlayFinishTypes.Success);
-            new CommitToolOverlayVM(mDeviceInfo, mEmployee, tool.Id).Launch();
+            new CommitToolOverlayVM(mInfo, mEmployee, tool.Id).Launch();
         }
     }
 }
