@@ -34,6 +34,7 @@ namespace ToolControlGUI
             mInfo = info;
             mOverlayManager = new OverlayManager(info);
             OverlayHost.DataContext = mOverlayManager;
+            HotLinkMenu.SetInfo(this, info);
             mTabController = new TabController(MainTabControl, info, mOverlayManager);
             info.EventManager.GetEvent<HotLinkRequestEvent>().Subscribe(hotLink => mTabController.OnHotLinkRequestEvent(hotLink, ExecuteHotLink), ThreadOption.UIThread, true);
         }
