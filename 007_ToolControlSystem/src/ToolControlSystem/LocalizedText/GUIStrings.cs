@@ -468,5 +468,18 @@ namespace ToolControlSystem.LocalizedText
         public static string SignaturePadNotConnected => ResourceManager.GetString("SignaturePadNotConnected", resourceCulture);
         public static string FullTraining => ResourceManager.GetString("FullTraining", resourceCulture);
         public static string UpdateTrainingImage => ResourceManager.GetString("UpdateTrainingImage", resourceCulture);
+        public static string MiddleInitial => ResourceManager.GetString("MiddleInitial", resourceCulture);
+        public static string CellPhone => ResourceManager.GetString("CellPhone", resourceCulture);
+        public static string TemporaryBadge => ResourceManager.GetString("TemporaryBadge", resourceCulture);
+        public static string PinCode => ResourceManager.GetString("PinCode", resourceCulture);
+        public static string Reactivate => ResourceManager.GetString("Reactivate", resourceCulture);
+        public static string CompleteProcess => ResourceManager.GetString("CompleteProcess", resourceCulture);
+        public static string CreateMissingTools => ResourceManager.GetString("CreateMissingTools", resourceCulture);
+        public static string AssignSelf => ResourceManager.GetString("AssignSelf", resourceCulture);
+        public static string LocateTool => ResourceManager.GetString("LocateTool", resourceCulture);
+        public static string Open => ResourceManager.GetString("Open", resourceCulture);
+        public static string Up => ResourceManager.GetString("Up", resourceCulture);
+        public static string Home => ResourceManager.GetString("Home", resourceCulture);
+        public static string WarningDate => ResourceManager.GetString("WarningDate", resourceCulture);
     }
 }
