@@ -10,13 +10,17 @@ using ToolControlGUI.Employees;
 using ToolControlGUI.Employees.Groups;
 using ToolControlGUI.History;
 using ToolControlGUI.Licensing;
+using ToolControlGUI.Locations;
 using ToolControlGUI.Locations.Templates;
 using ToolControlGUI.MasterTools;
 using ToolControlGUI.MasterTools.MaintenanceTypes;
 using ToolControlGUI.MasterTools.Units;
+using ToolControlGUI.MasterTools.Verifications;
 using ToolControlGUI.Shared;
+using ToolControlGUI.Tools.StatusTypes;
 using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
+using ToolControlSystem.LocalizedEnums;
 using ToolControlSystem.LocalizedText;
 
 namespace ToolControlGUI
@@ -57,9 +61,12 @@ namespace ToolControlGUI
             AddTab(GUIStrings.Employee, HotLinkTargetTypes.EmployeesTab, () => new EmployeesManager(mInfo));
             AddTab(GUIStrings.MasterTools, HotLinkTargetTypes.ToolsTab, () => new MasterToolsManager(mInfo));
             AddTab(GUIStrings.Groups, HotLinkTargetTypes.GroupsTab, () => new GroupsManager(mInfo));
+            AddTab(EnumStrings.HotLinkTargetTypes_LocationsTab, HotLinkTargetTypes.LocationsTab, () => new LocationsManager(mInfo));
             AddTab(GUIStrings.Templates, null, () => new TemplatesManager(mInfo));
             AddTab(GUIStrings.Units, null, () => new UnitsManager(mInfo));
             AddTab(GUIStrings.MaintenanceTypes, null, () => new MaintenanceTypesManager(mInfo));
+            AddTab(GUIStrings.StatusTypes, null, () => new StatusTypesManager(mInfo));
+            AddTab(GUIStrings.Verifications, null, () => new VerificationsManager(mInfo));
             MainTabControl.SelectedIndex = 0;
         }
 

@@ -324,7 +324,7 @@ namespace ToolControlGUI.Locations
                     return false;
 
                 case (LocationTypes.Location):
-                    return permissions[130];
+                    return permissions[(int)Permissions.LocationOrgEdit];
 
                 default:
                     throw new NotImplementedException(String.Format("Location type {0} not implemented", locType));

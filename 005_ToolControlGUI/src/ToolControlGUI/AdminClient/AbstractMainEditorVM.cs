@@ -91,9 +91,14 @@ namespace ToolControlGUI.AdminClient
             mPermissions = GetPermissions(homeLocationId);
             foreach (var editor in mChildEditors)
             {
-                editor.CreateNew(homeLocationId, mPermissions);
+                CreateNew(editor, homeLocationId);
             }
             IsChanged = true;
+        }
+
+        protected virtual void CreateNew(IObjectEditorSubUI editor, int homeLocationId)
+        {
+            editor.CreateNew(homeLocationId, mPermissions);
         }
 
         public virtual void ClearChanges()

@@ -11,6 +11,7 @@ using Common.EventAggregator.Events;
 using GuiShared;
 using GuiShared.GuiUpdaters;
 using ToolControl.Database;
+using ToolControl.Database.ChangeLogging;
 using ToolControl.Database.Update;
 using ToolControlGUI.Shared;
 using ToolControlSystem.DisplayClasses;
@@ -154,6 +155,11 @@ namespace ToolControlGUI.AdminClient
             {
                 CollectionItems.Add(item);
             }
+            OnCollectionItemsChanged();
+        }
+
+        protected virtual void OnCollectionItemsChanged()
+        {
         }
 
         protected void OnItemUpdated(int itemId)
@@ -174,6 +180,7 @@ namespace ToolControlGUI.AdminClient
             {
                 CollectionItems.Add(item);
             }
+            OnCollectionItemsChanged();
             if (wasSelected || (item != null && DetailsControl?.IsNew == true))
             {
                 SelectedScreenObject = item;
@@ -257,6 +264,7 @@ namespace ToolControlGUI.AdminClient
             Log.Write($"Sending update {updater.GetUpdateType()}");
             updater.ValidateUpdate(mInfo);
             updater.SendUpdateToService(mInfo);
+            updater.ManageUpdate(new LogInfo(mInfo.DbConnectionString, -1, DateTime.UtcNow), mInfo.EventManager, false);
             DetailsControl.IsChanged = false;
         }
 

@@ -62,6 +62,7 @@ namespace ToolControlGUI.Locations
           return nameof(Pic_Resources.Toolbox);
         case LocationTypes.Workstation:
         case LocationTypes.RemoteLocation:
+        case LocationTypes.OrgLocation:
           return null;
         default:
           throw new NotImplementedException(locType.ToString());

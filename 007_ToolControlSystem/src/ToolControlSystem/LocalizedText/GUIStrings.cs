@@ -468,5 +468,22 @@ namespace ToolControlSystem.LocalizedText
         public static string SignaturePadNotConnected => ResourceManager.GetString("SignaturePadNotConnected", resourceCulture);
         public static string FullTraining => ResourceManager.GetString("FullTraining", resourceCulture);
         public static string UpdateTrainingImage => ResourceManager.GetString("UpdateTrainingImage", resourceCulture);
+        public static string Toolbox => ResourceManager.GetString("Toolbox", resourceCulture);
+        public static string Locker => ResourceManager.GetString("Locker", resourceCulture);
+        public static string ToolCrib => ResourceManager.GetString("ToolCrib", resourceCulture);
+        public static string Portal => ResourceManager.GetString("Portal", resourceCulture);
+        public static string Cab => ResourceManager.GetString("Cab", resourceCulture);
+        public static string IssueLockOut => ResourceManager.GetString("IssueLockOut", resourceCulture);
+        public static string BackgroundColor => ResourceManager.GetString("BackgroundColor", resourceCulture);
+        public static string Behavior => ResourceManager.GetString("Behavior", resourceCulture);
+        public static string AndonLightBehavior => ResourceManager.GetString("AndonLightBehavior", resourceCulture);
+        public static string SuppressAndonCustomBehavior => ResourceManager.GetString("SuppressAndonCustomBehavior", resourceCulture);
+        public static string PromptForClearAtReturn => ResourceManager.GetString("PromptForClearAtReturn", resourceCulture);
+        public static string AssumeConfirm => ResourceManager.GetString("AssumeConfirm", resourceCulture);
+        public static string ConfirmationType => ResourceManager.GetString("ConfirmationType", resourceCulture);
+        public static string ToolType => ResourceManager.GetString("ToolType", resourceCulture);
+        public static string Notes => ResourceManager.GetString("Notes", resourceCulture);
+        public static string HomeLocation => ResourceManager.GetString("HomeLocation", resourceCulture);
+        public static string InheritedFrom => ResourceManager.GetString("InheritedFrom", resourceCulture);
     }
 }

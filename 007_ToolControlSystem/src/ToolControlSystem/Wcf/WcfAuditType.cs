@@ -10,7 +10,7 @@ namespace ToolControlSystem.Wcf
     /// </summary>
     [Serializable]
     [DataContract]
-    public class WcfAuditType : ILoggable
+    public class WcfAuditType : ILoggable, IScreenObject
     {
         [DataMember]
         [ExcludeFromUpdateTest]
@@ -33,6 +33,8 @@ namespace ToolControlSystem.Wcf
 
         [DataMember]
         public WcfCustomText CustomText { get; set; }
+
+        public string DisplayName => Name;
 
         public string LogInfo()
         {

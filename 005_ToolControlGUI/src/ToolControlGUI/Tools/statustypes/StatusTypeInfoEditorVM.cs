@@ -68,7 +68,7 @@ namespace ToolControlGUI.Tools.StatusTypes
 			using (DbConnection conn = DalFactory.GetDbConnection(mInfo.DbConnectionString))
 			{
 				conn.Open();
-				this.CanEditInfo = new ProfileDb(conn).GetEmployeeCombinedPermissions(mInfo.CurrentEmployee.Id, EventLog.ROOT_LOCATION_ID)[513];
+				this.CanEditInfo = new ProfileDb(conn).GetEmployeeCombinedPermissions(mInfo.CurrentEmployee.Id, EventLog.ROOT_LOCATION_ID)[(int)Permissions.SystemConfigEdit];
 			}
 			this.ChangeColorCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ChangeColor, HandlerType.ErrorCause, true)
 			{
