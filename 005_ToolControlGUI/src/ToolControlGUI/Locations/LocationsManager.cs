@@ -86,7 +86,15 @@ namespace ToolControlGUI.Locations
 
         private void OnSelectedScreenObjectChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == nameof(SelectedScreenObject) && SelectedScreenObject != null && FindNode(mTreeView, SelectedScreenObject.Id)?.IsSelected != true)
+            if (e.PropertyName != nameof(SelectedScreenObject))
+            {
+                return;
+            }
+            if (SelectedScreenObject == null)
+            {
+                ForEachNode(mTreeView, node => node.IsSelected = false);
+            }
+            else if (FindNode(mTreeView, SelectedScreenObject.Id)?.IsSelected != true)
             {
                 OnCollectionItemsChanged();
             }
