@@ -11,6 +11,7 @@ using Common.EventAggregator.Events;
 using GuiShared;
 using GuiShared.GuiUpdaters;
 using ToolControl.Database;
+using ToolControl.Database.ChangeLogging;
 using ToolControl.Database.Update;
 using ToolControlGUI.Shared;
 using ToolControlSystem.DisplayClasses;
@@ -162,6 +163,11 @@ namespace ToolControlGUI.AdminClient
             {
                 CollectionItems.Add(item);
             }
+            OnCollectionItemsChanged();
+        }
+
+        protected virtual void OnCollectionItemsChanged()
+        {
         }
 
         protected void OnItemUpdated(int itemId)
@@ -182,6 +188,7 @@ namespace ToolControlGUI.AdminClient
             {
                 CollectionItems.Add(item);
             }
+            OnCollectionItemsChanged();
             if (wasSelected || (item != null && DetailsControl?.IsNew == true))
             {
                 SelectedScreenObject = item;
@@ -265,6 +272,7 @@ namespace ToolControlGUI.AdminClient
             Log.Write($"Sending update {updater.GetUpdateType()}");
             updater.ValidateUpdate(mInfo);
             updater.SendUpdateToService(mInfo);
+            updater.ManageUpdate(new LogInfo(mInfo.DbConnectionString, -1, DateTime.UtcNow), mInfo.EventManager, false);
             DetailsControl.IsChanged = false;
         }
 
