@@ -32,7 +32,7 @@ namespace ToolControl.Database.DisplayClasses
             mIssuedTime = issuedTime;
         }
         public string Details => $"{PartNumber} ({DeviceLocationName})\n" +
-                                 $"{LocalizedText.GUIStrings.Issued}: {ToolControlSystem.DisplayClasses.IssuedToolDisplay.FormatWorkLocationInfoString(mWorkLocationName, mGenericLocationName, mWorkOrder)}\n" +
+                                 $"{ToolControlSystem.LocalizedText.GUIStrings.Issued}: {ToolControlSystem.DisplayClasses.IssuedToolDisplay.FormatWorkLocationInfoString(mWorkLocationName, mGenericLocationName, mWorkOrder)}\n" +
                                  $"{EmployeeName} @ {mIssuedTime.ToLocalTime()}";
         public string DeviceLocationName { get; }
         public string EmployeeName { get; }

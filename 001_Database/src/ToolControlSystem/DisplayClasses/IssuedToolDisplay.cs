@@ -1,5 +1,7 @@
 using System;
+using System.Linq;
 using Common;
+using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
 
 namespace ToolControlSystem.DisplayClasses
@@ -45,6 +47,19 @@ namespace ToolControlSystem.DisplayClasses
             LocationGeneric = locationGeneric;
             WorkOrder = workOrder;
             OnPropertyChanged(string.Empty);
+        }
+
+        /// <summary>
+        /// Where a tool is issued to: the work location, its generic location and the work order, those given
+        /// </summary>
+        public static string FormatWorkLocationInfoString(string workLocationName, string genericLocationName, string workOrder)
+        {
+            var info = string.Join(" / ", new[] { workLocationName, genericLocationName }.Where(n => !string.IsNullOrWhiteSpace(n)));
+            if (!string.IsNullOrWhiteSpace(workOrder))
+            {
+                info = (info.Length > 0 ? info + " " : string.Empty) + $"({GUIStrings.WorkOrder}: {workOrder})";
+            }
+            return info;
         }
     }
 }

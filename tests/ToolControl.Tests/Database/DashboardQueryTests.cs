@@ -1,0 +1,53 @@
+using System;
+using System.Linq;
+using ToolControl.Database.DisplayClasses;
+using ToolControl.Database.Update;
+using ToolControl.Database.UpdateManagers;
+using ToolControlSystem.Enums;
+using ToolControlSystem.Wcf;
+using Xunit;
+
+namespace ToolControl.Tests.Database
+{
+    public class DashboardQueryTests : IDisposable
+    {
+        private readonly UpdateRig mRig = new UpdateRig("TC000042");
+
+        public void Dispose() => mRig.Dispose();
+
+        private void Issue(int toolId, int employeeId, int workLocationId)
+        {
+            mRig.AddTool(toolId, toolId, IssueBehavior.Durable);
+            new IssuedToolDb(mRig.Connection).Add(new WcfIssuedTool { ToolId = toolId, LoggingToolId = toolId, EmployeeId = employeeId, LocationId = workLocationId, IssuedTime = DateTime.UtcNow, Quantity = 1 });
+        }
+
+        [Fact]
+        public void SystemStatusAndWorkLocationListCountTheToolsIssuedAtEachWorkLocation()
+        {
+            foreach (var id in new[] { 10, 11 })
+            {
+                mRig.Run(new LocationUpdater(new WcfLocationUpdate { Location = new WcfLocation(LocationTypes.WorkLocation) { Id = id, Name = "W" + id }, ParentId = 1 }, false, null));
+            }
+            new EmployeeDb(mRig.Connection).Add(new WcfEmployee { Id = 7, LastName = "Lee", HomeLocationId = 1 });
+            new EmployeeDb(mRig.Connection).Add(new WcfEmployee { Id = 8, LastName = "Kim", HomeLocationId = 1 });
+            Issue(20, 1, 10);
+            Issue(21, 7, 10);
+            Issue(22, 8, 11);
+            Issue(23, 8, 11);
+            Issue(24, 8, 11);
+            mRig.Execute($"INSERT INTO ToolStatus (ToolID, StatusID, DateApplied) VALUES (22, {(int)ToolStatuses.Overdue}, '2024-01-01')");
+
+            SystemStatusDataDisplay status = null;
+            IssuedToolTempDb.ExecuteAction(mRig.ConnectionString, 1, (connection, db) =>
+            {
+                status = db.GetTotalSystemStatusDisplay();
+                var rows = db.GetWorkLocationStatusList(1);
+                Assert.Equal(new[] { (11, 3, 1, 1, 1), (10, 2, 2, 0, 1) },
+                    rows.Select(r => (r.ObjectId, r.IssuedCount, r.IssuedUsersCount, r.AlertCount, r.IssuedFromDevicesCount)));
+                Assert.Equal(new[] { (2, 5, 3, 1) }, db.GetDeviceStatusList(1).Select(r => (r.ObjectId, r.IssuedCount, r.IssuedUsersCount, r.AlertCount)));
+            });
+
+            Assert.Equal((5, 3, 1, 1, 0), (status.ToolsIssued, status.UsersWithIssued, status.DevicesWithIssued, status.ToolsIssuedAlerts, status.ToolsIssuedManagedOutOfBox));
+        }
+    }
+}
