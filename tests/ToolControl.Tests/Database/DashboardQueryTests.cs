@@ -21,8 +21,10 @@ namespace ToolControl.Tests.Database
             new IssuedToolDb(mRig.Connection).Add(new WcfIssuedTool { ToolId = toolId, LoggingToolId = toolId, EmployeeId = employeeId, LocationId = workLocationId, IssuedTime = DateTime.UtcNow, Quantity = 1 });
         }
 
-        [Fact]
-        public void SystemStatusAndWorkLocationListCountTheToolsIssuedAtEachWorkLocation()
+        /// <summary>
+        /// Tools 20, 21 issued at work location 10 (employees 1, 7), 22-24 at 11 (employee 8), 22 overdue; all from device 2
+        /// </summary>
+        private void IssueAtTwoWorkLocations()
         {
             foreach (var id in new[] { 10, 11 })
             {
@@ -36,6 +38,12 @@ namespace ToolControl.Tests.Database
             Issue(23, 8, 11);
             Issue(24, 8, 11);
             mRig.Execute($"INSERT INTO ToolStatus (ToolID, StatusID, DateApplied) VALUES (22, {(int)ToolStatuses.Overdue}, '2024-01-01')");
+        }
+
+        [Fact]
+        public void SystemStatusAndWorkLocationListCountTheToolsIssuedAtEachWorkLocation()
+        {
+            IssueAtTwoWorkLocations();
 
             SystemStatusDataDisplay status = null;
             IssuedToolTempDb.ExecuteAction(mRig.ConnectionString, 1, (connection, db) =>
@@ -48,6 +56,20 @@ namespace ToolControl.Tests.Database
             });
 
             Assert.Equal((5, 3, 1, 1, 0), (status.ToolsIssued, status.UsersWithIssued, status.DevicesWithIssued, status.ToolsIssuedAlerts, status.ToolsIssuedManagedOutOfBox));
+        }
+
+        [Fact]
+        public void FilteredOnAWorkLocationOnlyItsToolsCountAndManagedOutOfBoxToolsCountApart()
+        {
+            IssueAtTwoWorkLocations();
+            mRig.Execute($"UPDATE StatusTypes SET HideIssuedTool = 1 WHERE ID = {(int)ToolStatuses.Overdue}");
+
+            IssuedToolTempDb.ExecuteAction(mRig.ConnectionString, 11, (connection, db) =>
+            {
+                var status = db.GetFilteredSystemStatusDisplay();
+                Assert.Equal((3, 1, 1), (status.ToolsIssued, status.ToolsIssuedAlerts, status.ToolsIssuedManagedOutOfBox));
+                Assert.Equal(new[] { (11, 0, 3), (10, 0, 2) }, db.GetWorkLocationStatusList(1).Select(r => (r.ObjectId, r.AlertCount, r.IssuedCount)));
+            });
         }
     }
 }

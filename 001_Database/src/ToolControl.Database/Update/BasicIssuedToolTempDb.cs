@@ -7,7 +7,7 @@ namespace ToolControl.Database.Update
 {
     /// <summary>
     /// The issued tools the dashboard counts, copied into temporary tables of one connection: every issued tool (system), those
-    /// issued from devices under the filter location (filtered), and of each the tools managed out of box (a status that hides the
+    /// issued from devices or to work locations under the filter location (filtered), and of each the tools managed out of box (a status that hides the
     /// issued tool)
     /// </summary>
     public class BasicIssuedToolTempDb
@@ -58,7 +58,8 @@ WHERE it.ToolID IN
    WHERE st.HideIssuedTool = 1
 )";
             var filtered = @"
-t.DeviceLocationID IN (SELECT Descendant FROM LocationsClosure WHERE Ancestor = @filterLocationId)";
+(t.DeviceLocationID IN (SELECT Descendant FROM LocationsClosure WHERE Ancestor = @filterLocationId)
+ OR it.LocationID IN (SELECT Descendant FROM LocationsClosure WHERE Ancestor = @filterLocationId))";
 
             NonQuery(mDbConnection, $"CREATE TEMP TABLE {ISSUED_SYSTEM_TEMP_TABLE_NAME} AS {issuedTools}");
             NonQuery(mDbConnection, $"CREATE TEMP TABLE {OUTOFBOX_SYSTEM_TEMP_TABLE_NAME} AS {issuedTools} {outOfBox}");

@@ -744,5 +744,6 @@ namespace ToolControlSystem.Enums
         ToolboxCalibrationNotAvailable,
         MainMenuVM_EditEmployee,
         RotaryTambourBinNavigationVM,
+        WidgetManagerRefresh,
     }
 }

@@ -279,5 +279,10 @@ namespace ToolControlSystem.Interfaces
         [OperationContract]
         [FaultContract(typeof(CustomFault))]
         WcfToolDisplay[] GetToolsByTrackingId(int trackingId);
+
+        //  A tracking bag made for the tag, or the bag with the tag deleted (the service runs TrackingBagUpdater); returns the bag's id
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        int TrackingBagUpdate(string bagTag, bool isDeleting);
     }
 }

@@ -468,5 +468,6 @@ namespace ToolControlSystem.LocalizedText
         public static string SignaturePadNotConnected => ResourceManager.GetString("SignaturePadNotConnected", resourceCulture);
         public static string FullTraining => ResourceManager.GetString("FullTraining", resourceCulture);
         public static string UpdateTrainingImage => ResourceManager.GetString("UpdateTrainingImage", resourceCulture);
+        public static string Total => ResourceManager.GetString("Total", resourceCulture);
     }
 }

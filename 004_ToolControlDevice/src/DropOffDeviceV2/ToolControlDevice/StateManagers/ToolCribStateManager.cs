@@ -14,7 +14,6 @@ using ToolControlGUI.Locations.WorkLocations;
 using ToolControlGUI.Licensing;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Shared.Importers;
-using ToolControlGUI.ToolCrib.TrackingBags;
 using ToolControlGUI.Tools;
 using ToolControlGUI.Tools.DisplayClasses;
 using ToolControlGUI.Tools.Importer;
