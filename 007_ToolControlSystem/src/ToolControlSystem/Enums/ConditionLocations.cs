@@ -762,5 +762,6 @@ namespace ToolControlSystem.Enums
         VerificationsManagerSelection,
         VerificationsManagerCancel,
         VerificationsManagerRefresh,
+        WidgetManagerRefresh,
     }
 }

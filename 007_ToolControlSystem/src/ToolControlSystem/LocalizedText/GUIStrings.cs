@@ -514,5 +514,6 @@ namespace ToolControlSystem.LocalizedText
         public static string Notes => ResourceManager.GetString("Notes", resourceCulture);
         public static string HomeLocation => ResourceManager.GetString("HomeLocation", resourceCulture);
         public static string InheritedFrom => ResourceManager.GetString("InheritedFrom", resourceCulture);
+        public static string Total => ResourceManager.GetString("Total", resourceCulture);
     }
 }
