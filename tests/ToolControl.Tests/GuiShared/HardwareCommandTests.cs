@@ -22,6 +22,15 @@ namespace ToolControl.Tests.GuiShared
             }
         }
 
+        private sealed class RebootCommand : AbstractCommandProvider
+        {
+            public RebootCommand(System.Action<CommandResults> callback)
+                : base(HardwareCommands.RESET_ARM, callback, isExpectingResponse: false, timeoutMillseconds: 60000)
+            {
+                mPayload = new byte[] { 0xA3 };
+            }
+        }
+
         private readonly CommandExchangePair mPair = new CommandExchangePair();
         private readonly BlockingCollection<(HardwareCommands Command, byte[] Payload)> mAtBoard = new BlockingCollection<(HardwareCommands, byte[])>();
 
@@ -66,6 +75,22 @@ namespace ToolControl.Tests.GuiShared
             Assert.Equal(HardwareCommands.DoorStatus, NextAtBoard().Command);
             mPair.RightSide.CommandSend(HardwareCommands.ResponseCmd, new byte[] { 0, (byte)HardwareResponseCodes.LockFailure });
             Assert.Equal(CommandResults.Error, await second.Task.WaitAsync(System.TimeSpan.FromSeconds(15)));
+        }
+
+        [Fact]
+        public async Task Command_ExpectingNoAnswer_FinishesOnceSent_AndTheQueuedOneGoesOut()
+        {
+            using var board = new Board(mPair.LeftSide);
+            var first = new TaskCompletionSource<CommandResults>();
+            var second = new TaskCompletionSource<CommandResults>();
+            board.SendCommandToDevice(new RebootCommand(r => first.SetResult(r)));
+            board.SendCommandToDevice(new DoorStatusRequestCommand(r => second.SetResult(r)));
+
+            Assert.Equal(HardwareCommands.RESET_ARM, NextAtBoard().Command);
+            Assert.Equal(CommandResults.Success, await first.Task.WaitAsync(System.TimeSpan.FromSeconds(15)));
+            Assert.Equal(HardwareCommands.DoorStatus, NextAtBoard().Command);
+            mPair.RightSide.CommandSend(HardwareCommands.ResponseCmd, new byte[] { 0, (byte)HardwareResponseCodes.Success });
+            Assert.Equal(CommandResults.Success, await second.Task.WaitAsync(System.TimeSpan.FromSeconds(15)));
         }
 
         [Fact]

@@ -17,6 +17,7 @@ namespace ToolControlDevice.Hardware.Commands
         public HardwareResponseCodes Response { get; private set; }
         public string DeviceID { get; set; }
         public int TimeoutMillisecs { get; set; }
+        public bool IsExpectingResponse { get; } = true;
 
         protected CommandResults mResult = CommandResults.NO_RESPONSE;
 
@@ -31,6 +32,8 @@ namespace ToolControlDevice.Hardware.Commands
         protected AbstractCommandProvider(HardwareCommands command, Action<CommandResults> callback, bool isExpectingResponse, int timeoutMillseconds, bool logSuccessResponse = true)
             : this(command, callback, logSuccessResponse, timeoutMillseconds)
         {
+            IsExpectingResponse = isExpectingResponse;
+            mResult = isExpectingResponse ? mResult : CommandResults.SUCCESS;
         }
         
         public HardwareCommands GetHardwareCommand()

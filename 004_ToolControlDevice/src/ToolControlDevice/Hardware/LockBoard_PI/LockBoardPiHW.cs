@@ -2,7 +2,7 @@ using GuiShared.Device.Hardware;
 using GuiShared.Device.Hardware.Mocks;
 using GuiShared.Device.Hardware.BatteryStatus;
 using GuiShared.Device.Hardware.LockStatus;
-using ToolControlDevice.Hardware.Commands;
+using GuiShared.Device.Hardware.Commands;
 using ToolControlDevice.Hardware.DrawerState;
 using GuiShared.Device.Hardware.Interfaces;
 using ToolControlSystem.Enums;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using Common;
 using Common.Timers;
 using GuiShared.Device.Hardware.Interfaces;
@@ -8,7 +9,8 @@ using ToolControlHardware.Communication.Commands;
 namespace GuiShared.Device.Hardware.Commands
 {
     //  Sends one command at a time to a board; the response goes to the pending command, a command
-    //  without response is sent again up to the retry attempts, then finishes with its timeout result.
+    //  without response is sent again up to the retry attempts, then finishes with its timeout result;
+    //  a command that expects no response finishes once sent.
     public abstract class AbstractCommandExecutor<TCmd> : IDisposable
     {
         protected readonly IHardwareInterface mHardwareInterface;
@@ -99,9 +101,19 @@ namespace GuiShared.Device.Hardware.Commands
         //------------------------------------------------------------------------------------------
         private void StartCommand(IGenericCommandProvider<TCmd> provider)
         {
+            provider.DeviceID = provider.DeviceID ?? mDeviceName;
+            if (!provider.IsExpectingResponse)
+            {
+                mHardwareInterface.CommandSend((HardwareCommands)Convert.ToInt32(provider.GetHardwareCommand()), provider.GetCommandPayload());
+                Task.Run(() => Finish(provider));
+                if (mCommandQueue.Count > 0)
+                {
+                    StartCommand(mCommandQueue.Dequeue());
+                }
+                return;
+            }
             mPendingCommand = provider;
             mSendCount = 0;
-            provider.DeviceID = provider.DeviceID ?? mDeviceName;
             Send();
         }
 

@@ -11,6 +11,7 @@ namespace GuiShared.Device.Hardware.Commands
         public HardwareResponseCodes Response { get; private set; }
         public string DeviceID { get; set; }
         public int TimeoutMillisecs { get; set; }
+        public bool IsExpectingResponse { get; } = true;
 
         protected CommandResults mResult = CommandResults.Timeout;
         protected byte[] mPayload;
@@ -23,6 +24,13 @@ namespace GuiShared.Device.Hardware.Commands
             mCommand = command;
             mLogSuccessResponse = logSuccessResponse;
             TimeoutMillisecs = timeoutMillisecs;
+        }
+
+        protected AbstractCommandProvider(HardwareCommands command, Action<CommandResults> callback, bool isExpectingResponse, int timeoutMillseconds, bool logSuccessResponse = true)
+            : this(command, callback, logSuccessResponse, timeoutMillseconds)
+        {
+            IsExpectingResponse = isExpectingResponse;
+            mResult = isExpectingResponse ? mResult : CommandResults.Success;
         }
 
 

@@ -14,7 +14,7 @@ namespace GuiShared.Device.Hardware.Commands
         /// </summary>
         /// <param name="isEjectMode">true to enable battery eject mode, false to disable it</param>
         public SetBatteryEjectModeCommand(bool isEjectMode, System.Action<GuiShared.Device.Hardware.CommandResults> callback) :
-            base(HardwareCommands.BATTERY_EJECT_ENABLE, callback, timeoutMillisecs: INITIAL_TIMEOUT)
+            base(HardwareCommands.BATTERY_EJECT_ENABLE, callback, isExpectingResponse: true, timeoutMillseconds: INITIAL_TIMEOUT)
         {
 
             int state = isEjectMode ? 1 : 0;

@@ -17,7 +17,7 @@ namespace GuiShared.Device.Hardware.Commands
         /// Class constructor
         /// </summary>
         public UnlockDoorCommand(System.Action<GuiShared.Device.Hardware.CommandResults> callback, int timeoutMillisecs = INITIAL_TIMEOUT) :
-            base(HardwareCommands.LOCKING_RELAY_CONTROL, callback, timeoutMillisecs: timeoutMillisecs)
+            base(HardwareCommands.LOCKING_RELAY_CONTROL, callback, isExpectingResponse: true, timeoutMillseconds: timeoutMillisecs)
         {
 
             mPayload = new byte[] { 1 };

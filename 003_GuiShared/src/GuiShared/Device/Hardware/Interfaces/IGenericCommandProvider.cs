@@ -7,6 +7,7 @@ namespace GuiShared.Device.Hardware.Interfaces
         Action<CommandResults> ResultsCallback { get; set; }
         string DeviceID { get; set; }
         int TimeoutMillisecs { get; set; }
+        bool IsExpectingResponse => true;
 
         TCmd GetHardwareCommand();
         byte[] GetCommandPayload();

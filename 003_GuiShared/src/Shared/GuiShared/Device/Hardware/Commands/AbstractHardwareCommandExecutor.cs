@@ -4,10 +4,9 @@ using System.Linq;
 using Common;
 using GuiShared.Device.Hardware;
 using GuiShared.Device.Hardware.Interfaces;
-using GuiShared.Device.Hardware.Commands;
 using ToolControlHardware.Communication.Commands;
 
-namespace ToolControlDevice.Hardware.Commands
+namespace GuiShared.Device.Hardware.Commands
 {
     public abstract class AbstractHardwareCommandExecutor : AbstractCommandExecutor<HardwareCommands>, IHardwareCommandExecuter
     {
