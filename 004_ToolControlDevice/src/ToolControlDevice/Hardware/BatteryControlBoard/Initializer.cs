@@ -2,19 +2,16 @@ using GuiShared.Device.Hardware;
 using GuiShared.Device.Hardware.BatteryControlBoard;
 using GuiShared.Device.Hardware.Commands;
 using ToolControlDevice.Hardware.BaseClasses;
+using ToolControlDevice.Stubs;
 using ToolControlHardware.Communication.Commands;
-using ToolControlHardware.LockBoardPi;
 using ToolControlSystem.Enums;
-using HardwareInterface = ToolControlDevice.Hardware.LockBoard_PI.HardwareInterface;
 
 namespace ToolControlDevice.Hardware.BatteryControlBoard
 {
-    //  Starts a locker's battery-control board through the lock board program on this machine: connects, then asks for
-    //  the door's state; the hardware layer gets the board's batteries, door and system power
+    //  Starts a locker's battery-control board (here its stand-in, on the far side of an in-process link): connects, then
+    //  asks for the door's state; the hardware layer gets the board's batteries, door and system power
     public class Initializer : AbstractLockBoardInitializer
     {
-        private const string LOCK_BOARD_ADDRESS = "localhost";
-
         private readonly ILockerHalBatteryControlBoard mHal;
         private readonly FirmwareVersions mVersions;
         private readonly BatteryControlConfig mConfig;
@@ -32,11 +29,11 @@ namespace ToolControlDevice.Hardware.BatteryControlBoard
 
         protected override ICommandExchanger CreateConnection()
         {
-            var port = new LockBoardSettings().Port;
-            mVersions.BatteryControlBoard = $"{LOCK_BOARD_ADDRESS}:{port}";
-            var connection = new HardwareInterface(LOCK_BOARD_ADDRESS, port);
-            mBoard = new BatteryControlHW(connection, mConfig);
-            return connection;
+            var link = new CommandExchangePair();
+            new StandInBatteryControlBoard(link.RightSide);
+            mVersions.BatteryControlBoard = nameof(StandInBatteryControlBoard);
+            mBoard = new BatteryControlHW(link.LeftSide, mConfig);
+            return link.LeftSide;
         }
 
         //------------------------------------------------------------------------------------------
