@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using GuiShared.Device.Hardware;
+using GuiShared.Device.Hardware.BatteryStatus;
 using GuiShared.Device.Hardware.Interfaces;
 using ToolControlDevice.Hardware.CameraBoard;
 using ToolControlHardware.Communication.Commands;
@@ -13,6 +14,7 @@ namespace ToolControlDevice.Hardware.Toolbox
     {
         IDrawerStateChangeEventProvider DrawerStateChangeProvider { get; }
         ILockStatusProvider LockStatusInterface { get; }
+        IBatteryStatusProvider BatteryStatusInterface { get; }
         IHardwareCommandExecuter SetSystemModeInterface { get; }
         List<CameraCalibrationData> CameraCalibrationDataSet { get; }
         bool SupportsSetSystemMode { get; }

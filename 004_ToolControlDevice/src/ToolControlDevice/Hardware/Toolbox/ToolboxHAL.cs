@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using GuiShared.Device.Hardware;
+using GuiShared.Device.Hardware.BatteryStatus;
 using GuiShared.Device.Hardware.Interfaces;
 using ToolControlDevice.Hardware.CameraBoard;
 using ToolControlDevice.Hardware.Commands;
@@ -16,11 +17,13 @@ namespace ToolControlDevice.Hardware.Toolbox
     {
         private readonly string mAddress;
         private readonly int mPort;
+        private BatteryControlConfig mBatteryConfig;
 
         public LockBoardPiHW LockBoard { get; private set; }
 
         public IDrawerStateChangeEventProvider DrawerStateChangeProvider => LockBoard?.DrawerStateChangeEventProvider;
         public ILockStatusProvider LockStatusInterface => LockBoard?.LockStatusProvider;
+        public IBatteryStatusProvider BatteryStatusInterface => LockBoard?.BatteryStatusProvider;
         public IHardwareCommandExecuter SetSystemModeInterface => LockBoard;
         public List<CameraCalibrationData> CameraCalibrationDataSet { get; } = new List<CameraCalibrationData>();
         public bool SupportsSetSystemMode => LockBoard != null;
@@ -41,6 +44,7 @@ namespace ToolControlDevice.Hardware.Toolbox
         //------------------------------------------------------------------------------------------
         public IHardwareInitializer GetInitializer(WcfDeviceParameters deviceParameters)
         {
+            mBatteryConfig = (BatteryControlConfig)deviceParameters.RechargeableHardwareConfig;
             return new ToolboxInitializer(this);
         }
 
@@ -49,7 +53,7 @@ namespace ToolControlDevice.Hardware.Toolbox
         {
             LockBoard?.Dispose();
             var hwInterface = new HardwareInterface(mAddress, mPort);
-            LockBoard = new LockBoardPiHW(hwInterface, BatteryControlConfig.None);
+            LockBoard = new LockBoardPiHW(hwInterface, mBatteryConfig);
             return hwInterface;
         }
 

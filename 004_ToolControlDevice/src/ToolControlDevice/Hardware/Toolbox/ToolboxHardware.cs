@@ -77,7 +77,7 @@ namespace ToolControlDevice.Hardware.Toolbox
         public void LogOut(bool useLowPowerMode, bool wasLoggedInWithErrorState, object hardwareMonitor, Action<ConditionCodes, object> resultCallback, bool suppressAlertWarning = false)
         {
             LogOutPending = true;
-            SecureHardware(result =>
+            SetSystemMode(useLowPowerMode ? SystemModes.Sleep : SystemModes.Lock, result =>
             {
                 LogOutPending = false;
                 resultCallback(result, hardwareMonitor);
@@ -87,7 +87,7 @@ namespace ToolControlDevice.Hardware.Toolbox
         //------------------------------------------------------------------------------------------
         public void SetBatteryEjectMode(bool isEjectMode, bool isUserRequest, Action<ConditionCodes> resultCallback)
         {
-            resultCallback(ConditionCodes.NotSupportedError);
+            HardwareLayer.BatteryStatusInterface.SetBatteryEjectMode(isEjectMode, isUserRequest, resultCallback);
         }
 
         //------------------------------------------------------------------------------------------
