@@ -26,10 +26,11 @@ namespace GuiShared
         /// <param name="tracK">log each use of the command</param>
         /// <param name="withParam">whether the command can run at all</param>
         /// <param name="requiresSelection">the command runs only with a parameter (a selected item)</param>
+        /// <param name="localOverlayInstance">the overlay the command launches is made on this program's UI thread, whichever thread runs the command</param>
         public ICommand Create(Action<object> executeMethod, ConditionLocations valueLocation, HandlerType handlerType = HandlerType.DisplayOverlay,
-            bool tracK = false, bool withParam = true, bool requiresSelection = false)
+            bool tracK = false, bool withParam = true, bool requiresSelection = false, bool localOverlayInstance = false)
         {
-            return new FactoryCommand(this, executeMethod, p => withParam && (!requiresSelection || p != null), valueLocation, handlerType, tracK);
+            return new FactoryCommand(this, executeMethod, p => withParam && (!requiresSelection || p != null), valueLocation, handlerType, tracK, localOverlayInstance);
         }
 
         public ICommand Create<TSource, TProperty>(Action<object> executeMethod, TSource source, Func<TSource, TProperty> property, Func<TProperty, bool> canExecute,
@@ -72,10 +73,12 @@ namespace GuiShared
             private readonly ConditionLocations mLocation;
             private readonly HandlerType mHandlerType;
             private readonly bool mTrack;
+            private readonly bool mLocalOverlayInstance;
 
             public event EventHandler CanExecuteChanged;
 
-            public FactoryCommand(CommandFactory factory, Action<object> execute, Predicate<object> canExecute, ConditionLocations location, HandlerType handlerType, bool track)
+            public FactoryCommand(CommandFactory factory, Action<object> execute, Predicate<object> canExecute, ConditionLocations location, HandlerType handlerType, bool track,
+                bool localOverlayInstance = false)
             {
                 mFactory = factory;
                 mExecute = execute;
@@ -83,6 +86,7 @@ namespace GuiShared
                 mLocation = location;
                 mHandlerType = handlerType;
                 mTrack = track;
+                mLocalOverlayInstance = localOverlayInstance;
                 lock (factory.mCommands)
                 {
                     factory.mCommands.Add(new WeakReference<FactoryCommand>(this));
@@ -96,6 +100,12 @@ namespace GuiShared
 
             public void Execute(object parameter)
             {
+                var context = mFactory.mUiContext;
+                if (mLocalOverlayInstance && context != null && context != SynchronizationContext.Current)
+                {
+                    context.Post(s => Execute(parameter), null);
+                    return;
+                }
                 if (mTrack)
                 {
                     Log.Write(Log.Type.Activity, $"Command {mLocation}");

@@ -151,5 +151,17 @@ namespace ToolControl.Tests.GuiShared
             Assert.Equal(OverlayFinishTypes.Timeout, Next<MessageOverlayVM>().FinishType);
             Assert.False(answers.TryTake(out _, 200));
         }
+
+        [Fact]
+        public void Message_ClearingASelection_AnswersItsCallback_AlsoWhenCancelledFromOutside()
+        {
+            var info = Info.Create(mShown);
+            var answers = new List<string>();
+            var message = new MessageOverlayVM("Locked out", info, () => answers.Add("cleared"), clearSelectionOnClose: true);
+            message.Launch();
+            message.HardCancel();
+
+            Assert.Equal(new[] { "cleared" }, answers);
+        }
     }
 }

@@ -12,13 +12,15 @@ namespace GuiShared.ViewModels
         private readonly object mCallbackLock = new object();
         private readonly bool mWriteToFile;
         private readonly bool mSpeakMessage;
+        private readonly bool mClearSelectionOnClose;
         private Action mCallback;
 
         /// <param name="writeToFile">log the message (as DialogOverlayVM)</param>
         /// <param name="speakMessage">have the message spoken when it shows</param>
         /// <param name="touchButtonText">the message itself is the button that closes it</param>
+        /// <param name="clearSelectionOnClose">the callback clears the selection the message is about: it runs however the message closes</param>
         public MessageOverlayVM(string message, IDisplayManagerBase info, Action callback = null, int messageAutoTimeout = 0,
-            bool writeToFile = true, bool speakMessage = false, bool touchButtonText = false)
+            bool writeToFile = true, bool speakMessage = false, bool touchButtonText = false, bool clearSelectionOnClose = false)
             : base(info, messageAutoTimeout)
         {
             Message = message;
@@ -26,6 +28,7 @@ namespace GuiShared.ViewModels
             mWriteToFile = writeToFile;
             mSpeakMessage = speakMessage;
             TouchButtonText = touchButtonText;
+            mClearSelectionOnClose = clearSelectionOnClose;
             CloseCommand = info.CommandFactory.Create(x => Close(), ConditionLocations.SelectCommand, HandlerType.DisplayOverlay_Background, writeToFile);
         }
 
@@ -55,7 +58,7 @@ namespace GuiShared.ViewModels
         protected override void OnFinished()
         {
             base.OnFinished();
-            if (FinishType == OverlayFinishTypes.ChildVmTimedOut || FinishType == OverlayFinishTypes.Upgrading)
+            if (mClearSelectionOnClose || FinishType == OverlayFinishTypes.ChildVmTimedOut || FinishType == OverlayFinishTypes.Upgrading)
             {
                 InvokeCallback();
             }

@@ -203,7 +203,8 @@ namespace GuiShared.Device.Hardware.BatteryStatus
                 executeMethod: x => new BatteryDetailsOverlayVM(this, mInfo).Launch(),
                 valueLocation: ConditionLocations.Wincc_TouchscreenPageDefineBattery_LaunchDetailsScreen_WindowsCommandSendingOut,
                 handlerType: HandlerType.DisplayOverlay_Background,
-                requiresSelection: true);
+                requiresSelection: true,
+                localOverlayInstance: true);
         }
 
         private void SetBatteryEjectModeCommandExecute()

@@ -118,7 +118,8 @@ namespace ToolControlDevice.Hardware.LockerHub.Issue
                     (
                         GUIStrings.IssuedToolStatusLockoutForbiddenWarning + ":\n" + extraLockedOutToolsMessage,
                         deviceInfo,
-                        () => { cancelCallback?.Invoke(lockedOutTools); }
+                        () => { cancelCallback?.Invoke(lockedOutTools); },
+                        clearSelectionOnClose: true
                     ).Launch();
                 }
             }
