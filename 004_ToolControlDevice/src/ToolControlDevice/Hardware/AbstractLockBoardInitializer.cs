@@ -7,7 +7,7 @@ using ToolControlSystem.Enums;
 
 namespace ToolControlDevice.Hardware
 {
-    //  Starts a board reached through the lock board program: connects, waits for the connection at most
+    //  Starts a board over its command link: connects, waits for the connection at most
     //  CONNECT_TIMEOUT_MILLISECONDS, then hands on to the board's first command
     public abstract class AbstractLockBoardInitializer : IHardwareInitializer
     {

@@ -142,7 +142,7 @@ namespace ToolControlGUI.MasterTools
             bool[] permissions = null;
             return (mToolLocationPermissions?.TryGetValue(tool.ToolInfo.HomeLocationID, out permissions) ?? false)
                 && permissions != null
-                && permissions[898]
+                && permissions[(int)Permissions.ToolCanEditInfo]
                 && tool.MasterTool.IssueBehavior != IssueBehavior.Kit;
         }
 
