@@ -21,7 +21,12 @@ namespace ToolControlDevice.Hardware
                     return new ToolboxHardware(deviceInfo, new ToolboxHAL(LOCK_BOARD_ADDRESS, new LockBoardSettings().Port));
 
                 case DeviceHardwareTypes.TOOL_LOCKER_ALLEN_BRADLEY_MORSE_CODE:
+                case DeviceHardwareTypes.TOOL_LOCKER_ALLEN_BRADLEY_POWERED_BY_TOOL_CRIB:
                     return new Locker.LockerHardware(deviceInfo, new Locker.HwAbstractionLayer());
+
+                case DeviceHardwareTypes.PORTAL_ALLEN_BRADLEY_8_SENSOR:
+                case DeviceHardwareTypes.PORTAL_ALLEN_BRADLEY_12_SENSOR:
+                    return new Portal.PortalHardware(deviceInfo);
 
                 default:
                     throw new System.NotImplementedException();
