@@ -54,6 +54,7 @@ namespace ToolControlDevice
                     parametersDb.UpdateSingleParameter(ParameterNamesDevice.HardwareConfig, valueLong: (int)newHardwareConfig);
                 }
                 DeviceParameters = ReadDeviceParameters(new DeviceParametersDb(conn));
+                DeviceParameters.ServiceParameters = new ServiceParametersDb(conn).GetServiceParameters();
                 Device = new WcfDeviceGetter(conn).GetForCurrentDevice();
                 DeviceLocation = new WcfLocationGetter(conn).GetByPrimaryKey(Device.InventoryLocationId);
                 DeviceConfig = new WcfConfigGetter(conn).GetAppliedConfigForLocationId(DeviceLocation.Id);
@@ -203,6 +204,7 @@ namespace ToolControlDevice
                 HardwareConfig = (DeviceHardwareTypes)(parametersDb.Get(ParameterNamesDevice.HardwareConfig)?.ValueLong ?? 0),
                 SecurityCamerasEnabled = parametersDb.Get(ParameterNamesDevice.HasAllCameras)?.ValueBoolean ?? false,
                 HasLockerHub = parametersDb.Get(ParameterNamesDevice.HasLockerHub)?.ValueBoolean ?? false,
+                SecondaryBadgeReaderDeviceID = parametersDb.Get(ParameterNamesDevice.SecondaryBadgeReaderDeviceID)?.ValueLong,
             };
         }
 

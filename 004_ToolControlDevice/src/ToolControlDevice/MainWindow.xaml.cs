@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using Common;
+using ToolControlDevice.Login;
 using ToolControlDevice.StateManagers;
 
 namespace ToolControlDevice
@@ -9,6 +10,7 @@ namespace ToolControlDevice
     public partial class MainWindow : Window
     {
         private readonly DeviceInfo mInfo;
+        private readonly ILogInScanManager mLogInScanManager;
 
         public MainWindow(DeviceInfo info)
         {
@@ -17,11 +19,13 @@ namespace ToolControlDevice
             Resources.Add(new DataTemplateKey(typeof(AbstractDeviceMenuVM<IDeviceInfo>)), Resources["MenuTemplate"]);
             Log.Write($"Device {info.Device.SerialNumber} starts its {info.DeviceParameters.HardwareConfig} state manager");
             info.HardwareLayer = DeviceStateManagerFactory.GetHardwareLayer(info);
+            mLogInScanManager = new LogInScanManager(info, info.DeviceParameters);
             DataContext = info;
         }
 
         protected override void OnClosed(EventArgs e)
         {
+            mLogInScanManager.Dispose();
             (mInfo.HardwareLayer as IDisposable)?.Dispose();
             Log.Write("Device closed");
             base.OnClosed(e);

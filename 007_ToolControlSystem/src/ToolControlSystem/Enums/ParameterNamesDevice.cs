@@ -25,5 +25,6 @@ namespace ToolControlSystem.Enums
         ToolBoxLocked,
         UpgradeSerialNumber,
         HardwareConfig,
+        SecondaryBadgeReaderDeviceID,
     }
 }

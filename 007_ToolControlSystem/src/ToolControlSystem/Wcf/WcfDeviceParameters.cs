@@ -22,5 +22,7 @@ namespace ToolControlSystem.Wcf
         public int RfidReadTimeMilliSecs { get; set; }
         public string RfidReaderConfig { get; set; }
         public int RechargeableHardwareConfig { get; set; }
+        public WcfServiceParameters ServiceParameters { get; set; }
+        public int? SecondaryBadgeReaderDeviceID { get; set; }
     }
 }
