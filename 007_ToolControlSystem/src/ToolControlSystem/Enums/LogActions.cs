@@ -162,5 +162,6 @@ namespace ToolControlSystem.Enums
         DiagnosticsModeStarted,
         AccessDeniedIssuedToolLockOut,
         RfidReaderReset,
+        ToolInfoConfirmAccepted,
     }
 }

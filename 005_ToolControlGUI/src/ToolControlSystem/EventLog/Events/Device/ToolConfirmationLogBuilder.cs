@@ -57,6 +57,27 @@ namespace ToolControlSystem.EventLog.Events.Device
                 issuedToGenericId, workOrder, workLocationParentId, verificationId);
         }
 
+        //  The employee confirmed which tool a pocket holds, clearing the tool's need of confirmation (the employee that status named is the affected one);
+        //  a tool issued comes from where it was issued to
+        public static WcfEventLog ToolInfoConfirmAccepted(EventLogInfo info, DateTime timeStamp, int? employeeId, int toolId, int homeLocationId, int? drawerNumber,
+            int? issuedToLocationId, int? issuedToGenericId, string workOrder)
+        {
+            return new WcfEventLog
+            {
+                EventTime = timeStamp,
+                ActionID = LogActions.ToolInfoConfirmAccepted,
+                ToolID = toolId,
+                Drawer = drawerNumber,
+                DeviceID = info.DeviceLocationId,
+                LocationSourceID = issuedToLocationId ?? homeLocationId,
+                LocationDestID = homeLocationId,
+                LocationGenericID = issuedToGenericId,
+                WorkOrder = workOrder,
+                EmployeeID = info.CurrentEmployeeId,
+                AffectedEmployeeID = employeeId,
+            };
+        }
+
         //  An issue goes from the home location to the work location of the session
         private static WcfEventLog CreateIssue(EventLogInfo info, LogActions action, DateTime? timeStamp, int toolId, int homeLocationId, int? drawer, int? verificationId)
         {
