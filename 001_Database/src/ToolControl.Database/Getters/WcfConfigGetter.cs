@@ -92,7 +92,7 @@ namespace ToolControl.Database.Getters
                 ToolCribNoAttendantSessions = ReadBoolean(dr, "ToolCribNoAttendantSessions"),
                 LockerHubAllowMultiSelectReturn = ReadBoolean(dr, "LockerHubAllowMultiSelectReturn"),
                 ToolScanActions = (ToolScanActionOptions)ReadInt(dr, "ToolScanActions"),
-                ToolConfirms = ReadInt(dr, "ToolConfirms"),
+                ToolConfirms = (ToolConfirmOptions)ReadInt(dr, "ToolConfirms"),
                 RebootDayTimeMinutes = ReadNullableInt(dr, "RebootDayTimeMinutes"),
                 WorkOrderUiOption = (WorkOrderUiOptions)ReadInt(dr, "WorkOrderUiOption"),
                 ZoomIdEnabled = ReadBoolean(dr, "ZoomIdEnabled"),

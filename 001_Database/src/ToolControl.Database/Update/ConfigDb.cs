@@ -72,7 +72,7 @@ namespace ToolControl.Database.Update
                 ("ToolCribNoAttendantSessions", P("@toolCribNoAttendantSessions", SqlDbType.Bit, c.ToolCribNoAttendantSessions)),
                 ("LockerHubAllowMultiSelectReturn", P("@lockerHubAllowMultiSelectReturn", SqlDbType.Bit, c.LockerHubAllowMultiSelectReturn)),
                 ("ToolScanActions", P("@toolScanActions", SqlDbType.Int, (int)c.ToolScanActions)),
-                ("ToolConfirms", P("@toolConfirms", SqlDbType.Int, c.ToolConfirms)),
+                ("ToolConfirms", P("@toolConfirms", SqlDbType.Int, (int)c.ToolConfirms)),
                 ("RebootDayTimeMinutes", P("@rebootDayTimeMinutes", SqlDbType.Int, c.RebootDayTimeMinutes)),
                 ("WorkOrderUiOption", P("@workOrderUiOption", SqlDbType.Int, (int)c.WorkOrderUiOption)),
                 ("ZoomIdEnabled", P("@zoomIdEnabled", SqlDbType.Bit, c.ZoomIdEnabled)),

@@ -18,14 +18,18 @@ namespace GuiShared.ViewModels
         /// <param name="writeToFile">log the question and the answer</param>
         /// <param name="speakMessage">have the question spoken when it shows</param>
         /// <param name="dialogHeight">height the view gives the dialog, 0 for its own</param>
+        /// <param name="buttonCount">answer buttons the view puts in one row, 0 for all</param>
+        /// <param name="width">width the view gives the dialog at least, 0 for its own</param>
         public DialogOverlayVM(string message, IDisplayManagerBase info, Action<bool> callback, string yesText = null, string noText = null,
-            int timeoutSeconds = 0, bool writeToFile = true, bool speakMessage = false, double dialogHeight = 0)
+            int timeoutSeconds = 0, bool writeToFile = true, bool speakMessage = false, double dialogHeight = 0, int buttonCount = 0, double width = 0)
             : base(info, timeoutSeconds)
         {
             Message = message;
             YesText = yesText ?? GUIStrings.Yes;
             NoText = noText ?? GUIStrings.No;
             DialogHeight = dialogHeight;
+            ButtonCount = buttonCount;
+            DialogWidth = width;
             mCallback = callback;
             mWriteToFile = writeToFile;
             mSpeakMessage = speakMessage;
@@ -48,6 +52,8 @@ namespace GuiShared.ViewModels
         public string YesText { get; }
         public string NoText { get; }
         public double DialogHeight { get; }
+        public int ButtonCount { get; }
+        public double DialogWidth { get; }
         public ICommand YesCommand { get; }
         public ICommand NoCommand { get; }
 

@@ -29,6 +29,11 @@ namespace GuiShared.ViewModels
             CloseCommand = info.CommandFactory.Create(x => Close(), ConditionLocations.SelectCommand, HandlerType.DisplayOverlay_Background, writeToFile);
         }
 
+        public MessageOverlayVM(string message, IDisplayManagerBase info, int timeoutSeconds, Action callback = null)
+            : this(message, info, callback, timeoutSeconds)
+        {
+        }
+
         public string Message { get; protected set; }
         public bool TouchButtonText { get; }
         public ICommand CloseCommand { get; }

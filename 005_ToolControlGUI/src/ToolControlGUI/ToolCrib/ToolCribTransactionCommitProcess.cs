@@ -23,8 +23,12 @@ namespace ToolControlGUI.ToolCrib
         private readonly WcfEmployee mEmployee;
         private readonly Func<ConditionInfo> mPreCommitIsValidAction;
         private readonly Action mCommitFailedAction;
+        private readonly bool mDeactivateKitChildren;
+        private readonly bool mRunPreCommitCheck;
+        private readonly bool mInvokeFailedActionOnCancel;
 
-        public ToolCribTransactionCommitProcess(List<ToolDisplay> tools, List<IToolDisplay> confirmedTools, IDisplayManagerInfo info, int? localLocationId, WcfEmployee employee, WcfConfig config, Func<ConditionInfo> preCommitIsValidAction = null, Action commitFailedAction = null)
+        public ToolCribTransactionCommitProcess(List<ToolDisplay> tools, List<IToolDisplay> confirmedTools, IDisplayManagerInfo info, int? localLocationId, WcfEmployee employee, WcfConfig config, Func<ConditionInfo> preCommitIsValidAction = null, Action commitFailedAction = null,
+            bool deactivateKitChildren = true, bool runPreCommitCheck = true, bool invokeFailedActionOnCancel = true)
         {
             mTools = tools;
             mConfirmedTools = confirmedTools ?? new List<IToolDisplay>(0);
@@ -33,6 +37,9 @@ namespace ToolControlGUI.ToolCrib
             mEmployee = employee;
             mPreCommitIsValidAction = preCommitIsValidAction;
             mCommitFailedAction = commitFailedAction;
+            mDeactivateKitChildren = deactivateKitChildren;
+            mRunPreCommitCheck = runPreCommitCheck;
+            mInvokeFailedActionOnCancel = invokeFailedActionOnCancel;
         }
 
         public void Start(Action<CommitProcessResults> callback, OverlayFinishTypes finishType = OverlayFinishTypes.Success)
@@ -52,11 +59,14 @@ namespace ToolControlGUI.ToolCrib
             if (finishType.IsCancelled())
             {
                 Log.Write("Transaction cancelled, nothing committed");
-                mCommitFailedAction?.Invoke();
+                if (mInvokeFailedActionOnCancel)
+                {
+                    mCommitFailedAction?.Invoke();
+                }
                 return new CommitProcessResults(new ConditionInfo(ConditionCodes.UserCanceled, ConditionLocations.ToolCribTransactionCommitProcess_Start), null, null, null);
             }
 
-            ConditionInfo preCommitResult = mPreCommitIsValidAction?.Invoke();
+            ConditionInfo preCommitResult = mRunPreCommitCheck ? mPreCommitIsValidAction?.Invoke() : null;
             if (preCommitResult != null && preCommitResult.Condition != ConditionCodes.NoError)
             {
                 Log.Write($"Transaction not committed, pre commit check result = {preCommitResult}");
@@ -72,7 +82,10 @@ namespace ToolControlGUI.ToolCrib
             foreach (IGrouping<int, ToolDisplay> deviceTools in changedTools.GroupBy(t => t.ToolInfo.DeviceLocationID))
             {
                 List<WcfToolChangeUpdate> deviceUpdates = deviceTools.Select(t => t.WcfUpdate(logTime, mEmployee)).ToList();
-                ToolChangeUpdaterFactory.CheckUpdatesForDeactivatingKitChildren(mInfo, deviceUpdates);
+                if (mDeactivateKitChildren)
+                {
+                    ToolChangeUpdaterFactory.CheckUpdatesForDeactivatingKitChildren(mInfo, deviceUpdates);
+                }
                 Log.Write($"Committing {deviceUpdates.Count} tool changes for device location {deviceTools.Key} by employee {mEmployee?.Id}");
                 logInfo = ToolChangeUpdaterFactory.ExecuteUpdater(mInfo, deviceUpdates, deviceTools.Key, mLocalLocationId);
                 updates.AddRange(deviceUpdates);

@@ -29,5 +29,29 @@ namespace ToolControlSystem.Enums
         {
             return issueBehavior != IssueBehavior.Kit;
         }
+
+        /// <summary>
+        /// A master tool a locker hub compartment can hold: one item per record, handed out and taken back through the door
+        /// </summary>
+        public static bool ValidInLockerHubCompartment(this IssueBehavior issueBehavior)
+        {
+            return issueBehavior.IsDurable();
+        }
+
+        /// <summary>
+        /// A master tool a rotary tambour bin can hold: one item per record, and not a kit (a bin holds a single item)
+        /// </summary>
+        public static bool ValidInRotaryTambourBin(this IssueBehavior issueBehavior)
+        {
+            return issueBehavior.IsDurable() && issueBehavior != IssueBehavior.Kit;
+        }
+
+        /// <summary>
+        /// A master tool an RFID cabinet issues and takes back by its tag: one tagged item per record
+        /// </summary>
+        public static bool ValidToIssueOrReturnFromRfidCabinet(this IssueBehavior issueBehavior)
+        {
+            return issueBehavior.IsDurable();
+        }
     }
 }

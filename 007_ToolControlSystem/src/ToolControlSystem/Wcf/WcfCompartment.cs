@@ -96,6 +96,17 @@ namespace ToolControlSystem.Wcf
             return $"{stack}-{column}";
         }
 
+        //  A compartment's number as the user reads it: a flex hub door's number, or a tambour bin's column as on its sticker and the shelf height it stands on
+        public static string CompartmentNumberToString(int compartmentNumber)
+        {
+            if (IsCompartmentNumberFlexHub(compartmentNumber))
+            {
+                return compartmentNumber.ToString();
+            }
+            (int stack, int column, int shelfHeight, int binHeight) = DecodeTambourAddress(compartmentNumber);
+            return $"{FormatTambourColumnLikeSticker(stack, column)}-{shelfHeight}";
+        }
+
         public virtual string LogInfo()
         {
             var info = new StringBuilder();

@@ -94,7 +94,7 @@ namespace ToolControlSystem.Wcf
         public ToolScanActionOptions ToolScanActions { get; set; }
 
         [DataMember]
-        public int ToolConfirms { get; set; }
+        public ToolConfirmOptions ToolConfirms { get; set; }
 
         [DataMember]
         public int? RebootDayTimeMinutes { get; set; }

@@ -26,6 +26,9 @@ namespace ToolControlDevice.Hardware.LockerHub.FxLocker
 
         protected abstract List<Action> MakeTaskList();
 
+        //  Whether the work flow first looks for doors left open before it starts
+        protected virtual bool CheckForUnexpectedOpenDoorsAtStart => true;
+
         public void Start()
         {
             lock (mTaskLock)

@@ -105,6 +105,39 @@ namespace ToolControlGUI.Tools.ToolStatus {
                 ExecuteDelegate = x => mSkipOneCallback?.Invoke()
             };
         }
+
+        public ToolConfirmAndStatusChangeVM(
+            ToolDisplay returnTool,
+            IDisplayManagerInfo info,
+            ToolControl.Database.DisplayClasses.ToolDisplayCache toolDisplayCache,
+            bool[] toolPermissions,
+            Action<ToolDisplay, bool> callback,
+            int immediateCountdown,
+            string headerTextKey,
+            string noteText,
+            bool clockAndTagAreDisabled,
+            bool[] accessControl,
+            Action diagnosticButtonCallback,
+            Action escapeKeyActionOverride,
+            Action doorEventCallbackOverride)
+            : this(returnTool, info, toolDisplayCache, accessControl ?? toolPermissions, callback, immediateCountdown, headerTextKey, noteText,
+                !clockAndTagAreDisabled, (string)null, diagnosticButtonCallback, escapeKeyActionOverride, doorEventCallbackOverride) {
+        }
+
+        public ToolConfirmAndStatusChangeVM(
+            ToolDisplay returnTool,
+            IDisplayManagerInfo info,
+            ToolControl.Database.DisplayClasses.ToolDisplayCache toolDisplayCache,
+            bool[] toolPermissions,
+            Action skippedVM,
+            int transactionElapsedSec,
+            string stepTitle,
+            string stepMsg,
+            string upperPromptMsg,
+            Action userErrorReportingCallback)
+            : this(returnTool, info, toolDisplayCache, toolPermissions, null, transactionElapsedSec, stepTitle, stepMsg,
+                true, upperPromptMsg, userErrorReportingCallback, null, skippedVM) {
+        }
         #endregion Constructors
 
         #region Public
