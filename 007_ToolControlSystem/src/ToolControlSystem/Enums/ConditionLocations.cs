@@ -744,5 +744,8 @@ namespace ToolControlSystem.Enums
         ToolboxCalibrationNotAvailable,
         MainMenuVM_EditEmployee,
         RotaryTambourBinNavigationVM,
+        LockerHubDoorSelect,
+        LockerHubDoorMonitor,
+        LockerHubDoorOperations,
     }
 }

@@ -13,12 +13,14 @@ using ToolControlSystem.Enums;
 
 namespace ToolControlDevice.Hardware.LockerHub
 {
-    //  The simulated locker hub board: its module setup is read as on a device, its door control answers every command with OK
+    //  The simulated locker hub board: its module setup is read as on a device, its door control answers every command with OK;
+    //  a door it opens stays open until the simulator window closes it
     public class LockerHubHALMock : NotifyPropertyChangedBase, ILockerHubHAL, IHardwareCommandExecuter, IDropChuteDoors, IDropChuteScanner, IFxDoorStateChangeProvider
     {
         private readonly IDeviceInfo mDeviceInfo;
         private readonly bool mSimulateInitWithWait;
         private bool mSuccessfulInit;
+        private readonly SortedSet<int> mOpenDoors = new SortedSet<int>();
 
         public LockerHubHALMock(IDeviceInfo deviceInfo, bool simulateInitWithWait)
         {
@@ -27,6 +29,17 @@ namespace ToolControlDevice.Hardware.LockerHub
         }
 
         public string CbiVersion { get; set; } = "Cbi Emulator";
+
+        public string OpenDoorsText
+        {
+            get
+            {
+                lock (mOpenDoors)
+                {
+                    return string.Join(", ", mOpenDoors);
+                }
+            }
+        }
 
         public int DeviceId => 0;
 
@@ -62,11 +75,42 @@ namespace ToolControlDevice.Hardware.LockerHub
         {
             BaseExceptionHelper.BackgroundTaskWithExceptionLoggingAsync(() =>
             {
-                var payload = Encoding.ASCII.GetString(provider.GetCommandPayload());
+                var payload = Encoding.ASCII.GetString(provider.GetCommandPayload()).Trim();
                 Log.Write("Locker hub mock: " + payload);
-                provider.ProcessResponse(Encoding.ASCII.GetBytes(payload + "-OK"));
+                provider.ProcessResponse(Encoding.ASCII.GetBytes(GetResponse(payload) + "-OK"));
                 provider.Finished();
             });
+        }
+
+        //  a door open command opens the door until the simulator closes it; the door state command answers with the open doors
+        private string GetResponse(string payload)
+        {
+            var parts = payload.Split(' ');
+            lock (mOpenDoors)
+            {
+                if (parts[0] == "DO" && parts.Length > 1 && int.TryParse(parts[1], out int address))
+                {
+                    mOpenDoors.Add(address);
+                }
+                else if (parts[0] == CommandsDralaNix.GetDoorStatesCommand.PAYLOAD)
+                {
+                    return mOpenDoors.Count == 0 ? payload : payload + " " + string.Join(",", mOpenDoors);
+                }
+            }
+            if (parts[0] == "DO")
+            {
+                OnPropertyChanged(nameof(OpenDoorsText));
+            }
+            return payload;
+        }
+
+        public void CloseAllDoors()
+        {
+            lock (mOpenDoors)
+            {
+                mOpenDoors.Clear();
+            }
+            OnPropertyChanged(nameof(OpenDoorsText));
         }
 
         public void Shutdown(Action<ConditionCodes> callback)

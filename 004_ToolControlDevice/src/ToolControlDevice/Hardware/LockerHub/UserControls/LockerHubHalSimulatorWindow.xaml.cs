@@ -45,6 +45,11 @@ namespace ToolControlDevice.Hardware.LockerHub.UserControls
                 });
         }
 
+        private void OnCloseDoorsClick(object sender, RoutedEventArgs e)
+        {
+            mHardwareMock?.CloseAllDoors();
+        }
+
         public void Dispose()
         {
             mInfo.EventManager.GetEvent<WindowReinitializeRequestEvent>().Unsubscribe(OnWindowReinitializeRequested);
