@@ -96,7 +96,7 @@ namespace ToolControl.Database.Getters
                 RebootDayTimeMinutes = ReadNullableInt(dr, "RebootDayTimeMinutes"),
                 WorkOrderUiOption = (WorkOrderUiOptions)ReadInt(dr, "WorkOrderUiOption"),
                 ZoomIdEnabled = ReadBoolean(dr, "ZoomIdEnabled"),
-                TambourImage = ReadInt(dr, "TambourImage"),
+                TambourImage = (TambourImageModes)ReadInt(dr, "TambourImage"),
             };
         }
     }

@@ -76,7 +76,7 @@ namespace ToolControl.Database.Update
                 ("RebootDayTimeMinutes", P("@rebootDayTimeMinutes", SqlDbType.Int, c.RebootDayTimeMinutes)),
                 ("WorkOrderUiOption", P("@workOrderUiOption", SqlDbType.Int, (int)c.WorkOrderUiOption)),
                 ("ZoomIdEnabled", P("@zoomIdEnabled", SqlDbType.Bit, c.ZoomIdEnabled)),
-                ("TambourImage", P("@tambourImage", SqlDbType.Int, c.TambourImage)),
+                ("TambourImage", P("@tambourImage", SqlDbType.Int, (int)c.TambourImage)),
             };
         }
     }

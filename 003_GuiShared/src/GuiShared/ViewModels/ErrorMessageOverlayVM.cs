@@ -8,8 +8,8 @@ namespace GuiShared.ViewModels
     //  An error for the user: the condition's text (or the message given), with its details
     public class ErrorMessageOverlayVM : MessageOverlayVM
     {
-        public ErrorMessageOverlayVM(ConditionInfo condition, IDisplayManagerBase info, Action callback = null, string message = null, int timeoutSeconds = 0)
-            : base(message ?? condition.ShortDisplay, info, callback, timeoutSeconds)
+        public ErrorMessageOverlayVM(ConditionInfo condition, IDisplayManagerBase info, Action callback = null, string message = null, int? timeoutSeconds = 0)
+            : base(message ?? condition.ShortDisplay, info, callback, timeoutSeconds ?? 0)
         {
             Condition = condition;
             Details = condition.Details;

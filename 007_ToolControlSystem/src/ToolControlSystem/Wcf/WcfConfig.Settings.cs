@@ -106,7 +106,7 @@ namespace ToolControlSystem.Wcf
         public bool ZoomIdEnabled { get; set; }
 
         [DataMember]
-        public int TambourImage { get; set; }
+        public TambourImageModes TambourImage { get; set; }
 
         [ExcludeFromUpdateTest]
         [DataMember]
@@ -133,7 +133,7 @@ namespace ToolControlSystem.Wcf
                 AdminSessionTimeoutSeconds = 1800,
                 PortalSessionTimeoutSeconds = 60,
                 ZoomIdEnabled = true,
-                TambourImage = 3,
+                TambourImage = TambourImageModes.VerifyImageAndDBToolStatus,
             };
         }
     }
