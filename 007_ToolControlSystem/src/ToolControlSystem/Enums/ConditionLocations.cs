@@ -747,5 +747,6 @@ namespace ToolControlSystem.Enums
         LockerHubDoorSelect,
         LockerHubDoorMonitor,
         LockerHubDoorOperations,
+        WidgetManagerRefresh,
     }
 }
