@@ -63,7 +63,7 @@ namespace ToolControlGUI.AdminClient
             using (var dbConnection = DalFactory.GetDbConnection(DbConnectionString))
             {
                 dbConnection.Open();
-                UserDefinedFieldCache = new UserDefinedFieldCache(dbConnection);
+                UserDefinedFieldCache = new UserDefinedFieldCacheManager(dbConnection);
             }
             Printers = AdminPreferencesFileHelper.GetFromFile()?.Printers ?? new List<PrinterConfig>();
         }

@@ -31,7 +31,7 @@ namespace ToolControlGUI.Tools
         }
 
         protected override List<ToolDisplay> GetAllToolDisplays(DbConnection dbConnection, ToolDisplayCache cache,
-            IUserDefinedFieldCacheProvider userDefinedFieldCache, int filteredLocationId)
+            UserDefinedFieldCacheManager userDefinedFieldCache, int filteredLocationId)
         {
             return GetAllToolInventory(dbConnection, cache, userDefinedFieldCache, filteredLocationId);
         }

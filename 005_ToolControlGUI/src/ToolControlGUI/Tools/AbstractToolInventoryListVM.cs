@@ -63,6 +63,7 @@ namespace ToolControlGUI.Tools
         public virtual string PrimaryHeader => mToolDisplayCache?.PrimaryHeaderGetter();
         public virtual bool FilterTextEnabled => false;
         public virtual int CurrentSelectedStatsHeight => 0;
+        public ToolListStatsVM CurrentSelectedStats { get; } = new ToolListStatsVM();
         public virtual bool AltSelectedStatsCollapsed => false;
 
         //  rebuildList: read the tools from the database again, else only filter the list again
@@ -81,7 +82,7 @@ namespace ToolControlGUI.Tools
             {
                 conn.Open();
                 mToolDisplayCache = new ToolDisplayCache(conn, mInfo.UserDefinedFieldCache);
-                Tools.ClearAndAddRange(GetAllToolDisplays(conn, mToolDisplayCache, mInfo.UserDefinedFieldCache, filteredLocationId));
+                Tools.ClearAndAddRange(GetAllToolDisplays(conn, mToolDisplayCache, mInfo.UserDefinedFieldCache as UserDefinedFieldCacheManager, filteredLocationId));
             }
         }
 
@@ -120,7 +121,7 @@ namespace ToolControlGUI.Tools
         }
 
         protected abstract List<T> GetAllToolDisplays(DbConnection dbConnection, ToolDisplayCache cache,
-            IUserDefinedFieldCacheProvider userDefinedFieldCache, int filteredLocationId);
+            UserDefinedFieldCacheManager userDefinedFieldCache, int filteredLocationId);
         protected abstract void ToolUpdateHandler(DbConnection dbConnection, List<int> updates, bool updateWasManuallyForced);
         protected abstract IEnumerable<T> VerificationOnDemandCandidates(int? employeeId);
         protected abstract void EditInstanceCommandExecute(object selectedItem);

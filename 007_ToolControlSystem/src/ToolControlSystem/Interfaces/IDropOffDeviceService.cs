@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.ServiceModel;
 using ToolControlSystem.Enums;
@@ -23,5 +24,10 @@ namespace ToolControlSystem.Interfaces
         [OperationContract]
         [FaultContract(typeof(CustomFault))]
         List<WcfToolInProcess> ToolsInProcessFilterByLocationIdOrDestLocationId(int locationId);
+
+        //  The tools in process at the location, each with its tool (null for a personal tool) or its personal tool
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        List<Tuple<WcfToolInProcess, WcfToolDisplay, WcfPersonalTool>> ToolsInProcessWithToolFilterByLocationId(int locationId);
     }
 }

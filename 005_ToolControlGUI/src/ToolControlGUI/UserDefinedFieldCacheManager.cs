@@ -1,20 +1,21 @@
 using System.Collections.Generic;
 using System.Data.Common;
 using System.Linq;
+using ToolControl.Database.Getters;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
 
-namespace ToolControl.Database.Getters
+namespace ToolControlGUI
 {
     /// <summary>
     /// The user-defined fields of the database, read when made and on each refresh
     /// </summary>
-    public class UserDefinedFieldCache : IUserDefinedFieldCacheProvider
+    public class UserDefinedFieldCacheManager : IUserDefinedFieldCacheProvider
     {
         private List<WcfUserDefinedField> mFields = new List<WcfUserDefinedField>();
 
-        public UserDefinedFieldCache(DbConnection dbConnection)
+        public UserDefinedFieldCacheManager(DbConnection dbConnection)
         {
             RefreshCache(dbConnection);
         }
