@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Threading;
+using GuiShared.ViewModels;
 using ToolControlDevice.Hardware.LockerHub.FxLocker;
-using ToolControlDevice.TempConditionCodes;
 using ToolControlGUI.Tools;
 using ToolControlGUI.Tools.DisplayClasses;
 using ToolControlGUI.Tools.ToolStatus;
@@ -61,7 +61,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Return
         protected override ConditionInfo ReturnToolToBinWithStatusScreenHwSpecific(int compartmentAddress, ToolConfirmAndStatusChangeVM statusConfirmVM)
         {
             ConditionCodes result = ConditionCodes.Error;
-            using (ManualResetEvent resetEvent = new ManualResetEvent(false))
+            using ManualResetEvent resetEvent = new ManualResetEvent(false);
             {
                 DoorOperations.LedIndicateOpenDoor(mInfo, compartmentAddress, () =>
                     DoorOperations.OpenDoorAndMonitor(mInfo, compartmentAddress, mDiagnosticsHandler, (update, itemHighlighter) =>

@@ -458,6 +458,11 @@ namespace ToolControlGUI.Tools.DisplayClasses
                                         reason);
         }
 
+        public ToolStatusDisplay ActivateStatus(ToolStatuses statusType, WcfEmployee emp, StatusLogReasons statusLogReasonId, int? info = null)
+        {
+            return this.ActivateStatus(statusType, emp, info, statusLogReasonId);
+        }
+
         public void ToolStatusChange(ToolStatusDisplay toolStatus)
         {
             if (toolStatus?.IsDeleted == true)

@@ -2,11 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using Common;
+using ToolControlDevice.Hardware.CommandsDralaNix;
 using ToolControlDevice.StateManagers;
 using ToolControlGUI;
 using ToolControlGUI.Shared;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
+using ToolControlSystem.LocalizedText;
 
 namespace ToolControlDevice.Hardware.LockerHub.FxLocker
 {
@@ -35,8 +37,62 @@ namespace ToolControlDevice.Hardware.LockerHub.FxLocker
             {
                 mIsCompleted = false;
             }
-            AlterTaskList(MakeTaskList());
+            List<Action> tasks = MakeTaskList();
+            if (CheckForUnexpectedOpenDoorsAtStart)
+            {
+                tasks.Insert(0, CloseUnexpectedOpenDoors);
+            }
+            AlterTaskList(tasks);
             NextTask();
+        }
+
+        //  A door the board reports open before the work flow starts must be closed first
+        private void CloseUnexpectedOpenDoors()
+        {
+            var doorControl = DoorOperations.GetDoorControl(mInfo);
+            if (doorControl == null)
+            {
+                NextTask();
+                return;
+            }
+            doorControl.SendCommandToDevice(new GetDoorStatesCommand((result, openDoors) =>
+            {
+                if (result != ConditionCodes.NoError || openDoors == null || openDoors.Count == 0)
+                {
+                    NextTask();
+                    return;
+                }
+                Log.Write($"{GetType().Name}: doors open at start {string.Join(",", openDoors)}");
+                DoorOperations.OpenDoorsAndMonitor(mInfo, openDoors, GUIStrings.CloseDoor, (update, highlighter) =>
+                {
+                    if (update.OpenDoors != null && update.OpenDoors.Count == 0)
+                    {
+                        NextTask();
+                        return false;
+                    }
+                    return true;
+                }, new List<FxDoorOperationCancelReasons>(), null);
+            }));
+        }
+
+        //  The door stands open where it should not: the user is told to close it (and do what the message says); once it is
+        //  closed the work flow goes on with the condition given, or the callback gets it
+        protected void MakeUserCloseDoorThenProceed(int compartmentAddress, string message, ConditionCodes condition, ConditionLocations location,
+            ToolControlGUI.Tools.DisplayClasses.ToolDisplay tool = null, Action<ConditionInfo> callback = null)
+        {
+            Log.Write($"{GetType().Name}: user to close door {compartmentAddress}, then {condition}");
+            DoorOperations.OpenDoorAndMonitor(mInfo, compartmentAddress, message, new List<FxDoorOperationCancelReasons>(), result =>
+            {
+                var conditionInfo = new ConditionInfo(condition, location);
+                if (callback != null)
+                {
+                    callback(conditionInfo);
+                }
+                else
+                {
+                    NextTask(conditionInfo);
+                }
+            }, null, tool);
         }
 
         protected void AlterTaskList(List<Action> tasks)

@@ -8,7 +8,7 @@ namespace ToolControlDevice.Hardware.LockerHub.FxLocker
     {
         private bool mIsHidden;
 
-        public LegendItem(Brush brush, string description, bool isHidden)
+        public LegendItem(Brush brush, string description, bool isHidden = false)
         {
             Brush = brush;
             Description = description;
