@@ -23,6 +23,10 @@ namespace ToolControlDevice.Hardware
                 case DeviceHardwareTypes.TOOL_LOCKER_ALLEN_BRADLEY_MORSE_CODE:
                     return new Locker.LockerHardware(deviceInfo, new Locker.HwAbstractionLayer());
 
+                case DeviceHardwareTypes.ROTARY_3X4_HUB_ALLEN_BRADLEY:
+                case DeviceHardwareTypes.ROTARY_HUB_ALLEN_BRADLEY_POWERED_BY_TOOL_CRIB:
+                    return new LockerHub.LockerHubHardware(deviceInfo, isTestMode, isTestMode);
+
                 default:
                     throw new System.NotImplementedException();
             }

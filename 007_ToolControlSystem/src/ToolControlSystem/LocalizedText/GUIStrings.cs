@@ -468,5 +468,11 @@ namespace ToolControlSystem.LocalizedText
         public static string SignaturePadNotConnected => ResourceManager.GetString("SignaturePadNotConnected", resourceCulture);
         public static string FullTraining => ResourceManager.GetString("FullTraining", resourceCulture);
         public static string UpdateTrainingImage => ResourceManager.GetString("UpdateTrainingImage", resourceCulture);
+        public static string OpenDoor => ResourceManager.GetString("OpenDoor", resourceCulture);
+        public static string TurnOffLeds => ResourceManager.GetString("TurnOffLeds", resourceCulture);
+        public static string OpenDoors => ResourceManager.GetString("OpenDoors", resourceCulture);
+        public static string Address => ResourceManager.GetString("Address", resourceCulture);
+        public static string CompartmentType => ResourceManager.GetString("CompartmentType", resourceCulture);
+        public static string LedTest => ResourceManager.GetString("LedTest", resourceCulture);
     }
 }

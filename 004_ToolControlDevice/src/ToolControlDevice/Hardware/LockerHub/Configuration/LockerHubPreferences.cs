@@ -22,6 +22,11 @@ namespace ToolControlDevice.Hardware.LockerHub.Configuration
             return XmlReaderSafe.ReadFromXmlFile<LockerHubPreferences>(GetFilePath(deviceSerialNumber));
         }
 
+        public void SaveToFile(string deviceSerialNumber)
+        {
+            XmlReaderSafe.WriteToXmlFile(this, GetFilePath(deviceSerialNumber));
+        }
+
         public string LogInfo()
         {
             return $"LockerHub preferences: {FxConfig?.ModuleItems?.Count ?? 0} module items";

@@ -109,18 +109,9 @@ namespace ToolControlDevice.Hardware.LockerHub.FxLocker
         //  the open doors the board reports, null when it cannot be read
         private List<int> ReadOpenDoors()
         {
-            var doorControl = DoorOperations.GetDoorControl(mInfo);
-            if (doorControl == null)
-            {
-                return null;
-            }
             var answer = new TaskCompletionSource<List<int>>();
-            doorControl.SendCommandToDevice(new CommandsDralaNix.GetDoorStatesCommand((result, doors) =>
-            {
-                answer.TrySetResult(result == ConditionCodes.NoError ? doors : null);
-            }));
-            var openDoors = answer.Task.Wait(READ_TIMEOUT_MILLISECS) ? answer.Task.Result : null;
-            return openDoors;
+            DoorOperations.GetOpenDoors(mInfo, (result, doors) => answer.TrySetResult(result == ConditionCodes.NoError ? doors : null));
+            return answer.Task.Wait(READ_TIMEOUT_MILLISECS) ? answer.Task.Result : null;
         }
     }
 }

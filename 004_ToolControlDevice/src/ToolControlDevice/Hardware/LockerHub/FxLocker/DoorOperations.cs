@@ -127,6 +127,19 @@ namespace ToolControlDevice.Hardware.LockerHub.FxLocker
         }
 
         //------------------------------------------------------------------------------------------
+        //  the doors the board reports open
+        public static void GetOpenDoors(IDeviceInfo info, Action<ConditionCodes, List<int>> callback)
+        {
+            var doorControl = GetDoorControl(info);
+            if (doorControl == null)
+            {
+                callback?.Invoke(ConditionCodes.NullHardwareInterface, null);
+                return;
+            }
+            doorControl.SendCommandToDevice(new GetDoorStatesCommand(callback));
+        }
+
+        //------------------------------------------------------------------------------------------
         public static DoorMonitor OpenDoorsAndMonitor(IDeviceInfo mInfo, List<int> doorAddresses, string waitMessage,
             Func<DoorMonitorUpdateInfo, ItemHighlighterVM, bool> callback, List<FxDoorOperationCancelReasons> alertedFailureCodes, List<LegendItem> legendItems)
         {

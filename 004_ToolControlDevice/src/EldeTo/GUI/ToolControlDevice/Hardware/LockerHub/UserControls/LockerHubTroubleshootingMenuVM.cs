@@ -1,4 +1,3 @@
-using GuiShared.Commands;
 using GuiShared.ViewModels;
 using ToolControlDevice.Hardware.LockerHub.Configuration;
 using ToolControlDevice.Hardware.LockerHub.Diagnostics;
