@@ -28,6 +28,10 @@ namespace ToolControlDevice.Hardware
                 case DeviceHardwareTypes.PORTAL_ALLEN_BRADLEY_12_SENSOR:
                     return new Portal.PortalHardware(deviceInfo);
 
+                case DeviceHardwareTypes.ROTARY_3X4_HUB_ALLEN_BRADLEY:
+                case DeviceHardwareTypes.ROTARY_HUB_ALLEN_BRADLEY_POWERED_BY_TOOL_CRIB:
+                    return new LockerHub.LockerHubHardware(deviceInfo, isTestMode, isTestMode);
+
                 default:
                     throw new System.NotImplementedException();
             }
