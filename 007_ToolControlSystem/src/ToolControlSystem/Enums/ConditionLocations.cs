@@ -747,5 +747,10 @@ namespace ToolControlSystem.Enums
         LockerHubDoorSelect,
         LockerHubDoorMonitor,
         LockerHubDoorOperations,
+        ToolRestockStateManager_SelectToolForRestock,
+        ToolRestockStateManager_HandleRestock,
+        VerificationStateManager_SelectTool,
+        VerificationStateManager_DoorOperation,
+        VerificationStateManager_Commit,
     }
 }
