@@ -748,5 +748,10 @@ namespace ToolControlSystem.Enums
         LockerHubDoorMonitor,
         LockerHubDoorOperations,
         WidgetManagerRefresh,
+        ToolRestockStateManager_SelectToolForRestock,
+        ToolRestockStateManager_HandleRestock,
+        VerificationStateManager_SelectTool,
+        VerificationStateManager_DoorOperation,
+        VerificationStateManager_Commit,
     }
 }
