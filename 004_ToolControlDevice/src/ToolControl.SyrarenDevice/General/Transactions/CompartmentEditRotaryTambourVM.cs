@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using GuiShared.Device.Hardware.Interfaces;
-using GuiShared.Device.Hardware.Interfaces.HardwareInterfaces;
 using GuiShared.ViewModels;
 using System.Linq;
 using System;
@@ -15,8 +14,6 @@ using ToolControlGUI.Tools.Compartments;
 using ToolControlGUI.Tools.DisplayClasses;
 using ToolControlGUI.Tools.ToolStatus;
 using ToolControlSystem.DisplayClasses;
-using ToolControlSystem.Enums.Actions.FxActions;
-using ToolControlSystem.Interfaces.FxInterfaces;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
 

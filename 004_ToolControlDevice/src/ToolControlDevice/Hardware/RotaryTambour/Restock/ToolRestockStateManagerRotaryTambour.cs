@@ -4,15 +4,11 @@ using GuiShared;
 using GuiShared.ViewModels;
 using ToolControl.Database;
 using ToolControl.Database.DisplayClasses;
-using ToolControl.Database.Relationships;
-using ToolControl.Database.StateManagers;
 using ToolControlHardware;
-using GuiShared.Enums;
 using ToolControlDevice.Hardware.LockerHub.Restock;
 using ToolControlGUI.Tools.ToolStatus;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
-using ToolControlSystem.Frames;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
 

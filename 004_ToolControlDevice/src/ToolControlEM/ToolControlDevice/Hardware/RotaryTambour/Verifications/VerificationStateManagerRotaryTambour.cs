@@ -1,9 +1,6 @@
 using GuiShared;
-using MigrationLegacy.New;
-using ToolControlDevice.Hardware.LockerHub.ComDataInterpreter.DTO;
 using static ToolControlDevice.Hardware.RotaryTambour.Operations.BinFetcher;
 using ToolControlDevice.Hardware.LockerHub.Verifications;
-using ToolControlDevice.Hardware.LockerHub.Verifications.Statuses;
 using ToolControlSystem;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
