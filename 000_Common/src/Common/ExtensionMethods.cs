@@ -22,5 +22,10 @@ namespace Common
         {
             return GetByte(value, (int)offset);
         }
+
+        public static string FormatString(this string format, params object[] args)
+        {
+            return string.Format(format, args);
+        }
     }
 }

@@ -22,6 +22,11 @@ namespace GuiShared.ViewModels
             mUseDisplayHandler = true;
         }
 
+        public PleaseWaitVM(Action theWork, string waitMessage, IDisplayManagerBase info, ConditionLocations location, Action successAction, bool promptOnExit, Action exceptionAction)
+            : this(theWork, waitMessage, info, location, successAction, exceptionAction == null ? null : new Action<ConditionCodes>(c => exceptionAction()), promptOnExit)
+        {
+        }
+
         public PleaseWaitVM(Action theWork, string waitMessage, IDisplayManagerBase info, Action successAction = null, Action<ConditionCodes> exceptionAction = null, bool promptOnExit = true)
             : base(info, 0, null)
         {

@@ -279,5 +279,15 @@ namespace ToolControlSystem.Interfaces
         [OperationContract]
         [FaultContract(typeof(CustomFault))]
         WcfToolDisplay[] GetToolsByTrackingId(int trackingId);
+
+        //  A tag scanned for a drop-off: a fault unless it is a tracking bag's tag free to be used
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        void ValidateAvailableTag(string tag);
+
+        //  Tools and personal tools dropped off into the compartment (in the tagged bag), with the statuses set on them: their tools in process
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        List<WcfToolInProcess> DropOffTools(List<int> toolIds, List<int> personalToolIds, int compartment, List<WcfToolStatusUpdate> statusUpdates, string tag);
     }
 }

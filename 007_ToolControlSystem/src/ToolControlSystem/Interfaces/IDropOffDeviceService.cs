@@ -23,5 +23,20 @@ namespace ToolControlSystem.Interfaces
         [OperationContract]
         [FaultContract(typeof(CustomFault))]
         List<WcfToolInProcess> ToolsInProcessFilterByLocationIdOrDestLocationId(int locationId);
+
+        //  The tools in process on their way to the location, each with its tool or personal tool
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        List<(WcfToolInProcess, WcfToolDisplay, WcfPersonalTool)> ToolsInProcessFilterByDestLocationId(int locationId);
+
+        //  The delivered tools in process wait in the compartment for the employee to receive them
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        void ToolsWaitingToBeReceived(int compartment, int employeeId, List<int> toolInProcessIds);
+
+        //  The employee's personal tools that can be dropped off
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        List<WcfPersonalTool> GetPersonalToolDropOffCandidatesList(int employeeId);
     }
 }

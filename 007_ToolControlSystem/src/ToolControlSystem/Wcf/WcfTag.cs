@@ -127,6 +127,15 @@ namespace ToolControlSystem.Wcf
         public string RespEmpDisplayName { get; set; }
 
         [DataMember]
+        public string DestEmpDisplayName { get; set; }
+
+        public int? PersonalToolID
+        {
+            get { return PersonalToolId; }
+            set { PersonalToolId = value; }
+        }
+
+        [DataMember]
         public WcfNameId IssuedToEmp { get; set; }
 
         public string LogInfo()

@@ -7,6 +7,8 @@ namespace ToolControlDevice.Hardware.LockerHub
     public interface ILockerHubHAL : CbiBoard.IHalCbiBoard
     {
         string CbiVersion { get; set; }
+        DropChute.IDropChuteDoors DropChuteDoorInterface { get; }
+        DropChute.IDropChuteScanner DropChuteScannerInterface { get; }
         void Shutdown(Action<ConditionCodes> callback);
     }
 }

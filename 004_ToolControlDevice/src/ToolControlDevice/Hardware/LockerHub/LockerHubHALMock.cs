@@ -113,6 +113,30 @@ namespace ToolControlDevice.Hardware.LockerHub
             OnPropertyChanged(nameof(OpenDoorsText));
         }
 
+        //  the simulated drop chute: its doors open and close at once; its scanner has no tag to read
+        public void OpenChute(Action<ConditionInfo> callback)
+        {
+            Log.Write("Locker hub mock: drop chute opened");
+            callback?.Invoke(new ConditionInfo(ConditionCodes.NoError, ConditionLocations.LockerHubDoorOperations));
+        }
+
+        public void CloseChute(Action<ConditionInfo> callback)
+        {
+            Log.Write("Locker hub mock: drop chute closed");
+            callback?.Invoke(new ConditionInfo(ConditionCodes.NoError, ConditionLocations.LockerHubDoorOperations));
+        }
+
+        public void ActivatePlacementGuide()
+        {
+            Log.Write("Locker hub mock: drop chute placement guide on");
+        }
+
+        public void ScanBarcode(Action<string> callback, int timeoutMilliseconds)
+        {
+            Log.Write("Locker hub mock: drop chute scanner read nothing");
+            callback?.Invoke(null);
+        }
+
         public void Shutdown(Action<ConditionCodes> callback)
         {
             Dispose();

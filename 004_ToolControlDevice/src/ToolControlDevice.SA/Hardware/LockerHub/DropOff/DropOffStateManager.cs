@@ -2,31 +2,24 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Common;
-using CommonResources;
 using GuiShared;
 using GuiShared.Events;
-using GuiShared.ExceptionHandler;
 using GuiShared.ServiceInterface;
 using GuiShared.ViewModels;
-using GuiShared.ViewModels.ViewContexts;
-using GuiShared.ViewModels.ViewLoaders;
 using ToolControl.Database;
 using ToolControl.Database.DisplayClasses;
 using ToolControlDevice.Hardware.LockerHub.DropChute;
 using ToolControlDevice.Hardware.LockerHub.FxLocker;
-using ToolControlDevice.LockerHub;
 using ToolControlGUI;
 using ToolControlGUI.Printer;
 using ToolControlGUI.PersonalTools;
 using ToolControlGUI.Shared.Devices;
-using ToolControlGUI.Shared.Devices.ViewModels;
 using ToolControlGUI.Tools.DisplayClasses;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
-using GuiShared.ViewModels.OverlayVMs;
 
 namespace ToolControlDevice.Hardware.LockerHub.DropOff
 {

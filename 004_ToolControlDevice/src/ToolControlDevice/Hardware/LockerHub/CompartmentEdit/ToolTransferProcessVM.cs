@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using GuiShared.Device.Hardware.Layers;
-using GuiShared.Device.Hardware.Layers.Classes;
 using GuiShared.ViewModels;
 using Common;
 using System;

@@ -15,6 +15,11 @@ namespace ToolControlDevice.Hardware.LockerHub.Configuration
             return ModuleItems ?? Enumerable.Empty<FxModuleItem>();
         }
 
+        public FxModuleItem GetModuleItem(int address)
+        {
+            return GetListOfModuleItems().FirstOrDefault(m => m.Address == address);
+        }
+
         public IEnumerable<FxModuleItem> FilterModuleItemsByType(FxModuleItemTypes type)
         {
             return GetListOfModuleItems().Where(m => m.ItemType == type);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using Common;
 using ToolControlDevice.Hardware.CommandsDralaNix;
@@ -140,6 +141,22 @@ namespace ToolControlDevice.Hardware.LockerHub.FxLocker
             {
                 task();
             }
+        }
+
+        //  The tasks not yet run, as a list to change and hand to AlterTaskList
+        protected List<Action> GetCurrentTaskList()
+        {
+            lock (mTaskLock)
+            {
+                return mTasks.ToList();
+            }
+        }
+
+        //  A service operation failed (its error was shown): the work flow ends with its condition
+        protected void ServiceExceptionHandler(ConditionCodes condition, ConditionLocations location)
+        {
+            Log.Write($"{GetType().Name}: service operation failed at {location}: {condition}");
+            NextTask(new ConditionInfo(condition, location));
         }
 
         //  The error callback of a task's background work: the error was shown, the work flow ends

@@ -4,7 +4,6 @@ using System.Data.Common;
 using System.Linq;
 using Common;
 using ToolControl.Database;
-using ToolControlDevice.Hardware.LockerFx;
 using ToolControlGUI;
 using ToolControlGUI.Tools.DisplayClasses;
 using ToolControlGUI.Tools.Selectors;

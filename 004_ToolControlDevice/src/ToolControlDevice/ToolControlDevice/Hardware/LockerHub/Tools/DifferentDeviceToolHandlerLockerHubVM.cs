@@ -1,12 +1,13 @@
 using System;
 using System.Text;
 using GuiShared;
-using ToolControlDevice.LockerHub;
+using GuiShared.ViewModels;
 using ToolControlDevice.Tools;
 using ToolControlGUI;
 using ToolControlGUI.Locations;
 using ToolControlGUI.Tools.DisplayClasses;
 using ToolControlSystem;
+using LocalizedText = ToolControlSystem.LocalizedText;
 using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
 

@@ -3,7 +3,6 @@ namespace ToolControlDevice.Hardware.LockerHub.Delivery
     using Common;
     using GuiShared;
     using GuiShared.Events;
-    using GuiShared.IdTech;
     using GuiShared.ViewModels;
     using ToolControlGUI;
     using ToolControlGUI.PersonalTools;
@@ -13,6 +12,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Delivery
     using ToolControlGUI.Shared.SelectorLists;
     using ToolControlGUI.Tools.DisplayClasses;
     using ToolControlSystem;
+    using LocalizedText = ToolControlSystem.LocalizedText;
     using ToolControlSystem.Enums;
     using ToolControlSystem.Interfaces;
     using ToolControlSystem.LocalizedText;
@@ -23,7 +23,6 @@ namespace ToolControlDevice.Hardware.LockerHub.Delivery
     using System.Text;
     using System.Windows;
     using ToolControlDevice.Hardware.LockerHub.FxLocker;
-    using ToolControlDevice.LockerHub;
     using ToolControlGUI.Tools.Selectors;
     using ToolControl.Database.DisplayClasses;
 
@@ -183,7 +182,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Delivery
         /// </summary>
         /// <param name="grp">delivery candidate data</param>
         /// <returns>string with a max of 5 tools</returns>
-        private string GetEmployeeStringWithTools(IGrouping<int?, ValueTuple<WcfToolInProcess, IDropOffToolDisplay>> grp)
+        private string GetEmployeeStringWithTools(IEnumerable<ValueTuple<WcfToolInProcess, IDropOffToolDisplay>> grp)
         {
             const int TOOL_COUNT = 5;
             StringBuilder sb = new StringBuilder(grp.First().Item1.DestEmpDisplayName + "\n\n");
