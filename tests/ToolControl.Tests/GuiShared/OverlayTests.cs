@@ -134,6 +134,20 @@ namespace ToolControl.Tests.GuiShared
             Assert.True(error.IsFinished);
         }
 
+        //  The locker hub's drop-off and delivery run their service work as (success, promptOnExit, failed): a failing work runs the failed action only
+        [Fact]
+        public void PleaseWait_FailingWork_RunsTheFailedAction_NotTheSuccess()
+        {
+            var info = Info.Create(mShown);
+            var answers = new BlockingCollection<string>();
+            new PleaseWaitVM(() => throw new ToolControlException(new ConditionInfo(ConditionCodes.NoTagScanned, ConditionLocations.BadTagError)), "Validating", info,
+                ConditionLocations.BadTagError, () => answers.Add("success"), false, () => answers.Add("failed")).Launch();
+
+            Assert.True(answers.TryTake(out var answer, 5000));
+            Assert.Equal("failed", answer);
+            Assert.False(answers.TryTake(out _, 200));
+        }
+
         [Fact]
         public void Overlays_TimingOut_AnswerTheirCallbacks_ButACancelFromOutsideDoesNot()
         {

@@ -27,6 +27,15 @@ namespace ToolControl.Tests.GuiShared
             Assert.Same(error, Assert.Single(vEx.ValidationErrors));
         }
 
+        //  The hub's tool transfer first logs in as a drop-off device at best: without an error message a fault gives the default, with one it is thrown
+        [Fact]
+        public void TryServiceOp_WithoutErrorMessage_GivesTheDefaultForAFault()
+        {
+            var wrapper = new ServiceOperationWrapper(null);
+            Assert.Null(wrapper.TryServiceOp_Exception<WcfDropOffDeviceLogInInfo>(ConditionLocations.WCF, () => throw Fault(ConditionCodes.INVALID_TOKEN), throwIfNoInterface: false, showErrorMessage: false));
+            Assert.Throws<ToolControlException>(() => wrapper.TryServiceOp_Exception<WcfDropOffDeviceLogInInfo>(ConditionLocations.WCF, () => throw Fault(ConditionCodes.INVALID_TOKEN), throwIfNoInterface: false));
+        }
+
         [Fact]
         public void TryServiceOp_ReturnsTheCondition_ForFaults_ConnectionFailures_AndAMissingConnection()
         {
