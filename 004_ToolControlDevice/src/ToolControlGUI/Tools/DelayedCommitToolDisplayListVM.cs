@@ -43,12 +43,15 @@ namespace ToolControlGUI.Tools
             {
                 return;
             }
-            using (DbConnection conn = DalFactory.GetDbConnection(mInfo.DbConnectionString))
+            ThreadHelper.LaunchOnUIThreadWithExceptionsOnCallingThread(() =>
             {
-                conn.Open();
-                ToolUpdateHandler(conn, changed, true);
-            }
-            Refresh(false);
+                using (DbConnection conn = DalFactory.GetDbConnection(mInfo.DbConnectionString))
+                {
+                    conn.Open();
+                    ToolUpdateHandler(conn, changed, true);
+                }
+                Refresh(false);
+            });
         }
 
         protected override void ToolUpdateHandler(DbConnection dbConnection, List<int> updates, bool updateWasManuallyForced)
