@@ -9,6 +9,7 @@ namespace ToolControlSystem.Enums
         // names used elsewhere for the same credentials
         BadgeId = Badge,
         EmployeeBadge = Badge,
+        RFID = Badge,
         UseridPassword = UserNamePassword,
     }
 }

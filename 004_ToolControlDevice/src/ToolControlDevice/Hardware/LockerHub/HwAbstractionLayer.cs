@@ -11,6 +11,10 @@ namespace ToolControlDevice.Hardware.LockerHub
 
         public IHardwareCommandExecuter DoorControlInterface { get; set; }
 
+        public DropChute.IDropChuteDoors DropChuteDoorInterface { get; set; }
+
+        public DropChute.IDropChuteScanner DropChuteScannerInterface { get; set; }
+
         public IHardwareInitializer GetInitializer(IDeviceInfo deviceInfo, ILockerHubMainHw hw)
         {
             return new Initializer(deviceInfo, hw);
