@@ -32,6 +32,10 @@ namespace ToolControlDevice.Hardware
                 case DeviceHardwareTypes.ROTARY_HUB_ALLEN_BRADLEY_POWERED_BY_TOOL_CRIB:
                     return new LockerHub.LockerHubHardware(deviceInfo, isTestMode, isTestMode);
 
+                case DeviceHardwareTypes.ROTARY_TAMBOUR_ALLEN_BRADLEY_8_SENSOR:
+                case DeviceHardwareTypes.ROTARY_TAMBOUR_ALLEN_BRADLEY_POWERED_BY_TOOL_CRIB:
+                    return new RotaryTambour.RotaryTambourHardware(deviceInfo, isTestMode, isTestMode);
+
                 default:
                     throw new System.NotImplementedException();
             }
