@@ -58,6 +58,12 @@ namespace ToolControlDevice.Audit
             Complete();
         }
 
+        //  the audit ends before it was done
+        protected void Close()
+        {
+            OnDeviceSpecificAuditCancelled();
+        }
+
         private void Complete()
         {
             Dispose();

@@ -752,5 +752,7 @@ namespace ToolControlSystem.Enums
         VerificationStateManager_SelectTool,
         VerificationStateManager_DoorOperation,
         VerificationStateManager_Commit,
+        LockerHubWorkFlowSelect,
+        LockerHubStateManager,
     }
 }

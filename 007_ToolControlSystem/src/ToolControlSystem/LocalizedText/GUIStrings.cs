@@ -474,5 +474,11 @@ namespace ToolControlSystem.LocalizedText
         public static string Address => ResourceManager.GetString("Address", resourceCulture);
         public static string CompartmentType => ResourceManager.GetString("CompartmentType", resourceCulture);
         public static string LedTest => ResourceManager.GetString("LedTest", resourceCulture);
+        public static string Issue => ResourceManager.GetString("Issue", resourceCulture);
+        public static string Return => ResourceManager.GetString("Return", resourceCulture);
+        public static string Restock => ResourceManager.GetString("Restock", resourceCulture);
+        public static string Verify => ResourceManager.GetString("Verify", resourceCulture);
+        public static string Audit => ResourceManager.GetString("Audit", resourceCulture);
+        public static string Receive => ResourceManager.GetString("Receive", resourceCulture);
     }
 }

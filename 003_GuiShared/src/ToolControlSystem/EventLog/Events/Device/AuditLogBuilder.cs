@@ -24,6 +24,20 @@ namespace ToolControlSystem.EventLog.Events.Device
             };
         }
 
+        //  a locker hub compartment confirmed or declined; a tool issued from it names who has it, where, and for what work order
+        public static WcfEventLog CompartmentAudited(bool wasConfirmed, EventLogInfo info, int compartmentNumber, int? toolId, int? issuedEmployeeId,
+            int? issuedLocationId, int? issuedParentLocationId, int? genericId, string workOrder, WcfAuditType auditType)
+        {
+            var log = DrawerAudited(wasConfirmed, info, compartmentNumber, auditType);
+            log.ToolID = toolId;
+            log.AffectedEmployeeID = issuedEmployeeId;
+            log.LocationDestID = issuedLocationId ?? info.DeviceLocationId;
+            log.ParentDestID = issuedParentLocationId;
+            log.LocationGenericID = genericId;
+            log.WorkOrder = workOrder;
+            return log;
+        }
+
         public static WcfEventLog ToolAudited(bool wasConfirmed, EventLogInfo info, int drawerNumber, int toolId, WcfAuditType auditType)
         {
             var log = DrawerAudited(wasConfirmed, info, drawerNumber, auditType);

@@ -74,6 +74,35 @@ namespace ToolControlDevice.Hardware.LockerHub.Audit {
 
         private volatile bool mVerificationPromptActive;
 
+        public SingleCompartmentAuditVM(IDeviceInfo deviceInfo, CompartmentDisplay targetCompartment, List<AuditScreenObject> auditList,
+            ToolAuditMatchChecker toolAuditMatchChecker, Action<bool> callback)
+            : base(deviceInfo, deviceInfo.CurrentEmployee, targetCompartment.Compartment.ToolID) {
+            mDeviceInfo = deviceInfo;
+            mTargetCompartment = targetCompartment;
+            mAuditList = auditList;
+            mToolAuditMatchChecker = toolAuditMatchChecker;
+            mCallback = callback;
+            HasInventoryTool = ToolChangeVM.SelectedToolDisplay != null;
+            AltMessage = $"{GUIStrings.Compartment}: {targetCompartment.Compartment.CompartmentNumber}";
+            mDiagnosticsHandler = new FxUserErrorReportingVM(deviceInfo, new List<FxDoorOperationCancelReasons> {
+                FxDoorOperationCancelReasons.Jam, FxDoorOperationCancelReasons.OperatorCancel, FxDoorOperationCancelReasons.ForceActivation,
+                FxDoorOperationCancelReasons.MagnetError, FxDoorOperationCancelReasons.NoLatchStatus, FxDoorOperationCancelReasons.MotionTimeout
+            });
+            ConfirmCommand = new ToolControlGUI.Shared.AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.LockerHubAuditProcessQueue, HandlerType.Feedback, true) {
+                CanExecuteDelegate = x => ConfirmCommandCanExecute(),
+                ExecuteDelegate = x => ConfirmCommandExecute()
+            };
+            ExceptionCommand = new ToolControlGUI.Shared.AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.LockerHubAuditProcessQueue, HandlerType.Feedback, true) {
+                CanExecuteDelegate = x => ExceptionCommandCanExecute(),
+                ExecuteDelegate = x => ExceptionCommandExecute()
+            };
+            DiagnosticsCommand = new ToolControlGUI.Shared.AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.LockerHubAuditProcessQueue, HandlerType.Feedback, true) {
+                CanExecuteDelegate = x => DiagnosticsCommandCanExecute(),
+                ExecuteDelegate = x => DiagnosticsCommandExecute()
+            };
+            OpenDoorAndMonitor();
+        }
+
         public override void Activate() {
             LaunchOptionalAuditConfirmations();
             ConstructAuditQueueFromApplicableAudits();
