@@ -4,6 +4,8 @@ using System.Windows.Input;
 using Common;
 using GuiShared;
 using ToolControl.Database.DisplayClasses;
+using ToolControlDevice.Hardware.LockerHub.Delivery;
+using ToolControlDevice.Hardware.LockerHub.DropOff;
 using ToolControlDevice.Hardware.LockerHub.Issue;
 using ToolControlDevice.Hardware.LockerHub.Restock;
 using ToolControlDevice.Hardware.LockerHub.Return;
@@ -18,7 +20,7 @@ using ToolControlSystem.Wcf;
 namespace ToolControlDevice.Hardware.LockerHub.UserControls
 {
     //  The compartment work flows open to the employee logged in at a locker hub or tambour: issue, return, restock, verify,
-    //  audit and log out; each work flow runs in the background, the hardware's subclass makes it
+    //  drop-off and delivery where the hub takes bags, audit and log out; each work flow runs in the background, the hardware's subclass makes it
     public abstract class AbstractCompartmentWorkFlowSelectVM : NotifyPropertyChangedBase
     {
         protected readonly WcfDropOffDeviceLogInInfo mCurrentLoggedInInfo;
@@ -40,6 +42,10 @@ namespace ToolControlDevice.Hardware.LockerHub.UserControls
                 () => GetRestockStateManager(TheDeviceInfo, mToolDisplayCache).Start());
             VerifyCommand = CreateCommand(() => true,
                 () => GetVerificationStateManager(TheDeviceInfo).Start());
+            DropOffCommand = CreateCommand(() => SupportsDropOffBags && CheckHasDropCompartments(),
+                () => new DropOffStateManager(TheDeviceInfo, mToolDisplayCache, mCurrentLoggedInInfo, mCurrentLoggedInInfo.Employee).Start());
+            DeliverCommand = CreateCommand(() => SupportsDropOffBags && CheckHasDropCompartments(),
+                () => new DeliveryStateManager(TheDeviceInfo, mToolDisplayCache).Start());
             AuditCommand = CreateCommand(() => SupportsAudit, StartAudit);
             LogOutCommand = CreateCommand(() => true, () => mLogOutCallback?.Invoke());
         }
@@ -50,7 +56,12 @@ namespace ToolControlDevice.Hardware.LockerHub.UserControls
         public ICommand ReturnCommand { get; }
         public ICommand RestockCommand { get; }
         public ICommand VerifyCommand { get; }
+        public ICommand DropOffCommand { get; }
+        public ICommand DeliverCommand { get; }
         public ICommand AuditCommand { get; }
+
+        //  tools in process wait for the employee logged in
+        public bool HasToolsForReceive => CheckHasToolsForReceive();
         public ICommand LogOutCommand { get; }
 
         protected virtual bool SupportsAudit => false;
