@@ -38,7 +38,7 @@ namespace ToolControlDevice.Hardware.LockerHub
         public bool SupportsLogout => true;
         public string HwInfo => "Hub " + HardwareLayer?.CbiVersion;
 
-        public Action SystemChangesMenuProvider => null;
+        public Action SystemChangesMenuProvider => () => new LockerHubSystemChangesMenuVM(Info, this, false).Launch();
         public Action TroubleshootingMenuProvider => () => new LockerHubTroubleshootingMenuVM(Info, this, false).Launch();
 
         //------------------------------------------------------------------------------------------
