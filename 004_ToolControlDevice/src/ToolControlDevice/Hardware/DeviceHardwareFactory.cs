@@ -21,7 +21,20 @@ namespace ToolControlDevice.Hardware
                     return new ToolboxHardware(deviceInfo, new ToolboxHAL(LOCK_BOARD_ADDRESS, new LockBoardSettings().Port));
 
                 case DeviceHardwareTypes.TOOL_LOCKER_ALLEN_BRADLEY_MORSE_CODE:
+                case DeviceHardwareTypes.TOOL_LOCKER_ALLEN_BRADLEY_POWERED_BY_TOOL_CRIB:
                     return new Locker.LockerHardware(deviceInfo, new Locker.HwAbstractionLayer());
+
+                case DeviceHardwareTypes.PORTAL_ALLEN_BRADLEY_8_SENSOR:
+                case DeviceHardwareTypes.PORTAL_ALLEN_BRADLEY_12_SENSOR:
+                    return new Portal.PortalHardware(deviceInfo);
+
+                case DeviceHardwareTypes.ROTARY_3X4_HUB_ALLEN_BRADLEY:
+                case DeviceHardwareTypes.ROTARY_HUB_ALLEN_BRADLEY_POWERED_BY_TOOL_CRIB:
+                    return new LockerHub.LockerHubHardware(deviceInfo, isTestMode, isTestMode);
+
+                case DeviceHardwareTypes.ROTARY_TAMBOUR_ALLEN_BRADLEY_8_SENSOR:
+                case DeviceHardwareTypes.ROTARY_TAMBOUR_ALLEN_BRADLEY_POWERED_BY_TOOL_CRIB:
+                    return new RotaryTambour.RotaryTambourHardware(deviceInfo, isTestMode, isTestMode);
 
                 default:
                     throw new System.NotImplementedException();

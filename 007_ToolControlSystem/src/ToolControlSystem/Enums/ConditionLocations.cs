@@ -762,6 +762,16 @@ namespace ToolControlSystem.Enums
         VerificationsManagerSelection,
         VerificationsManagerCancel,
         VerificationsManagerRefresh,
+        LockerHubDoorSelect,
+        LockerHubDoorMonitor,
+        LockerHubDoorOperations,
         WidgetManagerRefresh,
+        ToolRestockStateManager_SelectToolForRestock,
+        ToolRestockStateManager_HandleRestock,
+        VerificationStateManager_SelectTool,
+        VerificationStateManager_DoorOperation,
+        VerificationStateManager_Commit,
+        LockerHubWorkFlowSelect,
+        LockerHubStateManager,
     }
 }

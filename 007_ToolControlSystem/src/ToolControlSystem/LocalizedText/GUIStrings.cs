@@ -515,5 +515,17 @@ namespace ToolControlSystem.LocalizedText
         public static string HomeLocation => ResourceManager.GetString("HomeLocation", resourceCulture);
         public static string InheritedFrom => ResourceManager.GetString("InheritedFrom", resourceCulture);
         public static string Total => ResourceManager.GetString("Total", resourceCulture);
+        public static string OpenDoor => ResourceManager.GetString("OpenDoor", resourceCulture);
+        public static string TurnOffLeds => ResourceManager.GetString("TurnOffLeds", resourceCulture);
+        public static string OpenDoors => ResourceManager.GetString("OpenDoors", resourceCulture);
+        public static string Address => ResourceManager.GetString("Address", resourceCulture);
+        public static string CompartmentType => ResourceManager.GetString("CompartmentType", resourceCulture);
+        public static string LedTest => ResourceManager.GetString("LedTest", resourceCulture);
+        public static string Issue => ResourceManager.GetString("Issue", resourceCulture);
+        public static string Return => ResourceManager.GetString("Return", resourceCulture);
+        public static string Restock => ResourceManager.GetString("Restock", resourceCulture);
+        public static string Verify => ResourceManager.GetString("Verify", resourceCulture);
+        public static string Audit => ResourceManager.GetString("Audit", resourceCulture);
+        public static string Receive => ResourceManager.GetString("Receive", resourceCulture);
     }
 }

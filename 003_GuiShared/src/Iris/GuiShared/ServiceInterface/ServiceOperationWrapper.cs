@@ -92,8 +92,22 @@ namespace GuiShared.ServiceInterface
             Common.Log.Write(Common.Log.Type.Warning, "Admin login not supported");
             return false;
         }
-        public T TryServiceOp_Exception<T>(ConditionLocations location, Func<T> operation, bool skipAdminLogin = false, bool throwIfNoInterface = true)
+        /// <param name="showErrorMessage">false: a failure is only logged, the operation's default is returned instead of the error thrown</param>
+        public T TryServiceOp_Exception<T>(ConditionLocations location, Func<T> operation, bool skipAdminLogin = false, bool throwIfNoInterface = true, bool showErrorMessage = true)
         {
+            if (!showErrorMessage)
+            {
+                try
+                {
+                    return TryServiceOp_Exception(location, operation, skipAdminLogin, throwIfNoInterface);
+                }
+                catch (ToolControlException ex)
+                {
+                    Common.Log.Write(ex.Condition.DevInfo());
+                    return default;
+                }
+            }
+
             var eventAggregator = mInfo?.EventManager;
             var conditionCode = ConditionCodes.PASS;
             string exception = null;
