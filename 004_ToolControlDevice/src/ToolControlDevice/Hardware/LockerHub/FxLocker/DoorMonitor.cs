@@ -12,10 +12,10 @@ using ToolControlSystem.Enums;
 namespace ToolControlDevice.Hardware.LockerHub.FxLocker
 {
     //  Opens locker hub doors and watches them: shows the item highlighter, reads the board's open doors until the callback
-    //  returns false or the monitor is cancelled, and hands the callback each change of the open doors and each problem the user reports
+    //  returns false or the monitor is cancelled, and hands the callback each reading with the problem the user reported since
     public class DoorMonitor
     {
-        private const int POLL_MILLISECS = 250;
+        private const int POLL_MILLISECS = 500;
         private const int READ_TIMEOUT_MILLISECS = 5000;
 
         private readonly IDeviceInfo mInfo;
@@ -56,7 +56,6 @@ namespace ToolControlDevice.Hardware.LockerHub.FxLocker
 
         private void Monitor(FxDoorOperationCancelReasons openError)
         {
-            List<int> lastOpenDoors = null;
             bool lastReadFailed = false;
             var pendingError = openError == FxDoorOperationCancelReasons.None ? FxDoorOperationCancelReasons.None : FxDoorOperationCancelReasons.HardwareError;
 
@@ -70,39 +69,36 @@ namespace ToolControlDevice.Hardware.LockerHub.FxLocker
                 }
                 pendingError = FxDoorOperationCancelReasons.None;
 
-                bool changed;
                 if (openDoors == null)
                 {
                     if (!lastReadFailed && userError == FxDoorOperationCancelReasons.None)
                     {
                         userError = FxDoorOperationCancelReasons.HardwareError;
                     }
-                    changed = !lastReadFailed;
                     lastReadFailed = true;
                 }
                 else
                 {
                     openDoors = openDoors.Where(mDoorAddresses.Contains).ToList();
                     mDoorsOpenedAtLeastOnce.UnionWith(openDoors);
-                    changed = lastReadFailed || lastOpenDoors == null || !lastOpenDoors.SequenceEqual(openDoors);
                     lastReadFailed = false;
-                    lastOpenDoors = openDoors;
                 }
 
-                if (changed || userError != FxDoorOperationCancelReasons.None)
+                var taskSuccessful = openDoors != null && openDoors.Count == 0 && mDoorsOpenedAtLeastOnce.Count == mDoorAddresses.Count;
+                var update = new DoorMonitorUpdateInfo(openDoors, userError, taskSuccessful);
+                if (userError != FxDoorOperationCancelReasons.None)
                 {
-                    var taskSuccessful = openDoors != null && openDoors.Count == 0 && mDoorsOpenedAtLeastOnce.Count == mDoorAddresses.Count;
-                    var update = new DoorMonitorUpdateInfo(openDoors, userError, taskSuccessful);
-                    Log.Write($"Door monitor {string.Join(",", mDoorAddresses)}: open {(openDoors == null ? "unknown" : string.Join(",", openDoors))}, user error {userError}, successful {taskSuccessful}");
-                    if (!mCallback(update, Highlighter))
-                    {
-                        break;
-                    }
+                    Log.Write($"Door monitor {string.Join(",", mDoorAddresses)}: open {(openDoors == null ? "unknown" : string.Join(",", openDoors))}, user error {userError}");
+                }
+                if (!mCallback(update, Highlighter))
+                {
+                    break;
                 }
 
                 Thread.Sleep(POLL_MILLISECS);
             }
 
+            Log.Write($"Door monitor {string.Join(",", mDoorAddresses)} ended");
             Highlighter.HardCancel(OverlayFinishTypes.Submitted);
         }
 
