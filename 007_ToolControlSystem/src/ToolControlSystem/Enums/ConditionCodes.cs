@@ -181,7 +181,7 @@ namespace ToolControlSystem.Enums
         UserCancelled = UserCanceled,
         USER_CANCELED = UserCanceled,
         OperationCancelled = UserCanceled,
-        Unknown = UnknownError,
+        Unknown = NoError,
         UNKNOWN = UnknownError,
         UNKNOWN_ERROR = UnknownError,
         HARDWARE_COMMAND_FAILED = HardwareCommandFailed,
