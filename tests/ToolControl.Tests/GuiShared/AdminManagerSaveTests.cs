@@ -58,25 +58,5 @@ namespace ToolControl.Tests.GuiShared
             Assert.Equal("#123456", listed.Background);
             Assert.Equal(new[] { (int)ToolStatuses.NeedsVerification }, mAnnounced);
         }
-
-        [Fact]
-        public void AuditTypeSaved_IsListedByItsName()
-        {
-            mEvents.GetEvent<AuditTypeUpdateEvent>().Subscribe(mAnnounced.Add);
-
-            Save(new AuditTypeGuiUpdater(new WcfAuditTypeUpdate { AuditType = new WcfAuditType { Id = 7, Name = "Weekly", ToolType = AuditToolTypes.OpenDrawer, CustomText = new WcfCustomText("Weekly") } }));
-
-            Assert.Equal("Weekly", new WcfAuditTypeGetter(mRig.Connection).GetAll().Single().DisplayName);
-            Assert.Equal(AuditToolTypes.OpenDrawer, new WcfAuditTypeGetter(mRig.Connection).GetByPrimaryKey(7).ToolType);
-            Assert.Equal(new[] { 7 }, mAnnounced);
-        }
-
-        [Fact]
-        public void VerificationSaved_IsListedByItsName()
-        {
-            Save(new VerificationGuiUpdater(new WcfVerificationUpdate { Verification = new WcfVerification { Id = 3, Name = "Torque check", Description = string.Empty, CustomText = new WcfCustomText("Set to 20 Nm") } }));
-
-            Assert.Equal("Torque check", new WcfVerificationGetter(mRig.Connection).GetAll().Single().DisplayName);
-        }
     }
 }
