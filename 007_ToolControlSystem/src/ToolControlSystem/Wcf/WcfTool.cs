@@ -13,6 +13,23 @@ namespace ToolControlSystem.Wcf
     [DataContract]
     public partial class WcfTool : AbstractWcfObjectWithUserDefinedFields
     {
+        private int? mParentToolID;
+        private int mID;
+        private bool mDeactivated;
+        private int? mPocketID;
+        private int mMasterToolID;
+        private int mDefaultToolID;
+        private int mHomeLocationID;
+        private int mDeviceLocationID;
+        private string mCustomerID;
+        private string mSerialNumber;
+        private string mUser01;
+        private string mUser02;
+        private decimal mQuantity;
+        private decimal? mQuantityThreshold;
+        private int? mColorTag;
+        private string mTag;
+
         public WcfTool(int masterToolId, int defaultToolId, int deviceLocationId, int? homeLocationId, int? pocketId, int id)
         {
             ID = id;
@@ -57,63 +74,63 @@ namespace ToolControlSystem.Wcf
         [ExcludeFromUpdateTest]
         [IsDbNullable]
         [DataMember]
-        public int? ParentToolID { get; set; }
+        public int? ParentToolID { get => mParentToolID; set { if (!Equals(mParentToolID, value)) { mParentToolID = value; OnPropertyChanged(nameof(ParentToolID)); } } }
 
         [ExcludeFromUpdateTest]
         [DataMember]
-        public int ID { get; set; }
+        public int ID { get => mID; set { if (!Equals(mID, value)) { mID = value; OnPropertyChanged(nameof(ID)); } } }
 
         [DataMember]
-        public bool Deactivated { get; set; }
-
-        [IsDbForeignKey]
-        [DataMember]
-        public int? PocketID { get; set; }
+        public bool Deactivated { get => mDeactivated; set { if (!Equals(mDeactivated, value)) { mDeactivated = value; OnPropertyChanged(nameof(Deactivated)); } } }
 
         [IsDbForeignKey]
         [DataMember]
-        public int MasterToolID { get; set; }
+        public int? PocketID { get => mPocketID; set { if (!Equals(mPocketID, value)) { mPocketID = value; OnPropertyChanged(nameof(PocketID)); } } }
 
         [IsDbForeignKey]
         [DataMember]
-        public int DefaultToolID { get; set; }
+        public int MasterToolID { get => mMasterToolID; set { if (!Equals(mMasterToolID, value)) { mMasterToolID = value; OnPropertyChanged(nameof(MasterToolID)); } } }
 
         [IsDbForeignKey]
         [DataMember]
-        public int HomeLocationID { get; set; }
+        public int DefaultToolID { get => mDefaultToolID; set { if (!Equals(mDefaultToolID, value)) { mDefaultToolID = value; OnPropertyChanged(nameof(DefaultToolID)); } } }
 
         [IsDbForeignKey]
         [DataMember]
-        public int DeviceLocationID { get; set; }
+        public int HomeLocationID { get => mHomeLocationID; set { if (!Equals(mHomeLocationID, value)) { mHomeLocationID = value; OnPropertyChanged(nameof(HomeLocationID)); } } }
+
+        [IsDbForeignKey]
+        [DataMember]
+        public int DeviceLocationID { get => mDeviceLocationID; set { if (!Equals(mDeviceLocationID, value)) { mDeviceLocationID = value; OnPropertyChanged(nameof(DeviceLocationID)); } } }
 
         [IsDbNullable]
         [DataMember]
-        public string CustomerID { get; set; }
+        public string CustomerID { get => mCustomerID; set { if (!Equals(mCustomerID, value)) { mCustomerID = value; OnPropertyChanged(nameof(CustomerID)); } } }
 
         [IsDbNullable]
         [DataMember]
-        public string SerialNumber { get; set; }
+        public string SerialNumber { get => mSerialNumber; set { if (!Equals(mSerialNumber, value)) { mSerialNumber = value; OnPropertyChanged(nameof(SerialNumber)); } } }
 
         [IsDbNullable]
         [DataMember]
-        public string User01 { get; set; }
+        public string User01 { get => mUser01; set { if (!Equals(mUser01, value)) { mUser01 = value; OnPropertyChanged(nameof(User01)); } } }
 
         [IsDbNullable]
         [DataMember]
-        public string User02 { get; set; }
+        public string User02 { get => mUser02; set { if (!Equals(mUser02, value)) { mUser02 = value; OnPropertyChanged(nameof(User02)); } } }
 
         [DataMember]
-        public decimal Quantity { get; set; }
+        public decimal Quantity { get => mQuantity; set { if (!Equals(mQuantity, value)) { mQuantity = value; OnPropertyChanged(nameof(Quantity)); } } }
 
         [DataMember]
-        public decimal? QuantityThreshold { get; set; }
+        public decimal? QuantityThreshold { get => mQuantityThreshold; set { if (!Equals(mQuantityThreshold, value)) { mQuantityThreshold = value; OnPropertyChanged(nameof(QuantityThreshold)); } } }
 
         [DataMember]
-        public int? ColorTag { get; set; }
+        public int? ColorTag { get => mColorTag; set { if (!Equals(mColorTag, value)) { mColorTag = value; OnPropertyChanged(nameof(ColorTag)); } } }
 
         [IsDbNullable]
         [DataMember]
-        public string Tag { get; set; }
+        public string Tag { get => mTag; set { if (!Equals(mTag, value)) { mTag = value; OnPropertyChanged(nameof(Tag)); } } }
 
         protected override void AddLogInfo(StringBuilder info)
         {
