@@ -527,5 +527,9 @@ namespace ToolControlSystem.LocalizedText
         public static string Verify => ResourceManager.GetString("Verify", resourceCulture);
         public static string Audit => ResourceManager.GetString("Audit", resourceCulture);
         public static string Receive => ResourceManager.GetString("Receive", resourceCulture);
+        public static string Search => ResourceManager.GetString("Search", resourceCulture);
+        public static string CurrentUser => ResourceManager.GetString("CurrentUser", resourceCulture);
+        public static string DeviceStatus => ResourceManager.GetString("DeviceStatus", resourceCulture);
+        public static string AdminMode => ResourceManager.GetString("AdminMode", resourceCulture);
     }
 }
