@@ -18,11 +18,13 @@ namespace ToolControlDevice.Hardware
             {
                 case DeviceHardwareTypes.TOOLBOX_MORSE_SEQUENCED:
                 case DeviceHardwareTypes.TOOLBOX_MORSE_PARALLEL:
-                    return new ToolboxHardware(deviceInfo, new ToolboxHAL(LOCK_BOARD_ADDRESS, new LockBoardSettings().Port));
+                    return new ToolboxHardware(deviceInfo, new ToolboxHAL(LOCK_BOARD_ADDRESS, new LockBoardSettings().Port,
+                        isTestMode ? new LockBoard_PI.BatteryStatusProviderMock() : null));
 
                 case DeviceHardwareTypes.TOOL_LOCKER_ALLEN_BRADLEY_MORSE_CODE:
                 case DeviceHardwareTypes.TOOL_LOCKER_ALLEN_BRADLEY_POWERED_BY_TOOL_CRIB:
-                    return new Locker.LockerHardware(deviceInfo, new Locker.HwAbstractionLayer());
+                    return new Locker.LockerHardware(deviceInfo, new Locker.HwAbstractionLayer(),
+                        isTestMode ? new GuiShared.Device.Hardware.BatteryControlBoard.BatteryStatusProviderMock() : null);
 
                 case DeviceHardwareTypes.PORTAL_ALLEN_BRADLEY_8_SENSOR:
                 case DeviceHardwareTypes.PORTAL_ALLEN_BRADLEY_12_SENSOR:

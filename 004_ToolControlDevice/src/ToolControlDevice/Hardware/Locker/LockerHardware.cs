@@ -5,6 +5,7 @@ using Common;
 using ToolControl.Database;
 using ToolControl.Database.Update;
 using GuiShared.Device.Hardware;
+using GuiShared.Device.Hardware.BatteryStatus;
 using GuiShared.GuiUpdaters;
 using GuiShared.Device.Hardware.Interfaces;
 using ToolControlDevice.Hardware.BaseClasses;
@@ -19,6 +20,7 @@ namespace ToolControlDevice.Hardware.Locker
     public class LockerHardware : IMainHwInterface
     {
         private const int REMOVE_POWER_SECONDS = 30;
+        private readonly IBatteryStatusProvider mBatteryStatusMock;
 
         public IDeviceInfo Info { get; }
         public ILockerHAL HardwareLayer { get; }
@@ -32,10 +34,11 @@ namespace ToolControlDevice.Hardware.Locker
         public Action SystemChangesMenuProvider => null;
         public Action TroubleshootingMenuProvider => () => new TagInterfaceRepair(Info, HardwareLayer, null).Launch();
 
-        public LockerHardware(IDeviceInfo info, ILockerHAL hardwareLayer)
+        public LockerHardware(IDeviceInfo info, ILockerHAL hardwareLayer, IBatteryStatusProvider batteryStatusMock)
         {
             Info = info;
             HardwareLayer = hardwareLayer;
+            mBatteryStatusMock = batteryStatusMock;
         }
 
         //------------------------------------------------------------------------------------------
@@ -43,6 +46,10 @@ namespace ToolControlDevice.Hardware.Locker
         {
             HardwareLayer.GetInitializer(DeviceParameters).Start(result =>
             {
+                if (mBatteryStatusMock != null)
+                {
+                    HardwareLayer.BatteryStatusInterface = mBatteryStatusMock;
+                }
                 if (HardwareLayer.DoorStatusInterface != null)
                 {
                     HardwareLayer.DoorStatusInterface.DoorStatusUpdated -= OnDoorStatusUpdated;

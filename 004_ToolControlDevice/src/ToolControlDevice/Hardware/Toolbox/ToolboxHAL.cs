@@ -17,22 +17,24 @@ namespace ToolControlDevice.Hardware.Toolbox
     {
         private readonly string mAddress;
         private readonly int mPort;
+        private readonly IBatteryStatusProvider mBatteryStatusMock;
         private BatteryControlConfig mBatteryConfig;
 
         public LockBoardPiHW LockBoard { get; private set; }
 
         public IDrawerStateChangeEventProvider DrawerStateChangeProvider => LockBoard?.DrawerStateChangeEventProvider;
         public ILockStatusProvider LockStatusInterface => LockBoard?.LockStatusProvider;
-        public IBatteryStatusProvider BatteryStatusInterface => LockBoard?.BatteryStatusProvider;
+        public IBatteryStatusProvider BatteryStatusInterface => mBatteryStatusMock ?? LockBoard?.BatteryStatusProvider;
         public IHardwareCommandExecuter SetSystemModeInterface => LockBoard;
         public List<CameraCalibrationData> CameraCalibrationDataSet { get; } = new List<CameraCalibrationData>();
         public bool SupportsSetSystemMode => LockBoard != null;
         public string HwInfo => $"Lock board PI {mAddress}:{mPort}";
 
-        public ToolboxHAL(string address, int port)
+        public ToolboxHAL(string address, int port, IBatteryStatusProvider batteryStatusMock)
         {
             mAddress = address;
             mPort = port;
+            mBatteryStatusMock = batteryStatusMock;
         }
 
         //------------------------------------------------------------------------------------------

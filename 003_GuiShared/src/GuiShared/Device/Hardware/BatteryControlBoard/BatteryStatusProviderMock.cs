@@ -2,10 +2,10 @@ using GuiShared.Device.Hardware.Mocks;
 
 namespace GuiShared.Device.Hardware.BatteryControlBoard
 {
-    internal class BatteryStatusProviderMock : BaseBatteryStatusProviderMock
+    public class BatteryStatusProviderMock : BaseBatteryStatusProviderMock
     {
         private BatteryStatusUpdateHandler mBatteryStatusUpdateHandler;
-        internal BatteryStatusProviderMock() : base(true) { 
+        public BatteryStatusProviderMock() : base(true) { 
             mBatteryStatusUpdateHandler = new BatteryStatusUpdateHandler(this);
         }
 
