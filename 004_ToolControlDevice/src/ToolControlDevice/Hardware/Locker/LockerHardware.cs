@@ -50,6 +50,11 @@ namespace ToolControlDevice.Hardware.Locker
                 {
                     HardwareLayer.BatteryStatusInterface = mBatteryStatusMock;
                 }
+                if (HardwareLayer.BatteryStatusInterface != null)
+                {
+                    HardwareLayer.BatteryStatusInterface.BatteryStatusUpdated -= OnBatteryStatusUpdated;
+                    HardwareLayer.BatteryStatusInterface.BatteryStatusUpdated += OnBatteryStatusUpdated;
+                }
                 if (HardwareLayer.DoorStatusInterface != null)
                 {
                     HardwareLayer.DoorStatusInterface.DoorStatusUpdated -= OnDoorStatusUpdated;
@@ -57,6 +62,12 @@ namespace ToolControlDevice.Hardware.Locker
                 }
                 resultCallback(result);
             });
+        }
+
+        //------------------------------------------------------------------------------------------
+        private void OnBatteryStatusUpdated(BatteryControlStatus status)
+        {
+            Info.EventManager.GetEvent<GuiShared.Events.BatteryStatusUpdatedEvent>().Publish(status);
         }
 
         //------------------------------------------------------------------------------------------

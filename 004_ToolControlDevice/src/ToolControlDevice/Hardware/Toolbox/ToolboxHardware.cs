@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Common;
 using GuiShared.Device.Hardware;
+using GuiShared.Device.Hardware.BatteryStatus;
 using GuiShared.Device.Hardware.Interfaces;
 using ToolControlHardware.Communication.Commands;
 using ToolControlSystem;
@@ -46,6 +47,11 @@ namespace ToolControlDevice.Hardware.Toolbox
                     HardwareLayer.LockStatusInterface.UnexpectedIsLockedStatusChange -= OnUnexpectedIsLockedStatusChange;
                     HardwareLayer.LockStatusInterface.UnexpectedIsLockedStatusChange += OnUnexpectedIsLockedStatusChange;
                 }
+                if (HardwareLayer.BatteryStatusInterface != null)
+                {
+                    HardwareLayer.BatteryStatusInterface.BatteryStatusUpdated -= OnBatteryStatusUpdated;
+                    HardwareLayer.BatteryStatusInterface.BatteryStatusUpdated += OnBatteryStatusUpdated;
+                }
                 AdditionalConditions.Clear();
                 if (initializer is IHardwareInitializerExpanded expanded)
                 {
@@ -59,6 +65,12 @@ namespace ToolControlDevice.Hardware.Toolbox
         private void OnUnexpectedIsLockedStatusChange(bool isLocked)
         {
             Info.EventManager.GetEvent<Events.SpontaneousLockStateChangeEvent>().Publish(isLocked);
+        }
+
+        //------------------------------------------------------------------------------------------
+        private void OnBatteryStatusUpdated(BatteryControlStatus status)
+        {
+            Info.EventManager.GetEvent<GuiShared.Events.BatteryStatusUpdatedEvent>().Publish(status);
         }
 
         //------------------------------------------------------------------------------------------
