@@ -49,6 +49,7 @@ namespace ToolControlDevice.Stubs
                     SendDoorStatus();
                     break;
                 case HardwareCommands.SetPowerState:
+                case HardwareCommands.BatteryEjectMode:
                     Respond(HardwareResponseCodes.Success);
                     break;
                 case HardwareCommands.ResponseCmd:

@@ -119,7 +119,7 @@ namespace ToolControlDevice.Hardware.Locker
         //------------------------------------------------------------------------------------------
         public void SetBatteryEjectMode(bool isEjectMode, bool isUserRequest, Action<ConditionCodes> resultCallback)
         {
-            resultCallback(ConditionCodes.NotSupportedError);
+            HardwareLayer.BatteryStatusInterface.SetBatteryEjectMode(isEjectMode, isUserRequest, resultCallback);
         }
 
         //------------------------------------------------------------------------------------------
