@@ -1,4 +1,3 @@
-using System;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
 
@@ -10,18 +9,7 @@ namespace ToolControlSystem.EventLog.Events
         //  The RFID reader was started again (the result in the data)
         public static WcfEventLog RfidReaderReset(EventLogInfo info, string result)
         {
-            return new WcfEventLog
-            {
-                EventTime = DateTime.UtcNow,
-                ActionID = LogActions.RfidReaderReset,
-                DeviceID = info.DeviceLocationId,
-                LocationSourceID = info.DeviceLocationId,
-                LocationDestID = info.DeviceLocationId,
-                EmployeeID = info.CurrentEmployeeId,
-                DataType = EventLogDataTypes.Device,
-                DataIdIs = info.DeviceLocationId,
-                Data = result,
-            };
+            return Device.DiagnosticsLogBuilder.DeviceEvent(info, LogActions.RfidReaderReset, result);
         }
     }
 }
