@@ -98,11 +98,15 @@ namespace ToolControl.Database.Update
         }
 
         /// <summary>
-        /// True when the employee may do that at the location (the permissions of the profiles held there, combined)
+        /// True when the employee may do that at the location (the permissions of the profiles held there, combined);
+        /// for None, when it holds any profile there
         /// </summary>
         public bool PermissionCheck(int employeeId, int locationId, Permissions permission)
         {
-            return new ProfileDb(mDbConnection).GetEmployeeCombinedPermissions(employeeId, locationId)[(int)permission];
+            var profileDb = new ProfileDb(mDbConnection);
+            return permission == Permissions.None
+                ? profileDb.GetEmployeeProfileIds(employeeId, locationId).Count > 0
+                : profileDb.GetEmployeeCombinedPermissions(employeeId, locationId)[(int)permission];
         }
 
         /// <summary>

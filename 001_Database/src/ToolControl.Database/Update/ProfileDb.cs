@@ -59,14 +59,7 @@ namespace ToolControl.Database.Update
         /// </summary>
         public bool[] GetEmployeeCombinedPermissions(int employeeId, int locationId)
         {
-            var profileIds = Read(mDbConnection, @"SELECT elp.ProfileId FROM Employees_Locations_Profiles elp
-                    INNER JOIN LocationsClosure lc ON lc.Ancestor = elp.LocationId
-                    WHERE elp.EmployeeId = @employeeId AND lc.Descendant = @locationId
-                UNION SELECT glp.ProfileId FROM Groups_Locations_Profiles glp
-                    INNER JOIN Employees_Groups eg ON eg.GroupId = glp.GroupId
-                    INNER JOIN LocationsClosure lc ON lc.Ancestor = glp.LocationId
-                    WHERE eg.EmployeeId = @employeeId AND lc.Descendant = @locationId",
-                dr => Convert.ToInt32(dr[0]), P("@employeeId", SqlDbType.Int, employeeId), P("@locationId", SqlDbType.Int, locationId));
+            var profileIds = GetEmployeeProfileIds(employeeId, locationId);
             var combined = new bool[(int)PermissionColumns.Max(c => c.Permission) + 1];
             var getter = new WcfProfileGetter(mDbConnection);
             foreach (var permission in profileIds.Select(getter.GetByPrimaryKey).SelectMany(p => p.Permissions).Where(p => p.Allowed))
@@ -74,6 +67,21 @@ namespace ToolControl.Database.Update
                 combined[(int)permission.Task] = true;
             }
             return combined;
+        }
+
+        /// <summary>
+        /// The profiles the employee, or a group of the employee, holds at the location or at a location above it
+        /// </summary>
+        public List<int> GetEmployeeProfileIds(int employeeId, int locationId)
+        {
+            return Read(mDbConnection, @"SELECT elp.ProfileId FROM Employees_Locations_Profiles elp
+                    INNER JOIN LocationsClosure lc ON lc.Ancestor = elp.LocationId
+                    WHERE elp.EmployeeId = @employeeId AND lc.Descendant = @locationId
+                UNION SELECT glp.ProfileId FROM Groups_Locations_Profiles glp
+                    INNER JOIN Employees_Groups eg ON eg.GroupId = glp.GroupId
+                    INNER JOIN LocationsClosure lc ON lc.Ancestor = glp.LocationId
+                    WHERE eg.EmployeeId = @employeeId AND lc.Descendant = @locationId",
+                dr => Convert.ToInt32(dr[0]), P("@employeeId", SqlDbType.Int, employeeId), P("@locationId", SqlDbType.Int, locationId));
         }
 
         public void Add(WcfProfile profile)

@@ -1,0 +1,112 @@
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Transactions;
+using GuiShared.FileManagement;
+using GuiShared.ServiceInterface;
+using GuiShared.ViewModels;
+using ToolControl.Database;
+using ToolControl.Database.Constants;
+using ToolControl.Database.Update;
+using ToolControl.Tests.Database;
+using ToolControlSystem;
+using ToolControlSystem.Enums;
+using ToolControlSystem.Interfaces;
+using ToolControlSystem.ServiceInterface;
+using ToolControlSystem.Wcf;
+using Xunit;
+
+namespace ToolControl.Tests.GuiShared
+{
+    //  The admin client's jobs where they rest on 001, 003 and 007: its database filled from the service, permissions, file pushes
+    public class AdminClientJobTests
+    {
+        //  The service's tables as its DbStream sends them: the root location, the super user holding the SuperUser profile there
+        private static object ServiceRows(DbStreamDataTypes type)
+        {
+            switch (type)
+            {
+                case DbStreamDataTypes.ProfileDownload:
+                    var profile = ProfileDefaults.ProtectedNameCreators[0].Generator();
+                    profile.Id = 1;
+                    return new List<WcfProfile> { profile };
+                case DbStreamDataTypes.LocationDownload:
+                    return new List<WcfLocation> { new WcfLocation(LocationTypes.Normal) { Id = 1, Name = "Top Level" } };
+                case DbStreamDataTypes.LocationClosureDownload:
+                    return new List<WcfLocationClosure> { new WcfLocationClosure { Ancestor = 1, Descendant = 1, Depth = 0 } };
+                case DbStreamDataTypes.ConfigDownload:
+                    return new List<WcfConfig> { WcfConfig.GetDefault(1) };
+                case DbStreamDataTypes.EmployeesDownload:
+                    return new List<WcfEmployee> { new WcfEmployee { Id = 1, LastName = "SuperUser", Badge = "14231142", UserName = "superuser", HomeLocationId = 1 } };
+                case DbStreamDataTypes.EmployeeLocationProfileDownload:
+                    return new List<WcfProfileToLocation> { new WcfProfileToLocation { OwnerID = 1, LocationID = 1, ProfileID = 1 } };
+                case DbStreamDataTypes.ServiceParameters:
+                    return new WcfServiceParameters();
+                default:
+                    return new List<object>();
+            }
+        }
+
+        //  A new admin database holds the super user and no profile (profiles are the service's); connected, the client rebuilds it from the service
+        [Fact]
+        public void FreshAdminDatabase_GetsTheSuperUsersProfileFromTheService()
+        {
+            using (var rig = new UpdateRig())
+            {
+                Assert.Equal(1, new EmployeeDb(rig.Connection).GetByBadge("14231142").Id);
+                Assert.False(new LocationTreeDb(rig.Connection).PermissionCheck(1, 1, Permissions.MasterToolsEdit));
+                var serviceInfo = new WcfServiceInfo();
+                var info = OverlayTests.Info.Create(new BlockingCollection<AbstractOverlayBaseVM>());
+                ((OverlayTests.Info)(object)info).Values["ServiceWrapper"] = new ServiceOperationWrapper(info);
+                var streams = Answers.Create<IFileStreamService>((op, args) => StreamHelpers.CreateStream(ServiceRows(((WcfDbStreamRequest)args[0]).DataType), serviceInfo));
+
+                using (var scope = new TransactionScope())
+                using (var con = DalFactory.GetDbConnection(rig.ConnectionString))
+                {
+                    con.Open();
+                    var tables = new TableCreation(con, TableCreation.DatabaseTargets.Admin);
+                    tables.DropAllTables();
+                    tables.CreateDatabaseTablesFromScratch();
+                    new DbSyncer(info).SyncWithService(streams, con, serviceInfo);
+                    scope.Complete();
+                }
+
+                Assert.Equal(1, new EmployeeDb(rig.Connection).GetByBadge("14231142").Id);
+                Assert.True(new LocationTreeDb(rig.Connection).PermissionCheck(1, 1, Permissions.MasterToolsEdit));
+            }
+        }
+
+        //  The employee list and the delivery pickers ask with None: any profile held at the location lets the employee see it
+        [Fact]
+        public void PermissionNone_IsAnyProfileHeldAtOrAboveTheLocation()
+        {
+            using (var rig = new UpdateRig())
+            {
+                new ProfileDb(rig.Connection).Add(new WcfProfile { Id = 5, Name = "Crib lead", Permissions = new[] { new WcfPermission(Permissions.EmployeeInfoView, true) } });
+                rig.Execute("INSERT INTO Employees_Locations_Profiles (EmployeeId, LocationId, ProfileId) VALUES (1, 1, 5)");
+                var tree = new LocationTreeDb(rig.Connection);
+
+                Assert.True(tree.PermissionCheck(1, 1, Permissions.None));
+                Assert.False(tree.PermissionCheck(2, 1, Permissions.None));
+                Assert.False(tree.PermissionCheck(1, 1, Permissions.MasterToolsEdit));
+            }
+        }
+
+        //  A new picture or attachment with no stream channel: the service connection error the pusher's callers handle
+        [Fact]
+        public void FilePush_WithoutAStreamChannel_ReportsTheConnectionNeeded()
+        {
+            var file = Path.GetTempFileName();
+            try
+            {
+                var noChannel = Answers.Create<IStreamingInfo>((op, args) => null);
+                var tcEx = Assert.Throws<ToolControlException>(() => new BaseFilePusher(new WcfFileTransferRequest { Type = FileTypes.Attachment }, file, noChannel).Push());
+                Assert.Equal(ConditionCodes.ConnectionNeeded, tcEx.Condition.Condition);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+    }
+}
