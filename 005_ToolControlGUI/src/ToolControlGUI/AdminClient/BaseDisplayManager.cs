@@ -38,7 +38,7 @@ namespace ToolControlGUI.AdminClient
         {
             mInfo = info;
             mConfig = config;
-            SupportsImport = supportsImport;
+            SupportsImport = supportsImport && importLocation.HasValue;
             FilterDropDownChoices = config.FilterChoices ?? new List<string>();
             CollectionItems = new ObservableCollection<IScreenObject>();
             ScreenObjectCollectionView = CollectionViewSource.GetDefaultView(CollectionItems);
@@ -110,6 +110,10 @@ namespace ToolControlGUI.AdminClient
                 mShowDeactivated = value;
                 OnPropertyChanged(nameof(ShowDeactivated));
                 ScreenObjectCollectionView.Refresh();
+                if (mSelectedScreenObject != null && !ScreenObjectCollectionView.Filter(mSelectedScreenObject))
+                {
+                    SelectedScreenObject = null;
+                }
             }
         }
 
@@ -207,14 +211,22 @@ namespace ToolControlGUI.AdminClient
             SelectedScreenObject = item;
         }
 
+        //  The deactivated objects with Show deactivated, the others without it (an object that cannot be deactivated is never one)
         private bool DefaultFilter(object item)
         {
-            return item is IScreenObject screenObject && mMultiFilter.IsMatch(screenObject.DisplayName ?? string.Empty);
+            return item is IScreenObject screenObject && ((screenObject as IActiveScreenObject)?.Deactivated ?? false) == ShowDeactivated
+                && mMultiFilter.IsMatch(FilterValue(screenObject) ?? string.Empty);
+        }
+
+        //  What the search text is matched against, by the filter choice
+        protected virtual string FilterValue(IScreenObject item)
+        {
+            return item.DisplayName;
         }
 
         private bool CanAdd()
         {
-            if (mInfo.CurrentEmployee == null || mInfo.CurrentLocation == null)
+            if (!mConfig.SupportsAdd || mInfo.CurrentEmployee == null || mInfo.CurrentLocation == null)
             {
                 return false;
             }

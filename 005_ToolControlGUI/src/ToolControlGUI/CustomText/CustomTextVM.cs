@@ -1,10 +1,11 @@
 using System.Collections.Generic;
+using System.Globalization;
 using Common;
 using ToolControlSystem.Wcf;
 
 namespace ToolControlGUI.CustomText
 {
-    //  Edits a text kept in each language: the user edits it in the client's language
+    //  Edits a text kept in each language: the user edits it in the client's language (its two-letter name, a column of the CustomText table)
     public class CustomTextVM : NotifyPropertyChangedBase
     {
         private readonly WcfCustomText mOriginal;
@@ -15,7 +16,7 @@ namespace ToolControlGUI.CustomText
         public CustomTextVM(WcfCustomText text, string label, IDisplayManagerInfo info, bool isReadOnly, int maxLength)
         {
             mOriginal = text ?? new WcfCustomText();
-            mLanguage = string.IsNullOrEmpty(info.SelectedLanguage) ? WcfCustomText.DEFAULT_LANGUAGE : info.SelectedLanguage;
+            mLanguage = string.IsNullOrEmpty(info.SelectedLanguage) ? WcfCustomText.DEFAULT_LANGUAGE : new CultureInfo(info.SelectedLanguage).TwoLetterISOLanguageName;
             Label = label;
             IsReadOnly = isReadOnly;
             MaxLength = maxLength;

@@ -19,6 +19,7 @@ namespace ToolControlGUI.Tools.StatusTypes
 					  DetailsControl = new StatusTypeMainEditorVM(info),
 					  FilterChoices = new List<string> { GUIStrings.Name },
 					  SupportsDeactivate = false,
+					  SupportsAdd = false,
 					  ObjectUpdateEvent = info.EventManager.GetEvent<StatusTypeUpdateEvent>(),
 					  AddPermission = Permissions.SystemConfigEdit,
 				  },

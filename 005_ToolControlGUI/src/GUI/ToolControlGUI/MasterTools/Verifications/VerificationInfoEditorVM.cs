@@ -134,8 +134,13 @@ namespace ToolControlGUI.MasterTools.Verifications
             IsNew = true;
         }
 
+        //  A new verification's custom text (a Verifications row names one) is its name, as the default verification's is
         public WcfVerification GetUpdate()
         {
+            if (mVerification.CustomText == null)
+            {
+                mVerification.CustomText = new WcfCustomText(mVerification.Name);
+            }
             return mVerification;
         }
 
