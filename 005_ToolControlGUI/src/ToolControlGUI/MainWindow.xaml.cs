@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -8,6 +9,8 @@ using GuiShared.Events;
 using ToolControlGUI.AdminClient;
 using ToolControlGUI.Employees;
 using ToolControlGUI.Employees.Groups;
+using ToolControlGUI.HardwareInterfaces;
+using ToolControlGUI.HardwareInterfaces.Zebra;
 using ToolControlGUI.History;
 using ToolControlGUI.Licensing;
 using ToolControlGUI.Locations;
@@ -25,12 +28,14 @@ using ToolControlSystem.LocalizedText;
 
 namespace ToolControlGUI
 {
-    //  The admin client's window: sign in by badge, the licence check, then one tab per manager screen
+    //  The admin client's window: sign in by badge, the service connection, the licence check, then one tab per manager screen;
+    //  badges and bar codes come from the keyboard and the handheld scanner
     public partial class MainWindow : Window
     {
         private readonly AdminDisplayManagerInfo mInfo;
         private readonly OverlayManager mOverlayManager;
         private readonly TabController mTabController;
+        private readonly List<IDisposable> mScanSources = new List<IDisposable>();
 
         public MainWindow(AdminDisplayManagerInfo info)
         {
@@ -41,6 +46,15 @@ namespace ToolControlGUI
             HotLinkMenu.SetInfo(this, info);
             mTabController = new TabController(MainTabControl, info, mOverlayManager);
             info.EventManager.GetEvent<HotLinkRequestEvent>().Subscribe(hotLink => mTabController.OnHotLinkRequestEvent(hotLink, ExecuteHotLink), ThreadOption.UIThread, true);
+            mScanSources.Add(new KeyboardListener(info.EventManager));
+            try
+            {
+                mScanSources.Add(ScannerFactory.HandheldScanner(info.EventManager));
+            }
+            catch (Exception ex)
+            {
+                Log.Write($"Zebra scanner failed: {ex.Message}");
+            }
         }
 
         private void OnLoginClick(object sender, RoutedEventArgs e)
@@ -51,9 +65,11 @@ namespace ToolControlGUI
                 return;
             }
             LoginPanel.IsEnabled = false;
-            Task.Run(() => LicenseCheck.Check(mInfo,
-                () => Dispatcher.Invoke(AddTabs),
-                () => Dispatcher.Invoke(Close)));
+            Task.Run(() =>
+            {
+                mInfo.ConnectToService();
+                LicenseCheck.Check(mInfo, () => Dispatcher.Invoke(AddTabs), () => Dispatcher.Invoke(Close));
+            });
         }
 
         private void AddTabs()
@@ -114,6 +130,7 @@ namespace ToolControlGUI
             {
                 mTabController.GetAdminTabContentFromTab(tab)?.Dispose();
             }
+            mScanSources.ForEach(source => source.Dispose());
             Log.Write("Admin client closed");
             base.OnClosed(e);
         }

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Data.Common;
 using System.IO;
+using System.ServiceModel;
+using System.Transactions;
 using Common;
 using Common.EventAggregator;
 using GuiShared;
@@ -20,19 +22,25 @@ using ToolControlSystem.Wcf;
 
 namespace ToolControlGUI.AdminClient
 {
-    //  The admin client's info object: its SQLite database (made with the admin schema the first time), the service
-    //  channel as 003 makes it, the error handler and command factory, and the employee signed in
+    //  The admin client's info object: its SQLite database (made with the admin schema the first time, rebuilt from the service's
+    //  tables at each connection), the service and stream channels as 003 makes them, the error handler and command factory,
+    //  and the employee signed in
     public class AdminDisplayManagerInfo : IDisplayManagerInfo, IObservableCollectionFactory
     {
+        private const string CURRENT_SOFTWARE_VERSION = "9.15.2.0729";
         private readonly ServiceOperationWrapper mServiceWrapper;
         private readonly IDeviceService mServiceInterface;
+        private readonly ServiceConnectionParameters mServiceParameters;
+        private readonly DeviceServiceConnector mConnector = new DeviceServiceConnector();
+        private ChannelFactory<IFileStreamService> mStreamChannelFactory;
+        private string mBadge;
 
         public AdminDisplayManagerInfo(string databaseFile, ServiceConnectionParameters serviceParameters)
         {
             EventManager = new EventManager();
             ErrorHandlerFactory = HandleErrors;
             CommandFactory = new CommandFactory(ErrorHandlerFactory);
-            mServiceWrapper = new ServiceOperationWrapper(this);
+            mServiceWrapper = new AdminServiceOperationWrapper(this);
 
             DalFactory.SQLEngine = DalFactory.SQLEngineType.SQLite;
             bool isNew = !File.Exists(databaseFile);
@@ -52,9 +60,9 @@ namespace ToolControlGUI.AdminClient
             if (serviceParameters.IsValid())
             {
                 Log.Write($"Service at {serviceParameters.LogInfo()}");
-                var connector = new DeviceServiceConnector();
+                mServiceParameters = serviceParameters;
                 var callbacks = new ServiceCallbacks(this, Environment.MachineName, (location, condition) => Log.Write(condition.DevInfo()));
-                mServiceInterface = connector.MakeDeviceChannelFactory(serviceParameters, callbacks).CreateChannel();
+                mServiceInterface = mConnector.MakeDeviceChannelFactory(serviceParameters, callbacks).CreateChannel();
             }
             else
             {
@@ -81,8 +89,8 @@ namespace ToolControlGUI.AdminClient
 
         public IDeviceService ServiceInterface => mServiceInterface;
         public ServiceOperationWrapper ServiceWrapper => mServiceWrapper;
-        public WcfServiceInfo ServiceInfo => null;
-        public IFileStreamService StreamInterface => null;
+        public WcfServiceInfo ServiceInfo { get; private set; }
+        public IFileStreamService StreamInterface => mStreamChannelFactory?.CreateChannel();
         public string StreamToken { get; set; }
 
         public CommandFactory CommandFactory { get; }
@@ -108,6 +116,7 @@ namespace ToolControlGUI.AdminClient
                     return false;
                 }
                 CurrentEmployee = employee;
+                mBadge = badge;
                 CurrentLocation = new WcfLocationGetter(dbConnection).GetByPrimaryKey(ToolControlSystem.EventLog.EventLog.ROOT_LOCATION_ID);
             }
             EventInfo.CurrentEmployeeId = CurrentEmployee.Id;
@@ -116,6 +125,44 @@ namespace ToolControlGUI.AdminClient
             EventManager.GetEvent<CurrentEmployeeUpdatedEvent>().Publish(CurrentEmployee);
             EventManager.GetEvent<CurrentLocationUpdatedEvent>().Publish(CurrentLocation);
             return true;
+        }
+
+        //  Connects as a device's connection manager does (its streaming port, stream token and service info; the employee's
+        //  admin session is asked for when a call needs one), then rebuilds the database from the service's tables
+        public void ConnectToService()
+        {
+            if (mServiceInterface == null)
+            {
+                return;
+            }
+            var result = mServiceWrapper.TryServiceOp(ConditionLocations.SERVICE_CONNECTION, () =>
+            {
+                var connectInfo = mServiceInterface.Connect(Environment.MachineName, CURRENT_SOFTWARE_VERSION);
+                StreamToken = mServiceInterface.StreamTokenRequest();
+                ServiceInfo = mServiceInterface.GetServiceInfo();
+                mStreamChannelFactory = mConnector.MakeStreamChannelFactory(mServiceParameters, connectInfo.StreamingPort);
+                SyncDatabaseWithService();
+            }, out _);
+            Log.Write($"Service connection: {result.DevInfo()}");
+            if (result.Condition == ConditionCodes.PASS && !Login(mBadge))
+            {
+                Log.Write(Log.Type.Warning, "The service's employees hold no active employee with the signed in badge");
+            }
+        }
+
+        private void SyncDatabaseWithService()
+        {
+            Log.Write("Rebuilding the admin database from the service");
+            using (var scope = new TransactionScope(TransactionScopeOption.Required, TransactionManager.MaximumTimeout))
+            using (var dbConnection = DalFactory.GetDbConnection(DbConnectionString))
+            {
+                dbConnection.Open();
+                var tables = new TableCreation(dbConnection, TableCreation.DatabaseTargets.Admin);
+                tables.DropAllTables();
+                tables.CreateDatabaseTablesFromScratch();
+                new DbSyncer(this).SyncWithService(StreamInterface, dbConnection, ServiceInfo);
+                scope.Complete();
+            }
         }
 
         private void HandleErrors(Action action, ConditionLocations location, HandlerType handlerType)
