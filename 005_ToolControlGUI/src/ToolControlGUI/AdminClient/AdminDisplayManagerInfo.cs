@@ -146,7 +146,7 @@ namespace ToolControlGUI.AdminClient
             Log.Write($"Service connection: {result.DevInfo()}");
             if (result.Condition == ConditionCodes.PASS && !Login(mBadge))
             {
-                Log.Write(Log.Type.Warning, "The service's employees hold no active employee with the signed in badge");
+                Log.Write(Log.Type.Warning, "No active employee of the service holds the signed in badge");
             }
         }
 
