@@ -15,6 +15,7 @@ using GuiShared.ViewModels;
 using ToolControl.Database;
 using ToolControl.Database.Getters;
 using ToolControl.Database.Update;
+using ToolControlDevice.ServiceInterface;
 using ToolControlDevice.StateManagers;
 using ToolControlGUI.Shared;
 using ToolControlOperations;
@@ -26,10 +27,10 @@ using ToolControlSystem.Wcf;
 namespace ToolControlDevice
 {
     //  The device program's info object: its SQLite database (a new one set up for the serial number given), the device,
-    //  its location, config and parameters read from it, the service channel, the overlays shown, and who is logged in
-    public class DeviceInfo : IDeviceInfo, IObservableCollectionFactory
+    //  its location, config and parameters read from it, the service connection, the overlays shown, and who is logged in
+    public class DeviceInfo : NotifyPropertyChangedBase, IDeviceInfo, IObservableCollectionFactory, IServiceTimeSyncer
     {
-        private readonly IDeviceService mServiceInterface;
+        private readonly DeviceServiceConnectionManager mServiceConnection;
 
         public DeviceInfo(string databaseFile, string newSerialNumber = null, DeviceHardwareTypes newHardwareConfig = DeviceHardwareTypes.Unrecognized)
         {
@@ -58,22 +59,23 @@ namespace ToolControlDevice
                 Device = new WcfDeviceGetter(conn).GetForCurrentDevice();
                 DeviceLocation = new WcfLocationGetter(conn).GetByPrimaryKey(Device.InventoryLocationId);
                 DeviceConfig = new WcfConfigGetter(conn).GetAppliedConfigForLocationId(DeviceLocation.Id);
+                EventInfo.DeviceParentLocationId = new LocationTreeDb(conn).GetParentLocationLoggingForLocationId(DeviceLocation.Id);
             }
-            GuiType = Enum.TryParse(DeviceLocation.LocationType.ToString(), out GuiTypes guiType) ? guiType : GuiTypes.Device;
+            GuiType = DeviceLocation.LocationType switch
+            {
+                LocationTypes.ToolCrib => GuiTypes.ToolCrib,
+                LocationTypes.LockerHub => GuiTypes.LockerHub,
+                LocationTypes.Portal => GuiTypes.Portal,
+                LocationTypes.ControlledAccessBox => GuiTypes.ControlledAccessBox,
+                LocationTypes.RotaryTambour => GuiTypes.RotaryTambour,
+                _ => GuiTypes.Device,
+            };
             EventInfo.DeviceLocationId = DeviceLocation.Id;
             ConfigOverrides = ConfigOverrides.Load();
 
             var serviceParameters = DeviceParameters.ServiceConnectionParams;
-            if (serviceParameters.IsValid())
-            {
-                Log.Write($"Service at {serviceParameters.LogInfo()}");
-                var callbacks = new ServiceCallbacks(this, Device.SerialNumber, (location, condition) => Log.Write(condition.DevInfo()));
-                mServiceInterface = new DeviceServiceConnector().MakeDeviceChannelFactory(serviceParameters, callbacks).CreateChannel();
-            }
-            else
-            {
-                Log.Write("No service connection parameters, the device runs on its database alone");
-            }
+            Log.Write(serviceParameters.IsValid() ? $"Service at {serviceParameters.LogInfo()}" : "No service connection parameters, the device runs on its database alone");
+            mServiceConnection = new DeviceServiceConnectionManager(Device.SerialNumber, serviceParameters, this, new DeviceServiceConnector(), this);
         }
 
         public OverlayManager Overlays { get; }
@@ -96,15 +98,15 @@ namespace ToolControlDevice
         public string SelectedLanguage => System.Globalization.CultureInfo.CurrentUICulture.Name;
         public List<PrinterConfig> Printers { get; } = new List<PrinterConfig>();
 
-        public WcfEmployee CurrentEmployee { get; private set; }
-        public bool IsEmployeeLoggedIn => CurrentEmployee != null;
+        public WcfEmployee CurrentEmployee { get; private set; } = EmployeeDefaults.EmployeeLocked;
+        public bool IsEmployeeLoggedIn => CurrentEmployee.Id != EmployeeDefaults.EmployeeLocked.Id;
         public bool[] CurrentEmployeePermissionsAtDevice { get; private set; } = new bool[0];
-        public WcfEmployee SessionEmployee { get; private set; }
+        public WcfEmployee SessionEmployee { get; private set; } = EmployeeDefaults.EmployeeLocked;
 
-        public IDeviceService ServiceInterface => mServiceInterface;
+        public IDeviceService ServiceInterface => DeviceParameters.ServiceConnectionParams.IsValid() ? mServiceConnection?.GetServiceInterface() : null;
         public ServiceOperationWrapper ServiceWrapper { get; }
-        public WcfServiceInfo ServiceInfo => null;
-        public IFileStreamService StreamInterface => null;
+        public WcfServiceInfo ServiceInfo => mServiceConnection?.ServiceInfo;
+        public IFileStreamService StreamInterface => mServiceConnection?.IsConnected == true ? mServiceConnection.StreamService : null;
         public string StreamToken { get; set; }
 
         public CommandFactory CommandFactory { get; }
@@ -143,7 +145,8 @@ namespace ToolControlDevice
 
         public void SetLoggedInEmployee(WcfEmployee employee, bool[] combinedPermissions)
         {
-            CurrentEmployee = employee;
+            CurrentEmployee = employee ?? EmployeeDefaults.EmployeeLocked;
+            OnPropertyChanged(nameof(CurrentEmployee));
             CurrentEmployeePermissionsAtDevice = combinedPermissions ?? new bool[0];
             EventInfo.CurrentEmployeeId = employee?.Id;
             Log.Write(Log.Type.Activity, $"Employee {employee?.Id} logged in");
@@ -152,23 +155,24 @@ namespace ToolControlDevice
 
         public void SetLoggedOutEmployee()
         {
-            Log.Write(Log.Type.Activity, $"Employee {CurrentEmployee?.Id} logged out");
-            CurrentEmployee = null;
+            Log.Write(Log.Type.Activity, $"Employee {CurrentEmployee.Id} logged out");
+            CurrentEmployee = EmployeeDefaults.EmployeeLocked;
+            OnPropertyChanged(nameof(CurrentEmployee));
             CurrentEmployeePermissionsAtDevice = new bool[0];
             EventInfo.CurrentEmployeeId = null;
-            EventManager.GetEvent<CurrentEmployeeUpdatedEvent>().Publish(null);
+            EventManager.GetEvent<CurrentEmployeeUpdatedEvent>().Publish(CurrentEmployee);
         }
 
         public void StartSession(LogInCompleteData logInData)
         {
-            SessionEmployee = logInData.Employee;
+            SessionEmployee = logInData.Employee ?? EmployeeDefaults.EmployeeLocked;
             EventInfo.UpdateWorkLocationData(logInData.WorkLocation?.Id, logInData.WorkLocation, logInData.LocationGeneric, logInData.WorkOrder);
         }
 
         public void EndSession(DateTime timeStamp, bool duringDiagnostics = false)
         {
-            Log.Write(Log.Type.Activity, $"Session of employee {SessionEmployee?.Id} ended at {timeStamp:u}{(duringDiagnostics ? " during diagnostics" : string.Empty)}");
-            SessionEmployee = null;
+            Log.Write(Log.Type.Activity, $"Session of employee {SessionEmployee.Id} ended at {timeStamp:u}{(duringDiagnostics ? " during diagnostics" : string.Empty)}");
+            SessionEmployee = EmployeeDefaults.EmployeeLocked;
             EventInfo.UpdateWorkLocationData(null, null, null, null);
         }
 
@@ -191,7 +195,7 @@ namespace ToolControlDevice
             {
                 SerialNumber = parametersDb.Get(ParameterNamesDevice.SerialNumber)?.ValueText,
                 DeviceTokenString = parametersDb.Get(ParameterNamesDevice.TOKEN)?.ValueText,
-                Locked = parametersDb.Get(ParameterNamesDevice.Locked)?.ValueBoolean ?? false,
+                Locked = parametersDb.Get(ParameterNamesDevice.ToolBoxLocked)?.ValueBoolean ?? false,
                 ServiceConnectionParams = new ServiceConnectionParameters(parametersDb.Get(ParameterNamesDevice.ServiceComputerName)?.ValueText,
                     parametersDb.Get(ParameterNamesDevice.ServicePort)?.ValueLong ?? 0, parametersDb.Get(ParameterNamesDevice.ServiceUseHttps)?.ValueBoolean ?? false)
                 {
@@ -202,10 +206,21 @@ namespace ToolControlDevice
                 ResumeJoinServiceToken = parametersDb.Get(ParameterNamesDevice.ResumeJoinServiceToken)?.ValueText,
                 ResumeJoinServiceToken2 = parametersDb.Get(ParameterNamesDevice.ResumeJoinServiceToken2)?.ValueText,
                 HardwareConfig = (DeviceHardwareTypes)(parametersDb.Get(ParameterNamesDevice.HardwareConfig)?.ValueLong ?? 0),
+                RechargeableHardwareConfig = parametersDb.Get(ParameterNamesDevice.DeviceBatteryTest)?.ValueLong ?? 0,
                 SecurityCamerasEnabled = parametersDb.Get(ParameterNamesDevice.HasAllCameras)?.ValueBoolean ?? false,
                 HasLockerHub = parametersDb.Get(ParameterNamesDevice.HasLockerHub)?.ValueBoolean ?? false,
                 SecondaryBadgeReaderDeviceID = parametersDb.Get(ParameterNamesDevice.SecondaryBadgeReaderDeviceID)?.ValueLong,
             };
+        }
+
+        public void CloseServiceConnection()
+        {
+            mServiceConnection.Dispose();
+        }
+
+        bool IServiceTimeSyncer.UpdateTimeSyncStatus(string serviceName, GuiShared.Diagnostics.DiagnosticTestMonitor monitor)
+        {
+            return TimeSyncer.UpdateTimeSyncStatus(serviceName, monitor);
         }
 
         private void HandleErrors(Action action, ConditionLocations location, HandlerType handlerType)

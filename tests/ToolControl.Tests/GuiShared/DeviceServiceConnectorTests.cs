@@ -8,11 +8,8 @@ using Xunit;
 namespace ToolControl.Tests.GuiShared
 {
     //  The channels the connection manager opens: WCF builds both contracts on both bindings at the configured address
-    public class DeviceServiceConnectorTests : IDeviceServiceCallback
+    public class DeviceServiceConnectorTests
     {
-        public void ConditionChanged(string serialNumber, ConditionInfo condition) { }
-        public void PulseRequest(string serialNumber) { }
-
         [Theory]
         [InlineData(false, "net.tcp://localhost:59008/DeviceService", "net.tcp://localhost:59009/FileStreamService")]
         [InlineData(true, "https://localhost:59008/DeviceService", "https://localhost:59009/Streams")]
@@ -21,7 +18,7 @@ namespace ToolControl.Tests.GuiShared
             var parameters = new ServiceConnectionParameters("localhost", 59008, useHttps) { HttpsStreamingPath = "/Streams" };
             var connector = new DeviceServiceConnector();
 
-            using var deviceFactory = connector.MakeDeviceChannelFactory(parameters, this);
+            using var deviceFactory = connector.MakeDeviceChannelFactory(parameters, new ServiceCallbacks(null, null, null));
             var service = deviceFactory.CreateChannel();
             Assert.Equal(serviceAddress, deviceFactory.Endpoint.Address.Uri.ToString());
             ((ICommunicationObject)service).Abort();

@@ -1,13 +1,17 @@
 using System;
+using System.Collections.Generic;
 using System.ServiceModel;
 using Common;
+using GuiShared.GuiUpdaters;
+using ToolControl.Database.ChangeLogging;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
+using ToolControlSystem.Wcf;
 
 namespace GuiShared.ServiceInterface
 {
-    //  The device's side of the duplex channel: the service's calls for this device's serial number
+    //  The device's side of the duplex channel: the service's calls for this device's serial number, its changes applied through the GuiUpdaters
     [CallbackBehavior(ConcurrencyMode = ConcurrencyMode.Multiple, UseSynchronizationContext = false)]
     public class ServiceCallbacks : IDeviceServiceCallback
     {
@@ -36,6 +40,47 @@ namespace GuiShared.ServiceInterface
             if (IsForThisDevice(serialNumber))
             {
                 mInfo.EventManager.GetEvent<Events.ServiceConnectionPulseEvent>().Publish(true);
+            }
+        }
+
+        public void ProfileUpdate(string serialNumber, WcfProfile update) => Apply(serialNumber, new ProfilesGuiUpdater(update));
+        public void ProfilesGrantingUpdate(string serialNumber, WcfProfilesGrantingUpdate update) => Apply(serialNumber, new ProfilesGrantingGuiUpdater(update));
+        public void ParametersUpdate(string serialNumber, WcfServiceParameters update) => Apply(serialNumber, new ServiceParameterGuiUpdater(update));
+        public void ShiftUpdate(string serialNumber, WcfShift update) => Apply(serialNumber, new ShiftGuiUpdater(update));
+        public void CertificationUpdate(string serialNumber, WcfCertification update) => Apply(serialNumber, new CertificationGuiUpdater(update));
+        public void LocalFileServerUpdate(string serialNumber, WcfLocalFileServer update) => Apply(serialNumber, new LocalFileServerGuiUpdater(update));
+        public void ReportUpdate(string serialNumber, WcfReport update) => Apply(serialNumber, new ReportGuiUpdater(update));
+        public void UserDefinedFieldUpdate(string serialNumber, WcfUserDefinedField update) => Apply(serialNumber, new UserDefinedFieldGuiUpdater(update));
+        public void WorkOrderWhiteListUpdate(string serialNumber, WcfWorkOrderWhiteListUpdate update) => Apply(serialNumber, new WorkOrderWhiteListGuiUpdater(update));
+        public void ToolQuantityMonitorUpdate(string serialNumber, WcfToolQuantityMonitor update) => Apply(serialNumber, new ToolQuantityMonitorGuiUpdater(update));
+        public void DefaultToolsUpdate(string serialNumber, List<WcfDefaultTool> updates) => Apply(serialNumber, new DefaultToolGuiUpdater(updates));
+        public void DeviceUpdate(string serialNumber, WcfDeviceUpdate update) => Apply(serialNumber, new DeviceGuiUpdater(update, mSerialNumber, !mInfo.GuiType.IsDevice(), mInfo.UserDefinedFieldCache));
+        public void DrawerSyncUpdate(string serialNumber, WcfDeviceDrawerSyncInfo update) => Apply(serialNumber, new DeviceDrawerSyncGuiUpdater(update));
+        public void EventLogsAdded(string serialNumber, List<WcfEventLog> eventLogs) => Apply(serialNumber, new EventLogGuiUpdater(eventLogs));
+        public void LocationTreeUpdate(string serialNumber, WcfLocationClosure[] update) => Apply(serialNumber, new LocationTreeGuiUpdater(update));
+        public void PocketUpdate(string serialNumber, WcfPocket update) => Apply(serialNumber, new PocketGuiUpdater(update));
+        public void LocationContactUpdate(string serialNumber, WcfIdRelation update) => Apply(serialNumber, new LocationContactGuiUpdater(update));
+        public void ToolUpdate(string serialNumber, WcfToolUpdate update) => Apply(serialNumber, new ToolGuiUpdater(update, mInfo.UserDefinedFieldCache));
+
+        public void LocationUpdate(string serialNumber, WcfLocationUpdate update)
+        {
+            var deviceLocationId = (mInfo as IDeviceInfoBase)?.DeviceLocation.Id;
+            Apply(serialNumber, new LocationGuiUpdater(update, deviceLocationId != null, mInfo.UserDefinedFieldCache, deviceLocationId ?? -2));
+        }
+
+        //  Saves the service's change in this program's database and announces it, as the program's own change is saved (its event logs are the service's)
+        private void Apply(string serialNumber, IGuiUpdaterManager updater)
+        {
+            if (IsForThisDevice(serialNumber))
+            {
+                try
+                {
+                    updater.ManageUpdate(new LogInfo(mInfo.DbConnectionString, -1, DateTime.UtcNow), mInfo.EventManager, false);
+                }
+                catch (Exception ex)
+                {
+                    Log.Write(Log.Type.Error, $"Service update {updater.GetType().Name} not applied: {ex}");
+                }
             }
         }
 

@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.ServiceModel;
+using ToolControlSystem.Wcf;
 
 namespace ToolControlSystem.Interfaces
 {
@@ -13,5 +15,63 @@ namespace ToolControlSystem.Interfaces
         //  The service holds something new for the device: it connects and flushes now
         [OperationContract(IsOneWay = true)]
         void PulseRequest(string serialNumber);
+
+        //  A change the service saved that this program's database holds too: the program applies it as its own update (GuiUpdaters)
+        [OperationContract(IsOneWay = true)]
+        void ProfileUpdate(string serialNumber, WcfProfile update);
+
+        [OperationContract(IsOneWay = true)]
+        void ProfilesGrantingUpdate(string serialNumber, WcfProfilesGrantingUpdate update);
+
+        [OperationContract(IsOneWay = true)]
+        void ParametersUpdate(string serialNumber, WcfServiceParameters update);
+
+        [OperationContract(IsOneWay = true)]
+        void ShiftUpdate(string serialNumber, WcfShift update);
+
+        [OperationContract(IsOneWay = true)]
+        void CertificationUpdate(string serialNumber, WcfCertification update);
+
+        [OperationContract(IsOneWay = true)]
+        void LocalFileServerUpdate(string serialNumber, WcfLocalFileServer update);
+
+        [OperationContract(IsOneWay = true)]
+        void ReportUpdate(string serialNumber, WcfReport update);
+
+        [OperationContract(IsOneWay = true)]
+        void UserDefinedFieldUpdate(string serialNumber, WcfUserDefinedField update);
+
+        [OperationContract(IsOneWay = true)]
+        void WorkOrderWhiteListUpdate(string serialNumber, WcfWorkOrderWhiteListUpdate update);
+
+        [OperationContract(IsOneWay = true)]
+        void ToolQuantityMonitorUpdate(string serialNumber, WcfToolQuantityMonitor update);
+
+        [OperationContract(IsOneWay = true)]
+        void DefaultToolsUpdate(string serialNumber, List<WcfDefaultTool> updates);
+
+        [OperationContract(IsOneWay = true)]
+        void DeviceUpdate(string serialNumber, WcfDeviceUpdate update);
+
+        [OperationContract(IsOneWay = true)]
+        void DrawerSyncUpdate(string serialNumber, WcfDeviceDrawerSyncInfo update);
+
+        [OperationContract(IsOneWay = true)]
+        void EventLogsAdded(string serialNumber, List<WcfEventLog> eventLogs);
+
+        [OperationContract(IsOneWay = true)]
+        void LocationTreeUpdate(string serialNumber, WcfLocationClosure[] update);
+
+        [OperationContract(IsOneWay = true)]
+        void PocketUpdate(string serialNumber, WcfPocket update);
+
+        [OperationContract(IsOneWay = true)]
+        void LocationContactUpdate(string serialNumber, WcfIdRelation update);
+
+        [OperationContract(IsOneWay = true)]
+        void ToolUpdate(string serialNumber, WcfToolUpdate update);
+
+        [OperationContract(IsOneWay = true)]
+        void LocationUpdate(string serialNumber, WcfLocationUpdate update);
     }
 }

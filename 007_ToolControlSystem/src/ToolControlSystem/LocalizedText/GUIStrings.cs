@@ -531,5 +531,6 @@ namespace ToolControlSystem.LocalizedText
         public static string CurrentUser => ResourceManager.GetString("CurrentUser", resourceCulture);
         public static string DeviceStatus => ResourceManager.GetString("DeviceStatus", resourceCulture);
         public static string AdminMode => ResourceManager.GetString("AdminMode", resourceCulture);
+        public static string HardwareTypeNotSupported => ResourceManager.GetString("HardwareTypeNotSupported", resourceCulture);
     }
 }

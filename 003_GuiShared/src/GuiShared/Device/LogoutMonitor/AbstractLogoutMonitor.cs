@@ -50,7 +50,7 @@ namespace GuiShared.Device.LogoutMonitor
         {
             lock (mLockObject)
             {
-                mIsEmployeeLoggedIn = employee != null;
+                mIsEmployeeLoggedIn = employee != null && employee.Id != EmployeeDefaults.EmployeeLocked.Id;
                 if (mIsEmployeeLoggedIn)
                 {
                     Reset_NonStatic(true);
