@@ -24,5 +24,7 @@ namespace ToolControlDevice.StateManagers
         void EndSpecialDiagnosticsMode();
         void Reinitialize();
         void HandleInitializeError(ConditionInfo result, List<ConditionInfo> additionalConditions, bool isLogInAttempt, Action<ConditionCodes> resultCallback);
+        void Shutdown(bool removePower, bool immediateLogout, bool emergencyShutdown, bool doNotWaitForLogoutDuringShutdown, Action<bool> callback);
+        bool CancelShutdown();
     }
 }

@@ -434,6 +434,7 @@ namespace ToolControlDevice.Hardware.LockerHub.DropOff
                                         .ToList(), mSelectedTools.Where(t => t is DropOffPersonalTool)
                                         .Select(t => t.ItemId)
                                         .ToList(), compartment, statusUpdates, mScannedTag);
+                                mInfo.EventManager.GetEvent<ToolControlDevice.Events.TipProcessTransitionEvent>().Publish(TipProcessTransitions.DropOffCompleted);
                             }, false 
                         );
                     }

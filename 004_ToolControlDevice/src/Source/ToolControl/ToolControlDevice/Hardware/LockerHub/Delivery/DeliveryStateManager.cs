@@ -340,6 +340,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Delivery
                                 mCompartmentAddress,
                                 mSelectedEmployee.Id, 
                                 mSelectedTools.Select(u => u.InProcessId.Value).ToList());
+                            mInfo.EventManager.GetEvent<ToolControlDevice.Events.TipProcessTransitionEvent>().Publish(TipProcessTransitions.DeliveryCompleted);
                             NextTask(null);
                         }, 
                         true,
