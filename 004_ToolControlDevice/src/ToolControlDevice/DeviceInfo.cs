@@ -150,7 +150,7 @@ namespace ToolControlDevice
             CurrentEmployeePermissionsAtDevice = combinedPermissions ?? new bool[0];
             EventInfo.CurrentEmployeeId = employee?.Id;
             Log.Write(Log.Type.Activity, $"Employee {employee?.Id} logged in");
-            EventManager.GetEvent<CurrentEmployeeUpdatedEvent>().Publish(employee);
+            EventManager.GetEvent<CurrentEmployeeUpdatedEvent>().Publish(CurrentEmployee);
         }
 
         public void SetLoggedOutEmployee()
