@@ -1,9 +1,11 @@
 using System.Collections.Generic;
 using System.Data.Common;
 using System.Linq;
+using GuiShared;
 using ToolControl.Database;
 using ToolControlGUI.Tools.DisplayClasses;
 using ToolControlGUI.Tools.Filters;
+using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
 
 namespace ToolControlGUI.Tools
@@ -70,10 +72,14 @@ namespace ToolControlGUI.Tools
 
         protected override void EditInstanceCommandExecute(object selectedItem)
         {
+            ThreadHelper.MoveCurrentToOnUIThread(ToolsView, selectedItem);
+            ExceptionHelper.ExceptionDisplayHandler(ConditionLocations.ITOOL_INFORMATION_DISPLAY_MANAGER_VM_INSTANCE_COMMAND_EXECUTE, mInfo,
+                () => new CommitToolOverlayVM(mInfo, Employee, ToolsView).Launch());
         }
 
         protected override void LaunchToolSearchVM(FilterInventoryPreActivateModes mode)
         {
+            new ToolSearchAtDeviceVM(Tools, mInfo, mode, ShowCurrentUser && mode.IsCurrentUserFilterable() ? Employee?.Id : null, Employee).Launch();
         }
     }
 }

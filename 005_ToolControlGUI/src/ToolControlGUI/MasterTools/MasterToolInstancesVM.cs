@@ -107,7 +107,7 @@ namespace ToolControlGUI.MasterTools
 
         private bool AddInstanceCommandCanExecute()
         {
-            return mSelectedId != -1 && mPermissions[898];
+            return mSelectedId != -1 && mPermissions[(int)Permissions.ToolCanEditInfo];
         }
 
         public void AddInstanceCommandExecute()

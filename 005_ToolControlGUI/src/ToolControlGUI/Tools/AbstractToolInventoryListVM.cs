@@ -6,6 +6,7 @@ using System.Windows.Data;
 using System.Windows.Input;
 using Common;
 using Common.EventAggregator.Events;
+using GuiShared;
 using GuiShared.Events;
 using ToolControl.Database;
 using ToolControl.Database.DisplayClasses;
@@ -114,6 +115,10 @@ namespace ToolControlGUI.Tools
 
         protected virtual void LaunchDeviceStatus()
         {
+            if (mInfo is IDeviceInfoBase deviceInfo && deviceInfo.Device?.ToolId != null)
+            {
+                new CommitToolOverlayVM(mInfo, deviceInfo.CurrentEmployee, deviceInfo.Device.ToolId, forDeviceStatus: true).Launch();
+            }
         }
 
         protected virtual void HandleOnDemandConfirmVerificationRequest()
