@@ -48,11 +48,13 @@ namespace ToolControlSystem.LocalizedText
         public static string AreYouSureRemoveSelectedItem => ResourceManager.GetString("AreYouSureRemoveSelectedItem", resourceCulture);
         public static string AreYouSureSystemWide => ResourceManager.GetString("AreYouSureSystemWide", resourceCulture);
         public static string AssignCompartmentForToolFromAnotherDevice => ResourceManager.GetString("AssignCompartmentForToolFromAnotherDevice", resourceCulture);
+        public static string AudioFeedback => ResourceManager.GetString("AudioFeedback", resourceCulture);
         public static string AuditDoorClosedEarlyUserOptions => ResourceManager.GetString("AuditDoorClosedEarlyUserOptions", resourceCulture);
         public static string AuditDoorClosedTooEarly => ResourceManager.GetString("AuditDoorClosedTooEarly", resourceCulture);
         public static string AuditToolsIssuedOrReturned => ResourceManager.GetString("AuditToolsIssuedOrReturned", resourceCulture);
         public static string AuditToolsIssuedOrReturnedUserOptions => ResourceManager.GetString("AuditToolsIssuedOrReturnedUserOptions", resourceCulture);
         public static string AuditTypes => ResourceManager.GetString("AuditTypes", resourceCulture);
+        public static string Backspace => ResourceManager.GetString("Backspace", resourceCulture);
         public static string Badge => ResourceManager.GetString("Badge", resourceCulture);
         public static string BadgeSearch => ResourceManager.GetString("BadgeSearch", resourceCulture);
         public static string BadgesCannotMatch => ResourceManager.GetString("BadgesCannotMatch", resourceCulture);
@@ -176,6 +178,7 @@ namespace ToolControlSystem.LocalizedText
         public static string ExpectedToolAlreadyScanned => ResourceManager.GetString("ExpectedToolAlreadyScanned", resourceCulture);
         public static string ExpectedToolScanned => ResourceManager.GetString("ExpectedToolScanned", resourceCulture);
         public static string ExportComplete => ResourceManager.GetString("ExportComplete", resourceCulture);
+        public static string ExtraLarge => ResourceManager.GetString("ExtraLarge", resourceCulture);
         public static string Failed => ResourceManager.GetString("Failed", resourceCulture);
         public static string FailedToIssueRemovedTool => ResourceManager.GetString("FailedToIssueRemovedTool", resourceCulture);
         public static string Favorite => ResourceManager.GetString("Favorite", resourceCulture);
@@ -223,6 +226,7 @@ namespace ToolControlSystem.LocalizedText
         public static string Issued => ResourceManager.GetString("Issued", resourceCulture);
         public static string IssuedStateOverrideNotSupported => ResourceManager.GetString("IssuedStateOverrideNotSupported", resourceCulture);
         public static string IssuedToolLockOut => ResourceManager.GetString("IssuedToolLockOut", resourceCulture);
+        public static string MoveToColumn => ResourceManager.GetString("MoveToColumn", resourceCulture);
         public static string NoOptions => ResourceManager.GetString("NoOptions", resourceCulture);
         public static string NoPermissionToReturnForUserX => ResourceManager.GetString("NoPermissionToReturnForUserX", resourceCulture);
         public static string NoTagFound => ResourceManager.GetString("NoTagFound", resourceCulture);
@@ -260,6 +264,8 @@ namespace ToolControlSystem.LocalizedText
         public static string Pockets => ResourceManager.GetString("Pockets", resourceCulture);
         public static string PressCheckToContinue => ResourceManager.GetString("PressCheckToContinue", resourceCulture);
         public static string PreventSetWhenPresent => ResourceManager.GetString("PreventSetWhenPresent", resourceCulture);
+        public static string Previous => ResourceManager.GetString("Previous", resourceCulture);
+        public static string PrintReceipt => ResourceManager.GetString("PrintReceipt", resourceCulture);
         public static string PrintTag => ResourceManager.GetString("PrintTag", resourceCulture);
         public static string PrintTags => ResourceManager.GetString("PrintTags", resourceCulture);
         public static string Process => ResourceManager.GetString("Process", resourceCulture);
@@ -315,6 +321,7 @@ namespace ToolControlSystem.LocalizedText
         public static string SecureToolToDeliver => ResourceManager.GetString("SecureToolToDeliver", resourceCulture);
         public static string SecurityImage => ResourceManager.GetString("SecurityImage", resourceCulture);
         public static string Select => ResourceManager.GetString("Select", resourceCulture);
+        public static string SelectAll => ResourceManager.GetString("SelectAll", resourceCulture);
         public static string SelectCompartmentInventoryPrompt => ResourceManager.GetString("SelectCompartmentInventoryPrompt", resourceCulture);
         public static string SelectCorrectToolInformation => ResourceManager.GetString("SelectCorrectToolInformation", resourceCulture);
         public static string SelectDrawerTrainingOptions => ResourceManager.GetString("SelectDrawerTrainingOptions", resourceCulture);

@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace ToolControlGUI.Tools
+{
+    /// <summary>
+    /// Interaction logic for ToolSearchAtDeviceView.xaml
+    /// </summary>
+    public partial class ToolSearchAtDeviceView : UserControl
+    {
+        public ToolSearchAtDeviceView()
+        {
+            InitializeComponent();
+        }
+    }
+}
