@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using ToolControl.Database.DisplayClasses;
 using ToolControl.Database.Update;
-using ToolControl.Database.UpdateManagers;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
 using Xunit;
@@ -28,7 +27,7 @@ namespace ToolControl.Tests.Database
         {
             foreach (var id in new[] { 10, 11 })
             {
-                mRig.Run(new LocationUpdater(new WcfLocationUpdate { Location = new WcfLocation(LocationTypes.WorkLocation) { Id = id, Name = "W" + id }, ParentId = 1 }, false, null));
+                mRig.AddLocation(id, LocationTypes.WorkLocation, 1, "W" + id);
             }
             new EmployeeDb(mRig.Connection).Add(new WcfEmployee { Id = 7, LastName = "Lee", HomeLocationId = 1 });
             new EmployeeDb(mRig.Connection).Add(new WcfEmployee { Id = 8, LastName = "Kim", HomeLocationId = 1 });

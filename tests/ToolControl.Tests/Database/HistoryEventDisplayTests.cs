@@ -1,6 +1,5 @@
 using System;
 using ToolControl.Database.Update;
-using ToolControl.Database.UpdateManagers;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
 using Xunit;
@@ -17,9 +16,9 @@ namespace ToolControl.Tests.Database
         [Fact]
         public void LiveEvent_ShownForItsBranchAndDates()
         {
-            mRig.Run(new LocationUpdater(new WcfLocationUpdate { Location = new WcfLocation(LocationTypes.OrgLocation) { Id = 10, Name = "Hangar" }, ParentId = 1 }, false, null));
-            mRig.Run(new LocationUpdater(new WcfLocationUpdate { Location = new WcfLocation(LocationTypes.OrgLocation) { Id = 11, Name = "Bay" }, ParentId = 10 }, false, null));
-            mRig.Run(new LocationUpdater(new WcfLocationUpdate { Location = new WcfLocation(LocationTypes.OrgLocation) { Id = 12, Name = "Other" }, ParentId = 1 }, false, null));
+            mRig.AddLocation(10, LocationTypes.OrgLocation, 1);
+            mRig.AddLocation(11, LocationTypes.OrgLocation, 10, "Bay");
+            mRig.AddLocation(12, LocationTypes.OrgLocation, 1);
             var db = new EventLogDb(mRig.Connection);
             var day = new DateTime(2030, 1, 2, 0, 0, 0, DateTimeKind.Utc);
             var e = new WcfEventLog { ID = 5, EventTime = day.AddHours(3), ActionID = (LogActions)1, LocationSourceID = 11, ToolID = 7 };

@@ -1,6 +1,5 @@
 using System.Linq;
 using ToolControl.Database.Update;
-using ToolControl.Database.UpdateManagers;
 using ToolControl.Database.Validators;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
@@ -17,12 +16,13 @@ namespace ToolControl.Tests.Database
         [Fact]
         public void KitToolLocationPickerOffersActiveParentChildGenerics()
         {
-            mRig.Run(new LocationGenericUpdater(new WcfLocationGeneric(5, "Tray", LocationGenericTypes.All)));
-            mRig.Run(new LocationGenericUpdater(new WcfLocationGeneric(6, "Bay", LocationGenericTypes.LocationTemplate)));
-            mRig.Run(new LocationGenericUpdater(new WcfLocationGeneric(8, "Old", LocationGenericTypes.Deactivated)));
-            mRig.Run(new LocationGenericUpdater(new WcfLocationGeneric(9, "Pouch", LocationGenericTypes.ToolParentChild)));
+            var genericDb = new LocationGenericDb(mRig.Connection);
+            genericDb.Add(new WcfLocationGeneric(5, "Tray", LocationGenericTypes.All));
+            genericDb.Add(new WcfLocationGeneric(6, "Bay", LocationGenericTypes.LocationTemplate));
+            genericDb.Add(new WcfLocationGeneric(8, "Old", LocationGenericTypes.Deactivated));
+            genericDb.Add(new WcfLocationGeneric(9, "Pouch", LocationGenericTypes.ToolParentChild));
 
-            var generics = new LocationGenericDb(mRig.Connection, false).GetActiveOfType(LocationGenericTypes.ToolParentChild);
+            var generics = genericDb.GetActiveOfType(LocationGenericTypes.ToolParentChild);
 
             Assert.Equal(new[] { 9, 5 }, generics.Select(g => g.Id));
         }

@@ -1,7 +1,7 @@
+using System.Collections.Generic;
 using System.Linq;
 using ToolControl.Database.Getters;
 using ToolControl.Database.Update;
-using ToolControl.Database.UpdateManagers;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
 using Xunit;
@@ -14,17 +14,12 @@ namespace ToolControl.Tests.Database
 
         public void Dispose() => mRig.Dispose();
 
-        private void AddLocation(int id, LocationTypes type, int parentId)
-        {
-            mRig.Run(new LocationUpdater(new WcfLocationUpdate { Location = new WcfLocation(type) { Id = id, Name = "L" + id }, ParentId = parentId }, false, null));
-        }
-
         [Fact]
         public void DeliveryPickerTreeHoldsOrganisationAndLockerHubs()
         {
-            AddLocation(10, LocationTypes.OrgLocation, 1);
-            AddLocation(11, LocationTypes.LockerHub, 10);
-            AddLocation(12, LocationTypes.ToolCrib, 10);
+            mRig.AddLocation(10, LocationTypes.OrgLocation, 1);
+            mRig.AddLocation(11, LocationTypes.LockerHub, 10);
+            mRig.AddLocation(12, LocationTypes.ToolCrib, 10);
 
             var tree = new LocationTreeDb(mRig.Connection).GetOrgLocationTreeForLockerHub();
 
@@ -36,9 +31,9 @@ namespace ToolControl.Tests.Database
         [Fact]
         public void HomeLocationCheckFindsOnlyLocationsUnderTheAncestor()
         {
-            AddLocation(10, LocationTypes.OrgLocation, 1);
-            AddLocation(11, LocationTypes.OrgLocation, 10);
-            AddLocation(12, LocationTypes.OrgLocation, 1);
+            mRig.AddLocation(10, LocationTypes.OrgLocation, 1);
+            mRig.AddLocation(11, LocationTypes.OrgLocation, 10);
+            mRig.AddLocation(12, LocationTypes.OrgLocation, 1);
             var tree = new LocationTreeDb(mRig.Connection);
 
             Assert.True(tree.IsDescendant(new WcfIdRelation { Id1 = 10, Id2 = 11 }));
@@ -46,11 +41,33 @@ namespace ToolControl.Tests.Database
         }
 
         [Fact]
+        public void LocationPathRunsFromTheRootGiven_OrFromTheTop()
+        {
+            mRig.AddLocation(10, LocationTypes.OrgLocation, 1);
+            mRig.AddLocation(11, LocationTypes.WorkLocation, 10);
+            var treeDb = new LocationTreeDb(mRig.Connection);
+
+            Assert.Equal("L10/L11", treeDb.GetLocationPath(11, 10));
+            Assert.Equal(mRig.Scalar("SELECT Name FROM Locations WHERE ID = 1") + "/L10/L11", treeDb.GetLocationPath(11, 99));
+        }
+
+        [Fact]
+        public void AdminAncestorIsTheNearestOrgLocation()
+        {
+            mRig.AddLocation(10, LocationTypes.OrgLocation, 1);
+            mRig.AddLocation(11, LocationTypes.ToolCrib, 10);
+            var treeDb = new LocationTreeDb(mRig.Connection);
+
+            Assert.Equal(10, treeDb.GetAdminAncestorId(11));
+            Assert.Equal(10, treeDb.GetAdminAncestorId(10));
+        }
+
+        [Fact]
         public void MoveTreeLeavesOutTheLocationsOwnBranch()
         {
-            AddLocation(10, LocationTypes.OrgLocation, 1);
-            AddLocation(11, LocationTypes.OrgLocation, 10);
-            AddLocation(12, LocationTypes.OrgLocation, 1);
+            mRig.AddLocation(10, LocationTypes.OrgLocation, 1);
+            mRig.AddLocation(11, LocationTypes.OrgLocation, 10);
+            mRig.AddLocation(12, LocationTypes.OrgLocation, 1);
 
             var ids = new LocationTreeDb(mRig.Connection).GetOrgLocationTreeExcludeTargetBranch(10, false).Select(l => l.Id).ToList();
 
@@ -62,12 +79,15 @@ namespace ToolControl.Tests.Database
         [Fact]
         public void TemplateChildrenSelectorOffersActiveGenericsWithTheTemplatesSelected()
         {
-            mRig.Run(new LocationGenericUpdater(new WcfLocationGeneric(5, "Bay", LocationGenericTypes.All)));
-            mRig.Run(new LocationGenericUpdater(new WcfLocationGeneric(6, "Dock", LocationGenericTypes.All)));
-            mRig.Run(new LocationGenericUpdater(new WcfLocationGeneric(8, "Old", LocationGenericTypes.Deactivated)));
-            mRig.Run(new LocationTemplateUpdater(new WcfTemplateUpdate { Id = 7, Name = "Hangar", Generics = new[] { new WcfTemplateGenericJunction(7, 5, true) } }));
+            var genericDb = new LocationGenericDb(mRig.Connection);
+            genericDb.Add(new WcfLocationGeneric(5, "Bay", LocationGenericTypes.All));
+            genericDb.Add(new WcfLocationGeneric(6, "Dock", LocationGenericTypes.All));
+            genericDb.Add(new WcfLocationGeneric(8, "Old", LocationGenericTypes.Deactivated));
+            var templateDb = new LocationTemplateDb(mRig.Connection, false);
+            templateDb.Add(new WcfTemplateUpdate { Id = 7, Name = "Hangar" });
+            templateDb.Add(new List<WcfTemplateGenericJunction> { new WcfTemplateGenericJunction(7, 5, true) });
 
-            var generics = new LocationGenericDb(mRig.Connection, false).GetDisplaySelectableListForTemplateId(7);
+            var generics = genericDb.GetDisplaySelectableListForTemplateId(7);
 
             Assert.Equal(new[] { 5, 6 }, generics.Select(g => g.Id));
             Assert.True(generics[0].IsSelected && generics[0].WorkOrderEnabled);
@@ -77,8 +97,8 @@ namespace ToolControl.Tests.Database
         [Fact]
         public void WorkLocationPromptTakesTheNearestSettingsAbove()
         {
-            AddLocation(10, LocationTypes.OrgLocation, 1);
-            AddLocation(11, LocationTypes.OrgLocation, 10);
+            mRig.AddLocation(10, LocationTypes.OrgLocation, 1);
+            mRig.AddLocation(11, LocationTypes.OrgLocation, 10);
             var settings = WcfConfig.GetDefault(10);
             settings.SuppressWorkLocationsPrompt = true;
             settings.WorkOrderEntryEnabled = true;

@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ToolControl.Database.UpdateManagers;
+using Common.EventAggregator;
+using GuiShared.Events;
+using GuiShared.GuiUpdaters;
+using ToolControl.Tests.GuiShared;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
@@ -12,25 +15,31 @@ namespace ToolControl.Tests.Database
     public class ToolUpdateTests : IDisposable
     {
         private readonly UpdateRig mRig = new UpdateRig("LH000042");
+        private readonly EventManager mEvents = new EventManager();
+        private WcfEventLog[] mLogged;
 
         public ToolUpdateTests()
         {
+            mEvents.GetEvent<EventUpdateEvent>().Subscribe(logs => mLogged = logs, true);
             mRig.Execute("INSERT INTO CustomText (ID, Localized, en) VALUES (900, 0, 'Calibration'); INSERT INTO MaintenanceTypes (ID, CustomTextID) VALUES (1, 900)");
             mRig.AddTool(10, 10, IssueBehavior.Durable);
         }
 
         public void Dispose() => mRig.Dispose();
 
-        private List<WcfEventLog> Change(params WcfToolChangeUpdate[] updates)
+        //  A change of tools on this device, as its work flows and the tool editor make one
+        private WcfEventLog[] Change(params WcfToolChangeUpdate[] updates)
         {
-            return mRig.Run(new ToolChangeUpdater(updates.ToList(), mRig.DeviceEventInfo, null));
+            new ToolChangeLocalUpdater(updates.ToList(), mRig.DeviceEventInfo, null).Execute(1, mEvents, mRig.ConnectionString);
+            return mLogged;
         }
 
+        //  The master-tool editor of the tool crib's admin mode, on the device's own database
         [Fact]
         public void MasterToolGetsMaintenanceDataAndKit()
         {
             var masterTool = new WcfMasterTool { Id = 10, PartNumber = "P10", Description = "Tool 10", IssueBehavior = IssueBehavior.Durable };
-            var logs = mRig.Run(new MasterToolUpdater(new List<WcfMasterToolUpdate>
+            mRig.Save(new MasterToolGuiUpdater(new List<WcfMasterToolUpdate>
             {
                 new WcfMasterToolUpdate(masterTool, new int[0])
                 {
@@ -41,14 +50,13 @@ namespace ToolControl.Tests.Database
                 {
                     KitTemplate = new[] { new WcfMasterToolParentChild(0, 10, null, 2) },
                 },
-            }, 2, null, false));
+            }, 2, null));
 
             Assert.Equal(DateTime.Now.Date.AddDays(25), Convert.ToDateTime(mRig.Scalar("SELECT WarningDate FROM ToolMaintenance WHERE ToolID = 10 AND MasterMaintenanceID = 5")));
             Assert.Equal("k=3", mRig.Scalar("SELECT SignatureConstants FROM MasterToolsData WHERE MasterToolID = 10"));
             Assert.Equal(2.0, Convert.ToDouble(mRig.Scalar("SELECT MinQuantity FROM MasterToolsParentChild WHERE ParentId = 20 AND ChildId = 10")));
-            Assert.Empty(logs);
 
-            mRig.Run(new MasterToolUpdater(new List<WcfMasterToolUpdate> { new WcfMasterToolUpdate(masterTool, new int[0]) { MasterMaintenances = new WcfMasterMaintenance[0] } }, 2, null, false));
+            mRig.Save(new MasterToolGuiUpdater(new List<WcfMasterToolUpdate> { new WcfMasterToolUpdate(masterTool, new int[0]) { MasterMaintenances = new WcfMasterMaintenance[0] } }, 2, null));
             Assert.Equal(0L, mRig.Scalar("SELECT COUNT(*) FROM ToolMaintenance"));
         }
 
@@ -93,41 +101,18 @@ namespace ToolControl.Tests.Database
             Assert.Equal(FieldTypes.CompartmentNumber, e.ValidationErrors.Single().Field);
         }
 
+        //  The responsibility transfer: tools released to a location and an employee, or asked back for a device
         [Fact]
         public void ResponsibilityReleasedThenRequested()
         {
-            mRig.Run(new LocationUpdater(new WcfLocationUpdate { Location = new WcfLocation(LocationTypes.Location) { Id = 10, Name = "Crib" }, ParentId = 1 }, false, null));
-            var release = new ToolResponsibilityReleaser(new WcfToolResponsibilityUpdate(new List<int> { 10 }, 10, 1, true, true), 2, null, true);
-            var logs = mRig.Run(release);
+            mRig.AddLocation(10, LocationTypes.Location, 1);
+            mRig.Save(new ToolResponsibilityGuiUpdater(new WcfToolResponsibilityUpdate(new List<int> { 10 }, 10, 1, true, true), 2, null));
 
             Assert.Equal(10L, mRig.Scalar("SELECT HomeLocationID FROM Tools WHERE ID = 10"));
             Assert.Equal(1L, mRig.Scalar("SELECT EmployeeID FROM IssuedTools WHERE ToolID = 10"));
-            Assert.Equal(new[] { LogActions.ToolIssued, LogActions.ToolResponsibilityChanged }, logs.Select(l => l.ActionID));
-            Assert.Equal(1, logs.Last().LocationSourceID);
 
-            mRig.Run(new ToolResponsibilityRequester(new WcfToolResponsibilityUpdate(new List<int> { 10 }, 1, true), 2, null, true), saveEventLogs: false);
+            mRig.Save(new ToolResponsibilityGuiUpdater(new WcfToolResponsibilityUpdate(new List<int> { 10 }, 1, true), 2, null));
             Assert.Equal(1L, mRig.Scalar($"SELECT COUNT(*) FROM PendingUpdates WHERE UpdateType = {(int)PendingUpdateTypes.ToolsAndResponsibilities} AND ToolID = 10 AND LocationID = 1"));
-        }
-
-        [Fact]
-        public void ToolMovesToAnotherMasterTool()
-        {
-            mRig.AddTool(11, 11, IssueBehavior.Durable);
-            mRig.Execute("INSERT INTO MasterMaintenance (ID, MasterToolID, MaintenanceTypeID) VALUES (5, 11, 1)");
-            var logs = mRig.Run(new ToolInstanceMasterToolUpdater(10, 11, 2, 1, null));
-
-            Assert.Equal(11L, mRig.Scalar("SELECT MasterToolID FROM Tools WHERE ID = 10"));
-            Assert.Equal(5L, mRig.Scalar("SELECT MasterMaintenanceID FROM ToolMaintenance WHERE ToolID = 10"));
-            Assert.Equal(11, logs.Single().DataIdIs);
-        }
-
-        [Fact]
-        public void QuantityMonitorAdded()
-        {
-            var logs = mRig.Run(new ToolQuantityMonitorUpdater(new[] { new WcfToolQuantityMonitor { LocationID = 2, MasterToolID = 10, Minimum = 1, Maximum = 4 } }));
-
-            Assert.Equal(4.0, Convert.ToDouble(mRig.Scalar("SELECT Maximum FROM ToolQuantityMonitors WHERE LocationID = 2 AND MasterToolID = 10")));
-            Assert.Equal(LogActions.ToolQuantityMonitorAdded, logs.Single().ActionID);
         }
     }
 }

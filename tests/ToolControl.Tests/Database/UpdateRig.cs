@@ -1,12 +1,8 @@
 using System;
-using System.Collections.Generic;
 using System.Data.Common;
 using System.IO;
-using System.Transactions;
 using ToolControl.Database;
-using ToolControl.Database.ChangeLogging;
 using ToolControl.Database.Update;
-using ToolControl.Database.UpdateManagers;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
@@ -14,26 +10,25 @@ using ToolControlSystem.Wcf;
 namespace ToolControl.Tests.Database
 {
     /// <summary>
-    /// A database TableCreation made, and an update manager run on it the way AbstractGuiUpdater runs one.
-    /// The service schema's ids are SQL Server identities, so a Service target gets the tables only (no defaults)
+    /// A database TableCreation made, and rows put into it
     /// </summary>
     public sealed class UpdateRig : IDisposable
     {
         private readonly string mFile = Path.Combine(Path.GetTempPath(), $"tc-{Guid.NewGuid():N}.db");
         private readonly DbConnection mConnection;
 
-        public UpdateRig(TableCreation.DatabaseTargets target = TableCreation.DatabaseTargets.Admin)
+        /// <summary>
+        /// An admin client database with its defaults: the root location 1, the super user 1
+        /// </summary>
+        public UpdateRig()
         {
             DalFactory.SQLEngine = DalFactory.SQLEngineType.SQLite;
             ConnectionString = DalFactory.CreateSqliteFileDatabaseConnectionString(mFile);
             mConnection = DalFactory.GetDbConnection(ConnectionString);
             mConnection.Open();
-            var tables = new TableCreation(mConnection, target);
+            var tables = new TableCreation(mConnection, TableCreation.DatabaseTargets.Admin);
             tables.CreateDatabaseTablesFromScratch();
-            if (target != TableCreation.DatabaseTargets.Service)
-            {
-                tables.DefaultTableInitialization();
-            }
+            tables.DefaultTableInitialization();
         }
 
         /// <summary>
@@ -55,29 +50,12 @@ namespace ToolControl.Tests.Database
         public DbConnection Connection => mConnection;
 
         /// <summary>
-        /// Validate on its own connection, then ManageUpdate, LogChanges and the logs saved (saveEventLogs) in one TransactionScope;
-        /// returns the logs
+        /// A location under a parent, as its row and its place in the tree
         /// </summary>
-        public List<WcfEventLog> Run(IDbUpdateManager updater, int employeeId = 1, bool saveEventLogs = true)
+        public void AddLocation(int id, LocationTypes type, int parentId, string name = null)
         {
-            var errors = updater.Validate(new LogInfo(mConnection, -1, DateTime.UtcNow));
-            if (errors.Count > 0)
-            {
-                throw new ToolControlValidationException(updater.ConditionLocation, errors);
-            }
-            var logInfo = new LogInfo(ConnectionString, employeeId, DateTime.UtcNow);
-            List<WcfEventLog> logs;
-            using (var scope = new TransactionScope())
-            using (var con = DalFactory.GetDbConnection(ConnectionString))
-            {
-                con.Open();
-                logInfo.DbConnection = con;
-                updater.ManageUpdate(logInfo);
-                logs = saveEventLogs ? updater.LogChanges(logInfo) : new List<WcfEventLog>();
-                new EventLogDb(con, false).AddEventLogs(logs);
-                scope.Complete();
-            }
-            return logs;
+            new LocationDb(mConnection).Add(new WcfLocation(type) { Id = id, Name = name ?? "L" + id });
+            new LocationTreeDb(mConnection).Add(new WcfIdRelation { Id1 = parentId, Id2 = id });
         }
 
         /// <summary>

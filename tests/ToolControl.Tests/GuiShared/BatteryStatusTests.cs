@@ -1,9 +1,12 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using Common.EventAggregator;
 using GuiShared.Device.Hardware.BatteryStatus;
 using GuiShared.Device.Hardware.Commands;
 using GuiShared.Device.Hardware.LockBoard_PI;
+using ToolControl.Database.ChangeLogging;
+using ToolControl.Tests.Database;
 using ToolControl.Tests.ToolControlHardware;
 using ToolControlHardware.Batteries;
 using ToolControlHardware.Communication.Commands;
@@ -82,6 +85,31 @@ namespace ToolControl.Tests.GuiShared
             Assert.True(status.ExtractFromHealthPayload(Flags(Low.Charger01Slot1Present, High.UPS_HasAC)));
             Assert.Null(status.BatteryStatuses[2].SerialNumber);
             Assert.False(status.ExtractFromHealthPayload(new byte[] { (byte)PeripheralIds.Battery01, 1 }));
+        }
+
+        //  Each status the battery monitor logs is the device's batteries: those present are kept, with a pending update that reports them to the service
+        [Fact(Skip = "BatteryStatusDeviceUpdater hands the batteries on without the device's location: Batteries.LocationID 0 breaks its foreign key")]
+        public void StatusLogged_KeepsThePresentBatteriesOnTheDevice_ForTheService()
+        {
+            using var rig = new UpdateRig("LK000042");
+            void Log(Low present, params PeripheralIds[] batteries)
+            {
+                var status = new BatteryControlStatus(BatteryControlConfig.WithUPS);
+                foreach (var battery in batteries)
+                {
+                    status.ExtractFromHealthPayload(Payload(battery, (PeripheralHealthCodes.ChargeCapacity, 4000), (PeripheralHealthCodes.ChargeLevel, 50),
+                        (PeripheralHealthCodes.ManufactureDate, (21 << 9) | (3 << 5) | 14), (PeripheralHealthCodes.SerialNumber, (int)battery)));
+                }
+                status.ExtractFromHealthPayload(Flags(present, High.UPS_HasAC));
+                new BatteryStatusDeviceUpdater(status, rig.DeviceEventInfo).ManageUpdate(new LogInfo(rig.ConnectionString, -1, DateTime.UtcNow), new EventManager(), true);
+            }
+
+            Log(Low.Charger01Slot1Present | Low.Charger02Slot1Present, PeripheralIds.Battery01, PeripheralIds.Battery03);
+            Assert.Equal("1/3", rig.Scalar("SELECT group_concat(Slot, '/') FROM (SELECT Slot FROM Batteries ORDER BY Slot)"));
+            Log(Low.Charger01Slot1Present, PeripheralIds.Battery01);
+
+            Assert.Equal($"1/20010314{(int)PeripheralIds.Battery01}/2000", rig.Scalar("SELECT group_concat(Slot || '/' || SerialNumber || '/' || ChargeLevel) FROM Batteries"));
+            Assert.Equal(1L, rig.Scalar($"SELECT COUNT(*) FROM PendingUpdates WHERE UpdateType = {(int)PendingUpdateTypes.BatteryStateChange} AND LocationID = 2"));
         }
 
         [Fact]

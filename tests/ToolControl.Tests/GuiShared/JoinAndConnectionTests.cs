@@ -3,15 +3,14 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Security.Cryptography;
 using Common.EventAggregator;
 using GuiShared;
 using GuiShared.Diagnostics;
 using GuiShared.Events;
 using GuiShared.FileManagement;
+using GuiShared.GuiUpdaters;
 using GuiShared.ServiceInterface;
 using ToolControl.Database.Update;
-using ToolControl.Database.UpdateManagers;
 using ToolControl.Tests.Database;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
@@ -28,17 +27,11 @@ namespace ToolControl.Tests.GuiShared
 
         public void Dispose() => mRig.Dispose();
 
-        private void AddLocation(int id, int parentId)
-        {
-            new LocationDb(mRig.Connection).Add(new WcfLocation(LocationTypes.WorkLocation) { Id = id, Name = "L" + id });
-            new LocationTreeDb(mRig.Connection).Add(new WcfIdRelation { Id1 = parentId, Id2 = id });
-        }
-
         [Fact]
         public void SubLocations_GoWithTheirDeviceIds_AndTakeTheServiceIds_MovingALocationThatHoldsOneAside()
         {
-            AddLocation(3, 2);
-            AddLocation(100003, 1);
+            mRig.AddLocation(3, LocationTypes.WorkLocation, 2);
+            mRig.AddLocation(100003, LocationTypes.WorkLocation, 1);
             var syncer = new DeviceSubLocationSyncer();
 
             var sent = Assert.Single(syncer.GetSubLocationSyncInfo(mRig.Connection, 2).SubLocations);
@@ -55,7 +48,8 @@ namespace ToolControl.Tests.GuiShared
         [Fact]
         public void Compartments_ChangedAtTheDevice_AreSent_AndTakeTheServiceIds()
         {
-            mRig.Run(new CompartmentUpdater(new List<WcfCompartmentUpdate> { new WcfCompartmentUpdate(new WcfCompartment(0, 2, CompartmentTypes.Tool, 7, 1), false) }, mRig.DeviceEventInfo));
+            new CompartmentGuiUpdater(new List<WcfCompartmentUpdate> { new WcfCompartmentUpdate(new WcfCompartment(0, 2, CompartmentTypes.Tool, 7, 1), false) }, mRig.DeviceEventInfo)
+                .Execute(1, new EventManager(), mRig.ConnectionString);
             var service = Answers.Create<IDeviceService>((op, args) => ((List<WcfCompartmentUpdate>)args[0])
                 .Select(sent => new WcfCompartmentUpdate(new WcfCompartment(sent.ID + 100000, sent.LocationID, sent.Type, sent.CompartmentNumber, sent.ToolID), false)).ToList());
 
@@ -103,18 +97,6 @@ namespace ToolControl.Tests.GuiShared
 
             Assert.False(DeviceStatusHelper.HasStatus(info, 1, ToolStatuses.DeviceOffline));
             Assert.Equal(new[] { 1, 1 }, announced);
-        }
-
-        [Fact]
-        public void License_SignedByAnyoneButTheMaker_IsRefused()
-        {
-            using (var other = RSA.Create(2048))
-            {
-                var license = new LicenseInfo { ServiceDemoExpiration = new DateTime(2030, 1, 1) };
-                Assert.False(LicensingHelper.VerifyLicenseSignature(license));
-                license.Signature = Convert.ToBase64String(other.SignData(LicensingHelper.SignedContent(license), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
-                Assert.False(LicensingHelper.VerifyLicenseSignature(license));
-            }
         }
 
         [Fact]

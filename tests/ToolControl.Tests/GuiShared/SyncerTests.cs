@@ -39,9 +39,10 @@ namespace ToolControl.Tests.GuiShared
         }
 
         [Fact]
-        public void Tools_LocalToolsAreSent_AndTakeTheServiceIds()
+        public void Tools_LocalToolsAreSent_AndTakeTheServiceIds_WithTheirIssue()
         {
             mRig.AddTool(10, 100020, IssueBehavior.Durable);
+            new IssuedToolDb(mRig.Connection).Add(new WcfIssuedTool { ToolId = 10, LoggingToolId = 10, EmployeeId = 1, IssuedTime = DateTime.UtcNow, Quantity = 1 });
             var service = Answers.Create<IDeviceService>((op, args) => ((List<WcfToolUpdate>)args[0])
                 .Select(sent => new WcfToolUpdate { ToolID = sent.ToolID, Tool = new WcfTool(sent.Tool) { ID = sent.ToolID + 100000 } }).ToList());
 
@@ -49,6 +50,7 @@ namespace ToolControl.Tests.GuiShared
 
             Assert.Equal(0L, mRig.Scalar("SELECT COUNT(*) FROM Tools WHERE ID < 100000"));
             Assert.Equal(100020L, mRig.Scalar("SELECT MasterToolID FROM Tools WHERE ID = 100010"));
+            Assert.Equal("100010/100010", mRig.Scalar("SELECT ToolID || '/' || LoggingToolID FROM IssuedTools WHERE EmployeeID = 1"));
         }
 
         [Fact]

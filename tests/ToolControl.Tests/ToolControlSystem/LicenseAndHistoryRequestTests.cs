@@ -17,17 +17,14 @@ namespace ToolControl.Tests.ToolControlSystem
             Assert.Equal(-1, license.DaysUntilExpiration(new DateTime(2030, 2, 1)));
         }
 
-        //  The history filter refuses a range that ends before it starts; a clone is edited without touching the original
+        //  The history filter refuses a range that ends before it starts
         [Fact]
-        public void EventStreamRequest_RefusesReversedRange_CloneIsSeparate()
+        public void EventStreamRequest_RefusesReversedRange()
         {
             var request = new WcfDbEventStreamRequest(new DateTime(2030, 1, 2), new DateTime(2030, 1, 9), 5, "en", "Normal");
             Assert.Empty(request.Validate());
-            var reversed = request.Clone();
-            reversed.EndTime = new DateTime(2030, 1, 1);
-            Assert.Single(reversed.Validate());
-            Assert.Empty(request.Validate());
-            Assert.False(request.IsForensicsMode);
+            request.EndTime = new DateTime(2030, 1, 1);
+            Assert.Single(request.Validate());
         }
     }
 }

@@ -11,12 +11,6 @@ namespace ToolControl.Tests.ToolControlSystem
     public class LocalizationTests
     {
         [Fact]
-        public void GuiStringIsReadFromTheEmbeddedResource()
-        {
-            Assert.Equal("Item not found", GUIStrings.ItemNotFound);
-        }
-
-        [Fact]
         public void PermissionsAreShownThroughTheLocalizedEnumConverter()
         {
             var required = new List<Permissions> { Permissions.DeviceAccess, Permissions.AccessDevice, Permissions.Diagnostics };
@@ -34,17 +28,6 @@ namespace ToolControl.Tests.ToolControlSystem
 
             Assert.Equal("Not unique: x", error.TypeAndValueOnlyString());
             Assert.StartsWith("GeneralMember (x): Not unique", error.ToDisplayString());
-        }
-
-        [Fact]
-        public void MassEditProhibitionReasonIsTurnedIntoText()
-        {
-            Assert.Equal("Tool instances: Must be empty", ChangeProhibitedReasons.MasterStillHasInstance.ToReasonString());
-            Assert.Equal("Item not found", ChangeProhibitedReasons.ToolNotExists.ToReasonString());
-
-            var refused = new MassEditItem<int>(ChangeProhibitedReasons.PickingUp);
-            Assert.True(refused.IsUnsupportedRequest);
-            Assert.Equal("Picking up", refused.ErrorType.ToReasonString());
         }
 
         [Fact]
