@@ -1,4 +1,6 @@
-using ToolControlSystem;
+using System.Collections.Generic;
+using ToolControl.Database.Update;
+using ToolControl.Tests.Database;
 using ToolControlSystem.Enums;
 using ToolControlSystem.EventLog.Events.Device;
 using ToolControlSystem.Wcf;
@@ -9,28 +11,24 @@ namespace ToolControl.Tests.GuiShared
 {
     public class LockerHubAuditTests
     {
-        //  A compartment's audit answer is logged against its door and tool; an issued tool's log names who has it and where
+        //  The hub's audit answers are kept on the device's database as its audit saves them (SingleCompartmentAuditVM builds them, with no
+        //  parent for the holder's location): the tool in its compartment confirmed, and one declined while issued, naming who has it and the work order
         [Fact]
-        public void CompartmentAudited_NamesDoorToolAndHolder()
+        public void CompartmentAudited_IsKeptOnTheDeviceDatabase()
         {
-            var info = new EventLogInfo { DeviceLocationId = 40, CurrentEmployeeId = 7 };
+            using var rig = new UpdateRig("LH000042");
+            rig.AddTool(501, 501, IssueBehavior.Durable);
             var auditType = new WcfAuditType { Id = 3, Name = "Weekly" };
+            var logs = new List<WcfEventLog>
+            {
+                AuditLogBuilder.CompartmentAudited(true, rig.DeviceEventInfo, 12, 501, null, null, null, null, null, auditType),
+                AuditLogBuilder.CompartmentAudited(false, rig.DeviceEventInfo, 12, 501, 1, 2, null, null, "WO-1", auditType),
+            };
 
-            var issued = AuditLogBuilder.CompartmentAudited(false, info, 12, 501, 9, 55, 50, 2, "WO-1", auditType);
-            Assert.Equal(LogActions.AuditDeclined, issued.ActionID);
-            Assert.Equal(12, issued.Drawer);
-            Assert.Equal(501, issued.ToolID);
-            Assert.Equal(9, issued.AffectedEmployeeID);
-            Assert.Equal(55, issued.LocationDestID);
-            Assert.Equal(50, issued.ParentDestID);
-            Assert.Equal("WO-1", issued.WorkOrder);
-            Assert.Equal(7, issued.EmployeeID);
-            Assert.Equal(3, issued.DataIdIs);
+            new EventLogDb(rig.Connection).AddEventLogs(logs);
 
-            var inPlace = AuditLogBuilder.CompartmentAudited(true, info, 12, 501, null, null, null, null, null, auditType);
-            Assert.Equal(LogActions.AuditConfirmed, inPlace.ActionID);
-            Assert.Equal(40, inPlace.LocationDestID);
-            Assert.Null(inPlace.AffectedEmployeeID);
+            Assert.Equal(2L, rig.Scalar($"SELECT COUNT(*) FROM EventLog WHERE Drawer = 12 AND ToolID = 501 AND DataIdIs = 3 AND ParentSourceID = 1"));
+            Assert.Equal("WO-1", rig.Scalar($"SELECT WorkOrder FROM EventLog WHERE ActionID = {(int)LogActions.AuditDeclined} AND AffectedEmployeeID = 1"));
         }
 
         //  The hub's tool list reads the tools in process again only when a step of theirs has ended

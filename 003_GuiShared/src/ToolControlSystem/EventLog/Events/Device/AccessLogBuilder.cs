@@ -100,6 +100,7 @@ namespace ToolControlSystem.EventLog.Events.Device
                 DeviceID = info.DeviceLocationId,
                 LocationSourceID = info.DeviceLocationId,
                 LocationDestID = info.DeviceLocationId,
+                ParentSourceID = info.DeviceParentLocationId,
                 EmployeeID = employeeId,
                 DataType = EventLogDataTypes.Device,
                 DataIdIs = info.DeviceLocationId,

@@ -16,6 +16,7 @@ namespace ToolControlSystem.EventLog.Events.Device
                 DeviceID = info.DeviceLocationId,
                 LocationSourceID = info.DeviceLocationId,
                 LocationDestID = info.DeviceLocationId,
+                ParentSourceID = info.DeviceParentLocationId,
                 EmployeeID = info.CurrentEmployeeId,
                 Drawer = drawerNumber,
                 DataType = EventLogDataTypes.AuditType,

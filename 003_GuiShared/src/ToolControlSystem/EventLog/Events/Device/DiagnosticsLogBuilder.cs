@@ -41,6 +41,7 @@ namespace ToolControlSystem.EventLog.Events.Device
                 DeviceID = info.DeviceLocationId,
                 LocationSourceID = info.DeviceLocationId,
                 LocationDestID = info.DeviceLocationId,
+                ParentSourceID = info.DeviceParentLocationId,
                 EmployeeID = info.CurrentEmployeeId,
                 DataType = EventLogDataTypes.Device,
                 DataIdIs = info.DeviceLocationId,
