@@ -81,19 +81,26 @@ namespace ToolControlGUI.Tools.Selectors
         protected virtual void SelectCommandExecute(T tool)
         {
             ResetInactivityTimer();
-            if (NotSelectedCollection.Remove(tool))
-            {
-                SelectedCollection.Add(tool);
-            }
+            Move(tool, NotSelectedCollection, SelectedCollection);
         }
 
         protected void ClearCommandExecute(T tool)
         {
             ResetInactivityTimer();
-            if (SelectedCollection.Remove(tool))
+            Move(tool, SelectedCollection, NotSelectedCollection);
+        }
+
+        //  the lists are bound: they change on the UI thread (a certification check answers from the background), then Finish is asked again
+        private void Move(T tool, ObservableCollectionRange<T> from, ObservableCollectionRange<T> to)
+        {
+            ThreadHelper.LaunchOnUIThreadWithExceptionsOnCallingThread(() =>
             {
-                NotSelectedCollection.Add(tool);
-            }
+                if (from.Remove(tool))
+                {
+                    to.Add(tool);
+                }
+            });
+            ThreadHelper.RefreshCommandCanExecute();
         }
 
         protected virtual void SelectAllCommandExecute()

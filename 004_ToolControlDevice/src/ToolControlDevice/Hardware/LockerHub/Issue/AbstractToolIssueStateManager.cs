@@ -114,7 +114,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Issue
 
         private void SelectToolsForIssue()
         {
-            ExceptionHelper.ExceptionDisplayHandler(ConditionLocations.ToolIssueStateManager_SelectToolsForIssue, mInfo, () =>
+            ThreadHelper.BackgroundTaskWithDisplayHandler(ConditionLocations.ToolIssueStateManager_SelectToolsForIssue, mInfo, () =>
             {
                 if (mSelectedToolsForIssue?.Count > 0)
                 {
@@ -178,7 +178,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Issue
 
         private void SelectWorkLocation()
         {
-            ExceptionHelper.ExceptionDisplayHandler(ConditionLocations.ToolIssueStateManager_SelectWorkLocation, mInfo, () =>
+            ThreadHelper.BackgroundTaskWithDisplayHandler(ConditionLocations.ToolIssueStateManager_SelectWorkLocation, mInfo, () =>
             {
                 if (mSelectedToolsForIssue != null && !mWorkLocationSelected)
                 {
@@ -208,15 +208,15 @@ namespace ToolControlDevice.Hardware.LockerHub.Issue
         {
             if (mSelectedToolsForIssue?.Count > 0)
             {
-                if (mForceIssueTagScan && mSelectedToolsForIssue[0].ToolInfo.Tag != null)
+                if ((mForceIssueTagScan && mSelectedToolsForIssue[0].ToolInfo.Tag != null) || !IsFlexHub(mSelectedToolsForIssue[0]))
                 {
                     mCurrentlyProcessingTools = new List<ToolDisplay> { mSelectedToolsForIssue[0] };
                     mSelectedToolsForIssue.RemoveAt(0);
                 }
                 else
                 {
-                    mCurrentlyProcessingTools = mSelectedToolsForIssue;
-                    mSelectedToolsForIssue = null;
+                    mCurrentlyProcessingTools = mSelectedToolsForIssue.Where(IsFlexHub).ToList();
+                    mSelectedToolsForIssue = mSelectedToolsForIssue.Except(mCurrentlyProcessingTools).ToList();
                 }
             }
             else
@@ -226,9 +226,15 @@ namespace ToolControlDevice.Hardware.LockerHub.Issue
             NextTask();
         }
 
+        //  the hub's doors open together; a tambour bin is fetched on its own (HardwareSpecificAccessProcess handles one)
+        private static bool IsFlexHub(ToolDisplay tool)
+        {
+            return WcfCompartment.IsCompartmentNumberFlexHub(tool.CompartmentInfo.CompartmentNumber);
+        }
+
         private void RemoveToolsFromBin()
         {
-            ExceptionHelper.ExceptionDisplayHandler(ConditionLocations.ToolIssueStateManager_RemoveToolsFromBin, mInfo, () =>
+            ThreadHelper.BackgroundTaskWithDisplayHandler(ConditionLocations.ToolIssueStateManager_RemoveToolsFromBin, mInfo, () =>
             {
                 if (mCurrentlyProcessingTools == null || mCurrentlyProcessingTools.Count == 0)
                 {
@@ -270,7 +276,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Issue
 
         private void HandleToolIssue()
         {
-            ExceptionHelper.ExceptionDisplayHandler(ConditionLocations.ToolIssueStateManager_HandleToolIssue, mInfo, () =>
+            ThreadHelper.BackgroundTaskWithDisplayHandler(ConditionLocations.ToolIssueStateManager_HandleToolIssue, mInfo, () =>
             {
                 if (mCurrentlyProcessingTools?.Count > 0)
                 {
@@ -454,7 +460,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Issue
                 {
                     return false;
                 }
-                if (compartment.Type != CompartmentTypes.Tool)
+                if (compartment.Type != CompartmentTypes.Inventory)
                 {
                     mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.Error, GUIStrings.LockerHubAuditDropOffCompartmentMessage));
                     return false;
