@@ -9,8 +9,8 @@ using ToolControlSystem.Enums;
 
 namespace ToolControlGUI.Shared.Devices
 {
-    //  The end of a session at a device: what was issued, returned, dropped off... Continue keeps the session, anything else
-    //  (logout, a tap, the timeout) ends it through the callback
+    //  The end of a session at a device: what was issued, returned, dropped off... Continue (or a scan the scan callback handles) keeps
+    //  the session, anything else (logout, a tap, the timeout) ends it through the callback
     public class SessionSummaryOverlayVM : AbstractOverlayVM
     {
         public class SummaryBlockInfo
@@ -110,7 +110,7 @@ namespace ToolControlGUI.Shared.Devices
             base.Activate();
             if (mScanCallback != null)
             {
-                Info.EventManager.GetEvent<UserScanReceivedEvent>().Subscribe(OnUserScan, ThreadOption.UIThread, true);
+                Info.EventManager.GetEvent<ProcessedScanEvent>().Subscribe(OnUserScan, ThreadOption.UIThread, true);
             }
             foreach (var block in SummaryBlocks)
             {
@@ -126,7 +126,7 @@ namespace ToolControlGUI.Shared.Devices
             }
             if (mScanCallback != null)
             {
-                Info.EventManager.GetEvent<UserScanReceivedEvent>().Unsubscribe(OnUserScan);
+                Info.EventManager.GetEvent<ProcessedScanEvent>().Unsubscribe(OnUserScan);
             }
             base.OnFinished();
             if (!mContinued)
@@ -141,6 +141,7 @@ namespace ToolControlGUI.Shared.Devices
             {
                 if (mScanCallback(scan))
                 {
+                    mContinued = mContinueCallback?.Invoke() == true;
                     OnFinished();
                 }
             }, ConditionLocations.SessionSummaryOverlay_OnUserScan, HandlerType.Feedback);

@@ -670,7 +670,7 @@ namespace ToolControlDevice.Hardware.LockerHub.CompartmentEdit
 					}
 					summaryBlocks.Add(new SessionSummaryOverlayVM.SummaryBlockInfo(GUIStrings.Issued, SoundFiles.issueItems, SoundFiles.NOT_ISSUED, issuedCount));
 				}
-				return new SessionSummaryOverlayVM(summaryBlocks, mInfo, 0, 0, 10, x.Item2, null, GUIStrings.CONTINUE_ALL_CAPS, AllowProcessRestartAtSummary ? (Func<bool>)(() => { AlterTaskList(MakeTaskList()); return true; }) : x.Item1, GUIStrings.LOGOUT_ALL_CAPS);
+				return new SessionSummaryOverlayVM(summaryBlocks, mInfo, 0, 0, 10, x.Item2, null, GUIStrings.CONTINUE_ALL_CAPS, AllowProcessRestartAtSummary ? (Func<bool>)(() => { AlterTaskList(MakeTaskList()); return x.Item1(); }) : x.Item1, GUIStrings.LOGOUT_ALL_CAPS);
 			});
 			NextTask(null, true);
 		}
