@@ -11,7 +11,7 @@ using ToolControlSystem.Wcf;
 
 namespace ToolControlDevice.Hardware.LockerHub.Configuration
 {
-    //  What each locker hub door that can switch holds (a tool, inventory or drop-offs): the changed doors' compartments are saved
+    //  What each locker hub door that can switch holds (inventory or drop-offs): the changed doors' compartments are saved
     public class FxConfigurationSelectVM : AbstractStandardDeviceOverlayVM
     {
         private readonly IDeviceInfo mDeviceInfo;
@@ -31,7 +31,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Configuration
 
         public List<DoorConfiguration> Doors { get; }
 
-        public static List<CompartmentTypes> SelectableTypes { get; } = new List<CompartmentTypes> { CompartmentTypes.Tool, CompartmentTypes.Inventory, CompartmentTypes.DropOff };
+        public static List<CompartmentTypes> SelectableTypes { get; } = new List<CompartmentTypes> { CompartmentTypes.Inventory, CompartmentTypes.DropOff };
 
         protected override void FinishCommandExecute()
         {
@@ -69,7 +69,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Configuration
             public DoorConfiguration(CompartmentDisplay compartment)
             {
                 mCompartment = compartment;
-                mType = compartment.Compartment?.Type ?? CompartmentTypes.Tool;
+                mType = compartment.Compartment?.Type ?? CompartmentTypes.Inventory;
             }
 
             public int Address => mCompartment.Module.Address;

@@ -56,7 +56,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
         {
             if (newBins != null && newBins.Any())
             {
-                var updates = newBins.Select(b => new WcfCompartmentUpdate(new WcfCompartment(0, mDeviceInfo.DeviceLocation.Id, CompartmentTypes.Tool,
+                var updates = newBins.Select(b => new WcfCompartmentUpdate(new WcfCompartment(0, mDeviceInfo.DeviceLocation.Id, CompartmentTypes.Stocked,
                     WcfCompartment.EncodeTambourAddress(b.StackAddress, b.ColumnAddress, b.ShelfHeight, b.BinHeight, b.BinSize == RotaryTambourBinSizes.Small)), false)).ToList();
                 new CompartmentGuiUpdater(updates, mDeviceInfo.EventInfo).Execute(mDeviceInfo.CurrentEmployee.Id, mDeviceInfo.EventManager, mDeviceInfo.DbConnectionString, true);
             }
