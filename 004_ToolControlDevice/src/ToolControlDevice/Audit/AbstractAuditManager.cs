@@ -33,7 +33,7 @@ namespace ToolControlDevice.Audit
             if (mAuditsInExecutionOrder.Count == 0)
             {
                 Log.Write("No audit types at this device");
-                new MessageOverlayVM(GUIStrings.NoneAvailable, mDeviceInfo, Complete).Launch();
+                new MessageOverlayVM(GUIStrings.NoneAvailable, mDeviceInfo, Close).Launch();
                 return;
             }
             CallBeginDeviceAudit();
@@ -55,6 +55,7 @@ namespace ToolControlDevice.Audit
         protected void OnDeviceSpecificAuditCancelled()
         {
             Log.Write("Audit cancelled");
+            Dispose();
             Complete();
         }
 
@@ -64,9 +65,9 @@ namespace ToolControlDevice.Audit
             OnDeviceSpecificAuditCancelled();
         }
 
+        //  a completed audit stays until its owner disposes it (the hub's re-audits a compartment selected after it)
         private void Complete()
         {
-            Dispose();
             var callback = mOnAuditComplete;
             mOnAuditComplete = null;
             callback?.Invoke();

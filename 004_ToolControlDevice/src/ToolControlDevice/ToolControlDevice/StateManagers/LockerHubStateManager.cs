@@ -23,6 +23,7 @@ namespace ToolControlDevice.StateManagers
     public class LockerHubStateManager : AbstractDeviceStateManager
     {
         private StandardOverlayVM mWorkFlowOverlay;
+        private LockerHubAuditManager mAuditManager;
 
         public LockerHubStateManager(IDeviceInfo deviceInfo)
             : this(deviceInfo, false)
@@ -99,6 +100,7 @@ namespace ToolControlDevice.StateManagers
         protected override void StartLogOutProcess(Action<ConditionCodes, StateManagerStates, DateTime> callback)
         {
             CloseCompartmentWorkFlowSelect();
+            mAuditManager?.Dispose();
             UpdateDoorLeds(false);
             callback?.Invoke(ConditionCodes.NoError, StateManagerStates.IdleState, DateTime.UtcNow);
         }
@@ -128,7 +130,9 @@ namespace ToolControlDevice.StateManagers
             {
                 return ConditionCodes.HardwareNotInitialized;
             }
-            new LockerHubAuditManager(mDeviceInfo, () => Log.Write("Locker hub audit completed")).Launch();
+            mAuditManager?.Dispose();
+            mAuditManager = new LockerHubAuditManager(mDeviceInfo, () => Log.Write("Locker hub audit completed"));
+            mAuditManager.Launch();
             return ConditionCodes.NoError;
         }
 
