@@ -88,7 +88,7 @@ namespace ToolControl.Tests.GuiShared
         }
 
         //  Each status the battery monitor logs is the device's batteries: those present are kept, with a pending update that reports them to the service
-        [Fact(Skip = "BatteryStatusDeviceUpdater hands the batteries on without the device's location: Batteries.LocationID 0 breaks its foreign key")]
+        [Fact]
         public void StatusLogged_KeepsThePresentBatteriesOnTheDevice_ForTheService()
         {
             using var rig = new UpdateRig("LK000042");

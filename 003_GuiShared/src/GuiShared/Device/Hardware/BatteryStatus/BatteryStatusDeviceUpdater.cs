@@ -24,7 +24,9 @@ namespace GuiShared.Device.Hardware.BatteryStatus
 
         protected override IDbUpdateManager GetUpdater()
         {
-            return new BatteryUpdater(mStatus.BatteryStatuses.Cast<WcfBattery>().ToList(), mEventInfo);
+            var batteries = mStatus.BatteryStatuses.Cast<WcfBattery>().ToList();
+            batteries.ForEach(battery => battery.LocationID = mEventInfo.DeviceLocationId);
+            return new BatteryUpdater(batteries, mEventInfo);
         }
 
         protected override void FireEvents(IEventAggregator eventAggregator)
