@@ -8,7 +8,6 @@ namespace GuiShared
         ServiceConfig,
         PersonalComputer,
         RepairClient,
-        ToolCribInstance,
         ToolCribManager,
         ToolCribOperator,
         ToolCribLogger,
@@ -25,5 +24,6 @@ namespace GuiShared
         // names used elsewhere for the same programs
         Administration = AdminClient,
         Toolbox = Device,
+        ToolCribInstance = ToolCrib,
     }
 }

@@ -11,7 +11,7 @@ namespace ToolControlSystem.Wcf
     public enum CompartmentTypes
     {
         Tool = 0,
-        Inventory,
+        Inventory = Tool,
         Flex,
         DropOff,
         External,
