@@ -1,10 +1,10 @@
 using System.Collections.Concurrent;
 using System.Threading.Tasks;
 using GuiShared.Device.Hardware;
+using GuiShared.Device.Hardware.BatteryControlBoard;
 using GuiShared.Device.Hardware.Commands;
-using GuiShared.Device.Hardware.DoorStatus;
-using GuiShared.Device.Hardware.Interfaces;
 using ToolControlHardware.Communication.Commands;
+using ToolControlSystem.Enums;
 using Xunit;
 
 namespace ToolControl.Tests.GuiShared
@@ -12,25 +12,6 @@ namespace ToolControl.Tests.GuiShared
     //  The PC end on the left side of the loopback pair; the test answers as the board on the right side
     public class HardwareCommandTests
     {
-        private sealed class Board : AbstractHardwareCommandExecutor
-        {
-            public DoorStatusProvider Door { get; }
-
-            public Board(IHardwareInterface hw) : base(hw, "test board", 1)
-            {
-                Door = CreateMessageHandler(() => new DoorStatusProvider(hw, this));
-            }
-        }
-
-        private sealed class RebootCommand : AbstractCommandProvider
-        {
-            public RebootCommand(System.Action<CommandResults> callback)
-                : base(HardwareCommands.RESET_ARM, callback, isExpectingResponse: false, timeoutMillseconds: 60000)
-            {
-                mPayload = new byte[] { 0xA3 };
-            }
-        }
-
         private readonly CommandExchangePair mPair = new CommandExchangePair();
         private readonly BlockingCollection<(HardwareCommands Command, byte[] Payload)> mAtBoard = new BlockingCollection<(HardwareCommands, byte[])>();
 
@@ -48,9 +29,9 @@ namespace ToolControl.Tests.GuiShared
         [Fact]
         public async Task UnlockDoor_SendsLockBoxOne_AndTheBoardAnswerFinishesIt()
         {
-            using var board = new Board(mPair.LeftSide);
+            using var board = new BatteryControlHW(mPair.LeftSide, BatteryControlConfig.WithUPS);
             var result = new TaskCompletionSource<CommandResults>();
-            board.Door.UnlockDoor(r => result.SetResult(r));
+            board.DoorStatusProvider.UnlockDoor(r => result.SetResult(r));
 
             var sent = NextAtBoard();
             Assert.Equal(HardwareCommands.LockBox, sent.Command);
@@ -60,14 +41,15 @@ namespace ToolControl.Tests.GuiShared
         }
 
         [Fact]
-        public async Task Command_WithoutAnswer_IsSentAgainOnce_ThenTimesOut_AndTheQueuedOneGoesOut()
+        public async Task Command_WithoutAnswer_IsSentAgainUpToItsRetries_ThenTimesOut_AndTheQueuedOneGoesOut()
         {
-            using var board = new Board(mPair.LeftSide);
+            using var board = new BatteryControlHW(mPair.LeftSide, BatteryControlConfig.WithUPS);
             var first = new TaskCompletionSource<CommandResults>();
             var second = new TaskCompletionSource<CommandResults>();
             board.SendCommandToDevice(new UnlockDoorCommand(r => first.SetResult(r), 100));
             board.SendCommandToDevice(new DoorStatusRequestCommand(r => second.SetResult(r)));
 
+            Assert.Equal(HardwareCommands.LockBox, NextAtBoard().Command);
             Assert.Equal(HardwareCommands.LockBox, NextAtBoard().Command);
             Assert.Equal(HardwareCommands.LockBox, NextAtBoard().Command);
             Assert.Equal(CommandResults.Timeout, await first.Task.WaitAsync(System.TimeSpan.FromSeconds(15)));
@@ -80,7 +62,7 @@ namespace ToolControl.Tests.GuiShared
         [Fact]
         public async Task Command_ExpectingNoAnswer_FinishesOnceSent_AndTheQueuedOneGoesOut()
         {
-            using var board = new Board(mPair.LeftSide);
+            using var board = new BatteryControlHW(mPair.LeftSide, BatteryControlConfig.WithUPS);
             var first = new TaskCompletionSource<CommandResults>();
             var second = new TaskCompletionSource<CommandResults>();
             board.SendCommandToDevice(new RebootCommand(r => first.SetResult(r)));
@@ -96,9 +78,9 @@ namespace ToolControl.Tests.GuiShared
         [Fact]
         public void DoorStatusFromTheBoard_IsAcknowledged_AndReported()
         {
-            using var board = new Board(mPair.LeftSide);
+            using var board = new BatteryControlHW(mPair.LeftSide, BatteryControlConfig.WithUPS);
             DoorStatusData status = null;
-            board.Door.DoorStatusUpdated += s => status = s;
+            board.DoorStatusProvider.DoorStatusUpdated += s => status = s;
 
             mPair.RightSide.CommandSend(HardwareCommands.DoorStatus, new byte[] { 1, 0 });
 

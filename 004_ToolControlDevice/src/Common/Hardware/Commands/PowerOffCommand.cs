@@ -1,6 +1,7 @@
 using System.Linq;
 
 using Common;
+using GuiShared.Device.Hardware.Commands;
 
 namespace ToolControlDevice.Hardware.Commands
 {

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using ToolControlHardware.Communication.Commands;
 using Common;
+using GuiShared.Device.Hardware.Commands;
 
 namespace ToolControlDevice.Hardware.Commands
 {

@@ -4,6 +4,7 @@ using System.Linq;
 using Common;
 using GuiShared;
 using GuiShared.Device.Hardware;
+using GuiShared.Device.Hardware.Commands;
 using GuiShared.Device.Hardware.Interfaces;
 using ToolControlHardware.Communication.Commands;
 

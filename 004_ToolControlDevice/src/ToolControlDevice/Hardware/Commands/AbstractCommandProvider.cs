@@ -1,7 +1,7 @@
 using System;
 using Common;
 using GuiShared.Device.Hardware;
-using GuiShared.Device.Hardware.Interfaces;
+using ToolControlDevice.Hardware.Interfaces;
 using ToolControlGUI.HwTester.Commands;
 using ToolControlHardware.Communication.Commands;
 
@@ -17,7 +17,6 @@ namespace ToolControlDevice.Hardware.Commands
         public HardwareResponseCodes Response { get; private set; }
         public string DeviceID { get; set; }
         public int TimeoutMillisecs { get; set; }
-        public bool IsExpectingResponse { get; } = true;
 
         protected CommandResults mResult = CommandResults.NO_RESPONSE;
 
@@ -27,13 +26,6 @@ namespace ToolControlDevice.Hardware.Commands
             mCommand = command;
             mLogSuccessResponse = logSuccessResponse;
             TimeoutMillisecs = timeoutMillisecs;
-        }
-
-        protected AbstractCommandProvider(HardwareCommands command, Action<CommandResults> callback, bool isExpectingResponse, int timeoutMillseconds, bool logSuccessResponse = true)
-            : this(command, callback, logSuccessResponse, timeoutMillseconds)
-        {
-            IsExpectingResponse = isExpectingResponse;
-            mResult = isExpectingResponse ? mResult : CommandResults.SUCCESS;
         }
         
         public HardwareCommands GetHardwareCommand()

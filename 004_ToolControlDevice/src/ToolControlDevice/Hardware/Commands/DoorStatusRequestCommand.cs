@@ -1,4 +1,5 @@
 using System;
+using Common.CommsProtocol;
 using GuiShared.Device.Hardware;
 using ToolControlHardware.Communication.Commands;
 

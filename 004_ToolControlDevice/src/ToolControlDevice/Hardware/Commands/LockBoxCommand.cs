@@ -1,5 +1,6 @@
 using System;
 using GuiShared.Device.Hardware;
+using GuiShared.Device.Hardware.Commands;
 using ToolControlHardware.Communication.Commands;
 
 namespace ToolControlDevice.Hardware.Commands

@@ -2,7 +2,7 @@ using System;
 using Common;
 using GuiShared.Device.Hardware;
 using ToolControlDevice.Hardware.Commands;
-using GuiShared.Device.Hardware.Interfaces;
+using ToolControlDevice.Hardware.Interfaces;
 using ToolControlHardware.Communication.Commands;
 
 namespace ToolControlDevice.Hardware.DoorStatus
@@ -51,7 +51,7 @@ namespace ToolControlDevice.Hardware.DoorStatus
 
 		public void UnlockDoor(Action<CommandResults> callback)
 		{
-			mCommandExecutor.SendCommandToDevice(new GuiShared.Device.Hardware.Commands.UnlockDoorCommand(callback));
+			mCommandExecutor.SendCommandToDevice(new UnlockDoorCommand(callback));
 		}
 
 		public void DoorStatusRequest( Action<CommandResults> callback)

@@ -2,7 +2,7 @@ using System;
 using Common;
 using GuiShared.Device.Hardware;
 using ToolControlDevice.Hardware.Commands;
-using GuiShared.Device.Hardware.Interfaces;
+using ToolControlDevice.Hardware.Interfaces;
 using ToolControlHardware.Communication.Commands;
 
 namespace ToolControlDevice.Hardware.DrawerState

@@ -1,10 +1,10 @@
 using GuiShared.Device.Hardware;
 using GuiShared.Device.Hardware.Mocks;
-using GuiShared.Device.Hardware.BatteryStatus;
-using GuiShared.Device.Hardware.LockStatus;
-using GuiShared.Device.Hardware.Commands;
+using ToolControlDevice.Hardware.BatteryStatus;
+using ToolControlDevice.Hardware.Commands;
 using ToolControlDevice.Hardware.DrawerState;
-using GuiShared.Device.Hardware.Interfaces;
+using ToolControlDevice.Hardware.Interfaces;
+using ToolControlDevice.Hardware.LockStatus;
 using ToolControlSystem.Enums;
 
 namespace ToolControlDevice.Hardware.LockBoard_PI
@@ -24,7 +24,7 @@ namespace ToolControlDevice.Hardware.LockBoard_PI
 			DrawerStateChangeEventProvider = CreateMessageHandler(() => new DrawerStateChangeEventProvider());
 			LockStatusProvider = CreateMessageHandler(() => new LockStatusProvider());
 			BatteryStatusProvider =
-				CreateMessageHandler(() => new BatteryStatusProvider(this, batteryConfig, false));
+				CreateMessageHandler(() => new BatteryStatusProvider(this, batteryConfig));
 			mUpdateHandler = new BatteryStatusUpdateHandler(BatteryStatusProvider);
 		}
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using GuiShared.Device.Hardware;
 using GuiShared.Device.Hardware.BatteryStatus;
 using GuiShared.Device.Hardware.Interfaces;
+using GuiShared.Device.Hardware.LockBoard_PI;
 using ToolControlDevice.Hardware.CameraBoard;
 using ToolControlDevice.Hardware.Commands;
 using ToolControlDevice.Hardware.LockBoard_PI;

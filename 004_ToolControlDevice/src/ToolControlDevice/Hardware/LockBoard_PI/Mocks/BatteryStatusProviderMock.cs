@@ -1,4 +1,5 @@
 using GuiShared.Device.Hardware.BatteryStatus;
+using GuiShared.Device.Hardware.LockBoard_PI;
 using GuiShared.Device.Hardware.Mocks;
 
 namespace ToolControlDevice.Hardware.LockBoard_PI

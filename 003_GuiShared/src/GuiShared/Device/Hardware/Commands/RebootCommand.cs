@@ -3,7 +3,7 @@ using GuiShared.Device.Hardware;
 using GuiShared.Device.Hardware.Interfaces;
 
 
-namespace ToolControlDevice.Hardware.Commands
+namespace GuiShared.Device.Hardware.Commands
 {
     /// <summary>
     /// Command to reboot the electronic control system.
