@@ -12,7 +12,8 @@ using ToolControlSystem.Wcf;
 namespace ToolControlDevice.Login
 {
     //  The checks a log in at the device passes, one after the other, once the badge is accepted: the issued tool
-    //  lock out, the biometrics, the work location; then the device's banner. A check ends with AdvanceLogInProcess.
+    //  lock out, the biometrics, the work location; then the device's banner, and last the hardware's own log in (the
+    //  toolbox unlocks, the locker's door opens). A check ends with AdvanceLogInProcess.
     public abstract class AbstractLogInStateManager
     {
         private enum LogInSteps
@@ -21,6 +22,7 @@ namespace ToolControlDevice.Login
             Biometric,
             WorkLocation,
             Banner,
+            Hardware,
             Complete,
         }
 
@@ -103,6 +105,9 @@ namespace ToolControlDevice.Login
                     case LogInSteps.Banner:
                         ShowBanner();
                         break;
+                    case LogInSteps.Hardware:
+                        mHardware.LogIn(OnHardwareLogInResult);
+                        break;
                     default:
                         Complete(ConditionCodes.NoError);
                         break;
@@ -124,6 +129,13 @@ namespace ToolControlDevice.Login
                 return;
             }
             new MessageOverlayVM(banner, mInfo, () => AdvanceLogInProcess(ConditionCodes.Ok)).Launch();
+        }
+
+        //  the user may log in without the hardware (InitContinueRequested) or despite its failure (LoginDespiteFailures)
+        private void OnHardwareLogInResult(ConditionCodes result)
+        {
+            mLogInData.HardwareBypassed = result == ConditionCodes.InitContinueRequested;
+            Complete(mLogInData.HardwareBypassed ? ConditionCodes.NoError : result);
         }
 
         private void Complete(ConditionCodes result)

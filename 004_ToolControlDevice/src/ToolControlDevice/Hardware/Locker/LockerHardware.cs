@@ -15,7 +15,7 @@ using ToolControlSystem.Wcf;
 
 namespace ToolControlDevice.Hardware.Locker
 {
-    //  The RFID locker as the device's main hardware: its hardware layer (battery-control board and RFID reader);
+    //  The RFID locker as the device's main hardware: its hardware layer (battery-control board and RFID reader); a log in unlocks the door;
     //  the door locks itself when closed, and a closing door while someone is logged in reads the tags against the tools' last state and ends the session
     public class LockerHardware : IMainHwInterface
     {
@@ -25,6 +25,7 @@ namespace ToolControlDevice.Hardware.Locker
         public IDeviceInfo Info { get; }
         public ILockerHAL HardwareLayer { get; }
         public WcfDeviceParameters DeviceParameters => Info.DeviceParameters;
+        public ConditionInfo InitializeResult { get; private set; }
         public List<ConditionInfo> AdditionalConditions { get; } = new List<ConditionInfo>();
 
         public bool IsSimulator => false;
@@ -46,6 +47,7 @@ namespace ToolControlDevice.Hardware.Locker
         {
             HardwareLayer.GetInitializer(DeviceParameters).Start(result =>
             {
+                InitializeResult = result;
                 if (mBatteryStatusMock != null)
                 {
                     HardwareLayer.BatteryStatusInterface = mBatteryStatusMock;
@@ -61,6 +63,25 @@ namespace ToolControlDevice.Hardware.Locker
                     HardwareLayer.DoorStatusInterface.DoorStatusUpdated += OnDoorStatusUpdated;
                 }
                 resultCallback(result);
+            });
+        }
+
+        //------------------------------------------------------------------------------------------
+        //  A log in unlocks the door through the battery-control board; a hardware that did not start asks the user first
+        public void LogIn(Action<ConditionCodes> resultCallback)
+        {
+            if (InitializeResult.Condition != ConditionCodes.NONE)
+            {
+                Info.HardwareLayer.HandleInitializeError(InitializeResult, AdditionalConditions, true, resultCallback);
+                return;
+            }
+            HardwareLayer.DoorStatusInterface.UnlockDoor(result =>
+            {
+                if (result != CommandResults.Success)
+                {
+                    Log.Write(Log.Type.Error, $"Locker door unlock: {result}");
+                }
+                resultCallback(result == CommandResults.Success ? ConditionCodes.NONE : ConditionCodes.HardwareCommandFailed);
             });
         }
 

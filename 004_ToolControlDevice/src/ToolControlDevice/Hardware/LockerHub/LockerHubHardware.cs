@@ -121,6 +121,18 @@ namespace ToolControlDevice.Hardware.LockerHub
         }
 
         //------------------------------------------------------------------------------------------
+        public void LogIn(Action<ConditionCodes> resultCallback)
+        {
+            if (InitializeResult.Condition == ConditionCodes.Normal)
+            {
+                resultCallback?.Invoke(ConditionCodes.Normal);
+            }
+            else
+            {
+                Info.HardwareLayer.HandleInitializeError(InitializeResult, AdditionalConditions, true, resultCallback);
+            }
+        }
+
         public void LogOut(bool useLowPowerMode, bool wasLoggedInWithErrorState, object hardwareMonitor, Action<ConditionCodes, object> resultCallback, bool suppressAlertWarning = false)
         {
             resultCallback?.Invoke(ConditionCodes.Normal, null);

@@ -35,6 +35,12 @@ namespace ToolControlDevice.Hardware.Portal
         }
 
         //------------------------------------------------------------------------------------------
+        public void LogIn(Action<ConditionCodes> resultCallback)
+        {
+            resultCallback(ConditionCodes.NONE);
+        }
+
+        //------------------------------------------------------------------------------------------
         public void SecureHardware(Action<ConditionCodes> resultCallback)
         {
             resultCallback(ConditionCodes.NONE);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Common;
 using GuiShared.Device.Hardware;
 using GuiShared.Device.Hardware.BatteryStatus;
+using GuiShared.Device.Hardware.Commands;
 using GuiShared.Device.Hardware.Interfaces;
 using ToolControlHardware.Communication.Commands;
 using ToolControlSystem;
@@ -11,7 +12,8 @@ using ToolControlSystem.Wcf;
 
 namespace ToolControlDevice.Hardware.Toolbox
 {
-    //  The smart toolbox as the device's main hardware: starts its hardware layer, and locks it through the lock board's system mode
+    //  The smart toolbox as the device's main hardware: starts its hardware layer, unlocks the box at log in
+    //  through the lock board, and locks it through the lock board's system mode
     public class ToolboxHardware : IMainHwInterface
     {
         public IDeviceInfo Info { get; }
@@ -59,6 +61,25 @@ namespace ToolControlDevice.Hardware.Toolbox
                 }
                 resultCallback(result);
             });
+        }
+
+        //------------------------------------------------------------------------------------------
+        //  A log in unlocks the box through its lock board; a hardware that did not start asks the user first
+        public void LogIn(Action<ConditionCodes> resultCallback)
+        {
+            if (InitializeResult.Condition != ConditionCodes.Success)
+            {
+                Info.HardwareLayer.HandleInitializeError(InitializeResult, AdditionalConditions, true, resultCallback);
+                return;
+            }
+            HardwareLayer.SetSystemModeInterface.SendCommandToDevice(new UnlockDoorCommand(result =>
+            {
+                if (result != CommandResults.SUCCESS)
+                {
+                    Log.Write(Log.Type.Error, $"Toolbox unlock: {result}");
+                }
+                resultCallback(result == CommandResults.SUCCESS ? ConditionCodes.NONE : ConditionCodes.HardwareCommandFailed);
+            }));
         }
 
         //------------------------------------------------------------------------------------------

@@ -16,6 +16,7 @@ namespace GuiShared.Device.Hardware.Interfaces
         Action TroubleshootingMenuProvider { get; }
 
         void Initialize(Action<ConditionInfo> resultCallback);
+        void LogIn(Action<ConditionCodes> resultCallback);
         void LogOut(bool useLowPowerMode, bool wasLoggedInWithErrorState, object hardwareMonitor, Action<ConditionCodes, object> resultCallback, bool suppressAlertWarning = false);
         void SecureHardware(Action<ConditionCodes> resultCallback);
         void SetBatteryEjectMode(bool isEjectMode, bool isUserRequest, Action<ConditionCodes> resultCallback);
