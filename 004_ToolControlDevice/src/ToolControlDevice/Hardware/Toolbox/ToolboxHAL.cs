@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Common;
 using GuiShared.Device.Hardware;
 using GuiShared.Device.Hardware.BatteryStatus;
 using GuiShared.Device.Hardware.Interfaces;
@@ -9,6 +10,7 @@ using ToolControlDevice.Hardware.Commands;
 using ToolControlDevice.Hardware.LockBoard_PI;
 using ToolControlHardware.Communication.Commands;
 using ToolControlSystem.Enums;
+using ToolControlSystem.FileTransfer;
 using ToolControlSystem.Wcf;
 
 namespace ToolControlDevice.Hardware.Toolbox
@@ -27,7 +29,7 @@ namespace ToolControlDevice.Hardware.Toolbox
         public ILockStatusProvider LockStatusInterface => LockBoard?.LockStatusProvider;
         public IBatteryStatusProvider BatteryStatusInterface => mBatteryStatusMock ?? LockBoard?.BatteryStatusProvider;
         public IHardwareCommandExecuter SetSystemModeInterface => LockBoard;
-        public List<CameraCalibrationData> CameraCalibrationDataSet { get; } = new List<CameraCalibrationData>();
+        public List<CameraCalibrationData> CameraCalibrationDataSet { get; private set; } = new List<CameraCalibrationData>();
         public bool SupportsSetSystemMode => LockBoard != null;
         public string HwInfo => $"Lock board PI {mAddress}:{mPort}";
 
@@ -48,6 +50,7 @@ namespace ToolControlDevice.Hardware.Toolbox
         public IHardwareInitializer GetInitializer(WcfDeviceParameters deviceParameters)
         {
             mBatteryConfig = (BatteryControlConfig)deviceParameters.RechargeableHardwareConfig;
+            CameraCalibrationDataSet = XmlReaderSafe.ReadFromXmlFile<List<CameraCalibrationData>>(new FileTypesLocator(FileTypes.CameraCalibrationData, true).FullPath);
             return new ToolboxInitializer(this);
         }
 

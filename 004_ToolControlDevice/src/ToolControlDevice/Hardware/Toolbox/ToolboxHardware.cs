@@ -9,13 +9,16 @@ using ToolControlHardware.Communication.Commands;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
+using ToolDetectionMonitor;
 
 namespace ToolControlDevice.Hardware.Toolbox
 {
-    //  The smart toolbox as the device's main hardware: starts its hardware layer, unlocks the box at log in
-    //  through the lock board, and locks it through the lock board's system mode
+    //  The smart toolbox as the device's main hardware: starts its hardware layer and the tool detection, unlocks the box
+    //  at log in through the lock board, and locks it through the lock board's system mode
     public class ToolboxHardware : IMainHwInterface
     {
+        private ToolDetectionEngine mToolDetection;
+
         public IDeviceInfo Info { get; }
         public IToolboxHAL HardwareLayer { get; }
         public WcfDeviceParameters DeviceParameters => Info.DeviceParameters;
@@ -54,6 +57,8 @@ namespace ToolControlDevice.Hardware.Toolbox
                     HardwareLayer.BatteryStatusInterface.BatteryStatusUpdated -= OnBatteryStatusUpdated;
                     HardwareLayer.BatteryStatusInterface.BatteryStatusUpdated += OnBatteryStatusUpdated;
                 }
+                mToolDetection?.Dispose();
+                mToolDetection = HardwareLayer.DrawerStateChangeProvider == null ? null : new ToolDetectionEngine(Info.EventManager, HardwareLayer.DrawerStateChangeProvider);
                 AdditionalConditions.Clear();
                 if (initializer is IHardwareInitializerExpanded expanded)
                 {

@@ -5,7 +5,8 @@ using ToolControlSystem.Enums;
 
 namespace ToolControlDevice.Hardware.Toolbox
 {
-    //  Starts the toolbox's lock board: connects to the board program, then reads whether the box is unlocked
+    //  Starts the toolbox's lock board: connects to the board program, then reads whether the box is unlocked; the cameras'
+    //  calibration (ToolboxHAL.CameraCalibrationDataSet) must be there
     public class ToolboxInitializer : AbstractLockBoardInitializer
     {
         private readonly ToolboxHAL mHal;
@@ -37,7 +38,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                 {
                     mHal.LockStatusInterface.WasUnlockedAtStartupSticky = true;
                 }
-                Finish(ConditionCodes.Success);
+                Finish(mHal.CameraCalibrationDataSet.Count > 0 ? ConditionCodes.Success : ConditionCodes.CameraCalibrationDataMissing);
             }));
         }
     }
