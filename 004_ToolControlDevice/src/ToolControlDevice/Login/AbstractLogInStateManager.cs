@@ -131,11 +131,12 @@ namespace ToolControlDevice.Login
             new MessageOverlayVM(banner, mInfo, () => AdvanceLogInProcess(ConditionCodes.Ok)).Launch();
         }
 
-        //  the user may log in without the hardware (InitContinueRequested) or despite its failure (LoginDespiteFailures)
+        //  the user may log in without the hardware (InitContinueRequested) or despite its failure (LoginDespiteFailures):
+        //  either way the hardware did not open
         private void OnHardwareLogInResult(ConditionCodes result)
         {
-            mLogInData.HardwareBypassed = result == ConditionCodes.InitContinueRequested;
-            Complete(mLogInData.HardwareBypassed ? ConditionCodes.NoError : result);
+            mLogInData.HardwareBypassed = result == ConditionCodes.InitContinueRequested || result == ConditionCodes.LoginDespiteFailures;
+            Complete(result == ConditionCodes.InitContinueRequested ? ConditionCodes.NoError : result);
         }
 
         private void Complete(ConditionCodes result)
