@@ -5,6 +5,7 @@ using GuiShared.Device.Hardware;
 using GuiShared.Device.Hardware.BatteryStatus;
 using GuiShared.Device.Hardware.Commands;
 using GuiShared.Device.Hardware.Interfaces;
+using ToolControlDevice.Hardware.Commands;
 using ToolControlHardware.Communication.Commands;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
@@ -14,7 +15,7 @@ using ToolDetectionMonitor;
 namespace ToolControlDevice.Hardware.Toolbox
 {
     //  The smart toolbox as the device's main hardware: starts its hardware layer and the tool detection, unlocks the box
-    //  at log in through the lock board, and locks it through the lock board's system mode
+    //  at log in through the lock board, and locks it through the lock board's system mode, then its lock (LockBox)
     public class ToolboxHardware : IMainHwInterface
     {
         private ToolDetectionEngine mToolDetection;
@@ -144,12 +145,23 @@ namespace ToolControlDevice.Hardware.Toolbox
             }
             HardwareLayer.SendSetSystemMode(newMode, result =>
             {
-                if (result != CommandResults.SUCCESS)
+                if (result == CommandResults.SUCCESS && newMode.IsLockedMode())
                 {
-                    Log.Write(Log.Type.Error, $"Toolbox system mode {newMode}: {result}");
+                    HardwareLayer.SetSystemModeInterface.SendCommandToDevice(new LockBoxCommand(lockResult => OnSystemModeResult($"{newMode}, lock", lockResult, resultCallback)));
+                    return;
                 }
-                resultCallback(result == CommandResults.SUCCESS ? ConditionCodes.NONE : ConditionCodes.HardwareCommandFailed);
+                OnSystemModeResult(newMode.ToString(), result, resultCallback);
             });
+        }
+
+        //------------------------------------------------------------------------------------------
+        private static void OnSystemModeResult(string step, CommandResults result, Action<ConditionCodes> resultCallback)
+        {
+            if (result != CommandResults.SUCCESS)
+            {
+                Log.Write(Log.Type.Error, $"Toolbox system mode {step}: {result}");
+            }
+            resultCallback(result == CommandResults.SUCCESS ? ConditionCodes.NONE : ConditionCodes.HardwareCommandFailed);
         }
     }
 }
