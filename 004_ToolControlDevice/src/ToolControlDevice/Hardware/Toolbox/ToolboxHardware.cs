@@ -3,17 +3,23 @@ using System.Collections.Generic;
 using Common;
 using GuiShared.Device.Hardware;
 using GuiShared.Device.Hardware.BatteryStatus;
+using GuiShared.Device.Hardware.Commands;
 using GuiShared.Device.Hardware.Interfaces;
+using ToolControlDevice.Hardware.Commands;
 using ToolControlHardware.Communication.Commands;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
+using ToolDetectionMonitor;
 
 namespace ToolControlDevice.Hardware.Toolbox
 {
-    //  The smart toolbox as the device's main hardware: starts its hardware layer, and locks it through the lock board's system mode
+    //  The smart toolbox as the device's main hardware: starts its hardware layer and the tool detection, unlocks the box
+    //  at log in through the lock board, and locks it through the lock board's system mode, then its lock (LockBox)
     public class ToolboxHardware : IMainHwInterface
     {
+        private ToolDetectionEngine mToolDetection;
+
         public IDeviceInfo Info { get; }
         public IToolboxHAL HardwareLayer { get; }
         public WcfDeviceParameters DeviceParameters => Info.DeviceParameters;
@@ -52,6 +58,8 @@ namespace ToolControlDevice.Hardware.Toolbox
                     HardwareLayer.BatteryStatusInterface.BatteryStatusUpdated -= OnBatteryStatusUpdated;
                     HardwareLayer.BatteryStatusInterface.BatteryStatusUpdated += OnBatteryStatusUpdated;
                 }
+                mToolDetection?.Dispose();
+                mToolDetection = HardwareLayer.DrawerStateChangeProvider == null ? null : new ToolDetectionEngine(Info.EventManager, HardwareLayer.DrawerStateChangeProvider);
                 AdditionalConditions.Clear();
                 if (initializer is IHardwareInitializerExpanded expanded)
                 {
@@ -59,6 +67,25 @@ namespace ToolControlDevice.Hardware.Toolbox
                 }
                 resultCallback(result);
             });
+        }
+
+        //------------------------------------------------------------------------------------------
+        //  A log in unlocks the box through its lock board; a hardware that did not start asks the user first
+        public void LogIn(Action<ConditionCodes> resultCallback)
+        {
+            if (InitializeResult.Condition != ConditionCodes.Success)
+            {
+                Info.HardwareLayer.HandleInitializeError(InitializeResult, AdditionalConditions, true, resultCallback);
+                return;
+            }
+            HardwareLayer.SetSystemModeInterface.SendCommandToDevice(new UnlockDoorCommand(result =>
+            {
+                if (result != CommandResults.SUCCESS)
+                {
+                    Log.Write(Log.Type.Error, $"Toolbox unlock: {result}");
+                }
+                resultCallback(result == CommandResults.SUCCESS ? ConditionCodes.NONE : ConditionCodes.HardwareCommandFailed);
+            }));
         }
 
         //------------------------------------------------------------------------------------------
@@ -118,12 +145,23 @@ namespace ToolControlDevice.Hardware.Toolbox
             }
             HardwareLayer.SendSetSystemMode(newMode, result =>
             {
-                if (result != CommandResults.SUCCESS)
+                if (result == CommandResults.SUCCESS && newMode.IsLockedMode())
                 {
-                    Log.Write(Log.Type.Error, $"Toolbox system mode {newMode}: {result}");
+                    HardwareLayer.SetSystemModeInterface.SendCommandToDevice(new LockBoxCommand(lockResult => OnSystemModeResult($"{newMode}, lock", lockResult, resultCallback)));
+                    return;
                 }
-                resultCallback(result == CommandResults.SUCCESS ? ConditionCodes.NONE : ConditionCodes.HardwareCommandFailed);
+                OnSystemModeResult(newMode.ToString(), result, resultCallback);
             });
+        }
+
+        //------------------------------------------------------------------------------------------
+        private static void OnSystemModeResult(string step, CommandResults result, Action<ConditionCodes> resultCallback)
+        {
+            if (result != CommandResults.SUCCESS)
+            {
+                Log.Write(Log.Type.Error, $"Toolbox system mode {step}: {result}");
+            }
+            resultCallback(result == CommandResults.SUCCESS ? ConditionCodes.NONE : ConditionCodes.HardwareCommandFailed);
         }
     }
 }
