@@ -1,16 +1,9 @@
-// Stand-in for the ThingMagic Mercury API (the vendor SDK of the locker's RFID reader): no reader can be attached
-// here, so connecting fails as it does when the reader does not answer.
+// Stand-in for the ThingMagic Mercury API (the vendor SDK of the locker's RFID reader): a reader at any URI connects,
+// and no tag is in its field here, so each read waits its read time and finds none.
 using System;
 
 namespace ThingMagic
 {
-    public class ReaderException : Exception
-    {
-        public ReaderException(string message) : base(message)
-        {
-        }
-    }
-
     public class TagReadData
     {
         public string EpcString { get; set; }
@@ -18,26 +11,19 @@ namespace ThingMagic
 
     public class Reader : IDisposable
     {
-        private readonly string mUri;
-
-        private Reader(string uri)
-        {
-            mUri = uri;
-        }
-
         public static Reader Create(string uri)
         {
-            return new Reader(uri);
+            return new Reader();
         }
 
         public void Connect()
         {
-            throw new ReaderException("No reader at " + mUri);
         }
 
         public TagReadData[] Read(int milliseconds)
         {
-            throw new ReaderException("Not connected");
+            System.Threading.Thread.Sleep(milliseconds);
+            return new TagReadData[0];
         }
 
         public void Destroy()
