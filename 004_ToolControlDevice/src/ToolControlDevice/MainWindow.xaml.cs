@@ -49,7 +49,8 @@ namespace ToolControlDevice
             }
             bool removePower = request.ShutdownType == ShutdownTypes.System || request.ShutdownType == ShutdownTypes.Shutdown_PerformPowerOff
                 || request.ShutdownType == ShutdownTypes.LowBattery || request.ShutdownType == ShutdownTypes.BatteryDamaged;
-            mInfo.HardwareLayer.Shutdown(removePower, request.ShutdownType != ShutdownTypes.SoftwareUpdate, request.ShutdownType == ShutdownTypes.BatteryDamaged, false, success =>
+            bool emergency = request.ShutdownType == ShutdownTypes.BatteryDamaged || request.ShutdownType == ShutdownTypes.System;
+            mInfo.HardwareLayer.Shutdown(removePower, request.ShutdownType != ShutdownTypes.SoftwareUpdate, emergency, false, success =>
             {
                 Log.Write(Log.Type.IMPORTANT, $"Hardware shut down ({(success ? "done" : "failed")}), the device program ends");
                 Dispatcher.BeginInvoke(new Action(() => Application.Current.Shutdown()));

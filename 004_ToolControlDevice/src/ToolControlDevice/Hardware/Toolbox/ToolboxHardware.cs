@@ -15,7 +15,8 @@ using ToolDetectionMonitor;
 namespace ToolControlDevice.Hardware.Toolbox
 {
     //  The smart toolbox as the device's main hardware: starts its hardware layer and the tool detection, unlocks the box
-    //  at log in through the lock board, and locks it through the lock board's system mode, then its lock (LockBox)
+    //  at log in through the lock board, and locks it through the lock board's system mode, then its lock (LockBox); a log in's
+    //  unlock and a log out's lock that fail are retried through the lock fail dialog (ToolboxStateChanger)
     public class ToolboxHardware : IMainHwInterface
     {
         private ToolDetectionEngine mToolDetection;
@@ -78,14 +79,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                 Info.HardwareLayer.HandleInitializeError(InitializeResult, AdditionalConditions, true, resultCallback);
                 return;
             }
-            HardwareLayer.SetSystemModeInterface.SendCommandToDevice(new UnlockDoorCommand(result =>
-            {
-                if (result != CommandResults.SUCCESS)
-                {
-                    Log.Write(Log.Type.Error, $"Toolbox unlock: {result}");
-                }
-                resultCallback(result == CommandResults.SUCCESS ? ConditionCodes.NONE : ConditionCodes.HardwareCommandFailed);
-            }));
+            new ToolboxStateChanger(SystemModes.Unlock, Info, this, false, true, true, resultCallback).ChangeState(HardwareLayer);
         }
 
         //------------------------------------------------------------------------------------------
@@ -116,11 +110,17 @@ namespace ToolControlDevice.Hardware.Toolbox
         public void LogOut(bool useLowPowerMode, bool wasLoggedInWithErrorState, object hardwareMonitor, Action<ConditionCodes, object> resultCallback, bool suppressAlertWarning = false)
         {
             LogOutPending = true;
-            SetSystemMode(useLowPowerMode ? SystemModes.Sleep : SystemModes.Lock, result =>
+            Action<ConditionCodes> logOutCallback = result =>
             {
                 LogOutPending = false;
                 resultCallback(result, hardwareMonitor);
-            });
+            };
+            if (!HardwareLayer.SupportsSetSystemMode)
+            {
+                logOutCallback(ConditionCodes.NONE);
+                return;
+            }
+            new ToolboxStateChanger(useLowPowerMode ? SystemModes.Sleep : SystemModes.Lock, Info, this, true, wasLoggedInWithErrorState, !wasLoggedInWithErrorState, logOutCallback).ChangeState(HardwareLayer);
         }
 
         //------------------------------------------------------------------------------------------
@@ -143,25 +143,37 @@ namespace ToolControlDevice.Hardware.Toolbox
                 resultCallback(ConditionCodes.NONE);
                 return;
             }
+            SendModeCommand(newMode, result => resultCallback(result == CommandResults.SUCCESS ? ConditionCodes.NONE : ConditionCodes.HardwareCommandFailed));
+        }
+
+        //------------------------------------------------------------------------------------------
+        //  The unlocked mode opens the lock (UnlockDoorCommand); a locked mode the lock board confirms is followed by the lock (LockBoxCommand)
+        internal void SendModeCommand(SystemModes newMode, Action<CommandResults> callback)
+        {
+            if (!newMode.IsLockedMode())
+            {
+                HardwareLayer.SetSystemModeInterface.SendCommandToDevice(new UnlockDoorCommand(result => OnModeCommandResult("unlock", result, callback)));
+                return;
+            }
             HardwareLayer.SendSetSystemMode(newMode, result =>
             {
-                if (result == CommandResults.SUCCESS && newMode.IsLockedMode())
+                if (result == CommandResults.SUCCESS)
                 {
-                    HardwareLayer.SetSystemModeInterface.SendCommandToDevice(new LockBoxCommand(lockResult => OnSystemModeResult($"{newMode}, lock", lockResult, resultCallback)));
+                    HardwareLayer.SetSystemModeInterface.SendCommandToDevice(new LockBoxCommand(lockResult => OnModeCommandResult($"{newMode}, lock", lockResult, callback)));
                     return;
                 }
-                OnSystemModeResult(newMode.ToString(), result, resultCallback);
+                OnModeCommandResult(newMode.ToString(), result, callback);
             });
         }
 
         //------------------------------------------------------------------------------------------
-        private static void OnSystemModeResult(string step, CommandResults result, Action<ConditionCodes> resultCallback)
+        private static void OnModeCommandResult(string step, CommandResults result, Action<CommandResults> callback)
         {
             if (result != CommandResults.SUCCESS)
             {
                 Log.Write(Log.Type.Error, $"Toolbox system mode {step}: {result}");
             }
-            resultCallback(result == CommandResults.SUCCESS ? ConditionCodes.NONE : ConditionCodes.HardwareCommandFailed);
+            callback(result);
         }
     }
 }

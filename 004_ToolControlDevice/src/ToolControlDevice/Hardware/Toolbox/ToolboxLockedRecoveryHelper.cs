@@ -5,44 +5,16 @@ using ToolControlSystem.Enums;
 namespace ToolControlDevice.Hardware.Toolbox
 {
     //  The toolbox locked by itself: the lock board is put in the locked mode again, retried through the lock fail dialog
-    public class ToolboxLockedRecoveryHelper : AbstractToolBoxStateChanger
+    public class ToolboxLockedRecoveryHelper : ToolboxStateChanger
     {
-        private Action<ConditionCodes> mCallback;
-
         public ToolboxLockedRecoveryHelper(IDeviceInfo deviceInfo, ToolboxHardware toolboxHardware, Action<ConditionCodes> callback)
-            : base(SystemModes.Lock, deviceInfo, false, true, false, toolboxHardware)
-        {
-            mCallback = callback;
-        }
-
-        protected override bool CheckPrecondition()
-        {
-            return !mFinished;
-        }
-
-        protected override void Setup()
+            : base(SystemModes.Lock, deviceInfo, toolboxHardware, false, true, false, callback)
         {
         }
 
-        protected override void ResultReceived(ConditionCodes result)
+        protected override void SendNewModeCommand()
         {
-            Finish(result);
-        }
-
-        protected override void CancelInternal(bool continueWithError)
-        {
-            Finish(continueWithError ? ConditionCodes.InitContinueRequested : ConditionCodes.OperationCancelled);
-        }
-
-        private void Finish(ConditionCodes result)
-        {
-            lock (mLockingObject)
-            {
-                mFinished = true;
-                var callback = mCallback;
-                mCallback = null;
-                callback?.Invoke(result);
-            }
+            mHal!.SendSetSystemMode(SystemModes.Lock, OnSendNewModeResult);
         }
     }
 }
