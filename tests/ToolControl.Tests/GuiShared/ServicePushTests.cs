@@ -224,5 +224,20 @@ namespace ToolControl.Tests.GuiShared
                 Assert.Equal(0L, admin.Scalar("SELECT (SELECT COUNT(*) FROM Reports) + (SELECT COUNT(*) FROM ScheduledReports)"));
             }
         }
+
+        //  The event logs the service sends the admin client are kept for its history, and announced
+        [Fact]
+        public void EventLogsPushed_AreKeptAndAnnounced()
+        {
+            using (var admin = new UpdateRig())
+            {
+                var announced = new List<WcfEventLog>();
+                mEvents.GetEvent<EventUpdateEvent>().Subscribe(announced.AddRange);
+                var log = new WcfEventLog { EventTime = DateTime.UtcNow, ActionID = LogActions.ToolIssued, ParentSourceID = 1 };
+                Callbacks(admin, GuiTypes.AdminClient, "PC").EventLogsAdded("PC", new List<WcfEventLog> { log });
+                Assert.Equal(1L, admin.Scalar($"SELECT COUNT(*) FROM EventLog WHERE ActionID = {(int)LogActions.ToolIssued} AND ParentSourceID = 1"));
+                Assert.Equal(new[] { log }, announced);
+            }
+        }
     }
 }

@@ -56,7 +56,7 @@ namespace GuiShared.ServiceInterface
         public void DefaultToolsUpdate(string serialNumber, List<WcfDefaultTool> updates) => Apply(serialNumber, new DefaultToolGuiUpdater(updates));
         public void DeviceUpdate(string serialNumber, WcfDeviceUpdate update) => Apply(serialNumber, new DeviceGuiUpdater(update, mSerialNumber, !mInfo.GuiType.IsDevice(), mInfo.UserDefinedFieldCache));
         public void DrawerSyncUpdate(string serialNumber, WcfDeviceDrawerSyncInfo update) => Apply(serialNumber, new DeviceDrawerSyncGuiUpdater(update));
-        public void EventLogsAdded(string serialNumber, List<WcfEventLog> eventLogs) => Apply(serialNumber, new EventLogGuiUpdater(eventLogs));
+        public void EventLogsAdded(string serialNumber, List<WcfEventLog> eventLogs) => Apply(serialNumber, new EventLogGuiUpdater(eventLogs), true);
         public void LocationTreeUpdate(string serialNumber, WcfLocationClosure[] update) => Apply(serialNumber, new LocationTreeGuiUpdater(update));
         public void PocketUpdate(string serialNumber, WcfPocket update) => Apply(serialNumber, new PocketGuiUpdater(update));
         public void LocationContactUpdate(string serialNumber, WcfIdRelation update) => Apply(serialNumber, new LocationContactGuiUpdater(update));
@@ -68,14 +68,15 @@ namespace GuiShared.ServiceInterface
             Apply(serialNumber, new LocationGuiUpdater(update, deviceLocationId != null, mInfo.UserDefinedFieldCache, deviceLocationId ?? -2));
         }
 
-        //  Saves the service's change in this program's database and announces it, as the program's own change is saved (its event logs are the service's)
-        private void Apply(string serialNumber, IGuiUpdaterManager updater)
+        //  Saves the service's change in this program's database and announces it, as the program's own change is saved (its event logs are the
+        //  service's, but for pushed event logs, which are the change itself)
+        private void Apply(string serialNumber, IGuiUpdaterManager updater, bool saveEventLogs = false)
         {
             if (IsForThisDevice(serialNumber))
             {
                 try
                 {
-                    updater.ManageUpdate(new LogInfo(mInfo.DbConnectionString, -1, DateTime.UtcNow), mInfo.EventManager, false);
+                    updater.ManageUpdate(new LogInfo(mInfo.DbConnectionString, -1, DateTime.UtcNow), mInfo.EventManager, saveEventLogs);
                 }
                 catch (Exception ex)
                 {
