@@ -195,7 +195,7 @@ namespace ToolControlDevice
             {
                 SerialNumber = parametersDb.Get(ParameterNamesDevice.SerialNumber)?.ValueText,
                 DeviceTokenString = parametersDb.Get(ParameterNamesDevice.TOKEN)?.ValueText,
-                Locked = parametersDb.Get(ParameterNamesDevice.ToolBoxLocked)?.ValueBoolean ?? false,
+                Locked = parametersDb.Get(ParameterNamesDevice.Locked)?.ValueBoolean ?? false,
                 ServiceConnectionParams = new ServiceConnectionParameters(parametersDb.Get(ParameterNamesDevice.ServiceComputerName)?.ValueText,
                     parametersDb.Get(ParameterNamesDevice.ServicePort)?.ValueLong ?? 0, parametersDb.Get(ParameterNamesDevice.ServiceUseHttps)?.ValueBoolean ?? false)
                 {

@@ -2,7 +2,6 @@ namespace ToolControlSystem.Enums
 {
     public enum ParameterNamesDevice
     {
-        None = 0,
         DeviceBatteryTest,
         HasAllCameras,
         HasLockerHub,
@@ -22,9 +21,12 @@ namespace ToolControlSystem.Enums
         ServiceUseHttps,
         SwConfigStatus,
         TOKEN,
-        ToolBoxLocked,
         UpgradeSerialNumber,
         HardwareConfig,
         SecondaryBadgeReaderDeviceID,
+
+        // names the code gives the device's locked flag
+        ToolBoxLocked = Locked,
+        None = Locked,
     }
 }
