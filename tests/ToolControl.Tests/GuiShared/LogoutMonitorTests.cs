@@ -24,7 +24,7 @@ namespace ToolControl.Tests.GuiShared
         }
 
         [Fact]
-        public async Task AutoLogout_EndsTheSession_AnOpenDrawerNagsUntilClosed_AndDiagnosticsSuspendIt()
+        public async Task AutoLogout_EndsTheSession_AnOpenDrawerNagsUntilClosed_ALogOutOrDiagnosticsStopIt()
         {
             var info = DispatchProxy.Create<IDeviceInfoBase, DeviceInfo>();
             var events = ((DeviceInfo)(object)info).Events;
@@ -45,6 +45,10 @@ namespace ToolControl.Tests.GuiShared
             monitor.DrawerStateChanged(new DrawerStateChangeData(new byte[] { 0, 0 }));
             Assert.True(await cleared.WaitAsync(5000));
             Assert.True(await inactive.WaitAsync(5000));
+
+            events.GetEvent<CurrentEmployeeUpdatedEvent>().Publish(new WcfEmployee { Id = 7 });
+            events.GetEvent<CurrentEmployeeUpdatedEvent>().Publish(EmployeeDefaults.EmployeeLocked);
+            Assert.False(await inactive.WaitAsync(2500));
 
             events.GetEvent<CurrentEmployeeUpdatedEvent>().Publish(new WcfEmployee { Id = 7 });
             events.GetEvent<ChangeDeviceOperatingModeEvent>().Publish(DeviceOperatingModes.Diagnostic);
