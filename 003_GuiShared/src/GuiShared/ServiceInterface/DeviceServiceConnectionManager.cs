@@ -97,7 +97,7 @@ namespace GuiShared.ServiceInterface
         private OneShotTimer mFileTransferWaitTimer;
         private OneShotTimer mPendingUpdateEventLogWaitTimer;
         private const int RETRY_CONNECT_INTERVAL_MILLISECONDS = 30 * 1000; //30 seconds
-        private const string CURRENT_SOFTWARE_VERSION = "9.15.2.0729";
+        public const string CURRENT_SOFTWARE_VERSION = "9.15.2.0729";
         private const int LOCAL_ID_RANGE_START = 100000;
         private ConditionCodes mLastConnectionAttemptResultCode;
         private readonly IDeviceServiceConnector mServiceConnector;

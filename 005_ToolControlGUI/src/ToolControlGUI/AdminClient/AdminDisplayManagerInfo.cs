@@ -27,7 +27,6 @@ namespace ToolControlGUI.AdminClient
     //  and the employee signed in
     public class AdminDisplayManagerInfo : IDisplayManagerInfo, IObservableCollectionFactory
     {
-        private const string CURRENT_SOFTWARE_VERSION = "9.15.2.0729";
         private readonly ServiceOperationWrapper mServiceWrapper;
         private readonly IDeviceService mServiceInterface;
         private readonly ServiceConnectionParameters mServiceParameters;
@@ -137,7 +136,7 @@ namespace ToolControlGUI.AdminClient
             }
             var result = mServiceWrapper.TryServiceOp(ConditionLocations.SERVICE_CONNECTION, () =>
             {
-                var connectInfo = mServiceInterface.Connect(Environment.MachineName, CURRENT_SOFTWARE_VERSION);
+                var connectInfo = mServiceInterface.Connect(Environment.MachineName, DeviceServiceConnectionManager.CURRENT_SOFTWARE_VERSION);
                 StreamToken = mServiceInterface.StreamTokenRequest();
                 ServiceInfo = mServiceInterface.GetServiceInfo();
                 mStreamChannelFactory = mConnector.MakeStreamChannelFactory(mServiceParameters, connectInfo.StreamingPort);
