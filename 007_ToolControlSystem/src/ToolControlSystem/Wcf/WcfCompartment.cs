@@ -19,8 +19,8 @@ namespace ToolControlSystem.Wcf
         Kit,
         Magazine,
         Normal,
-        RemoteVending,
         Stocked,
+        RemoteVending = Stocked,
         TDrop,
     }
 
