@@ -94,12 +94,12 @@ namespace ToolControlGUI.AdminClient
         public IScreenObject SelectedScreenObject
         {
             get => mSelectedScreenObject;
-            set
+            set => ThreadHelper.LaunchOnUIThreadWithExceptionsOnCallingThread(() =>
             {
                 mSelectedScreenObject = value;
                 DetailsControl?.ChangeSelection(value);
                 OnPropertyChanged(nameof(SelectedScreenObject));
-            }
+            });
         }
 
         public bool ShowDeactivated
@@ -142,7 +142,7 @@ namespace ToolControlGUI.AdminClient
 
         protected virtual void FilterChoiceIndexChanged(int newIndex)
         {
-            ScreenObjectCollectionView.Refresh();
+            ThreadHelper.RefreshOnUIThread(ScreenObjectCollectionView);
         }
 
         protected virtual bool CanExecuteImport()
@@ -182,21 +182,24 @@ namespace ToolControlGUI.AdminClient
                 dbConnection.Open();
                 item = GetItemFromDb(dbConnection, itemId);
             }
-            var old = CollectionItems.FirstOrDefault(x => x.Id == itemId);
-            var wasSelected = old != null && old == mSelectedScreenObject;
-            if (old != null)
+            ThreadHelper.LaunchOnUIThreadWithExceptionsOnCallingThread(() =>
             {
-                CollectionItems.Remove(old);
-            }
-            if (item != null)
-            {
-                CollectionItems.Add(item);
-            }
-            OnCollectionItemsChanged();
-            if (wasSelected || (item != null && DetailsControl?.IsNew == true))
-            {
-                SelectedScreenObject = item;
-            }
+                var old = CollectionItems.FirstOrDefault(x => x.Id == itemId);
+                var wasSelected = old != null && old == mSelectedScreenObject;
+                if (old != null)
+                {
+                    CollectionItems.Remove(old);
+                }
+                if (item != null)
+                {
+                    CollectionItems.Add(item);
+                }
+                OnCollectionItemsChanged();
+                if (wasSelected || (item != null && DetailsControl?.IsNew == true))
+                {
+                    SelectedScreenObject = item;
+                }
+            });
         }
 
         public virtual void ExecuteHotLink(HotLinkNavigationInfo hotLink)

@@ -52,7 +52,7 @@ namespace ToolControlGUI.Locations
         {
             var treeDb = new LocationTreeDb(dbConnection);
             return treeDb.GetLocationTreeDisplay(mInfo.CurrentLocation.Id)
-                .Where(l => treeDb.PermissionCheck(mInfo.CurrentEmployee.Id, l.Id, Permissions.View))
+                .Where(l => l.LocationType == LocationTypes.Location && treeDb.PermissionCheck(mInfo.CurrentEmployee.Id, l.Id, Permissions.View))
                 .Cast<IScreenObject>().ToList();
         }
 
@@ -64,7 +64,8 @@ namespace ToolControlGUI.Locations
             {
                 return null;
             }
-            return treeDb.GetSingleLocationTreeDisplay(itemId);
+            var location = treeDb.GetSingleLocationTreeDisplay(itemId);
+            return location?.LocationType == LocationTypes.Location ? location : null;
         }
 
         protected override void OnCollectionItemsChanged()
