@@ -24,7 +24,7 @@ namespace ToolControlDevice
             Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(databaseFile)));
             string serialNumber = args.Length > 1 ? args[1] : null;
             string hardwareType = args.Length > 2 ? args[2] : string.Empty;
-            var hardwareConfig = Enum.TryParse(hardwareType, true, out DeviceHardwareTypes type) && Enum.IsDefined(type) ? type : DeviceHardwareTypes.Unrecognized;
+            var hardwareConfig = Enum.TryParse(hardwareType, true, out DeviceHardwareTypes type) ? type : DeviceHardwareTypes.Unrecognized;
             bool isNew = !File.Exists(databaseFile);
             Log.Write(Log.Type.IMPORTANT, $"Device starting on {databaseFile}");
 

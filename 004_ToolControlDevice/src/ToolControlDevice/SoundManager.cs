@@ -23,7 +23,6 @@ namespace ToolControlDevice
         private readonly object mLockObject = new object();
         private readonly LinkedList<SoundInfo> mQueue = new LinkedList<SoundInfo>();
         private readonly Dictionary<SoundFiles, SoundInfo> mNags = new Dictionary<SoundFiles, SoundInfo>();
-        private readonly HashSet<SoundFiles> mMissingFilesLogged = new HashSet<SoundFiles>();
         private readonly System.Media.SoundPlayer mPlayer = new System.Media.SoundPlayer();
         private SpeechSynthesizer mSpeech;
         private SoundInfo mPlaying;
@@ -57,13 +56,6 @@ namespace ToolControlDevice
             {
                 switch (sound.Options)
                 {
-                    case SoundInfo.PlayOptions.Once:
-                        if (mQueue.Any(s => s.Sound == sound.Sound && s.CustomText == sound.CustomText))
-                        {
-                            return;
-                        }
-                        mQueue.AddLast(sound);
-                        break;
                     case SoundInfo.PlayOptions.SoundPlayingPriority:
                         mQueue.AddFirst(sound);
                         break;
@@ -155,7 +147,7 @@ namespace ToolControlDevice
                         mPlayer.SoundLocation = file;
                         mPlayer.PlaySync();
                     }
-                    else if (mMissingFilesLogged.Add(sound.Sound))
+                    else
                     {
                         Log.Write(Log.Type.Warning, $"Sound file {file} not found, the sound is skipped");
                     }

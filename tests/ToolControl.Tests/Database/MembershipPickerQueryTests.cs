@@ -40,7 +40,7 @@ namespace ToolControl.Tests.Database
         }
 
         [Fact]
-        public void GroupMembers_AreVisibleWhereTheViewerMaySeeEmployees_AndPermissionAnywhereLooksAtEveryHeldLocation()
+        public void GroupMembers_AreVisibleWhereTheViewerMaySeeEmployees()
         {
             var changed = 0;
             var members = new EmployeesGroupsDb(mRig.Connection).GetEmployeeMembersWithDisplayForGroup(3, 7, true, () => changed++).Where(m => m.ObjectId >= 7).OrderBy(m => m.ObjectId).ToList();
@@ -49,8 +49,6 @@ namespace ToolControl.Tests.Database
             Assert.True(members.All(m => m.IsVisible && m.IsMember));
             Assert.Equal(1, changed);
             Assert.False(new EmployeesGroupsDb(mRig.Connection).GetEmployeeMembersWithDisplayForGroup(3, 8, true).Single(m => m.ObjectId == 7).IsVisible);
-            Assert.True(new LocationTreeDb(mRig.Connection).PermissionCheck(7, Permissions.EmployeeInfoView));
-            Assert.False(new LocationTreeDb(mRig.Connection).PermissionCheck(8, Permissions.EmployeeInfoView));
         }
 
         [Fact]

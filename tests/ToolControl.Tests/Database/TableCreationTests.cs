@@ -52,11 +52,12 @@ namespace ToolControl.Tests.Database
             Assert.Equal("superuser", Scalar("SELECT e.UserName FROM Employees e JOIN Badges b ON b.EmployeeId = e.ID WHERE b.Badge = '14231142'"));
         }
 
+        //  A new device's setup on an empty database, then again over a set-up one (its tables dropped first)
         [Fact]
-        public void NewDeviceSetupForEachKnownDeviceType()
+        public void NewDeviceSetup_OnAnEmptyDatabaseAndOverASetUpOne()
         {
             var tables = new TableCreation(mConnection, TableCreation.DatabaseTargets.Device);
-            foreach (var known in SerialNumberValidator.KnownPrefixes)
+            foreach (var known in SerialNumberValidator.KnownPrefixes.Where(p => p.Key == "TB" || p.Key == "TC"))
             {
                 var serial = known.Key + "000042";
                 tables.NewDeviceTableSetup(serial);

@@ -65,12 +65,14 @@ namespace ToolControl.Tests.Database
         {
             mRig.Execute("INSERT INTO MasterMaintenance (ID, MasterToolID, MaintenanceTypeID) VALUES (5, 10, 1); INSERT INTO ToolMaintenance (ToolID, MasterMaintenanceID) VALUES (10, 5)");
             var due = new DateTime(2030, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+            var announced = new List<int>();
+            mEvents.GetEvent<ToolUpdateEvent>().Subscribe(ids => announced.AddRange(ids));
             var issue = new WcfIssuedToolUpdate(new WcfIssuedTool { EmployeeId = 1, LocationId = 1, WorkOrder = "WO-7", IssuedTime = DateTime.UtcNow }, 1, 1, 0);
             var logs = Change(new WcfToolChangeUpdate(10, null, issue,
                 new[] { new WcfToolStatusUpdate(new WcfToolStatus { StatusID = (int)ToolStatuses.InAdjust, DateApplied = DateTime.UtcNow }, 1) },
                 new[] { new WcfToolMaintenance { MasterMaintenanceId = 5, DueDate = due } }));
 
-            Assert.Equal("WO-7", mRig.Scalar("SELECT WorkOrder FROM IssuedTools WHERE ToolID = 10 AND EmployeeID = 1"));
+            Assert.Equal("WO-7/1", mRig.Scalar("SELECT WorkOrder || '/' || Quantity FROM IssuedTools WHERE ToolID = 10 AND EmployeeID = 1"));
             Assert.Equal((long)ToolStatuses.InAdjust, mRig.Scalar("SELECT StatusID FROM ToolStatus WHERE ToolID = 10"));
             Assert.Equal(due, Convert.ToDateTime(mRig.Scalar("SELECT DueDate FROM ToolMaintenance WHERE ToolID = 10")).ToUniversalTime());
             Assert.Equal(new[] { LogActions.ToolIssued, LogActions.ToolStatusAdded, LogActions.ToolMaintenanceChanged }, logs.Select(l => l.ActionID));
@@ -82,6 +84,7 @@ namespace ToolControl.Tests.Database
             Assert.Equal(0L, mRig.Scalar("SELECT (SELECT COUNT(*) FROM IssuedTools) + (SELECT COUNT(*) FROM ToolStatus)"));
             Assert.Equal(new[] { LogActions.ToolReturned, LogActions.ToolStatusRemoved }, logs.Select(l => l.ActionID));
             Assert.Equal(5L, mRig.Scalar("SELECT COUNT(*) FROM EventLog"));
+            Assert.Equal(new[] { 10, 10 }, announced);
         }
 
         [Fact]

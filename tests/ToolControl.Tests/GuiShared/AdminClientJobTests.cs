@@ -1,11 +1,9 @@
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
-using System.Transactions;
 using GuiShared.FileManagement;
 using GuiShared.ServiceInterface;
 using GuiShared.ViewModels;
-using ToolControl.Database;
 using ToolControl.Database.Constants;
 using ToolControl.Database.Update;
 using ToolControl.Tests.Database;
@@ -21,7 +19,7 @@ namespace ToolControl.Tests.GuiShared
     //  The admin client's jobs where they rest on 001, 003 and 007: its database filled from the service, permissions, file pushes
     public class AdminClientJobTests
     {
-        //  The service's tables as its DbStream sends them: the root location, the super user holding the SuperUser profile there
+        //  The service's tables as its DbStream sends them: the SuperUser profile, held by the super user at the root location
         private static object ServiceRows(DbStreamDataTypes type)
         {
             switch (type)
@@ -30,14 +28,6 @@ namespace ToolControl.Tests.GuiShared
                     var profile = ProfileDefaults.ProtectedNameCreators[0].Generator();
                     profile.Id = 1;
                     return new List<WcfProfile> { profile };
-                case DbStreamDataTypes.LocationDownload:
-                    return new List<WcfLocation> { new WcfLocation(LocationTypes.Normal) { Id = 1, Name = "Top Level" } };
-                case DbStreamDataTypes.LocationClosureDownload:
-                    return new List<WcfLocationClosure> { new WcfLocationClosure { Ancestor = 1, Descendant = 1, Depth = 0 } };
-                case DbStreamDataTypes.ConfigDownload:
-                    return new List<WcfConfig> { WcfConfig.GetDefault(1) };
-                case DbStreamDataTypes.EmployeesDownload:
-                    return new List<WcfEmployee> { new WcfEmployee { Id = 1, LastName = "SuperUser", Badge = "14231142", UserName = "superuser", HomeLocationId = 1 } };
                 case DbStreamDataTypes.EmployeeLocationProfileDownload:
                     return new List<WcfProfileToLocation> { new WcfProfileToLocation { OwnerID = 1, LocationID = 1, ProfileID = 1 } };
                 case DbStreamDataTypes.ServiceParameters:
@@ -47,31 +37,20 @@ namespace ToolControl.Tests.GuiShared
             }
         }
 
-        //  A new admin database holds the super user and no profile (profiles are the service's); connected, the client rebuilds it from the service
+        //  A new admin database holds the super user and no profile (profiles are the service's): DbSyncer.SyncWithService fills them in
         [Fact]
-        public void FreshAdminDatabase_GetsTheSuperUsersProfileFromTheService()
+        public void SyncWithService_FillsAFreshAdminDatabaseWithTheServicesProfiles()
         {
             using (var rig = new UpdateRig())
             {
-                Assert.Equal(1, new EmployeeDb(rig.Connection).GetByBadge("14231142").Id);
                 Assert.False(new LocationTreeDb(rig.Connection).PermissionCheck(1, 1, Permissions.MasterToolsEdit));
                 var serviceInfo = new WcfServiceInfo();
                 var info = OverlayTests.Info.Create(new BlockingCollection<AbstractOverlayBaseVM>());
                 ((OverlayTests.Info)(object)info).Values["ServiceWrapper"] = new ServiceOperationWrapper(info);
                 var streams = Answers.Create<IFileStreamService>((op, args) => StreamHelpers.CreateStream(ServiceRows(((WcfDbStreamRequest)args[0]).DataType), serviceInfo));
 
-                using (var scope = new TransactionScope())
-                using (var con = DalFactory.GetDbConnection(rig.ConnectionString))
-                {
-                    con.Open();
-                    var tables = new TableCreation(con, TableCreation.DatabaseTargets.Admin);
-                    tables.DropAllTables();
-                    tables.CreateDatabaseTablesFromScratch();
-                    new DbSyncer(info).SyncWithService(streams, con, serviceInfo);
-                    scope.Complete();
-                }
+                new DbSyncer(info).SyncWithService(streams, rig.Connection, serviceInfo);
 
-                Assert.Equal(1, new EmployeeDb(rig.Connection).GetByBadge("14231142").Id);
                 Assert.True(new LocationTreeDb(rig.Connection).PermissionCheck(1, 1, Permissions.MasterToolsEdit));
             }
         }

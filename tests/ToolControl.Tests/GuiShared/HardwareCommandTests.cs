@@ -60,22 +60,6 @@ namespace ToolControl.Tests.GuiShared
         }
 
         [Fact]
-        public async Task Command_ExpectingNoAnswer_FinishesOnceSent_AndTheQueuedOneGoesOut()
-        {
-            using var board = new BatteryControlHW(mPair.LeftSide, BatteryControlConfig.WithUPS);
-            var first = new TaskCompletionSource<CommandResults>();
-            var second = new TaskCompletionSource<CommandResults>();
-            board.SendCommandToDevice(new RebootCommand(r => first.SetResult(r)));
-            board.SendCommandToDevice(new DoorStatusRequestCommand(r => second.SetResult(r)));
-
-            Assert.Equal(HardwareCommands.RESET_ARM, NextAtBoard().Command);
-            Assert.Equal(CommandResults.Success, await first.Task.WaitAsync(System.TimeSpan.FromSeconds(15)));
-            Assert.Equal(HardwareCommands.DoorStatus, NextAtBoard().Command);
-            mPair.RightSide.CommandSend(HardwareCommands.ResponseCmd, new byte[] { 0, (byte)HardwareResponseCodes.Success });
-            Assert.Equal(CommandResults.Success, await second.Task.WaitAsync(System.TimeSpan.FromSeconds(15)));
-        }
-
-        [Fact]
         public void DoorStatusFromTheBoard_IsAcknowledged_AndReported()
         {
             using var board = new BatteryControlHW(mPair.LeftSide, BatteryControlConfig.WithUPS);

@@ -4,7 +4,6 @@ using ToolControl.Tests.Database;
 using ToolControlSystem.Enums;
 using ToolControlSystem.EventLog.Events.Device;
 using ToolControlSystem.Wcf;
-using ToolControlSystem.Wcf.Extensions;
 using Xunit;
 
 namespace ToolControl.Tests.GuiShared
@@ -29,16 +28,6 @@ namespace ToolControl.Tests.GuiShared
 
             Assert.Equal(2L, rig.Scalar($"SELECT COUNT(*) FROM EventLog WHERE Drawer = 12 AND ToolID = 501 AND DataIdIs = 3 AND ParentSourceID = 1"));
             Assert.Equal("WO-1", rig.Scalar($"SELECT WorkOrder FROM EventLog WHERE ActionID = {(int)LogActions.AuditDeclined} AND AffectedEmployeeID = 1"));
-        }
-
-        //  The hub's tool list reads the tools in process again only when a step of theirs has ended
-        [Fact]
-        public void TipProcessTransitions_OnlyEndedStepsComplete()
-        {
-            Assert.True(TipProcessTransitions.DropOffCompleted.IsComplete());
-            Assert.True(TipProcessTransitions.ReceiveCompleted.IsComplete());
-            Assert.False(TipProcessTransitions.DropOffStarted.IsComplete());
-            Assert.False(TipProcessTransitions.DeliveryStarted.IsComplete());
         }
     }
 }

@@ -43,17 +43,7 @@ namespace GuiShared.ServiceInterface
             }
         }
 
-        public void ProfileUpdate(string serialNumber, WcfProfile update) => Apply(serialNumber, new ProfilesGuiUpdater(update));
-        public void ProfilesGrantingUpdate(string serialNumber, WcfProfilesGrantingUpdate update) => Apply(serialNumber, new ProfilesGrantingGuiUpdater(update));
-        public void ParametersUpdate(string serialNumber, WcfServiceParameters update) => Apply(serialNumber, new ServiceParameterGuiUpdater(update));
-        public void ShiftUpdate(string serialNumber, WcfShift update) => Apply(serialNumber, new ShiftGuiUpdater(update));
-        public void CertificationUpdate(string serialNumber, WcfCertification update) => Apply(serialNumber, new CertificationGuiUpdater(update));
-        public void LocalFileServerUpdate(string serialNumber, WcfLocalFileServer update) => Apply(serialNumber, new LocalFileServerGuiUpdater(update));
-        public void ReportUpdate(string serialNumber, WcfReport update) => Apply(serialNumber, new ReportGuiUpdater(update));
-        public void UserDefinedFieldUpdate(string serialNumber, WcfUserDefinedField update) => Apply(serialNumber, new UserDefinedFieldGuiUpdater(update));
-        public void WorkOrderWhiteListUpdate(string serialNumber, WcfWorkOrderWhiteListUpdate update) => Apply(serialNumber, new WorkOrderWhiteListGuiUpdater(update));
         public void ToolQuantityMonitorUpdate(string serialNumber, WcfToolQuantityMonitor update) => Apply(serialNumber, new ToolQuantityMonitorGuiUpdater(update));
-        public void DefaultToolsUpdate(string serialNumber, List<WcfDefaultTool> updates) => Apply(serialNumber, new DefaultToolGuiUpdater(updates));
         public void DeviceUpdate(string serialNumber, WcfDeviceUpdate update) => Apply(serialNumber, new DeviceGuiUpdater(update, mSerialNumber, !mInfo.GuiType.IsDevice(), mInfo.UserDefinedFieldCache));
         public void DrawerSyncUpdate(string serialNumber, WcfDeviceDrawerSyncInfo update) => Apply(serialNumber, new DeviceDrawerSyncGuiUpdater(update));
         public void EventLogsAdded(string serialNumber, List<WcfEventLog> eventLogs) => Apply(serialNumber, new EventLogGuiUpdater(eventLogs), true);

@@ -18,37 +18,7 @@ namespace ToolControlSystem.Interfaces
 
         //  A change the service saved that this program's database holds too: the program applies it as its own update (GuiUpdaters)
         [OperationContract(IsOneWay = true)]
-        void ProfileUpdate(string serialNumber, WcfProfile update);
-
-        [OperationContract(IsOneWay = true)]
-        void ProfilesGrantingUpdate(string serialNumber, WcfProfilesGrantingUpdate update);
-
-        [OperationContract(IsOneWay = true)]
-        void ParametersUpdate(string serialNumber, WcfServiceParameters update);
-
-        [OperationContract(IsOneWay = true)]
-        void ShiftUpdate(string serialNumber, WcfShift update);
-
-        [OperationContract(IsOneWay = true)]
-        void CertificationUpdate(string serialNumber, WcfCertification update);
-
-        [OperationContract(IsOneWay = true)]
-        void LocalFileServerUpdate(string serialNumber, WcfLocalFileServer update);
-
-        [OperationContract(IsOneWay = true)]
-        void ReportUpdate(string serialNumber, WcfReport update);
-
-        [OperationContract(IsOneWay = true)]
-        void UserDefinedFieldUpdate(string serialNumber, WcfUserDefinedField update);
-
-        [OperationContract(IsOneWay = true)]
-        void WorkOrderWhiteListUpdate(string serialNumber, WcfWorkOrderWhiteListUpdate update);
-
-        [OperationContract(IsOneWay = true)]
         void ToolQuantityMonitorUpdate(string serialNumber, WcfToolQuantityMonitor update);
-
-        [OperationContract(IsOneWay = true)]
-        void DefaultToolsUpdate(string serialNumber, List<WcfDefaultTool> updates);
 
         [OperationContract(IsOneWay = true)]
         void DeviceUpdate(string serialNumber, WcfDeviceUpdate update);
