@@ -1,10 +1,13 @@
+using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using GuiShared.FileManagement;
 using GuiShared.ServiceInterface;
 using GuiShared.ViewModels;
 using ToolControl.Database.Constants;
+using ToolControl.Database.DisplayClasses;
 using ToolControl.Database.Update;
 using ToolControl.Tests.Database;
 using ToolControlSystem;
@@ -52,6 +55,29 @@ namespace ToolControl.Tests.GuiShared
                 new DbSyncer(info).SyncWithService(streams, rig.Connection, serviceInfo);
 
                 Assert.True(new LocationTreeDb(rig.Connection).PermissionCheck(1, 1, Permissions.MasterToolsEdit));
+            }
+        }
+
+        //  The history: the filter goes to the service as an event-log stream request, and the rows it streams back are the ones shown
+        [Fact]
+        public void History_StreamsTheFilteredEventsFromTheService_AndShowsTheirRows()
+        {
+            using (var rig = new UpdateRig())
+            {
+                rig.AddLocation(11, LocationTypes.OrgLocation, 1, "Bay");
+                var day = new DateTime(2030, 1, 2, 0, 0, 0, DateTimeKind.Utc);
+                var logged = new WcfEventLog { ID = 5, EventTime = day.AddHours(3), ActionID = LogActions.ToolIssued, LocationSourceID = 11, ToolID = 7 };
+                var serviceInfo = new WcfServiceInfo();
+                var info = OverlayTests.Info.Create(new BlockingCollection<AbstractOverlayBaseVM>());
+                var values = ((OverlayTests.Info)(object)info).Values;
+                values["ServiceWrapper"] = new ServiceOperationWrapper(info);
+                values["ServiceInfo"] = serviceInfo;
+                values["StreamInterface"] = Answers.Create<IFileStreamService>((op, args) => StreamHelpers.CreateStream(((WcfDbStreamRequest)args[0]).DataType != DbStreamDataTypes.EvenLogDownload ? null
+                    : new List<EventDisplay> { new EventLogDb(rig.Connection).ConvertWcfEventToDisplayEvent(logged, ((WcfDbStreamRequest)args[0]).EventData, null) }, serviceInfo));
+
+                var shown = new DbSyncer(info).SyncDisplayEventLogs(new WcfDbEventStreamRequest(day, day.AddDays(1), 1, "en", "Normal"));
+
+                Assert.Equal((5, LogActions.ToolIssued, "Bay"), (shown.Single().ID, shown.Single().ActionID, shown.Single().LocationSourceName));
             }
         }
 

@@ -20,12 +20,12 @@ namespace ToolControl.Tests.GuiShared
     [Collection(nameof(LockBoardTests))]
     public class BatteryStatusTests
     {
-        private static byte[] Payload(PeripheralIds peripheral, params (PeripheralHealthCodes Code, int Value)[] values)
+        internal static byte[] Payload(PeripheralIds peripheral, params (PeripheralHealthCodes Code, int Value)[] values)
         {
             return new[] { (byte)peripheral }.Concat(values.SelectMany(v => new[] { (byte)v.Code, (byte)v.Value, (byte)(v.Value >> 8) })).ToArray();
         }
 
-        private static byte[] Flags(Low low, High high) => Payload(PeripheralIds.BatteryControlBoard, (PeripheralHealthCodes.StatusLow, (int)low), (PeripheralHealthCodes.StatusHigh, (int)high));
+        internal static byte[] Flags(Low low, High high) => Payload(PeripheralIds.BatteryControlBoard, (PeripheralHealthCodes.StatusLow, (int)low), (PeripheralHealthCodes.StatusHigh, (int)high));
 
         //  The device's lock-board hardware joined to the lock board (its stand-in chips) through the PC link of the board's own tests
         [Fact]

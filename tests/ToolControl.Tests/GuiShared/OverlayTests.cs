@@ -50,7 +50,7 @@ namespace ToolControl.Tests.GuiShared
 
             protected override object Invoke(MethodInfo method, object[] args)
             {
-                return Values.TryGetValue(method.Name.Substring(4), out var value) || !method.ReturnType.IsValueType ? value : Activator.CreateInstance(method.ReturnType);
+                return Values.TryGetValue(method.Name.Substring(4), out var value) || !method.ReturnType.IsValueType || method.ReturnType == typeof(void) ? value : Activator.CreateInstance(method.ReturnType);
             }
         }
 
