@@ -9,6 +9,7 @@ using GuiShared;
 using GuiShared.Device.Hardware.BatteryStatus;
 using GuiShared.Device.Login;
 using GuiShared.Events;
+using GuiShared.GuiUpdaters;
 using GuiShared.ServiceInterface;
 using GuiShared.ViewModels;
 using ToolControl.Database.Update;
@@ -92,19 +93,20 @@ namespace ToolControl.Tests.GuiShared
             public override IDeviceService CreateChannel(EndpointAddress address, Uri via) => mService;
         }
 
-        //  The device connects with its serial number, then sends what it queued while offline (its tool's status: disconnected from the
-        //  service) and takes it off its queue
+        //  The device connects with its serial number, then sends what it queued while offline (a tool it issued) and takes it off its queue
         [Fact]
         public void ConnectionManager_Connects_AndFlushesAPendingUpdate()
         {
             mRig.AddTool(100001, 10, IssueBehavior.Durable);
             mValues["Device"] = new WcfDevice { SerialNumber = "TB000001", ToolId = 100001 };
+            var issue = new WcfIssuedToolUpdate(new WcfIssuedTool { EmployeeId = 1, LocationId = 1, IssuedTime = DateTime.UtcNow }, 1, 1, 0);
+            new ToolChangeLocalUpdater(new List<WcfToolChangeUpdate> { new WcfToolChangeUpdate(100001, null, issue) }, mRig.DeviceEventInfo, null).Execute(1, mInfo.EventManager, mRig.ConnectionString);
             var sent = new ConcurrentQueue<string>();
             var service = Answers.Create<IServiceChannel>((op, args) =>
             {
                 if (op == "Connect" || op == "UpdateTools")
                 {
-                    sent.Enqueue(op == "Connect" ? (string)args[0] : string.Join(",", ((List<WcfToolUpdate>)args[0]).Select(u => u.ToolID)));
+                    sent.Enqueue(op == "Connect" ? (string)args[0] : string.Join(",", ((List<WcfToolUpdate>)args[0]).Select(u => u.ToolID + (u.IssuedTool != null ? " issued" : ""))));
                 }
                 return op switch
                 {
@@ -121,13 +123,13 @@ namespace ToolControl.Tests.GuiShared
             try
             {
                 var deadline = DateTime.UtcNow.AddSeconds(60);
-                while (DateTime.UtcNow < deadline && (!sent.Contains("100001") || mRig.Scalar("SELECT COUNT(*) FROM PendingUpdates WHERE ToolID = 100001") is not 0L))
+                while (DateTime.UtcNow < deadline && (!sent.Contains("100001 issued") || mRig.Scalar("SELECT COUNT(*) FROM PendingUpdates WHERE ToolID = 100001") is not 0L))
                 {
                     Thread.Sleep(100);
                 }
                 Assert.True(manager.IsConnected);
                 Assert.Equal("TB000001", sent.First());
-                Assert.Contains("100001", sent);
+                Assert.Contains("100001 issued", sent);
                 Assert.Equal(0L, mRig.Scalar("SELECT COUNT(*) FROM PendingUpdates WHERE ToolID = 100001"));
             }
             finally

@@ -16,10 +16,6 @@ namespace ToolControlSystem.Enums
         DEVICE_UPDATE,
         DRAWER_ROIS,
         Employee,
-        FlagIssuedTool,
-        FlagMaintenance,
-        FlagToolParentChild,
-        FlagToolStatus,
         IssuedToolIssueBehavior,
         Location_FavoritedLocationsChanged,
         Location_HomeLocationMigrated,
@@ -52,5 +48,9 @@ namespace ToolControlSystem.Enums
         POCKET_UPDATE = Pocket,
         TOOL_MAINTENANCE = AllToolMaintenance,
         AddUpdateDeleteDrawer = DRAWER_DATA,
+        FlagIssuedTool = TOOL_ISSUED_TO,
+        FlagMaintenance = TOOL_MAINTENANCE,
+        FlagToolParentChild = TOOL_KIT_TOOLS,
+        FlagToolStatus = TOOL_STATUS,
     }
 }
