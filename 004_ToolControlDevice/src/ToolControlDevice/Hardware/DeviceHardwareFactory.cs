@@ -10,7 +10,7 @@ namespace ToolControlDevice.Hardware
     public static class DeviceHardwareFactory
     {
         //  the lock board program runs on this machine's side of the device, on its default port
-        private const string LOCK_BOARD_ADDRESS = "localhost";
+        private const string LOCK_BOARD_ADDRESS = "127.0.0.1";
 
         public static IMainHwInterface GetMainHwInterface(IDeviceInfo deviceInfo, WcfDeviceParameters deviceParameters, bool isTestMode)
         {

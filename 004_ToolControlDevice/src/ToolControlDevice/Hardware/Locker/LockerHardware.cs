@@ -16,11 +16,12 @@ using ToolControlSystem.Wcf;
 namespace ToolControlDevice.Hardware.Locker
 {
     //  The RFID locker as the device's main hardware: its hardware layer (battery-control board and RFID reader); a log in unlocks the door;
-    //  the door locks itself when closed, and a closing door while someone is logged in reads the tags against the tools' last state and ends the session
+    //  the door locks itself when closed, and a door closed after it was opened since the log in, while someone is logged in, reads the tags against the tools' last state and ends the session
     public class LockerHardware : IMainHwInterface
     {
         private const int REMOVE_POWER_SECONDS = 30;
         private readonly IBatteryStatusProvider mBatteryStatusMock;
+        private bool mDoorOpenedSinceLogIn;
 
         public IDeviceInfo Info { get; }
         public ILockerHAL HardwareLayer { get; }
@@ -70,6 +71,7 @@ namespace ToolControlDevice.Hardware.Locker
         //  A log in unlocks the door through the battery-control board; a hardware that did not start asks the user first
         public void LogIn(Action<ConditionCodes> resultCallback)
         {
+            mDoorOpenedSinceLogIn = false;
             if (InitializeResult.Condition != ConditionCodes.NONE)
             {
                 Info.HardwareLayer.HandleInitializeError(InitializeResult, AdditionalConditions, true, resultCallback);
@@ -94,10 +96,16 @@ namespace ToolControlDevice.Hardware.Locker
         //------------------------------------------------------------------------------------------
         private void OnDoorStatusUpdated(DoorStatusData status)
         {
-            if (!status.IsClosed || !Info.IsEmployeeLoggedIn || HardwareLayer.TagReaderInterface == null)
+            if (!status.IsClosed)
+            {
+                mDoorOpenedSinceLogIn = true;
+                return;
+            }
+            if (!mDoorOpenedSinceLogIn || !Info.IsEmployeeLoggedIn || HardwareLayer.TagReaderInterface == null)
             {
                 return;
             }
+            mDoorOpenedSinceLogIn = false;
             var hadToolUpdates = false;
             try
             {

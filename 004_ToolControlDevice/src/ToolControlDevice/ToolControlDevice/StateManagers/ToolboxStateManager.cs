@@ -163,7 +163,7 @@ public class ToolboxStateManager : AbstractDeviceStateManager, ISmartDeviceState
 
 	protected override bool EnterDeviceUnsecuredMode(StateManagerStates currentState)
 	{
-		if (currentState == StateManagerStates.Normal || currentState == StateManagerStates.ReliableShutdownIssued)
+		if (currentState == StateManagerStates.Normal || currentState == StateManagerStates.ReliableShutdownIssued || currentState == StateManagerStates.Initializing)
 		{
 			mDeviceInfo.EventManager.GetEvent<LogInScanRouteRequestEvent>().Publish(new LogInScanRouteRequest(isSubscribing: true, "unsecured state block", "ToolboxStateManager"));
 			if (HardwareMonitor != null)
