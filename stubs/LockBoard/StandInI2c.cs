@@ -221,14 +221,16 @@ namespace ToolControlHardware.Stubs
         }
     }
 
-    //  Smart battery: SBS words
+    //  Smart battery: SBS words; made 2024-03-14
     public class StandInSmartBattery : StandInI2cChip
     {
-        public StandInSmartBattery(int charge)
+        public StandInSmartBattery(int charge, int serialNumber)
         {
             SetWord((byte)ATC_Batt_2_04850A.Commands.Temperature, 2982);
             SetWord((byte)ATC_Batt_2_04850A.Commands.RelativeStateOfCharge, charge);
             SetWord((byte)ATC_Batt_2_04850A.Commands.FullChargeCapacity, 4850);
+            SetWord((byte)ATC_Batt_2_04850A.Commands.ManufactureDate, ((2024 - 1980) << 9) | (3 << 5) | 14);
+            SetWord((byte)ATC_Batt_2_04850A.Commands.SerialNumber, serialNumber);
         }
 
         public int Charge => Word((byte)ATC_Batt_2_04850A.Commands.RelativeStateOfCharge);

@@ -30,9 +30,9 @@ namespace ToolControlHardware.Stubs
         {
             Io5V = new StandInPcal6416a(OnOutputChanged);
             Io3_3V = new StandInPcal6416a(OnOutputChanged);
-            Chargers[0].Batteries[0] = new StandInSmartBattery(80);
-            Chargers[1].Batteries[0] = new StandInSmartBattery(60);
-            Chargers[1].Batteries[1] = new StandInSmartBattery(90);
+            Chargers[0].Batteries[0] = new StandInSmartBattery(80, 101);
+            Chargers[1].Batteries[0] = new StandInSmartBattery(60, 102);
+            Chargers[1].Batteries[1] = new StandInSmartBattery(90, 103);
             Gpio.Set((int)GPIO_Definition.LockSensor, PinValue.High);
         }
 

@@ -6,6 +6,7 @@ using GuiShared.Device.Hardware.BatteryStatus;
 using GuiShared.Device.Hardware.Commands;
 using GuiShared.Device.Hardware.LockBoard_PI;
 using ToolControl.Database.ChangeLogging;
+using ToolControl.Database.Validators;
 using ToolControl.Tests.Database;
 using ToolControl.Tests.ToolControlHardware;
 using ToolControlHardware.Batteries;
@@ -60,6 +61,8 @@ namespace ToolControl.Tests.GuiShared
             Assert.Equal(new[] { 60, 90, 80 }, status.BatteryStatuses.Where(b => b.BatteryIsPresent).Select(b => b.ChargePercentage));
             Assert.Equal(2910, status.BatteryStatuses[0].ChargeLevel);
             Assert.Equal(77.1, status.UPS_Battery.TemperatureDegF);
+            Assert.All(status.BatteryStatuses.Where(b => b.BatteryIsPresent), b => Assert.Empty(WcfBatteryValidator.Validate(b)));
+            Assert.Equal(3, status.BatteryStatuses.Where(b => b.BatteryIsPresent).Select(b => b.SerialNumber).Distinct().Count());
 
             var ejected = new TaskCompletionSource<ConditionCodes>();
             hw.BatteryStatusProvider.SetBatteryEjectMode(true, true, result => ejected.TrySetResult(result));

@@ -10,6 +10,8 @@ namespace ToolControlHardware.Batteries
             Temperature = 0x08,             // 0.1 K
             RelativeStateOfCharge = 0x0D,   // %
             FullChargeCapacity = 0x10,      // mAh
+            ManufactureDate = 0x1B,         // day + month * 32 + (year - 1980) * 512
+            SerialNumber = 0x1C,
             SafetyStatus = 0x51,
             ChargingStatus = 0x55,
         }

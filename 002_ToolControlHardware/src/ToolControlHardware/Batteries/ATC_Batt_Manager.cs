@@ -38,6 +38,8 @@ namespace ToolControlHardware.Batteries
             Health.ChargeCapacity = mBattery.ReadWord((byte)ATC_Batt_2_04850A.Commands.FullChargeCapacity);
             Health.SafetyStatus = mBattery.ReadWord((byte)ATC_Batt_2_04850A.Commands.SafetyStatus);
             Health.ChargingStatus = mBattery.ReadWord((byte)ATC_Batt_2_04850A.Commands.ChargingStatus);
+            Health.ManufactureDate = mBattery.ReadWord((byte)ATC_Batt_2_04850A.Commands.ManufactureDate);
+            Health.SerialNumber = mBattery.ReadWord((byte)ATC_Batt_2_04850A.Commands.SerialNumber);
             Health.IsValid = true;
         }
 
@@ -57,6 +59,8 @@ namespace ToolControlHardware.Batteries
         public int ChargeCapacity { get; set; }
         public int SafetyStatus { get; set; }
         public int ChargingStatus { get; set; }
+        public int ManufactureDate { get; set; }
+        public int SerialNumber { get; set; }
 
         //-----------------------------------------------------------------------------------
         public BatteryHealth(PeripheralIds peripheral)
@@ -68,7 +72,7 @@ namespace ToolControlHardware.Batteries
         public void Clear()
         {
             IsValid = false;
-            Temperature = ChargeLevel = ChargeCapacity = SafetyStatus = ChargingStatus = 0;
+            Temperature = ChargeLevel = ChargeCapacity = SafetyStatus = ChargingStatus = ManufactureDate = SerialNumber = 0;
         }
 
         //-----------------------------------------------------------------------------------
@@ -84,6 +88,8 @@ namespace ToolControlHardware.Batteries
             Add(payload, PeripheralHealthCodes.ChargeCapacity, ChargeCapacity);
             Add(payload, PeripheralHealthCodes.SafetyStatus, SafetyStatus);
             Add(payload, PeripheralHealthCodes.ChargingStatus, ChargingStatus);
+            Add(payload, PeripheralHealthCodes.ManufactureDate, ManufactureDate);
+            Add(payload, PeripheralHealthCodes.SerialNumber, SerialNumber);
             return payload.ToArray();
         }
 
