@@ -238,7 +238,7 @@ namespace ToolControl.Database.DisplayClasses
                 }
                 if (FilesAvailable?.Contains(FileTypes.ToolTransaction) == true)
                 {
-                    options.Add(new HotLinkOption(HotLinkMenuGroupTypes.GoTo, HotLinkObjectTypes.Picture, SessionID ?? -1, LocationSourceID.Value, DeviceID ?? -1, LocationDestID.Value));
+                    options.Add(new HotLinkOption(HotLinkMenuGroupTypes.GoTo, HotLinkObjectTypes.Picture, SessionID ?? -1, LocationSourceID ?? -1, DeviceID ?? -1, LocationDestID ?? -1));
                 }
             }
 
