@@ -369,7 +369,7 @@ namespace ToolControl.Database
                                 // Fake pw with fake salt, "superuser" and "sodiumchlorine16".
                                 // Build the salted hash as if going through the promomt context
                                 PwHash = SaltedHasher.GetHash("superuser","sodiumchlorine16"),
-                                ForcePwChange = false
+                                ForcePwChange = true
                             },
                             LocationProfiles = new System.Collections.Generic.List<WcfProfileRelation>(1)
                             { 
