@@ -62,7 +62,8 @@ namespace ToolControl.Database.UpdateManagers
             mPreviousItem = getter.GetByPrimaryKey(mUpdate.Customization.ID);
             if (mPreviousItem == null)
             {
-                custDb.Add(mUpdate.Customization);
+                if (!mUpdate.Delete)
+                    custDb.Add(mUpdate.Customization);
             }
             else if (mUpdate.Delete)
             {
