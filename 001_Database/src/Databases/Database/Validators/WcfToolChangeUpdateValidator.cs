@@ -62,7 +62,7 @@ namespace ToolControl.Database.Validators
                 }
 
                 if ((u.ToolChange?.Deactivated ?? oldTool?.Deactivated ?? false) && (u.ToolChange?.PocketID != null || u.PocketIdUpdate != null || (oldTool != null && !oldTool.Deactivated && oldTool.PocketID != null)))
-                    rtn.Add(new ValidationError(u.Id, ValidationErrorTypes.BusinessRule, FieldTypes.PocketID, u.ToolChange.PocketID.ToString(), "Deactivated tool cannot be in a pocket."));
+                    rtn.Add(new ValidationError(u.Id, ValidationErrorTypes.BusinessRule, FieldTypes.PocketID, u.ToolChange?.PocketID.ToString() ?? u.PocketIdUpdate?.ToString() ?? string.Empty, "Deactivated tool cannot be in a pocket."));
                 
                 if ((u.ToolChange?.Deactivated ?? oldTool?.Deactivated ?? false))
                 {
