@@ -103,5 +103,24 @@ namespace ToolControl.Tests.GuiShared
             Assert.Equal("100030/100020", mRig.Scalar("SELECT GROUP_CONCAT(ID || '/' || ROIID) FROM Pockets"));
             Assert.Equal("100020", mRig.Scalar("SELECT GROUP_CONCAT(ID) FROM ROIs"));
         }
+
+        //  A pocket whose tool was taken out of it is sent too, with no local tool
+        [Fact]
+        public void Drawer_AnEmptyPocketIsSent()
+        {
+            mRig.AddTool(10, 100020, IssueBehavior.Durable);
+            new RoiDb(mRig.Connection, false).Add(new WcfRoi { ID = 20 });
+            new PocketsDb(mRig.Connection, false).Add(new WcfPocket { ID = 30, LocationID = 2, Drawer = 1, ROIID = 20, MasterToolID = 100020, FoamFilePartNumber = "F-1" });
+            var sent = new List<WcfPocketSyncData>();
+            var service = Answers.Create<IDeviceService>((op, args) =>
+            {
+                sent.AddRange(((WcfDeviceDrawerSyncInfo)args[0]).PocketInfo);
+                return new List<WcfPocketSyncData>();
+            });
+
+            new DeviceDrawerSyncer().SyncWithService(service, mRig.ConnectionString, 1, 2, 1, null);
+
+            Assert.Equal((30, 0), (Assert.Single(sent).LocalPocketID, sent[0].LocalToolID));
+        }
     }
 }

@@ -55,7 +55,11 @@ namespace ToolControl.Database.Update {
             foreach (WcfPocket pocket in mPocketGetter.FilterByDrawerAndDeviceLocation(drawer, deviceLocationId)) {
                 WcfRoi roi = mRoiGetter.GetByPrimaryKey(pocket.ROIID);
                 WcfTool tool = mToolGetter.GetByPocketId(pocket.ID);
-                dataList.Add(new WcfPocketSyncData {Pocket = pocket, LocalPocketID = pocket.ID, Roi = roi, LocalRoiID = roi.ID, LocalToolID = tool.ID});
+                WcfPocketSyncData data = new WcfPocketSyncData {Pocket = pocket, LocalPocketID = pocket.ID, Roi = roi, LocalRoiID = roi.ID};
+                if (tool != null) {
+                    data.LocalToolID = tool.ID;
+                }
+                dataList.Add(data);
             }
             return new WcfDeviceDrawerSyncInfo {
                 Drawer = drawer,
