@@ -571,8 +571,8 @@ namespace ToolControl.Database
             {
                 var beginTransaction = (SQLEngine == SQLEngineType.SQLite) ? (preventConcurrency ? "BEGIN IMMEDIATE" : "BEGIN") : "BEGIN TRANSACTION";
                 var commit = commitTransaction ?
-                    "COMMIT TRANSACTION" :
-                    (SQLEngine == SQLEngineType.SQLite) ? "END TRANSACTION" : "ROLLBACK TRANSACTION";
+                    ((SQLEngine == SQLEngineType.SQLite) ? "END TRANSACTION" : "COMMIT TRANSACTION") :
+                    "ROLLBACK TRANSACTION";
 
                 return $@"
 {beginTransaction};
