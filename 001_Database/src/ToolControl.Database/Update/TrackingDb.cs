@@ -84,7 +84,7 @@ namespace ToolControl.Database.Update
                 PartNumber = dr[2] as string,
                 Description = dr[3] as string,
                 Notes = dr[4] as string,
-                StatusFlags = Convert.ToUInt64(dr[5]),
+                StatusFlags = unchecked((ulong)Convert.ToInt64(dr[5])),
             }, P("@id", SqlDbType.Int, id)).FirstOrDefault();
         }
 
