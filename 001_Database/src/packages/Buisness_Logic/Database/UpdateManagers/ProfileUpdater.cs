@@ -64,7 +64,7 @@ namespace ToolControl.Database.UpdateManagers {
 
 			mPreviousItem = getter.GetByPrimaryKey(mUpdate.Id);
 
-			if (mPreviousItem != null && ProfileDefaults.ProtectedNames.Any(pd => string.Equals(pd, mUpdate.Name, StringComparison.OrdinalIgnoreCase)) &&
+			if (mPreviousItem != null && ProfileDefaults.ProtectedNames.Any(pd => string.Equals(pd, mUpdate.Name, StringComparison.OrdinalIgnoreCase) || string.Equals(pd, mPreviousItem.Name, StringComparison.OrdinalIgnoreCase)) &&
 				!string.Equals(mUpdate.Name, mPreviousItem.Name, StringComparison.OrdinalIgnoreCase)) {
 				throw new ArgumentException($"Attempt to change name on default profile {mPreviousItem.Name}");
 			}
