@@ -50,7 +50,8 @@ namespace ToolControl.Database.UpdateManagers {
 			mPreviousItem = getter.GetByPrimaryKey(mUpdate.Id);
 
 			if (mPreviousItem == null) {
-				reportDb.Add(mUpdate);
+				if (!mUpdate.Delete)
+					reportDb.Add(mUpdate);
 				return;
 			}
 
