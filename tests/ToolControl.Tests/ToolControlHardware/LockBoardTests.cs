@@ -1,6 +1,7 @@
 using System.Device.Gpio;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Threading.Tasks;
 using ToolBoxLockBoard;
 using ToolControlHardware.Batteries;
@@ -162,6 +163,24 @@ namespace ToolControl.Tests.ToolControlHardware
             Assert.Equal((byte)HardwareResponseCodes.BadData, rig.Pc.Ask(HardwareCommands.SetPowerState, (byte)PeripheralIds.PC_Motherboard, 0, 10, 0)[1]);
             Assert.Equal(SUCCESS, rig.Pc.Ask(HardwareCommands.SetPowerState, (byte)PeripheralIds.PC_Motherboard, 0, 30, 0)[1]);
             Assert.Equal(PinValue.High, rig.Board.Gpio[(int)GPIO_Definition.PowerKill_ActiveLow]);
+        }
+
+        //  TCP may end a read inside a frame's header: the rest of the frame comes with the next read
+        [Fact]
+        public async Task AFrameSplitInItsHeader_IsReceivedWhole()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            using var pc = new PcLink(((IPEndPoint)listener.LocalEndpoint).Port);
+            pc.StartConnecting();
+            using var board = await listener.AcceptTcpClientAsync();
+            listener.Stop();
+            board.NoDelay = true;
+            var frame = EE_CommandWrapper.CreateEECommand(HardwareCommands.ResponseCmd, new byte[] { 0, SUCCESS });
+            await board.GetStream().WriteAsync(frame, 0, 3);
+            await Task.Delay(200);
+            await board.GetStream().WriteAsync(frame, 3, frame.Length - 3);
+            Assert.Equal(new byte[] { 0, SUCCESS }, pc.Next(HardwareCommands.ResponseCmd));
         }
 
         [Fact]

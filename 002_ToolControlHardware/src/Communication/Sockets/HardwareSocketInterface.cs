@@ -26,6 +26,8 @@ namespace ToolControlHardware.Communication.Sockets
 
         private CurrentDataSet mCurrentDataSet;
 
+        private byte[] mPendingHeaderBytes;
+
         public event Action<HardwareCommands, byte[]> MessageReceived;
 
         public event Action<ICommandExchanger, bool> ConnectionChangedEvent;
@@ -68,6 +70,13 @@ namespace ToolControlHardware.Communication.Sockets
         private void OnSocketDataReceived(byte[] data)
         {
             try {
+                if (mPendingHeaderBytes != null) {
+                    var combined = new byte[mPendingHeaderBytes.Length + data.Length];
+                    Array.Copy(mPendingHeaderBytes, 0, combined, 0, mPendingHeaderBytes.Length);
+                    Array.Copy(data, 0, combined, mPendingHeaderBytes.Length, data.Length);
+                    data = combined;
+                    mPendingHeaderBytes = null;
+                }
                 int dataReadOffset = 0;
                 while (dataReadOffset < data.Length) {
                     if (mCurrentDataSet != null) {
@@ -86,6 +95,11 @@ namespace ToolControlHardware.Communication.Sockets
                             dataReadOffset += simulatedReceiveBytesRead;
                         }
                     } else {
+                        if ((data.Length - dataReadOffset) < EE_CommandWrapper.HEADER_SIZE) {
+                            mPendingHeaderBytes = new byte[data.Length - dataReadOffset];
+                            Array.Copy(data, dataReadOffset, mPendingHeaderBytes, 0, mPendingHeaderBytes.Length);
+                            break;
+                        }
                         int command = data[dataReadOffset++];
                         command |= data[dataReadOffset++] << 8;
                         int payloadSize = data[dataReadOffset++];
