@@ -15,6 +15,7 @@ namespace ToolControlHardware.LockBoardPi.BoardHardware
         virtual protected int ResetRecoveryDuration_MS { get; } = 10;
 
         private static I2cBus mController;
+        private static int mConnectedCount;
         private I2cDevice mDevice;
         private readonly byte mAddress;
         private readonly Action mResetEngage;
@@ -31,13 +32,16 @@ namespace ToolControlHardware.LockBoardPi.BoardHardware
         #region IDisposable Support
         public void Dispose()
         {
+            bool wasConnected = mDevice != null;
             if (mDevice != null) {
                 mDevice.Dispose();
                 mDevice = null;
             }
 
             lock (mLockObject) {
-                if (mController != null) {
+                if (wasConnected)
+                    mConnectedCount--;
+                if (mController != null && mConnectedCount <= 0) {
                     mController.Dispose();
                     mController = null;
                 }
@@ -64,6 +68,9 @@ namespace ToolControlHardware.LockBoardPi.BoardHardware
                 }
                 return mController.CreateDevice(mAddress);
             });
+            lock (mLockObject) {
+                mConnectedCount++;
+            }
 
             Reset();
         }
