@@ -60,11 +60,12 @@ namespace ToolControlHardware.LockBoardPi.CameraSystem
             mResponseTimer = new Timer(5000);
             mResponseTimer.Elapsed += Timer_Elapsed;
             mCancelTokenSource = new CancellationTokenSource();
+            var cancelToken = mCancelTokenSource.Token;
             var cameraHardwareCmdProcessor = Task.Run(async () => {
                 using (var udpClient = new UdpClient(Port)) {
-                    while (!mCancelTokenSource.IsCancellationRequested)
+                    while (!cancelToken.IsCancellationRequested)
                         try {
-                            var udp_result = await udpClient.ReceiveAsync().WithCancellation(mCancelTokenSource.Token);
+                            var udp_result = await udpClient.ReceiveAsync().WithCancellation(cancelToken);
                             FastBootUpdate(false);
 
                             ProcessMessage(udp_result.Buffer, sendCommandCallback);
@@ -77,7 +78,7 @@ namespace ToolControlHardware.LockBoardPi.CameraSystem
                             if (mIsModePending)
                                 DisplayLogHelper.Add(LOG_PREFIX, string.Format("{0} (PENDING)", mCurrentMode), new[] {response}, true);
 
-                            await udpClient.SendAsync(new[] {response}, 1, remote_endpoint).WithCancellation(mCancelTokenSource.Token);
+                            await udpClient.SendAsync(new[] {response}, 1, remote_endpoint).WithCancellation(cancelToken);
                         } catch (Exception x) {
                             DisplayLogHelper.Add(LOG_PREFIX, x.ToString(), "-");
                         }
