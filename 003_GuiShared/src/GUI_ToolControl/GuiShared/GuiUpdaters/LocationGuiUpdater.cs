@@ -49,7 +49,7 @@ namespace GuiShared.GuiUpdaters
         protected override void FireEvents(IEventAggregator eventAggregator)
         {
             eventAggregator.GetEvent<Events.LocationUpdateEvent>().Publish(Update.Location.Id);
-            if (mUpdater?.UpdatedToolIds.Count != 0) {
+            if (mUpdater != null && mUpdater.UpdatedToolIds.Count != 0) {
                 eventAggregator.GetEvent<Events.ToolUpdateEvent>().Publish(mUpdater.UpdatedToolIds);
             }
         }
