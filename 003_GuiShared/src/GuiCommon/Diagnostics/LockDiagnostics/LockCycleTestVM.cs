@@ -176,6 +176,7 @@ namespace GuiShared.Device.Hardware.LockDiagnostics
             lock (mLockObject)
             {
                 TestActive = true;
+                mCommandInFlight = false;
 
                 mGetIsLockedStateFunction(OnGetSensorStateInitialResult);
             }
@@ -183,6 +184,11 @@ namespace GuiShared.Device.Hardware.LockDiagnostics
 
         private void OnGetSensorStateInitialResult(ConditionCodes result, bool? isLocked)
         {
+            if (!TestActive)
+            {
+                return;
+            }
+
             if (result == ConditionCodes.Success && isLocked != null)
             {
                 // Lock state must be known at this point to avoid redundant and failing lock commands
