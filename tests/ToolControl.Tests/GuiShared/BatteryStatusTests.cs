@@ -135,5 +135,27 @@ namespace ToolControl.Tests.GuiShared
             Assert.True(status.CanClearUpsChargeErrorByDischarging());
             Assert.Equal((true, false), BatteryShutdownConstants.ShutdownCheck(status));
         }
+
+        //  Without AC, an external battery's over-voltage held off by its disabled charger starts eject mode to discharge it, with no UPS slot
+        [Fact]
+        public async Task ExternalOnly_OnBatteryPower_StartsEjectModeForAnOverVoltageBattery()
+        {
+            var status = new BatteryControlStatus(BatteryControlConfig.FixdExternalOnly);
+            status.ExtractFromHealthPayload(Payload(PeripheralIds.Battery01, (PeripheralHealthCodes.ChargeCapacity, 4000), (PeripheralHealthCodes.ChargeLevel, 50),
+                (PeripheralHealthCodes.ManufactureDate, (21 << 9) | (3 << 5) | 14), (PeripheralHealthCodes.SerialNumber, 1), (PeripheralHealthCodes.SafetyStatus, 1 << 1)));
+            status.ExtractFromHealthPayload(Flags(Low.Charger01Slot1Present, High.Charger01_PowerDown));
+            var provider = new global::GuiShared.Device.Hardware.BatteryControlBoard.BatteryStatusProviderMock();
+            var ejectMode = new TaskCompletionSource<bool>();
+            provider.BatteryEjectModeUpdated += isEjectMode => ejectMode.TrySetResult(isEjectMode);
+            try
+            {
+                provider.TestBatteryStatusUpdated(status);
+                Assert.True(await ejectMode.Task.WaitAsync(TimeSpan.FromSeconds(15)));
+            }
+            finally
+            {
+                provider.Dispose();
+            }
+        }
     }
 }

@@ -55,7 +55,7 @@ namespace GuiShared.Device.Hardware.BatteryControlBoard
                 }
                 return;
             }
-            if (newStatus.UPS_Battery.CanClearChargeErrorByDischarging)
+            if (newStatus.CanClearUpsChargeErrorByDischarging())
             {
                 if (mBatteryEjectModeForcedByChargeError)
                 {
