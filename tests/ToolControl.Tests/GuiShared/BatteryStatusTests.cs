@@ -134,6 +134,10 @@ namespace ToolControl.Tests.GuiShared
             status.ExtractFromHealthPayload(Payload(PeripheralIds.BatteryUPS01, (PeripheralHealthCodes.SafetyStatus, 1 << 1), (PeripheralHealthCodes.ChargeLevel, 5)));
             Assert.True(status.CanClearUpsChargeErrorByDischarging());
             Assert.Equal((true, false), BatteryShutdownConstants.ShutdownCheck(status));
+
+            status.ExtractFromHealthPayload(Payload(PeripheralIds.BatteryUPS01, (PeripheralHealthCodes.SafetyStatus, (1 << 1) | (1 << 12)), (PeripheralHealthCodes.ChargeLevel, 40)));
+            Assert.True(status.UPS_Battery.HasFailedError);
+            Assert.Equal((true, true), BatteryShutdownConstants.ShutdownCheck(status));
         }
 
         //  Without AC, an external battery's over-voltage held off by its disabled charger starts eject mode to discharge it, with no UPS slot

@@ -43,7 +43,7 @@ namespace GuiShared.Device.Hardware.BatteryStatus
         public bool HasChargeError => BatteryIsPresent && Has(SafetyStatusFlags.ChargeFaults);
 
         //  Over-voltage clears once the cells are discharged below it; the other charge faults do not
-        public bool CanClearChargeErrorByDischarging => BatteryIsPresent && Has(SafetyStatusFlags.CellOverVoltage);
+        public bool CanClearChargeErrorByDischarging => BatteryIsPresent && Has(SafetyStatusFlags.CellOverVoltage) && !Has(SafetyStatusFlags.ChargeFaults & ~SafetyStatusFlags.CellOverVoltage);
 
         public bool HasFailedError => HasChargeError && !CanClearChargeErrorByDischarging;
 
