@@ -78,7 +78,7 @@ namespace GuiShared.Device.Hardware.BatteryStatus
             ErrorDisplayRefresh();
         }
 
-        public BatteryDisplay SelectedBattery => (mSelectedBatteryIndex == -1) ? null : Status?.BatteryStatuses?[mSelectedBatteryIndex];
+        public BatteryDisplay SelectedBattery => (mSelectedBatteryIndex < 0 || mSelectedBatteryIndex >= (Status?.BatteryStatuses?.Length ?? 0)) ? null : Status.BatteryStatuses[mSelectedBatteryIndex];
 
         public int SelectedBatteryIndex
         {
@@ -521,13 +521,16 @@ namespace GuiShared.Device.Hardware.BatteryStatus
         /// <param name="batteries"></param>
         private void ReportBatteryChanges(BatteryDisplay[] batteries)
         {
-            DeviceStatusHelper.UpdateDeviceStatusState(
-                setStatusActive: batteries.Any(b => b.HasError || b.BatteryState.HasPowerFault()),
-                status: ToolStatuses.BatteryError,
-                info: mInfo,
-                toolId: (int)mInfo.Device.ToolId,
-                onlyUpdateDb: false,
-                saveToDB: true);
+            if (mInfo.Device.ToolId != null)
+            {
+                DeviceStatusHelper.UpdateDeviceStatusState(
+                    setStatusActive: batteries.Any(b => b.HasError || b.BatteryState.HasPowerFault()),
+                    status: ToolStatuses.BatteryError,
+                    info: mInfo,
+                    toolId: mInfo.Device.ToolId.Value,
+                    onlyUpdateDb: false,
+                    saveToDB: true);
+            }
 
             //This dictionary will let us track a full history of what changed in each slot
             if (mBatterySlotEventInfoDictionary == null)
