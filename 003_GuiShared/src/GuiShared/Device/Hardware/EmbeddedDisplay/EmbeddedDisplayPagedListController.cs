@@ -132,7 +132,7 @@ namespace GuiShared.Device.Hardware.EmbeddedDisplay
                     int formattedIndex = 0;
                     for (int i = mLockedDisplayLines; i < mDisplayStrings.Length; i++)
                     {
-                        mDisplayStrings[i] = mInfo.EmbeddedDisplay.TrimLineToFit(formattedItem[formattedIndex++], mEndCapStrings[i]);
+                        mDisplayStrings[i] = mInfo.EmbeddedDisplay.TrimLineToFit(formattedIndex < formattedItem.Length ? formattedItem[formattedIndex++] : string.Empty, mEndCapStrings[i]);
                     }
                 }
                 mDisplayRegistration?.SetTextRequest(mDisplayStrings);
