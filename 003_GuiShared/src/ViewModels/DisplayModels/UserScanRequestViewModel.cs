@@ -132,9 +132,9 @@ namespace GuiShared.ViewModels
                 mDisplayController.Dispose();
                 mDisplayController = null;
             }
-            if (mTimer != null)
+            lock (mTimerLockObject)
             {
-                mTimer.Dispose();
+                mTimer?.Dispose();
                 mTimer = null;
             }
             Info.EventManager.GetEvent<UserScanRequestEvent>().Publish(false);
