@@ -18,6 +18,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Operations
         private readonly TambourImageModes mImageOptions;
         private BitmapSource mBeforeOpenImage;
         private BitmapSource mAfterOpenImage;
+        private ConditionInfo mAccessResult;
 
         public BinFetchAccessAndImage(IDeviceInfo deviceInfo, RotaryTambourHardware hardware, BinFetcher.RotaryTambourBin targetBin, Action<ConditionInfo> callback, TambourImageModes imageOptions, string doorOpenDisplayMessage = null)
         {
@@ -65,6 +66,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Operations
             {
                 if (mImageOptions.HasFlag(TambourImageModes.DataAfterClosed))
                 {
+                    mAccessResult = info;
                     new BinImager(mDeviceInfo, mHardware, mTargetBin, OnAfterImageResult).Start();
                 }
                 else
@@ -77,7 +79,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Operations
         private void OnAfterImageResult(ConditionInfo result, BitmapSource source)
         {
             mAfterOpenImage = source;
-            mCallback?.Invoke(result);            
+            mCallback?.Invoke(mAccessResult);            
         }
 
         public void SaveImagesCallback(LogInfo logInfo, int toolId)
