@@ -60,7 +60,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Operations
             {
                 var vtemp = new BinFetcher.RotaryTambourBin(mTargetBin.Stack, mTargetBin.Column, mTargetBin.ShelfHeight, 1);
 
-                new BinFetcherWrapped(mDeviceInfo, mHardware?.HardwareLayer?.RotaryControlInterface, mTargetBin, OnBinFetcherResult).Start();
+                new BinFetcherWrapped(mDeviceInfo, mHardware?.HardwareLayer?.RotaryControlInterface, vtemp, OnBinFetcherResult).Start();
             }, () => { Completed(new ConditionInfo(ConditionCodes.TOOLCONTROL_UNIVERSAL_OPERATION_TIMED_OUT, ConditionLocations.BIN_IMAGER_3), null); });
         }
 
