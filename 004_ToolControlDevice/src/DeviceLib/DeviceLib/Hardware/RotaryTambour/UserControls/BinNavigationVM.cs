@@ -284,7 +284,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.UserControls
 		{
 			if (mHardware != null && mSelectedColumnDisplay != null && EnableFetchForSelectedColumn)
 			{
-				if (mDoorMonitor.DoorIsOpen == false)
+				if (mDoorMonitor?.DoorIsOpen == false)
 				{
 					new BinFetcherWrapped(mDeviceInfo,
 										  mHardware.RotaryControlInterface,
