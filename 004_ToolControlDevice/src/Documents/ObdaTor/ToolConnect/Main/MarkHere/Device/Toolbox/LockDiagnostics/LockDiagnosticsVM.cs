@@ -542,6 +542,11 @@ namespace ToolControlDevice.Hardware.Toolbox.LockDiagnostics
             }
             if (mIsPendingClose)
             {
+                if (UnsentChanges && !(mLastCommandSent is SetLockDelayCommand))
+                {
+                    SendDelayTimesToHardware();
+                    return;
+                }
                 Log.Write("Closing window");
                 CloseWindow();
                 return;
