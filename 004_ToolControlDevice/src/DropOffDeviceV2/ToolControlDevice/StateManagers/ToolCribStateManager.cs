@@ -521,8 +521,14 @@ namespace ToolControlDevice.StateManagers
 				{
 					ExceptionHelper.ExceptionDisplayHandler(ConditionLocations.ToolCribStateManagerAttendantEmployeeLogin, mDeviceInfo, () =>
 					{
-						AttendantEmployeeUpdate(employee, noAttendantMode, permissions);
-						callback?.Invoke();
+						try
+						{
+							AttendantEmployeeUpdate(employee, noAttendantMode, permissions);
+						}
+						finally
+						{
+							callback?.Invoke();
+						}
 					});
 				},
 				() =>
