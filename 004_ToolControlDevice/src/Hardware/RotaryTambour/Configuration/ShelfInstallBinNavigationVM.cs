@@ -136,8 +136,9 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
       bool columnIsEmpty = true;
       while (columnIsEmpty && this.mSelectedColumnDisplayIndex < this.ColumnDisplays.Count - 1)
       {
-        ++this.mSelectedColumnDisplayIndex;
-        columnIsEmpty = this.ColumnDisplays[this.mSelectedColumnDisplayIndex].GetLedAddressesForInstalledShelves().Count == 0;
+        columnIsEmpty = this.ColumnDisplays[this.mSelectedColumnDisplayIndex + 1].GetLedAddressesForInstalledShelves().Count == 0;
+        if (columnIsEmpty)
+          ++this.mSelectedColumnDisplayIndex;
       }
       this.ExecuteAutoAdvanceToNextColumn();
     }
@@ -150,7 +151,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
 
     protected override void CancelCommandExecute()
     {
-      if (this.mDoorMonitor.DoorIsOpen.GetValueOrDefault())
+      if (this.mDoorMonitor?.DoorIsOpen == true)
       {
         new DoorTransaction(this.mDeviceInfo, this.mDeviceInfo.HardwareLayer?.HardwareInterface as RotaryTambourHardware, (System.Action<ConditionInfo>) (result => base.CancelCommandExecute()), "*Please close door to continue").Start();
       }
