@@ -393,7 +393,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Audit {
                     if (mCancelling || mHardwareError)
                         return true;
                     if (mAuditQueue.Count == 0) {
-                        if (mCurrentAuditResponded)
+                        if (mCurrentAuditResponded || mCurrentAudit == null)
                             return true;
                         if (mAssumeConfirmAllowed) {
                             ConfirmCommandExecute();
