@@ -242,6 +242,14 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
 
                 if (toolId == -1)
                 {
+                    if (ffi.ImportedToolData != null)
+                    {
+                        ffi.ImportedToolData.MasterToolID = defaultTool.MasterIdDefault;
+                        ffi.ImportedToolData.DefaultToolID = defaultTool.Id;
+                        ffi.ImportedToolData.HomeLocationID = this.mDeviceLocationId;
+                        ffi.ImportedToolData.DeviceLocationID = this.mDeviceLocationId;
+                        ffi.ImportedToolData.PocketID = pocketId;
+                    }
                     ToolUpdatesNeeded.Add(new WcfToolChangeUpdate(-1, ffi.ImportedToolData ?? new WcfTool(defaultTool.MasterIdDefault, defaultTool.Id, this.mDeviceLocationId, null, pocketId, -1)));
                 }
                 else
