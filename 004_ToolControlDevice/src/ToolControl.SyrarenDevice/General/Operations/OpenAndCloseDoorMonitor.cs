@@ -79,6 +79,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Operations
                         {
                             // need to check what the current state is before op to deter manipulation on power cycle
                             mRequestedUnlockPending = true; // set up post-op handler to issue Unlock() if the first response from the door is requesting close
+                            CheckForInitialDoorStatus();
                         }
                     }
                     else if (!DoorIsOpen.Value)
