@@ -96,7 +96,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Issue
                         }
                         else
                         {
-                            cancelCallback?.Invoke(lockedOutTools);
+                            cancelCallback?.Invoke(lockedOutTools.Concat(lockedOutKits).ToList());
                         }
                     }
 
@@ -118,7 +118,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Issue
                     (
                         GUIStrings.IssuedToolStatusLockoutForbiddenWarning + ":\n" + extraLockedOutToolsMessage,
                         deviceInfo,
-                        () => { cancelCallback?.Invoke(lockedOutTools); },
+                        () => { cancelCallback?.Invoke(lockedOutTools.Concat(lockedOutKits).ToList()); },
                         clearSelectionOnClose: true
                     ).Launch();
                 }
