@@ -24,6 +24,7 @@ namespace ToolControlDevice.Hardware
         private readonly List<PortSearchInfo> mPortSearchList = new List<PortSearchInfo>();
         private readonly object mPortSearchLock = new object();
         private bool mPortSearchComplete;
+        private bool mPortsAdded;
 
         protected abstract ConditionLocations StartLocation { get; }
         private Action<ConditionInfo> mCallback;
@@ -52,19 +53,58 @@ namespace ToolControlDevice.Hardware
 
                     foreach (var portName in portNames)
                     {
+                        PortSearchInfo info = null;
                         try
                         {
-                            var info = new PortSearchInfo
+                            info = new PortSearchInfo
                             {
                                 Board = ConstructHardware(portName),
                                 PortName = portName
                             };
-                            mPortSearchList.Add(info);
+                            lock (mPortSearchLock)
+                            {
+                                if (mPortSearchComplete)
+                                {
+                                    info.Board.Dispose();
+                                    break;
+                                }
+                                mPortSearchList.Add(info);
+                            }
                             SendHardwareTestCommand(info, OnHardwareTestCommandResponse);
                         }
                         catch (Exception e)
                         {
                             Log.Write("Could not connect to port " + portName + ": " + e.Message);
+                            if (info != null)
+                            {
+                                lock (mPortSearchLock)
+                                {
+                                    if (mPortSearchList.Remove(info))
+                                    {
+                                        try
+                                        {
+                                            info.Board?.Dispose();
+                                        }
+                                        catch (Exception ex)
+                                        {
+                                            Log.Write(ex);
+                                        }
+
+                                        info.Board = null;
+                                    }
+                                }
+                            }
+                        }
+                    }
+
+                    lock (mPortSearchLock)
+                    {
+                        mPortsAdded = true;
+                        if (mPortSearchList.Count == 0 && !mPortSearchComplete)
+                        {
+                            // Nothing left, all ports have failed
+                            mPortSearchComplete = true;
+                            FinishProcess(new ConditionInfo(ConditionCodes.INVALID_PORT, StartLocation, "no response"));
                         }
                     }
                 });
@@ -124,9 +164,10 @@ namespace ToolControlDevice.Hardware
                         boardInfo.Board.Dispose();
                         boardInfo.Board = null;
                         mPortSearchList.Remove(boardInfo);
-                        if (mPortSearchList.Count == 0)
+                        if (mPortSearchList.Count == 0 && mPortsAdded)
                         {
                             // Nothing left, all ports have failed
+                            mPortSearchComplete = true;
                             FinishProcess(new ConditionInfo(result, TestResponseLocation, "no response"));
                         }
                         // Just wait for any remaining command responses
