@@ -27,9 +27,9 @@ namespace ToolControlDevice.Hardware.LockerHub.Diagnostics
             mDeviceInfo = info;
             Doors = new FxLockerVM(info, lockerHubHardware?.FxSetup);
             Doors.DoorSelectedEvent += address => SelectedAddress = address;
-            OpenDoorCommand = info.CommandFactory.Create(x => DoorOperations.OpenDoors(mDeviceInfo, new List<int> { SelectedAddress.Value },
-                r => StatusText = $"{GUIStrings.OpenDoor} {SelectedAddress}: {r.UserReportedError}"), ConditionLocations.LockerHubDoorOperations);
-            LightLedsCommand = info.CommandFactory.Create(x => DoorOperations.LedIndicateOpenDoor(mDeviceInfo, SelectedAddress.Value, ReadOpenDoors), ConditionLocations.LockerHubDoorOperations);
+            OpenDoorCommand = info.CommandFactory.Create(x => { if (SelectedAddress.HasValue) DoorOperations.OpenDoors(mDeviceInfo, new List<int> { SelectedAddress.Value },
+                r => StatusText = $"{GUIStrings.OpenDoor} {SelectedAddress}: {r.UserReportedError}"); }, ConditionLocations.LockerHubDoorOperations);
+            LightLedsCommand = info.CommandFactory.Create(x => { if (SelectedAddress.HasValue) DoorOperations.LedIndicateOpenDoor(mDeviceInfo, SelectedAddress.Value, ReadOpenDoors); }, ConditionLocations.LockerHubDoorOperations);
             TurnOffLedsCommand = info.CommandFactory.Create(x => DoorOperations.TurnOffAllLeds(mDeviceInfo, ReadOpenDoors), ConditionLocations.LockerHubDoorOperations);
             RefreshCommand = info.CommandFactory.Create(x => ReadOpenDoors(), ConditionLocations.LockerHubDoorOperations);
             ReadOpenDoors();
