@@ -139,9 +139,12 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
 			mLegendManager.UpdateLegendForColumn(bins);
 			Legend = mLegendManager.Legend;
 			SelectedColumnDisplay = new ColumnDisplay(currentColumn.StackAddress, currentColumn.ColumnAddress, bins);
-			mDoorOpenAndCloseMonitor.DoorStateChangedEvent += OnDoorStateChanged;
-			mDoorOpenAndCloseMonitor.HardwareErrorEvent += OnDoorMonitorHardwareError;
-			DoorIsClosed = !mDoorOpenAndCloseMonitor.DoorIsOpen.GetValueOrDefault();
+			if (mDoorOpenAndCloseMonitor != null)
+			{
+				mDoorOpenAndCloseMonitor.DoorStateChangedEvent += OnDoorStateChanged;
+				mDoorOpenAndCloseMonitor.HardwareErrorEvent += OnDoorMonitorHardwareError;
+				DoorIsClosed = !mDoorOpenAndCloseMonitor.DoorIsOpen.GetValueOrDefault();
+			}
 			UpdateLedLights();
 			BinFloorUpCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.BinFloorUpCommandExecute)
 			{
@@ -500,7 +503,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
 
 		private void OpenDoorCommandExecute()
 		{
-			mDoorOpenAndCloseMonitor.OpenDoor();
+			mDoorOpenAndCloseMonitor?.OpenDoor();
 		}
 	}
 }
