@@ -81,7 +81,7 @@ namespace ToolControlDevice.ITNetworking
 			string fullPath = System.IO.Path.GetFullPath(mLocator.Directory);
 			ProcessStartInfo process = OperatingSystemProcessHelper.CreateElevatedProcessStartInfo(
 				"netsh",
-				"wlan export profile folder=\"" + fullPath + "\" key=clear",
+				"wlan export profile folder=\"" + fullPath + "\"",
 				ProcessWindowStyle.Hidden);
 			OperatingSystemProcessHelper.LaunchProcessInBringToTopMode(ConditionLocations.QARN7DP6XV440HWN6by7Z03CTIT9UVYGY9R8HVDZRRN, () => Process.Start(process));
 		}
