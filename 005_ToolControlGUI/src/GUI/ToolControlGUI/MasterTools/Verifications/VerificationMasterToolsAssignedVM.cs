@@ -95,13 +95,13 @@ namespace ToolControlGUI.MasterTools.Verifications
             };
             FilterApplyCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, ConditionLocations.VerificationMasterToolsAssignedFilterApply, HandlerType.Gui)
             {
-                CanExecuteDelegate = x => ToggleSelectionCanExecute(),
-                ExecuteDelegate = x => ToggleIssuedSelectionExecute(x)
+                CanExecuteDelegate = x => true,
+                ExecuteDelegate = x => OnFilterRefresh()
             };
             FilterRemoveCommand = new AdvancedCommand(mInfo.ErrorHandlerFactory, ConditionLocations.VerificationMasterToolsAssignedFilterRemove, HandlerType.Gui)
             {
-                CanExecuteDelegate = x => ToggleSelectionCanExecute(),
-                ExecuteDelegate = x => ToggleIssuedSelectionExecute(x)
+                CanExecuteDelegate = x => true,
+                ExecuteDelegate = x => ClearDataGridColumnFilters()
             };
             mInfo.EventManager.GetEvent<MasterToolUpdateEvent>().Subscribe(OnMasterToolUpdated, ThreadOption.UIThread, true);
         }
