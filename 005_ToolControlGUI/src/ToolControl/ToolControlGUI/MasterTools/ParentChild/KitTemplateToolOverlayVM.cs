@@ -51,6 +51,7 @@ namespace ToolControlGUI.MasterTools.ParentChild
                     }
                     else
                     {
+                        mMinQuantityString = value;
                         mMinQuantity = -1m;
                     }
                     OnPropertyChanged(nameof(MinQuantityString));
@@ -81,6 +82,7 @@ namespace ToolControlGUI.MasterTools.ParentChild
                     }
                     else
                     {
+                        mReloadQuantityString = value;
                         mReloadQuantity = ErrorCode;
                     }
                     OnPropertyChanged(nameof(ReloadQuantityString));
