@@ -516,7 +516,7 @@ namespace ToolControlGUI.Locations
             return WcfLocationValidator.ValidateTag(newTag, Location?.Id ?? -1, dbConnection, out error);
         }
 
-        public bool CanEditTag => CanEditInfo;
+        public bool CanEditTag => mCanEditTag;
 
         public string TagGeneratePrefix { get; } = "L";
         public void PrintTag()
