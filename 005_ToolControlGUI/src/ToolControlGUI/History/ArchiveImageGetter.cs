@@ -18,7 +18,7 @@ namespace ToolControlGUI.History {
 
       public bool RefreshIfRequired(WcfSession session, int drawer, bool isClosedImage) {
          if(session != null) {
-            if(mSession == null || drawer != mDrawer || mSession.SessionID != session.SessionID || mSession.LocationID != session.LocationID) {
+            if(mSession == null || drawer != mDrawer || isClosedImage != mIsClosedImage || mSession.SessionID != session.SessionID || mSession.LocationID != session.LocationID) {
                mSession = session;
                mDrawer = drawer;
                mIsClosedImage = isClosedImage;
