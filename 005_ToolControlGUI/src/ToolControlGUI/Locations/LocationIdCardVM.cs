@@ -91,6 +91,7 @@ namespace ToolControlGUI.Locations
           return nameof(Pic_Resources.RotaryTambour_Small);
         case LocationTypes.Workstation:
         case LocationTypes.RemoteLocation:
+        case LocationTypes.OrgLocation:
           return null;
         default:
           throw new NotImplementedException(locType.ToString());
