@@ -10,6 +10,7 @@ using Common;
 using ToolControl.Database;
 using ToolControl.Database.DisplayClasses;
 using ToolControl.Database.Update;
+using ToolControl.Database.Validators;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
@@ -137,12 +138,22 @@ namespace ToolControlGUI.Subscriptions.Notifications
                 var notification = new ToolControlSystem.Wcf.WcfNotificationUpdate()
                 {
                     SourceLocationId = mSourceLocation == null ? Info.CurrentLocation.Id : mSourceLocation.Id,
-                    DestEmployeeId = SendToEmployee ? SelectedEmployee.ObjectId : (int?)null,
-                    DestGroupId = SendToGroup ? SelectedGroup.ObjectId : (int?)null,
+                    DestEmployeeId = SendToEmployee ? SelectedEmployee?.ObjectId : (int?)null,
+                    DestGroupId = SendToGroup ? SelectedGroup?.ObjectId : (int?)null,
                     EmailEvents = new ToolControlSystem.Enums.ToolStatuses[0],
                     TextEvents = new ToolControlSystem.Enums.ToolStatuses[0],
                 };
 
+                List<ValidationError> errors;
+                using (DbConnection connection = DalFactory.GetDbConnection(Info.DbConnectionString))
+                {
+                    connection.Open();
+                    errors = WcfNotificationUpdateValidator.Validate(notification, connection);
+                }
+                if (errors.Count > 0)
+                {
+                    throw new ToolControlValidationException(ConditionLocations.RadioButton, errors);
+                }
                 mCallback?.Invoke(notification);
             }
 
