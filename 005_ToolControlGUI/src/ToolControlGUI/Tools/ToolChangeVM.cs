@@ -365,7 +365,7 @@ namespace ToolControlGUI.Tools
             OnPropertyChanged("IssuedStateIsOverride");
             SelectedToolDisplay = (ToolDisplay)newSelection;
 
-            SelectedToolIsDevice = (SelectedToolDisplay.MasterTool.IssueBehavior == IssueBehavior.Device);
+            SelectedToolIsDevice = (SelectedToolDisplay?.MasterTool.IssueBehavior == IssueBehavior.Device);
             if (SelectedToolIsDevice)
             {
                 if (IssuedTabSelected
@@ -385,7 +385,7 @@ namespace ToolControlGUI.Tools
             {
                 ShowLocateImage = false;
             }
-            if (!SelectedToolDisplay.IsKit && KitTabSelected)
+            if (SelectedToolDisplay?.IsKit != true && KitTabSelected)
             {
                 InfoTabSelected = true;
             }   
@@ -432,10 +432,10 @@ namespace ToolControlGUI.Tools
             }
 
             StatusChange.ChangeTool(SelectedToolDisplay, mPermissions);
-            IdCard.ChangeSelection(SelectedToolDisplay.MasterTool, homeLocationString);
+            IdCard.ChangeSelection(SelectedToolDisplay?.MasterTool, homeLocationString);
             if (mAttachmentsVM.IsValueCreated)
             {
-                AttachmentsVM.ChangeSelection(SelectedToolDisplay.Id, mPermissions);
+                AttachmentsVM.ChangeSelection(SelectedToolDisplay?.Id ?? -1, mPermissions);
             }
             ToolTagEditor.Refresh();
             CreateCollectionViews();
@@ -1338,7 +1338,7 @@ namespace ToolControlGUI.Tools
         private void DeleteIfTrue(bool answer)
         {
             Log.Write($"Input: answer {answer}");
-            if (answer)
+            if (answer && SelectedKitTool.ToolInfo != null)
             {
                 var kitChild = mKitToolCollection.First(x => x.ToolInfo != null && x.ToolInfo.ID == SelectedKitTool.ToolInfo.ID);
                 var kitChild2 = mKitToolCollection.FirstOrDefault(x => x.ToolInfo != null && x.MasterTool.PartNumber == SelectedKitTool.MasterTool.PartNumber && x.Condition == ChildConditions.Orphan);
