@@ -8,7 +8,7 @@ namespace ToolControlGUI.Tools {
             "ShowOkay",
             typeof(bool),
             typeof(ConditionView),
-            new UIPropertyMetadata(null));
+            new UIPropertyMetadata(false));
 
         public bool ShowOkay {
             get { return (bool)this.GetValue(ShowOkayProperty); }
@@ -19,7 +19,7 @@ namespace ToolControlGUI.Tools {
             "ConditionViewCondition",
             typeof(ConditionViewTypes),
             typeof(ConditionView),
-            new UIPropertyMetadata(null));
+            new UIPropertyMetadata(default(ConditionViewTypes)));
 
         /// <summary>
         /// Calls some special methods on the bound tool that return necessary condition information
