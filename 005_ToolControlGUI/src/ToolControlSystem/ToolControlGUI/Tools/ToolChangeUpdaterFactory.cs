@@ -42,16 +42,18 @@ namespace ToolControlGUI.Tools {
             using (DbConnection dbCon = DalFactory.GetDbConnection(info.DbConnectionString)) {
                 dbCon.Open();
                 WcfToolsParentChildGetter parentChildGetter = new WcfToolsParentChildGetter(dbCon);
+                Dictionary<int, WcfToolChangeUpdate> addedParents = new Dictionary<int, WcfToolChangeUpdate>();
                 // Copy in case we modify the updates collection
                 foreach (WcfToolChangeUpdate item in updates.ToList()) {
                     // Is this activating or deactivating a tool?
                     if (item.ToolChange is WcfTool t && t.Deactivated && t.ParentToolID is int parentId) {
                         // Check if this tool's parent is already in the modification list.
                         WcfToolChangeUpdate parent= updates.FirstOrDefault(x=> x.ToolChange?.ID==parentId);
-                        if (parent == null) {
+                        if (parent == null && !addedParents.TryGetValue(parentId, out parent)) {
                             // If it's not, add it.
                             parent = new WcfToolChangeUpdate(parentId, null, null, null, null, null, null, null);
                             updates.Add(parent);
+                            addedParents[parentId] = parent;
                         } else if (parent.ToolChange!=null && parent.ToolChange.Deactivated) {
                             // If the parent has also already been deactivated then we don't need to worry.
                             continue;
