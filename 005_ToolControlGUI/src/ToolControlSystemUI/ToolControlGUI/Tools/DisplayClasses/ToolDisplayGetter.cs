@@ -128,8 +128,16 @@ namespace ToolControlGUI.Tools.DisplayClasses
             using (var connection = DalFactory.GetDbConnection(dbConnectionString))
             {
                 connection.Open();
+                var previousConnection = mDbConnection;
                 RefreshDbConnection(connection);
-                return Get(getter => getItems(getter));
+                try
+                {
+                    return Get(getter => getItems(getter)).ToList();
+                }
+                finally
+                {
+                    RefreshDbConnection(previousConnection);
+                }
             }
         }
 
