@@ -48,6 +48,9 @@ namespace ToolControlReports.Nodes
             mItemId = itemId;
             DisplayLabel = displayLabel;
             mCancelCallback = cancelCallback;
+            mDeviceLocationID = null;
+            mDrawer = null;
+            mDeviceLocationType = null;
 
             if (deviceLocationType == LocationTypes.SUDS || deviceLocationType == LocationTypes.VendingMachine)
             {
