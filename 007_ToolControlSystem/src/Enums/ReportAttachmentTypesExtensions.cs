@@ -9,8 +9,10 @@ namespace ToolControlSystem.Enums
                 case ReportAttachmentTypes.Xlsx:
                     return ".xlsx";
                 case ReportAttachmentTypes.Html:
-                case ReportAttachmentTypes.Txt:
+                    return ".html";
                 case ReportAttachmentTypes.Tiff:
+                    return ".tiff";
+                case ReportAttachmentTypes.Txt:
                 case ReportAttachmentTypes.Inline:
                     return ".txt";
                 case ReportAttachmentTypes.Pdf:
