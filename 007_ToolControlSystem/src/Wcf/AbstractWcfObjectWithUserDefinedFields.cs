@@ -20,7 +20,7 @@ namespace ToolControlSystem.Wcf
     [ExcludeFromUpdateTest]
     public List<object> UserDefinedFieldsForDisplay
     {
-      get { return UserDefinedFields.Select(udf => (object)(udf as DateTime?)?.ToShortDateString() ?? udf).ToList(); }
+      get { return (UserDefinedFields ?? new object[0]).Select(udf => (object)(udf as DateTime?)?.ToShortDateString() ?? udf).ToList(); }
     }
 
     public string LogInfo()
