@@ -739,7 +739,7 @@ namespace GuiShared.Device
 					if (!logInData.HardwareBypassed)   //no started session, don't start unlocked device timer
 					{
 						mDeviceInfoBase.DeviceParameters.Locked = false;
-						new DeviceParametersDb(conn).UpdateSingleParameter(ParameterNamesDevice.None, null, null, null, null, false);
+						new DeviceParametersDb(conn).UpdateSingleParameter(ParameterNamesDevice.Locked, null, null, null, null, false);
 					}
 				}
 			}
@@ -761,7 +761,7 @@ namespace GuiShared.Device
 				{
 					conn.Open();
 					mDeviceInfoBase.DeviceParameters.Locked = true;
-					new DeviceParametersDb(conn).UpdateSingleParameter(ParameterNamesDevice.None, null, null, null, null, true);
+					new DeviceParametersDb(conn).UpdateSingleParameter(ParameterNamesDevice.Locked, null, null, null, null, true);
 				}
 			}
 

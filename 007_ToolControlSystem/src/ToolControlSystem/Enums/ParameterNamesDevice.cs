@@ -25,8 +25,7 @@ namespace ToolControlSystem.Enums
         HardwareConfig,
         SecondaryBadgeReaderDeviceID,
 
-        // names the code gives the device's locked flag
+        // the name the drawer monitor gives the device's locked flag
         ToolBoxLocked = Locked,
-        None = Locked,
     }
 }
