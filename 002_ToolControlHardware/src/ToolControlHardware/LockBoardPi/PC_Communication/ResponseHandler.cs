@@ -33,7 +33,7 @@ namespace ToolControlHardware.LockBoardPi.PC_Communication
         //-------------------------------------------------------------------------------
         public void Respond(Action<HardwareCommands, byte[], string> sendMessage)
         {
-            List<byte> data = new List<byte> { (byte)0, (byte)mCode };
+            List<byte> data = new List<byte> { (byte)mBoardId, (byte)mCode };
             if (mData != null)
             {
                 data.AddRange(mData);

@@ -100,7 +100,7 @@ namespace ToolControlHardware.LockBoardPi.PowerSystem
             try
             {
                 currentTask = "SMBUS SWITCH";
-                mSmbusSwitch = new TCA9544(0x70, smbusSwitchResetPinAction);
+                mSmbusSwitch = new TCA9544((byte)I2C_Addresses.SmbusSwitch, smbusSwitchResetPinAction);
                 await mSmbusSwitch.Connect();
 
                 currentTask = "CHARGERS";
@@ -116,7 +116,7 @@ namespace ToolControlHardware.LockBoardPi.PowerSystem
                 };
 
                 currentTask = "BATTERIES";
-                mBattery = new ATC_Batt_2_04850A(11);
+                mBattery = new ATC_Batt_2_04850A((byte)I2C_Addresses.Battery);
                 await mBattery.Connect();
 
                 BatteriesUPS = new ATC_Batt_Manager[] {
@@ -373,11 +373,11 @@ namespace ToolControlHardware.LockBoardPi.PowerSystem
             mSendCommand?.Invoke(HardwareCommands.BatteryControlStatusResponse,
                                 new byte[]
                                 {
-                                    0x20,
-                                    0x20,
+                                    (byte)PeripheralIds.BatteryControlBoard,
+                                    (byte)PeripheralHealthCodes.StatusLow,
                                     ExtensionMethods.GetByte((int)lowFlags, 0),
                                     ExtensionMethods.GetByte((int)lowFlags, 1),
-                                    0x21,
+                                    (byte)PeripheralHealthCodes.StatusHigh,
                                     ExtensionMethods.GetByte((int)highFlags, 0),
                                     ExtensionMethods.GetByte((int)highFlags, 1)
                                 });

@@ -26,7 +26,7 @@ namespace ToolControlHardware.LockBoardPi.CameraSystem
 
         public string LogData()
         {
-            if (mCamNum == 255)
+            if (mCamNum == SetCameraPowerStateDataFields.APPLY_TO_ALL_CAMERAS)
                 return string.Format("{0}={1}; {2}={3};", nameof(mMode), mMode, nameof(mCamNum), "APPLY_TO_ALL_CAMERAS");
             return string.Format("{0}={1}; {2}={3};", nameof(mMode), mMode, nameof(mCamNum), mCamNum);
         }
@@ -63,7 +63,7 @@ namespace ToolControlHardware.LockBoardPi.CameraSystem
         private HardwareResponseCodes SetCamera(bool isOn, int camNum)
         {
             var response = HardwareResponseCodes.Success;
-            if (camNum == 255)
+            if (camNum == SetCameraPowerStateDataFields.APPLY_TO_ALL_CAMERAS)
                 mManager.SetAllCameras(isOn);
             else {
                 if (!mManager.SetCamera(isOn, camNum))
