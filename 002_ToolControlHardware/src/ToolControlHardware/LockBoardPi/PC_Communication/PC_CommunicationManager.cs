@@ -62,14 +62,14 @@ namespace ToolControlHardware.LockBoardPi.PC_Communication
         }
 
         //-----------------------------------------------------------------------------------------------------------------
-        private void OnConnectionChangedEvent(ICommandExchanger arg1, bool isConnected)
+        private void OnConnectionChangedEvent(ICommandExchanger exchanger, bool isConnected)
         {
             DisplayLogHelper.Add(LOG_PREFIX, $"{(isConnected ? "Connected" : "Disconnected")}", "-");
 
             ConnectionChangedEvent?.Invoke(isConnected);
             if (!isConnected)
             {
-                arg1.StartConnecting();
+                exchanger.StartConnecting();
             }
         }
 
