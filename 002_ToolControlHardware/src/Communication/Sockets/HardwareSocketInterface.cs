@@ -80,19 +80,19 @@ namespace ToolControlHardware.Communication.Sockets
                 int dataReadOffset = 0;
                 while (dataReadOffset < data.Length) {
                     if (mCurrentDataSet != null) {
-                        int simulatedReceiveBytesRemaining = mCurrentDataSet.PayloadSize - mCurrentDataSet.PayloadBytesRead;
-                        if (simulatedReceiveBytesRemaining <= (data.Length - dataReadOffset)) {
-                            int simulatedReceiveBytesRead = simulatedReceiveBytesRemaining;
-                            Array.Copy(data, dataReadOffset, mCurrentDataSet.Payload, mCurrentDataSet.PayloadBytesRead, simulatedReceiveBytesRead);
-                            mCurrentDataSet.PayloadBytesRead += simulatedReceiveBytesRead;
-                            dataReadOffset += simulatedReceiveBytesRead;
+                        int payloadBytesRemaining = mCurrentDataSet.PayloadSize - mCurrentDataSet.PayloadBytesRead;
+                        if (payloadBytesRemaining <= (data.Length - dataReadOffset)) {
+                            int bytesToCopy = payloadBytesRemaining;
+                            Array.Copy(data, dataReadOffset, mCurrentDataSet.Payload, mCurrentDataSet.PayloadBytesRead, bytesToCopy);
+                            mCurrentDataSet.PayloadBytesRead += bytesToCopy;
+                            dataReadOffset += bytesToCopy;
                             MessageReceived?.Invoke(mCurrentDataSet.Command, mCurrentDataSet.Payload);
                             mCurrentDataSet = null;
                         } else {
-                            int simulatedReceiveBytesRead = (data.Length - dataReadOffset);
-                            Array.Copy(data, dataReadOffset, mCurrentDataSet.Payload, mCurrentDataSet.PayloadBytesRead, simulatedReceiveBytesRead);
-                            mCurrentDataSet.PayloadBytesRead += simulatedReceiveBytesRead;
-                            dataReadOffset += simulatedReceiveBytesRead;
+                            int bytesToCopy = (data.Length - dataReadOffset);
+                            Array.Copy(data, dataReadOffset, mCurrentDataSet.Payload, mCurrentDataSet.PayloadBytesRead, bytesToCopy);
+                            mCurrentDataSet.PayloadBytesRead += bytesToCopy;
+                            dataReadOffset += bytesToCopy;
                         }
                     } else {
                         if ((data.Length - dataReadOffset) < EE_CommandWrapper.HEADER_SIZE) {
@@ -112,11 +112,11 @@ namespace ToolControlHardware.Communication.Sockets
                             MessageReceived?.Invoke((HardwareCommands) command, payload);
                             dataReadOffset += payloadSize;
                         } else {
-                            int simulatedReceiveBytesRead = (data.Length - dataReadOffset);
+                            int bytesToCopy = (data.Length - dataReadOffset);
                             mCurrentDataSet = new CurrentDataSet((HardwareCommands) command, payloadSize);
-                            Array.Copy(data, dataReadOffset, mCurrentDataSet.Payload, mCurrentDataSet.PayloadBytesRead, simulatedReceiveBytesRead);
-                            mCurrentDataSet.PayloadBytesRead += simulatedReceiveBytesRead;
-                            dataReadOffset += simulatedReceiveBytesRead;
+                            Array.Copy(data, dataReadOffset, mCurrentDataSet.Payload, mCurrentDataSet.PayloadBytesRead, bytesToCopy);
+                            mCurrentDataSet.PayloadBytesRead += bytesToCopy;
+                            dataReadOffset += bytesToCopy;
                         }
                     }
                 }
