@@ -10,7 +10,7 @@ namespace ToolControlSystem
     public List<ValidationError> ValidationErrors { get; }
 
     public ToolControlValidationException(ConditionLocations location, List<ValidationError> errors) :
-        base(new ConditionInfo(ConditionCodes.ValidationFailure, location, (string)null))
+        base(new ConditionInfo(ConditionCodes.ValidationFailure, location, null))
     {
       ValidationErrors = errors;
     }
