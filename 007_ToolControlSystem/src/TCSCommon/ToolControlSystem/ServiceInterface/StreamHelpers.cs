@@ -100,8 +100,7 @@ namespace ToolControlSystem.ServiceInterface
 					case StreamingOptions.GZip:
 						using (var gzipStream = new GZipStream(stream, CompressionMode.Decompress))
 						{
-							T data = ReadJsonFromStream(gzipStream);
-							return data;
+							return ReadJsonFromStream(gzipStream);
 						}
 					case StreamingOptions.BinaryFormatter:
 						if (mBinaryFormatter == null)
@@ -121,8 +120,7 @@ namespace ToolControlSystem.ServiceInterface
 					using (var jsonReader = new JsonTextReader(streamReader))
 					{
 						var serializer = new JsonSerializer();
-						T data = serializer.Deserialize<T>(jsonReader);
-						return data;
+						return serializer.Deserialize<T>(jsonReader);
 					}
 				}
 			}
