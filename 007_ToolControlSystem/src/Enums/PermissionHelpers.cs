@@ -26,10 +26,10 @@ namespace ToolControlSystem.Enums
 
         public static ConditionInfo GetInvalidPermissionsConditionInfo(this IEnumerable<Permissions> requiredPermissions, ConditionLocations location)
         {
-            var metaData = TypeDescriptor.GetConverter(typeof(Permissions));
+            var converter = TypeDescriptor.GetConverter(typeof(Permissions));
 
             return new ConditionInfo(ConditionCodes.InvalidPermissions, location,
-                $"{GUIStrings.Required}: " + string.Join(",", requiredPermissions.Select(p => metaData.ConvertToString(p))));
+                $"{GUIStrings.Required}: " + string.Join(",", requiredPermissions.Select(p => converter.ConvertToString(p))));
         }
     }
 }
