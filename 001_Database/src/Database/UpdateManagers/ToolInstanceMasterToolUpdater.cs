@@ -67,9 +67,9 @@ namespace ToolControl.Database.UpdateManagers
             mPreviousTool = new WcfToolGetter(logInfo.DbConnection).GetByPrimaryKey(mToolId);
             var newTool = new WcfTool(mPreviousTool);
 
-            var masterToolDb = new WcfMasterToolGetter(logInfo.DbConnection, mUdfCache);
-            var newTm = masterToolDb.GetByPrimaryKey(mNewMasterToolId);
-            var oldTm = masterToolDb.GetByPrimaryKey(newTool.MasterToolID);
+            var masterToolGetter = new WcfMasterToolGetter(logInfo.DbConnection, mUdfCache);
+            var newTm = masterToolGetter.GetByPrimaryKey(mNewMasterToolId);
+            var oldTm = masterToolGetter.GetByPrimaryKey(newTool.MasterToolID);
 
             if (newTool.PocketID != null)
             {

@@ -44,7 +44,7 @@ namespace ToolControl.Database.UpdateManagers
 
             var toolDb = new ToolsDb(logInfo.DbConnection, false);
             var toolGetter = new WcfToolGetter(logInfo.DbConnection);
-            var issuedTool = new IssuedToolDb(logInfo.DbConnection);
+            var issuedToolDb = new IssuedToolDb(logInfo.DbConnection);
             var pendingUpdateDb = new PendingUpdateDb(logInfo.DbConnection);
 
             var issuedUpdates = new List<WcfToolChangeUpdate>();
@@ -53,7 +53,7 @@ namespace ToolControl.Database.UpdateManagers
             foreach (var tId in mUpdate.ToolIds)
             {
                 //get whether last receiver WEP was issued for this tool
-                var oldIssue = issuedTool.GetById(tId);
+                var oldIssue = issuedToolDb.GetById(tId);
 
                 var multiplier = 0;
                 if (oldIssue == null)

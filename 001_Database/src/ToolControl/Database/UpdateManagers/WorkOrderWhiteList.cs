@@ -37,9 +37,9 @@ namespace ToolControl.Database.UpdateManagers
 		public List<ValidationError> Validate(LogInfo logInfo) => WcfWhiteListUpdateValidator.Validate(this.mUpdate);
 		public void ManageUpdate(LogInfo logInfo)
 		{
-			var vdb = new WorkOrderWhiteListDb(logInfo.DbConnection);
-			vdb.DeleteAll();
-			vdb.Add(this.mUpdate.WhiteList.ToList());
+			var whiteListDb = new WorkOrderWhiteListDb(logInfo.DbConnection);
+			whiteListDb.DeleteAll();
+			whiteListDb.Add(this.mUpdate.WhiteList.ToList());
 		}
 	}
 }
