@@ -57,7 +57,7 @@ namespace ToolControlReports.Reports
 
         public override ReportTypes ReportType => ReportTypes.ToolsIssued;
 
-        protected override string GetQueryFromClause(List<DbParameter> c)
+        protected override string GetQueryFromClause(List<DbParameter> parameters)
         {
             return "IssuedTools AS it";
         }
