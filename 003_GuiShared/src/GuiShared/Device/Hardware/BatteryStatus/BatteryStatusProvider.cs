@@ -67,7 +67,7 @@ namespace GuiShared.Device.Hardware.BatteryStatus
                 {
                     // Special case:  Until there is functional EjectMode GUI button, it will do 
                     // an unsolicited CANCEL-EJECT request on every door status update unless we 
-                    // ignore CANCEL-EJECT requests that are not transitions (IRT-12291)
+                    // ignore CANCEL-EJECT requests that are not transitions
                     Log.Write($"Battery Eject mode not active ... ignoring cancel request ({nameof(isUserRequest)}={isUserRequest})");
                     resultCallback?.Invoke(ConditionCodes.Cc_Okay);
                     return;
@@ -154,7 +154,7 @@ namespace GuiShared.Device.Hardware.BatteryStatus
 
             if (null == mRefreshBatteryStatusTimer)
             {
-                mBatteryStatusTracker.BatteryStatuses.ToList().ForEach(bat => bat.PendStatusUpdates()); // This redundant line is for IRT-20941
+                mBatteryStatusTracker.BatteryStatuses.ToList().ForEach(bat => bat.PendStatusUpdates());
                 var timeout_ms = 5 * 60 * 1000;
                 if (mBatteryStatusTracker.BatteryHasRecoverableChargeError && !mBatteryStatusTracker.AC_Present)
                 {
@@ -220,7 +220,7 @@ namespace GuiShared.Device.Hardware.BatteryStatus
                         (ATC_Batt_2_04850A.Commands command, Action<int> setter) = statusesToGet.Dequeue();
                         BaseExceptionHelper.BackgroundTaskWithExceptionLoggingAsync(() =>
                         {
-                            Thread.Sleep(100); // A workaround for IRT-12296
+                            Thread.Sleep(100); // A workaround
                             mCommandExecutor.SendCommandToDevice(new GetSmbRegisterCommand(
                                 isLegacy: !(mCommandExecutor is BatteryControlHW),
                                 circuit: chargeCircuit,
