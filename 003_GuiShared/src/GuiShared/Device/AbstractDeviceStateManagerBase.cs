@@ -660,7 +660,7 @@ namespace GuiShared.Device
 						mSoftwareUpdateDelayed = true;
 						mDeviceInfoBase.EventManager.GetEvent<Events.LogInScanRouteRequestEvent>().Publish(new LogInScanRouteRequest(true, "software update prompt", "AbstractDeviceStateManagerBase"));
 						mDeviceInfoBase.EventManager.GetEvent<Events.SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.Toast));
-						var message = $"{GUIStrings.SoftwareUpdatePending}\n(9.15.2.0729 🡆 {newSoftwareVersion})";
+						var message = $"{GUIStrings.SoftwareUpdatePending}\n({GuiShared.ServiceInterface.DeviceServiceConnectionManager.CURRENT_SOFTWARE_VERSION} 🡆 {newSoftwareVersion})";
 						new DialogOverlayVM(message, mDeviceInfoBase, OnSoftwareUpdateResponse, GUIStrings.DelayRestart, GUIStrings.Update, 10).Launch();
 					}
 				}
