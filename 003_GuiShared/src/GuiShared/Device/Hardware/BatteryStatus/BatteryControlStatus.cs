@@ -170,7 +170,7 @@ namespace GuiShared.Device.Hardware.BatteryStatus
 
             foreach (var battery in BatteryStatuses)
             {
-                int bit = battery.UpsSlot ? 6 + battery.Slot - 1 : battery.Slot - 1;
+                int bit = battery.UpsSlot ? EXTERNAL_SLOTS + battery.Slot - 1 : battery.Slot - 1;
                 int charger = (battery.Slot + 1) / 2;
                 if (!low.HasFlag((Low)(1 << bit)))
                 {

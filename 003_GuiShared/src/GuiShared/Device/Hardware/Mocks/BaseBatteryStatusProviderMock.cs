@@ -31,7 +31,7 @@ namespace GuiShared.Device.Hardware.Mocks
                     case BatteryControlConfig.FixdExternalOnly when validBatteries.Any(b => !b.UpsSlot):
                     case BatteryControlConfig.HotSwappable when validBatteries.Any():
                         break;
-                    case default(BatteryControlConfig):
+                    case BatteryControlConfig.None:
                     case BatteryControlConfig.FixedUpsOnly:
                     case BatteryControlConfig.FixdExternalOnly:
                     case BatteryControlConfig.HotSwappable:
