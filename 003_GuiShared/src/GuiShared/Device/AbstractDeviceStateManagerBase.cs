@@ -532,7 +532,7 @@ namespace GuiShared.Device
 				{
 					DeviceDb.UpdateEquipmentInformation(
 						mDeviceInfoBase.DbConnectionString,
-						(WcfDevice)mDeviceInfoBase.Device,
+						mDeviceInfoBase.Device,
 						null,
 						null,
 						() => HardwareInterface.HwInfo);

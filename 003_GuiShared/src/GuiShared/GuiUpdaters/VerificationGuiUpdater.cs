@@ -47,7 +47,7 @@ namespace GuiShared.GuiUpdaters
             {
                 if (!string.IsNullOrWhiteSpace(mNewImageFilePath))
                 {
-                    info.ErrorHandlerFactory(new Action(() => new ImagePusher(Update.Verification, mNewImageFilePath, info).Push()), Enums.ConditionLocations.VerificationCreate, HandlerType.DisplayOverlay);
+                    info.ErrorHandlerFactory(() => new ImagePusher(Update.Verification, mNewImageFilePath, info).Push(), Enums.ConditionLocations.VerificationCreate, HandlerType.DisplayOverlay);
                 }
             }
         }

@@ -35,7 +35,7 @@ namespace GuiShared.Device
         #region Helper
         private void LogInWithBadgeData(Action<WcfEmployee> callback, WcfEmployee employee)
         {
-            if (mDeviceInfoBase.ServiceWrapper.TryServiceOp_Exception(ConditionLocations.Service_BadgeScan_Check_AdminMode, () => { return ((IDropOffDeviceService)mDeviceInfoBase.ServiceInterface).LogIn(AuthenticationCredentialTypes.Badge, employee.Badge); }) != null)
+            if (mDeviceInfoBase.ServiceWrapper.TryServiceOp_Exception(ConditionLocations.Service_BadgeScan_Check_AdminMode, () => { return mDeviceInfoBase.ServiceInterface.LogIn(AuthenticationCredentialTypes.Badge, employee.Badge); }) != null)
             {
                 callback?.Invoke(employee);
             }

@@ -31,7 +31,7 @@ namespace GuiShared.Device.Hardware.Mocks
                     isPluggedIn: AC_PluggedIn,
                     powerNotGood: GetPowerNotGoodBitForBattery(battVM.Battery),
                     isChargerDisabled: !battVM.Battery.UpsSlot &&
-                        mBatteryChargerDisabledFlags.IsExternalBatteryDisabled((int)battVM.Battery.Slot)
+                        mBatteryChargerDisabledFlags.IsExternalBatteryDisabled(battVM.Battery.Slot)
                     );
             }
 

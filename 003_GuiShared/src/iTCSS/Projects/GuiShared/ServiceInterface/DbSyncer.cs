@@ -221,7 +221,7 @@ namespace GuiShared.ServiceInterface
                     catch (Exception e) {
                         mStopWatch.Stop();
                         mLog.Append($"failed at {mStopWatch.ElapsedMilliseconds} msec. ");
-                        mLog.AppendLine("ERROR: failed to add: " + (item as ILoggable)?.LogInfo());
+                        mLog.AppendLine("ERROR: failed to add: " + item?.LogInfo());
                         throw;
                     }
                 }
