@@ -36,15 +36,13 @@ namespace GuiShared.Device.Hardware.LockStatus
 
         public void ProcessSpontaneousLock()
         {
-            var temp = UnexpectedIsLockedStatusChange;
-            temp?.Invoke(true);
+            UnexpectedIsLockedStatusChange?.Invoke(true);
         }
 
         public void ProcessSpontaneousUnlock()
         {
             WasUnlockedAtStartupSticky = true;
-            var temp = UnexpectedIsLockedStatusChange;
-            temp?.Invoke(false);
+            UnexpectedIsLockedStatusChange?.Invoke(false);
         }
 
         public LockStatusProvider()
