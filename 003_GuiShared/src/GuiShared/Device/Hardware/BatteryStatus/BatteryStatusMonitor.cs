@@ -414,8 +414,8 @@ namespace GuiShared.Device.Hardware.BatteryStatus
                 }
             }
 
-            var batteryStatusInfoCallType = DetermineBatteryStatusStateFromBatteryControlStatus(Status);
-            if (batteryStatusInfoCallType != mCurrentBatteryStatusState)
+            var newBatteryStatusState = DetermineBatteryStatusStateFromBatteryControlStatus(Status);
+            if (newBatteryStatusState != mCurrentBatteryStatusState)
             {
                 doNoteableEventForVMUpdates = true;
                 Log.Write("Updating db battery status");
@@ -424,9 +424,9 @@ namespace GuiShared.Device.Hardware.BatteryStatus
                     deviceLocationId: mInfo.DeviceLocation.Id,
                     toolId: mInfo.Device.ToolId,
                     fromStatusStates: BatteryStateToToolStatusUpdate(mCurrentBatteryStatusState),
-                    toStatusStates: BatteryStateToToolStatusUpdate(batteryStatusInfoCallType)
+                    toStatusStates: BatteryStateToToolStatusUpdate(newBatteryStatusState)
                 );
-                mCurrentBatteryStatusState = batteryStatusInfoCallType;
+                mCurrentBatteryStatusState = newBatteryStatusState;
             }
 
             SystemInfo = mInfo.IdAndTimeStamp();
@@ -729,7 +729,7 @@ namespace GuiShared.Device.Hardware.BatteryStatus
         private void OnPowerCheckTimerElapsed()
         {
             mPowerCheckTimer?.Stop();
-            int repeatMs = POWER_CHECK_TIMEOUT_MINIMUM_SEC;
+            int repeatSeconds = POWER_CHECK_TIMEOUT_MINIMUM_SEC;
 
             try
             {
@@ -752,7 +752,7 @@ namespace GuiShared.Device.Hardware.BatteryStatus
                     {
                         if (Status.Config == BatteryControlConfig.NanoFrontPanel)
                         {
-                            repeatMs = 60; //Every minute
+                            repeatSeconds = 60; //Every minute
                         }
                         else if (Status.Config == BatteryControlConfig.WithUPS)
                         {
@@ -766,19 +766,19 @@ namespace GuiShared.Device.Hardware.BatteryStatus
 
                             if (ups < 50)
                             {
-                                repeatMs = POWER_CHECK_TIMEOUT_MINIMUM_SEC; //Every 30 seconds
+                                repeatSeconds = POWER_CHECK_TIMEOUT_MINIMUM_SEC; //Every 30 seconds
                             }
                             else if (ups < 60)
                             {
-                                repeatMs = 60; //Every minute
+                                repeatSeconds = 60; //Every minute
                             }
                             else if (ups < 70)
                             {
-                                repeatMs = 120; //Every two minutes
+                                repeatSeconds = 120; //Every two minutes
                             }
                             else
                             {
-                                repeatMs = 180; //Every three minutes
+                                repeatSeconds = 180; //Every three minutes
                             }
                         }
                         else if (Status.Config != BatteryControlConfig.None) //None is very unlikely here (example GuiHoused with BKM)
@@ -796,11 +796,11 @@ namespace GuiShared.Device.Hardware.BatteryStatus
 
                                 if (ext < 1500)
                                 {
-                                    repeatMs = 60; //Every minute
+                                    repeatSeconds = 60; //Every minute
                                 }
                                 else
                                 {
-                                    repeatMs = 120; //Every two minutes
+                                    repeatSeconds = 120; //Every two minutes
                                 }
                             }
                         }
@@ -808,11 +808,11 @@ namespace GuiShared.Device.Hardware.BatteryStatus
 
                     if (Status.AC_Present == true && Status.ExternalBatteryHasRecoverableChargeError)
                     {
-                        mSecondsSinceLastUnplugACPowerPrompt += repeatMs;
+                        mSecondsSinceLastUnplugACPowerPrompt += repeatSeconds;
                         if (mSecondsSinceLastUnplugACPowerPrompt > POWER_CHECK_TIMEOUT_SEC)
                         {
                             mInfo.EventManager.GetEvent<Events.SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.BatteryRecoveryACConnectedUnplug));
-                            mSecondsSinceLastUnplugACPowerPrompt = repeatMs;
+                            mSecondsSinceLastUnplugACPowerPrompt = repeatSeconds;
                         }
                     }
                     else
@@ -826,7 +826,7 @@ namespace GuiShared.Device.Hardware.BatteryStatus
                 Log.Write(e);
             }
 
-            mPowerCheckTimer?.Start(repeatMs * 1000);
+            mPowerCheckTimer?.Start(repeatSeconds * 1000);
         }
     }
 }
