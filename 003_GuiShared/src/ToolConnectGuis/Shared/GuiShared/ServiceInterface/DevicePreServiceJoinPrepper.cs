@@ -536,14 +536,14 @@ namespace GuiShared.ServiceInterface
                     cmd.ExecuteNonQuery();
                 }
             }
-            var configGetter = new ConfigDb(dbConnection);
-            WcfConfigGetter config = new WcfConfigGetter(dbConnection);
-            WcfConfig localConfig = config.GetByPrimaryKey(oldLocationId);
+            var configDb = new ConfigDb(dbConnection);
+            WcfConfigGetter configGetter = new WcfConfigGetter(dbConnection);
+            WcfConfig localConfig = configGetter.GetByPrimaryKey(oldLocationId);
             if (localConfig != null)
             {
-                configGetter.Delete(oldLocationId);
+                configDb.Delete(oldLocationId);
                 localConfig.LocationId = newLocationId;
-                configGetter.Add(localConfig);
+                configDb.Add(localConfig);
             }
 
             using (DbCommand cmd = DalFactory.GetDbCommand($@"Update IssuedTools SET LocationID = @newLocationId WHERE LocationID = @oldLocationId", dbConnection))
@@ -628,8 +628,8 @@ namespace GuiShared.ServiceInterface
             DeviceDb deviceDb = new DeviceDb(dbConnection);
             LocationDb locationUpdater = new LocationDb(dbConnection);
             WcfLocationGetter locationGetter = new WcfLocationGetter(dbConnection);
-            var deviceLocalArray = new WcfDeviceGetter(dbConnection);
-            var device = deviceLocalArray.GetByPrimaryKey(deviceSerialNumber);
+            var localDeviceGetter = new WcfDeviceGetter(dbConnection);
+            var device = localDeviceGetter.GetByPrimaryKey(deviceSerialNumber);
             if(device == null)
             {
                 Log.Write(Log.Type.Error, $"No device entry found for provided serial number {deviceSerialNumber}.");
