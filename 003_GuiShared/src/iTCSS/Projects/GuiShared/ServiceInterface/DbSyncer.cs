@@ -524,13 +524,13 @@ namespace GuiShared.ServiceInterface
             SynchronizationStatusUpdated(GUIStrings.ServiceConfiguration);
             mLog.Append("ServiceParametersSync ");
             var db = new ServiceParametersDb(mDbConnection);
-            var list = DeserializeStreamRequest<WcfServiceParameters>(DbStreamDataTypes.ServiceParameters);
+            var serviceParameters = DeserializeStreamRequest<WcfServiceParameters>(DbStreamDataTypes.ServiceParameters);
             mStopWatch.Restart();
             db.ValidateServiceParameters();
             mStopWatch.Stop();
             mLog.Append($"Validation took {mStopWatch.ElapsedMilliseconds} msec. ");
             mStopWatch.Restart();
-            db.UpdateServiceParameters(list);
+            db.UpdateServiceParameters(serviceParameters);
             mStopWatch.Stop();
             mLog.Append($"Update took {mStopWatch.ElapsedMilliseconds} msec.\n");
         }
