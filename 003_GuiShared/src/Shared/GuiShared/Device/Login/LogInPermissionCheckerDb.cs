@@ -69,7 +69,7 @@ namespace GuiShared.Device.Login
         protected virtual void OnUserAccessDenied(WcfEmployee employee, UserScanData request)
         {
             mInfo.SaveEventLogToDatabase(AccessLogBuilder.UnlockedFailedUnauthorizedUser(mInfo.EventInfo,
-                                                                                         employer: employee?.Id,
+                                                                                         employeeId: employee?.Id,
                                                                                          dataId: request.ScanSource.GetDataIdValueForScanSource(mInfo.GuiType),
                                                                                          qualifier: (employee == null) ? ((request.ScanSource == UserScanSources.Keyboard) ? null : request.ScanValue) : null));
 

@@ -8,9 +8,9 @@ namespace ToolControlSystem.EventLog.Events.Device
     public static class AccessLogBuilder
     {
         //  A user was refused: the employee when the badge matched one, how the user scanned (dataId) and the unmatched badge (qualifier)
-        public static WcfEventLog UnlockedFailedUnauthorizedUser(EventLogInfo info, int? employer, int dataId, string qualifier)
+        public static WcfEventLog UnlockedFailedUnauthorizedUser(EventLogInfo info, int? employeeId, int dataId, string qualifier)
         {
-            var log = Create(info, LogActions.UnlockedFailedUnauthorizedUser, employer);
+            var log = Create(info, LogActions.UnlockedFailedUnauthorizedUser, employeeId);
             log.DataType = EventLogDataTypes.UserScanSources;
             log.DataIdIs = dataId;
             log.Data = qualifier;
