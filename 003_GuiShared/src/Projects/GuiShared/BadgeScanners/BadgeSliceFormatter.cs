@@ -145,21 +145,21 @@ namespace GuiShared.BadgeScanners
 			}
 			else // If decimal format
 			{
-				int dataLow64 = outputIndex[0] +
+				int dataLow = outputIndex[0] +
 								( outputIndex[1] << 8 ) +
 								( outputIndex[2] << 16 ) +
 								( outputIndex[3] << 24 );
 
 				//maximum of 79,228,162,514,264,337,593,543,950,335 handled by decimal
-				int data2 = outputIndex[4] +
+				int dataMid = outputIndex[4] +
 							( outputIndex[5] << 8 ) +
 							( outputIndex[6] << 16 ) +
 							( outputIndex[7] << 24 );
-				int data3 = outputIndex[8] +
+				int dataHigh = outputIndex[8] +
 							( outputIndex[9] << 8 ) +
 							( outputIndex[10] << 16 ) +
 							( outputIndex[11] << 24 );
-				decimal dataAsDecimal = new decimal( dataLow64, data2, data3, false, 0 );
+				decimal dataAsDecimal = new decimal( dataLow, dataMid, dataHigh, false, 0 );
 				returnValue = dataAsDecimal.ToString();
 			}
 
