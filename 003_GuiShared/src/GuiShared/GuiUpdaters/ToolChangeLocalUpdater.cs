@@ -48,7 +48,7 @@ namespace GuiShared.GuiUpdaters
             //inform masters
             var masterToolIds = mUpdates.Where(u => u.ToolChange != null).Select(u => u.ToolChange.MasterToolID).Distinct().ToList();
             if (masterToolIds.Count > 0)
-                eventAggregator.GetEvent<MasterToolUpdateEvent>().Publish(new ValueTuple<List<int>, List<int>>(masterToolIds, null));
+                eventAggregator.GetEvent<MasterToolUpdateEvent>().Publish((masterToolIds, null));
 
             //inform maintenance records if any updates
             mUpdates.Where(u => u.ToolMaintenanceChanges?.Length > 0).Select(u => u.Id).ToList()

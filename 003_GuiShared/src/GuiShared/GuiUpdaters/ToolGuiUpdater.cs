@@ -48,7 +48,7 @@ namespace GuiShared.GuiUpdaters
 
             //inform masters
             if (update.Tool != null)
-                eventAggregator.GetEvent<MasterToolUpdateEvent>().Publish(new ValueTuple<List<int>, List<int>>(new List<int> { update.Tool.MasterToolID }, null));
+                eventAggregator.GetEvent<MasterToolUpdateEvent>().Publish((new List<int> { update.Tool.MasterToolID }, null));
 
             //inform maintenance records
             if (update.ToolMaintenances != null)
