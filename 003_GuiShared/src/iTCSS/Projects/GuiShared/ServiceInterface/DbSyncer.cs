@@ -221,7 +221,7 @@ namespace GuiShared.ServiceInterface
                     catch (Exception e) {
                         mStopWatch.Stop();
                         mLog.Append($"failed at {mStopWatch.ElapsedMilliseconds} msec. ");
-                        mLog.AppendLine("ERROR: failed to add: " + (item as ILoggable)?.LogInfo());
+                        mLog.AppendLine("ERROR: failed to add: " + item?.LogInfo());
                         throw;
                     }
                 }
@@ -524,13 +524,13 @@ namespace GuiShared.ServiceInterface
             SynchronizationStatusUpdated(GUIStrings.ServiceConfiguration);
             mLog.Append("ServiceParametersSync ");
             var db = new ServiceParametersDb(mDbConnection);
-            var list = DeserializeStreamRequest<WcfServiceParameters>(DbStreamDataTypes.ServiceParameters);
+            var serviceParameters = DeserializeStreamRequest<WcfServiceParameters>(DbStreamDataTypes.ServiceParameters);
             mStopWatch.Restart();
             db.ValidateServiceParameters();
             mStopWatch.Stop();
             mLog.Append($"Validation took {mStopWatch.ElapsedMilliseconds} msec. ");
             mStopWatch.Restart();
-            db.UpdateServiceParameters(list);
+            db.UpdateServiceParameters(serviceParameters);
             mStopWatch.Stop();
             mLog.Append($"Update took {mStopWatch.ElapsedMilliseconds} msec.\n");
         }
