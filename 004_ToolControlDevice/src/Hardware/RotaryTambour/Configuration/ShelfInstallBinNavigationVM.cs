@@ -37,7 +37,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
     protected override void ColumnFetchCompletedAction()
     {
       List<int> ledAddressesForInstalledShelves = this.SelectedColumnDisplay.GetLedAddressesForInstalledShelves();
-      ((IRotaryTambourHalInitializer) this.mHardware).RotaryControlInterface.SendCommandToDevice((IGenericCommandProvider<HardwareCommands>) new LedsOnCommand((System.Action<ConditionCodes, string>) null, ledAddressesForInstalledShelves));
+      this.mHardware.RotaryControlInterface.SendCommandToDevice(new LedsOnCommand(null, ledAddressesForInstalledShelves));
       if (!this.mIsAutoAdvanceMode)
         return;
       if (ledAddressesForInstalledShelves.Count == 0)
@@ -49,13 +49,13 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
         else
         {
           if (this.mSkipEmptyColumnsModeIsAnswered)
-            this.CustomCommand.Execute((object) null);
+            this.CustomCommand.Execute(null);
           else
             this.PromptUserToSkipEmptyColumns();
         }
       }
       else
-        this.CustomCommand.Execute((object) null);
+        this.CustomCommand.Execute(null);
     }
 
     public override string CustomActionButtonText => "*Open door for shelf install";
@@ -64,7 +64,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
 
     protected override void CustomCommandExecute()
     {
-      new ShelfInstallVM(this.SelectedColumnDisplay.StackAddress, this.SelectedColumnDisplay.ColumnAddress, "*Install shelves\nColumn " + WcfCompartment.FormatTambourColumnLikeSticker(this.SelectedColumnDisplay.StackAddress, this.SelectedColumnDisplay.ColumnAddress), this.mDeviceInfo, this.ColumnDisplays, (System.Action<OverlayFinishTypes>) (finishType =>
+      new ShelfInstallVM(this.SelectedColumnDisplay.StackAddress, this.SelectedColumnDisplay.ColumnAddress, "*Install shelves\nColumn " + WcfCompartment.FormatTambourColumnLikeSticker(this.SelectedColumnDisplay.StackAddress, this.SelectedColumnDisplay.ColumnAddress), this.mDeviceInfo, this.ColumnDisplays, finishType =>
       {
         if (finishType.IsCancelled())
         {
@@ -80,21 +80,21 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
             return;
           this.ExecuteAutoAdvanceToNextColumn();
         }
-      })).Launch();
+      }).Launch();
     }
 
     private void ExecuteAutoAdvanceToNextColumn()
     {
       if (this.mSelectedColumnDisplayIndex == this.ColumnDisplays.Count - 1)
-        new MessageOverlayVM(GUIStrings.Finished, (IDisplayManagerBase) this.mDeviceInfo, (System.Action) (() =>
+        new MessageOverlayVM(GUIStrings.Finished, this.mDeviceInfo, () =>
         {
           this.mIsAutoAdvanceMode = false;
           this.mSkipEmptyColumnsMode = false;
           this.mSkipEmptyColumnsModeIsAnswered = false;
-          this.FinishCommand.Execute((object) null);
-        }), 0, true, false).Launch();
+          this.FinishCommand.Execute(null);
+        }, 0, true, false).Launch();
       else
-        this.NextColumnCommand.Execute((object) null);
+        this.NextColumnCommand.Execute(null);
     }
 
     public override bool SupportsCommands => false;
@@ -105,30 +105,30 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
     {
       if (!this.UserOption1IsEnabled)
         return;
-      new MessageOverlayVM("Auto advance mode will move to the next column and open the door as soon as you complete shelf install and close the door.\nPress cancel on the shelf install screen to exit auto advance mode.", (IDisplayManagerBase) this.mDeviceInfo, (System.Action) (() =>
+      new MessageOverlayVM("Auto advance mode will move to the next column and open the door as soon as you complete shelf install and close the door.\nPress cancel on the shelf install screen to exit auto advance mode.", this.mDeviceInfo, () =>
       {
         this.mIsAutoAdvanceMode = true;
         this.OnPropertyChanged("ShowMoveToSelectedOption");
         List<int> ledAddressesForInstalledShelves = this.SelectedColumnDisplay.GetLedAddressesForInstalledShelves();
-        ((IRotaryTambourHalInitializer) this.mHardware).RotaryControlInterface.SendCommandToDevice((IGenericCommandProvider<HardwareCommands>) new LedsOnCommand((System.Action<ConditionCodes, string>) null, ledAddressesForInstalledShelves));
+        this.mHardware.RotaryControlInterface.SendCommandToDevice(new LedsOnCommand(null, ledAddressesForInstalledShelves));
         if (ledAddressesForInstalledShelves.Count > 0)
-          this.CustomCommand.Execute((object) null);
+          this.CustomCommand.Execute(null);
         else
           this.PromptUserToSkipEmptyColumns();
-      }), 0, false, true).Launch();
+      }, 0, false, true).Launch();
     }
 
     private void PromptUserToSkipEmptyColumns()
     {
-      new DialogOverlayVM("*There are no shelves defined for this column.  Would you like to auto skip all empty columns?", (IDisplayManagerBase) this.mDeviceInfo, (System.Action<bool>) (r =>
+      new DialogOverlayVM("*There are no shelves defined for this column.  Would you like to auto skip all empty columns?", this.mDeviceInfo, r =>
       {
         this.mSkipEmptyColumnsModeIsAnswered = true;
         this.mSkipEmptyColumnsMode = r;
         if (this.mSkipEmptyColumnsMode)
           this.AutoAdvanceToNextNonEmptyColumn();
         else
-          this.CustomCommand.Execute((object) null);
-      }), 0, false, 28.0).Launch();
+          this.CustomCommand.Execute(null);
+      }, 0, false, 28.0).Launch();
     }
 
     private void AutoAdvanceToNextNonEmptyColumn()
@@ -153,11 +153,11 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
     {
       if (this.mDoorMonitor?.DoorIsOpen == true)
       {
-        new DoorTransaction(this.mDeviceInfo, this.mDeviceInfo.HardwareLayer?.HardwareInterface as RotaryTambourHardware, (System.Action<ConditionInfo>) (result => base.CancelCommandExecute()), "*Please close door to continue").Start();
+        new DoorTransaction(this.mDeviceInfo, this.mDeviceInfo.HardwareLayer?.HardwareInterface as RotaryTambourHardware, result => base.CancelCommandExecute(), "*Please close door to continue").Start();
       }
       else
       {
-        ((IRotaryTambourHalInitializer) this.mHardware)?.RotaryControlInterface?.SendCommandToDevice((IGenericCommandProvider<HardwareCommands>) new LedsOffCommand(null));
+        this.mHardware?.RotaryControlInterface?.SendCommandToDevice(new LedsOffCommand(null));
         base.CancelCommandExecute();
       }
     }
