@@ -58,9 +58,9 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Operations
         {
             ExceptionHelper.ExceptionDisplayHandler(ConditionLocations.BIN_IMAGER_3, mDeviceInfo, () =>
             {
-                var vtemp = new BinFetcher.RotaryTambourBin(mTargetBin.Stack, mTargetBin.Column, mTargetBin.ShelfHeight, 1);
+                var binToFetch = new BinFetcher.RotaryTambourBin(mTargetBin.Stack, mTargetBin.Column, mTargetBin.ShelfHeight, 1);
 
-                new BinFetcherWrapped(mDeviceInfo, mHardware?.HardwareLayer?.RotaryControlInterface, vtemp, OnBinFetcherResult).Start();
+                new BinFetcherWrapped(mDeviceInfo, mHardware?.HardwareLayer?.RotaryControlInterface, binToFetch, OnBinFetcherResult).Start();
             }, () => { Completed(new ConditionInfo(ConditionCodes.TOOLCONTROL_UNIVERSAL_OPERATION_TIMED_OUT, ConditionLocations.BIN_IMAGER_3), null); });
         }
 
