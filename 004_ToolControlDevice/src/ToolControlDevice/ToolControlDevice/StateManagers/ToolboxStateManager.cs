@@ -39,9 +39,9 @@ public class ToolboxStateManager : AbstractDeviceStateManager, ISmartDeviceState
 
 	protected override void DeviceSpecificDispose()
 	{
-		if (((ToolboxHardware)(object)base.HardwareInterface).HardwareLayer.DrawerStateChangeProvider != null)
+		if (((ToolboxHardware)base.HardwareInterface).HardwareLayer.DrawerStateChangeProvider != null)
 		{
-			((ToolboxHardware)(object)base.HardwareInterface).HardwareLayer.DrawerStateChangeProvider.DrawerStateChangedEvent -= mAutoLogoutMonitor.DrawerStateChanged;
+			((ToolboxHardware)base.HardwareInterface).HardwareLayer.DrawerStateChangeProvider.DrawerStateChangedEvent -= mAutoLogoutMonitor.DrawerStateChanged;
 		}
 		mDeviceInfo.EventManager.GetEvent<SpontaneousLockStateChangeEvent>().Unsubscribe(OnSpontaneousLockStateChangeEvent);
 		(HardwareMonitor as DrawerStateMonitor)?.Dispose();
@@ -120,7 +120,7 @@ public class ToolboxStateManager : AbstractDeviceStateManager, ISmartDeviceState
 			if (toolboxLogoutData.ImageSet != null)
 			{
 				CameraCalibrationData camData;
-				List<CameraCalibrationData> list = ((ToolboxHardware)(object)base.HardwareInterface).HardwareLayer.CameraCalibrationDataSet;
+				List<CameraCalibrationData> list = ((ToolboxHardware)base.HardwareInterface).HardwareLayer.CameraCalibrationDataSet;
 				if (list != null && list.Count > 0)
 				{
 					camData = list[0];
@@ -144,7 +144,7 @@ public class ToolboxStateManager : AbstractDeviceStateManager, ISmartDeviceState
 	{
 		if (currentState == StateManagerStates.ReliableShutdownIssued)
 		{
-			ToolboxHardware toolboxHardware = (ToolboxHardware)(object)base.HardwareInterface;
+			ToolboxHardware toolboxHardware = (ToolboxHardware)base.HardwareInterface;
 			if (!toolboxHardware.HardwareLayer.SupportsSetSystemMode)
 			{
 				return false;
@@ -168,7 +168,7 @@ public class ToolboxStateManager : AbstractDeviceStateManager, ISmartDeviceState
 			mDeviceInfo.EventManager.GetEvent<LogInScanRouteRequestEvent>().Publish(new LogInScanRouteRequest(isSubscribing: true, "unsecured state block", "ToolboxStateManager"));
 			if (HardwareMonitor != null)
 			{
-				((DrawerStateMonitor)(object)HardwareMonitor).ToolboxUnsecuredStateUpdated(isUnsecured: true);
+				((DrawerStateMonitor)HardwareMonitor).ToolboxUnsecuredStateUpdated(isUnsecured: true);
 			}
 			base.HardwareInterface.SecureHardware(OnUnlockedRecoveryResult);
 			return true;
@@ -183,7 +183,7 @@ public class ToolboxStateManager : AbstractDeviceStateManager, ISmartDeviceState
 			mDeviceInfo.EventManager.GetEvent<LogInScanRouteRequestEvent>().Publish(new LogInScanRouteRequest(isSubscribing: false, "unsecured state block", "ToolboxStateManager"));
 			if (HardwareMonitor != null)
 			{
-				((DrawerStateMonitor)(object)HardwareMonitor).ToolboxUnsecuredStateUpdated(isUnsecured: false);
+				((DrawerStateMonitor)HardwareMonitor).ToolboxUnsecuredStateUpdated(isUnsecured: false);
 			}
 			RequestStateChange(StateManagerStates.ReliableShutdownIssued);
 		}
@@ -195,7 +195,7 @@ public class ToolboxStateManager : AbstractDeviceStateManager, ISmartDeviceState
 
 	public override void HandleInitializeError(ToolControlSystem.ConditionInfo result, System.Collections.Generic.List<ToolControlSystem.ConditionInfo> additionalConditions, bool isLogInAttempt, Action<ToolControlSystem.Enums.ConditionCodes> resultCallback)
 	{
-		if (!InitErrorHandlerToolbox.HandleHardwareInitError((ToolboxHardware)(object)base.HardwareInterface, isLogInAttempt, resultCallback))
+		if (!InitErrorHandlerToolbox.HandleHardwareInitError((ToolboxHardware)base.HardwareInterface, isLogInAttempt, resultCallback))
 		{
 			base.HandleInitializeError(result, additionalConditions, isLogInAttempt, resultCallback);
 		}
@@ -208,9 +208,9 @@ public class ToolboxStateManager : AbstractDeviceStateManager, ISmartDeviceState
 		OnPropertyChanged("HardwareMonitor");
 		if (result.Condition == ConditionCodes.Success || result.Condition == ConditionCodes.ToolDetectionSystemInitShutdownError)
 		{
-			ToolboxHardware toolboxHardware = (ToolboxHardware)(object)base.HardwareInterface;
+			ToolboxHardware toolboxHardware = (ToolboxHardware)base.HardwareInterface;
 			flag = toolboxHardware.HardwareLayer.LockStatusInterface.WasUnlockedAtStartupSticky;
-			DrawerStateMonitor drawerStateMonitor = (DrawerStateMonitor)(object)HardwareMonitor;
+			DrawerStateMonitor drawerStateMonitor = (DrawerStateMonitor)HardwareMonitor;
 			drawerStateMonitor.HardwareLayerInitialized(toolboxHardware.HardwareLayer);
 			if (!mDeviceInfo.DeviceParameters.Locked)
 			{
@@ -256,7 +256,7 @@ public class ToolboxStateManager : AbstractDeviceStateManager, ISmartDeviceState
 
 	public override ConditionCodes StartAudit()
 	{
-		ToolboxHardware toolboxHardware = (ToolboxHardware)(object)base.HardwareInterface;
+		ToolboxHardware toolboxHardware = (ToolboxHardware)base.HardwareInterface;
 		if (toolboxHardware.LogOutPending)
 		{
 			return ConditionCodes.NoLoginLogoutInProgress;
@@ -282,7 +282,7 @@ public class ToolboxStateManager : AbstractDeviceStateManager, ISmartDeviceState
 	{
 		if (isLocked)
 		{
-			if ((object)HardwareInterface is ToolboxHardware toolboxHardware)
+			if (HardwareInterface is ToolboxHardware toolboxHardware)
 			{
 				new ToolboxLockedRecoveryHelper(mDeviceInfo, toolboxHardware, delegate(ConditionCodes r)
 				{
