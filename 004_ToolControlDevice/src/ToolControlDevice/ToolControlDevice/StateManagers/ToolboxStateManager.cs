@@ -103,9 +103,9 @@ public class ToolboxStateManager : AbstractDeviceStateManager, ISmartDeviceState
 
 	protected override void StartLogOutProcess(Action<ConditionCodes, StateManagerStates, DateTime> callback)
 	{
-		bool flag = !DoNotSleepCameras(base.BatteryMonitor?.Status) && base.PendingLoginEmployee == null;
-		mCamerasSlept = flag;
-		base.HardwareInterface.LogOut(flag, mLoggedInWithHardwareError, HardwareMonitor, delegate(ConditionCodes x, object y)
+		bool useLowPowerMode = !DoNotSleepCameras(base.BatteryMonitor?.Status) && base.PendingLoginEmployee == null;
+		mCamerasSlept = useLowPowerMode;
+		base.HardwareInterface.LogOut(useLowPowerMode, mLoggedInWithHardwareError, HardwareMonitor, delegate(ConditionCodes x, object y)
 		{
 			OnLogOutCompleted(x, y, callback);
 		}, mSuppressNextLogoutAlertWarning);
@@ -120,17 +120,17 @@ public class ToolboxStateManager : AbstractDeviceStateManager, ISmartDeviceState
 			if (toolboxLogoutData.ImageSet != null)
 			{
 				CameraCalibrationData camData;
-				List<CameraCalibrationData> list = ((ToolboxHardware)base.HardwareInterface).HardwareLayer.CameraCalibrationDataSet;
-				if (list != null && list.Count > 0)
+				List<CameraCalibrationData> calibrationDataSet = ((ToolboxHardware)base.HardwareInterface).HardwareLayer.CameraCalibrationDataSet;
+				if (calibrationDataSet != null && calibrationDataSet.Count > 0)
 				{
-					camData = list[0];
+					camData = calibrationDataSet[0];
 				}
 				else
 				{
 					camData = null;
 				}
-				int num = ArchiveImageSaver.SaveImageSet(toolboxLogoutData.ImageSet, mDeviceInfo, now, camData);
-				Log.Write($"Saved {num} archive images");
+				int savedImageCount = ArchiveImageSaver.SaveImageSet(toolboxLogoutData.ImageSet, mDeviceInfo, now, camData);
+				Log.Write($"Saved {savedImageCount} archive images");
 			}
 			else
 			{
@@ -203,20 +203,20 @@ public class ToolboxStateManager : AbstractDeviceStateManager, ISmartDeviceState
 
 	protected override StateManagerStates OnInitHardwareResultSpecific(ToolControlSystem.ConditionInfo result)
 	{
-		bool flag = false;
+		bool wasUnlockedAtStartup = false;
 		HardwareMonitor = new DrawerStateMonitor(mDeviceInfo);
 		OnPropertyChanged("HardwareMonitor");
 		if (result.Condition == ConditionCodes.Success || result.Condition == ConditionCodes.ToolDetectionSystemInitShutdownError)
 		{
 			ToolboxHardware toolboxHardware = (ToolboxHardware)base.HardwareInterface;
-			flag = toolboxHardware.HardwareLayer.LockStatusInterface.WasUnlockedAtStartupSticky;
+			wasUnlockedAtStartup = toolboxHardware.HardwareLayer.LockStatusInterface.WasUnlockedAtStartupSticky;
 			DrawerStateMonitor drawerStateMonitor = (DrawerStateMonitor)HardwareMonitor;
 			drawerStateMonitor.HardwareLayerInitialized(toolboxHardware.HardwareLayer);
 			if (!mDeviceInfo.DeviceParameters.Locked)
 			{
 				drawerStateMonitor.MarkAllDrawersSuspect();
 			}
-			if (!flag)
+			if (!wasUnlockedAtStartup)
 			{
 				drawerStateMonitor.ToolboxUnsecuredStateUpdated(isUnsecured: false);
 			}
@@ -226,7 +226,7 @@ public class ToolboxStateManager : AbstractDeviceStateManager, ISmartDeviceState
 			}
 			mDeviceInfo.EventManager.GetEvent<SpontaneousLockStateChangeEvent>().Subscribe(OnSpontaneousLockStateChangeEvent);
 		}
-		if (!flag)
+		if (!wasUnlockedAtStartup)
 		{
 			return StateManagerStates.ReliableShutdownIssued;
 		}
