@@ -105,7 +105,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
 			mMinimumBinRange = selectedFreeSpaceBinForAdd.ShelfHeight;
 			mMaximumBinRange = selectedFreeSpaceBinForAdd.ShelfHeight + selectedFreeSpaceBinForAdd.BinHeight;
 			mCurrentAddingBins = new List<BinDisplay>();
-			int num = ((mMaximumBinRange - mMinimumBinRange >= 10) ? 10 : (mMaximumBinRange - mMinimumBinRange));
+			int newBinHeight = ((mMaximumBinRange - mMinimumBinRange >= 10) ? 10 : (mMaximumBinRange - mMinimumBinRange));
 			List<BinDisplay> bins = currentColumn.Bins.Where((BinDisplay b) => b.ShelfHeight != selectedFreeSpaceBinForAdd.ShelfHeight).Select((BinDisplay b) => new BinDisplay(b.StackAddress, b.ColumnAddress, b.ShelfHeight, b.BinHeight, b.BinType, b.BinSize)
 			{
 				BackgroundBrush = b.BackgroundBrush
@@ -113,7 +113,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
 			mOriginalNewBinInsertIndex = currentColumn.Bins.IndexOf(selectedFreeSpaceBinForAdd);
 			if (startingNewBins == null || !startingNewBins.Any())
 			{
-				BinDisplay binDisplay = new BinDisplay(selectedFreeSpaceBinForAdd.StackAddress, selectedFreeSpaceBinForAdd.ColumnAddress, selectedFreeSpaceBinForAdd.ShelfHeight, num, RotaryTambourBinTypes.NewOrSelected, selectedFreeSpaceBinForAdd.BinSize)
+				BinDisplay binDisplay = new BinDisplay(selectedFreeSpaceBinForAdd.StackAddress, selectedFreeSpaceBinForAdd.ColumnAddress, selectedFreeSpaceBinForAdd.ShelfHeight, newBinHeight, RotaryTambourBinTypes.NewOrSelected, selectedFreeSpaceBinForAdd.BinSize)
 				{
 					BackgroundBrush = AbstractLegendManager.NewOrSelectedBrush
 				};
@@ -338,9 +338,9 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
 			if (BinFloorAdjustCommandCanExecute(stepSize))
 			{
 				CurrentBinStart += stepSize;
-				foreach (BinDisplay mCurrentAddingBin in mCurrentAddingBins)
+				foreach (BinDisplay addingBin in mCurrentAddingBins)
 				{
-					mCurrentAddingBin.ShelfHeight += stepSize;
+					addingBin.ShelfHeight += stepSize;
 				}
 				UpdateLedLights();
 			}
@@ -378,12 +378,12 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
 			if (BinHeightAdjustCommandCanExecute(stepSize))
 			{
 				CurrentBinHeight += stepSize;
-				int num = 0;
-				foreach (BinDisplay mCurrentAddingBin in mCurrentAddingBins)
+				int shelfOffset = 0;
+				foreach (BinDisplay addingBin in mCurrentAddingBins)
 				{
-					mCurrentAddingBin.ShelfHeight += num;
-					num += stepSize;
-					mCurrentAddingBin.BinHeight += stepSize;
+					addingBin.ShelfHeight += shelfOffset;
+					shelfOffset += stepSize;
+					addingBin.BinHeight += stepSize;
 				}
 				UpdateLedLights();
 			}
@@ -401,14 +401,14 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
 				{
 					while (mCurrentNumBins < value)
 					{
-						BinDisplay binDisplay = mCurrentAddingBins.Last();
-						BinDisplay binDisplay2 = new BinDisplay(binDisplay.StackAddress, binDisplay.ColumnAddress, binDisplay.ShelfHeight + binDisplay.BinHeight, CurrentBinHeight, useSlotInfo: false)
+						BinDisplay lastBin = mCurrentAddingBins.Last();
+						BinDisplay nextBin = new BinDisplay(lastBin.StackAddress, lastBin.ColumnAddress, lastBin.ShelfHeight + lastBin.BinHeight, CurrentBinHeight, useSlotInfo: false)
 						{
 							BackgroundBrush = AbstractLegendManager.NewOrSelectedBrush,
 							BinType = RotaryTambourBinTypes.NewOrSelected
 						};
-						mCurrentAddingBins.Add(binDisplay2);
-						SelectedColumnDisplay.Bins.Insert(mOriginalNewBinInsertIndex + mCurrentNumBins, binDisplay2);
+						mCurrentAddingBins.Add(nextBin);
+						SelectedColumnDisplay.Bins.Insert(mOriginalNewBinInsertIndex + mCurrentNumBins, nextBin);
 						mCurrentNumBins++;
 					}
 					while (mCurrentNumBins > value)
@@ -453,30 +453,30 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
 		{
 			if (mHardware != null)
 			{
-				List<int> list = new List<int>();
-				foreach (BinDisplay mCurrentAddingBin in mCurrentAddingBins)
+				List<int> slotsToLight = new List<int>();
+				foreach (BinDisplay addingBin in mCurrentAddingBins)
 				{
-					int num = mCurrentAddingBin.ShelfHeight * 2;
-					if (num != 0)
+					int binBottomSlot = addingBin.ShelfHeight * 2;
+					if (binBottomSlot != 0)
 					{
-						num--;
+						binBottomSlot--;
 					}
-					list.Add(num);
-					int num2 = (mCurrentAddingBin.ShelfHeight + mCurrentAddingBin.BinHeight) * 2;
-					if (num2 == 120)
+					slotsToLight.Add(binBottomSlot);
+					int binTopSlot = (addingBin.ShelfHeight + addingBin.BinHeight) * 2;
+					if (binTopSlot == 120)
 					{
-						num2--;
+						binTopSlot--;
 					}
 					else
 					{
-						num2--;
+						binTopSlot--;
 					}
-					if (num2 < 120)
+					if (binTopSlot < 120)
 					{
-						list.Add(num2);
+						slotsToLight.Add(binTopSlot);
 					}
 				}
-				mHardware.RotaryControlInterface.SendCommandToDevice(new LedsOnCommand(null, list));
+				mHardware.RotaryControlInterface.SendCommandToDevice(new LedsOnCommand(null, slotsToLight));
 			}
 		}
 
