@@ -44,11 +44,11 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
 
 		public int Compare(ColumnDisplay x, ColumnDisplay y)
 		{
-			var item = new ValueTuple<int, int>(x.StackAddress, x.ColumnAddress);
-			var item2 = new ValueTuple<int, int>(y.StackAddress, y.ColumnAddress);
-			int num = ColumnOrderList.IndexOf(item);
-			int value = ColumnOrderList.IndexOf(item2);
-			return num.CompareTo(value);
+			var xColumn = new ValueTuple<int, int>(x.StackAddress, x.ColumnAddress);
+			var yColumn = new ValueTuple<int, int>(y.StackAddress, y.ColumnAddress);
+			int xOrder = ColumnOrderList.IndexOf(xColumn);
+			int yOrder = ColumnOrderList.IndexOf(yColumn);
+			return xOrder.CompareTo(yOrder);
 		}
 	}
 }
