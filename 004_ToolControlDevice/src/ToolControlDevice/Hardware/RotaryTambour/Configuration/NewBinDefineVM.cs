@@ -105,7 +105,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
 			mMinimumBinRange = selectedFreeSpaceBinForAdd.ShelfHeight;
 			mMaximumBinRange = selectedFreeSpaceBinForAdd.ShelfHeight + selectedFreeSpaceBinForAdd.BinHeight;
 			mCurrentAddingBins = new List<BinDisplay>();
-			int newBinHeight = ((mMaximumBinRange - mMinimumBinRange >= 10) ? 10 : (mMaximumBinRange - mMinimumBinRange));
+			int newBinHeight = ((mMaximumBinRange - mMinimumBinRange >= DEFAULT_NEW_BIN_HEIGHT_INCHES) ? DEFAULT_NEW_BIN_HEIGHT_INCHES : (mMaximumBinRange - mMinimumBinRange));
 			List<BinDisplay> bins = currentColumn.Bins.Where((BinDisplay b) => b.ShelfHeight != selectedFreeSpaceBinForAdd.ShelfHeight).Select((BinDisplay b) => new BinDisplay(b.StackAddress, b.ColumnAddress, b.ShelfHeight, b.BinHeight, b.BinType, b.BinSize)
 			{
 				BackgroundBrush = b.BackgroundBrush
@@ -156,10 +156,10 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
 			};
 			BinFloorUpBigStepCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.BinFloorUpBigStepExecute)
 			{
-				CanExecuteDelegate = (object x) => BinFloorAdjustCommandCanExecute(5),
+				CanExecuteDelegate = (object x) => BinFloorAdjustCommandCanExecute(BIN_START_BIG_STEP),
 				ExecuteDelegate = delegate
 				{
-					BinFloorAdjustCommandExecute(5);
+					BinFloorAdjustCommandExecute(BIN_START_BIG_STEP);
 				}
 			};
 			BinFloorDownCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.BinFloorDownCommand)
@@ -172,10 +172,10 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
 			};
 			BinFloorDownBigStepCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.BinFloorDownBigStepCommand)
 			{
-				CanExecuteDelegate = (object x) => BinFloorAdjustCommandCanExecute(-5),
+				CanExecuteDelegate = (object x) => BinFloorAdjustCommandCanExecute(-BIN_START_BIG_STEP),
 				ExecuteDelegate = delegate
 				{
-					BinFloorAdjustCommandExecute(-5);
+					BinFloorAdjustCommandExecute(-BIN_START_BIG_STEP);
 				}
 			};
 			BinHeightUpCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.BinHeightAdjustUpCommand)
@@ -188,10 +188,10 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
 			};
 			BinHeightUpBigStepCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.BinHeightAdjustUpBigStepCommand)
 			{
-				CanExecuteDelegate = (object x) => BinHeightAdjustCommandCanExecute(5),
+				CanExecuteDelegate = (object x) => BinHeightAdjustCommandCanExecute(BIN_HEIGHT_BIG_STEP),
 				ExecuteDelegate = delegate
 				{
-					BinHeightAdjustCommandExecute(5);
+					BinHeightAdjustCommandExecute(BIN_HEIGHT_BIG_STEP);
 				}
 			};
 			BinHeightDownCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.BinHeightAdjustDownCommand)
@@ -204,10 +204,10 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
 			};
 			BinHeightDownBigStepCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.BinHeightAdjusDownBigStepCommand)
 			{
-				CanExecuteDelegate = (object x) => BinHeightAdjustCommandCanExecute(-5),
+				CanExecuteDelegate = (object x) => BinHeightAdjustCommandCanExecute(-BIN_HEIGHT_BIG_STEP),
 				ExecuteDelegate = delegate
 				{
-					BinHeightAdjustCommandExecute(-5);
+					BinHeightAdjustCommandExecute(-BIN_HEIGHT_BIG_STEP);
 				}
 			};
 			BinMultipleUpCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.BinMultipleAdjustUpCommand, HandlerType.Continuous)
@@ -220,10 +220,10 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
 			};
 			BinMultipleUpBigStepCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.BinMultipleAdjustUpBigStepCommand, HandlerType.Continuous)
 			{
-				CanExecuteDelegate = (object x) => BinMultipleAdjustCommandCanExecute(5),
+				CanExecuteDelegate = (object x) => BinMultipleAdjustCommandCanExecute(NUM_BINS_BIG_STEP),
 				ExecuteDelegate = delegate
 				{
-					BinMultipleAdjustCommandExecute(5);
+					BinMultipleAdjustCommandExecute(NUM_BINS_BIG_STEP);
 				}
 			};
 			BinMultipleDownCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.BinMultipleAdjustDownCommand, HandlerType.Continuous)
@@ -236,10 +236,10 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
 			};
 			BinMultipleDownBigStepCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.BinMultipleAdjustDownBigStepCommand, HandlerType.Continuous)
 			{
-				CanExecuteDelegate = (object x) => BinMultipleAdjustCommandCanExecute(-5),
+				CanExecuteDelegate = (object x) => BinMultipleAdjustCommandCanExecute(-NUM_BINS_BIG_STEP),
 				ExecuteDelegate = delegate
 				{
-					BinMultipleAdjustCommandExecute(-5);
+					BinMultipleAdjustCommandExecute(-NUM_BINS_BIG_STEP);
 				}
 			};
 			OpenDoorCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.NewBinDefineVMOpenDoorCommandExecute)
@@ -463,7 +463,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
 					}
 					slotsToLight.Add(binBottomSlot);
 					int binTopSlot = (addingBin.ShelfHeight + addingBin.BinHeight) * 2;
-					if (binTopSlot == 120)
+					if (binTopSlot == LedsOnCommand.TOTAL_LED_BITS)
 					{
 						binTopSlot--;
 					}
@@ -471,7 +471,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
 					{
 						binTopSlot--;
 					}
-					if (binTopSlot < 120)
+					if (binTopSlot < LedsOnCommand.TOTAL_LED_BITS)
 					{
 						slotsToLight.Add(binTopSlot);
 					}
