@@ -59,7 +59,7 @@ namespace ToolControlDevice.Hardware.Locker
         void OnBatteryControlBoardInitializationResult(ConditionInfo result)
         {
             mCurrentInitializer.StatusUpdated -= OnInitializerStatusUpdated;
-            if (result.Condition == 0)
+            if (result.Condition == ConditionCodes.Success)
             {
                 StartRFIDReaderInitialization();
                 return;

@@ -265,7 +265,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
 		{
 			ExceptionHelper.ExceptionDisplayHandler(ConditionLocations.NewBinDefineVMOnBinFetcherResult, mDeviceInfo, delegate
 			{
-				if (result.Condition != 0)
+				if (result.Condition != ConditionCodes.Success)
 				{
 					new ErrorMessageOverlayVM(result, mDeviceInfo).Launch();
 				}
