@@ -50,7 +50,7 @@ namespace ToolControlDevice.Hardware.Locker
         void StartBatteryControlBoardInitialization()
         {
             mCurrentInitializer =
-                new BatteryControlBoard.Initializer((ILockerHalBatteryControlBoard) mHardwareResult, mVersionInfo,
+                new BatteryControlBoard.Initializer(mHardwareResult, mVersionInfo,
                     mDeviceParameters.RechargeableHardwareConfig);
             mCurrentInitializer.StatusUpdated += OnInitializerStatusUpdated;
             mCurrentInitializer.Start(OnBatteryControlBoardInitializationResult);

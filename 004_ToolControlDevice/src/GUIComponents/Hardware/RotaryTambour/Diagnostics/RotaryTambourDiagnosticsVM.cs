@@ -858,7 +858,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Diagnostics
                 command.TimeoutMillisecs = OverrideTimeoutMSecs;
             }
 
-            hardware.SendCommandToDevice((IGenericCommandProvider<HardwareCommands>)command);
+            hardware.SendCommandToDevice(command);
         }
 
         #endregion Private Methods
