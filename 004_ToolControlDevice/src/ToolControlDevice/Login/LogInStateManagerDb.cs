@@ -140,7 +140,7 @@ namespace ToolControlDevice.Login
             {
                 connection.Open();
                 ToolControlSystem.Wcf.WcfServiceParameters sp = new ServiceParametersDb(connection).GetServiceParameters();
-                return (banner: sp?.DeviceBanner, bannerFontSize: (double?)sp?.DeviceBannerFontSize);
+                return (banner: sp?.DeviceBanner, bannerFontSize: sp?.DeviceBannerFontSize);
             }
         }
 

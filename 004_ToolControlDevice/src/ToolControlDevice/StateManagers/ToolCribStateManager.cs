@@ -178,7 +178,7 @@ namespace ToolControlDevice.StateManagers
 
 					if (processedData is ToolControlGUI.HardwareInterfaces.BarCodeScanData<ToolDisplay> scanData)
 					{
-						var scannedTool = (ToolDisplay)scanData.Item;
+						var scannedTool = scanData.Item;
 						if (scannedTool != null)
 						{
 							if (scannedTool.ToolInfo.DeviceLocationID != mDeviceInfo.DeviceLocation.Id)

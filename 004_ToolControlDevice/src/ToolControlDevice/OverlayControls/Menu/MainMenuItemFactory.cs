@@ -99,7 +99,7 @@ namespace ToolControlDevice.OverlayControls.Menu
     public class MenuItemWrappedAdminOnlyAccess : MainMenuItem
     {
         public MenuItemWrappedAdminOnlyAccess(string title, IDeviceInfo deviceInfo, Permissions requiredPermissionWhenLoggedIn, Permissions requiredPermissionToScanIn, ConditionLocations location, Action<Action<object>> accessActionWithCallback, string shortDisplayTitle = null)
-            : base(title, requiredPermissionWhenLoggedIn, deviceInfo, () => new MenuOnlyAccessVM(title, deviceInfo as IDeviceInfo, requiredPermissionToScanIn, requiredPermissionWhenLoggedIn, cb => accessActionWithCallback(cb)).Launch(), location, true, shortDisplayTitle)
+            : base(title, requiredPermissionWhenLoggedIn, deviceInfo, () => new MenuOnlyAccessVM(title, deviceInfo, requiredPermissionToScanIn, requiredPermissionWhenLoggedIn, cb => accessActionWithCallback(cb)).Launch(), location, true, shortDisplayTitle)
         {
 
         }

@@ -45,7 +45,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Audit {
                 {
                     DoorOperations.OpenDoorAndMonitor(
                         mDeviceInfo,
-                        (int)mTargetCompartment.Module.Address,
+                        mTargetCompartment.Module.Address,
                         mDiagnosticsHandler,
                         OnDoorMonitorResult
                     );
