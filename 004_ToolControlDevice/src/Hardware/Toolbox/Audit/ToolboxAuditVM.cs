@@ -64,7 +64,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Audit
 			{
 				foreach (var drawerindex in HardwareMonitor.DrawerStates.Select((dwrstate, idx) => (dwrstate, idx)).Where(x => !x.dwrstate.IsGoodScan).Select(x => x.idx))
 				{
-					Info.EventManager.GetEvent<GuiShared.Events.SoundRequestEvent>().Publish(new SoundInfo((SoundFiles)(22 + drawerindex)));
+					Info.EventManager.GetEvent<GuiShared.Events.SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.BadScanDrawer1 + drawerindex));
 				}
 			}
 
@@ -188,7 +188,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Audit
 						var drawerIndex = mToolDetectionData.Drawer - 1;
 						HardwareMonitor.DrawerStates[drawerIndex].IsGoodScan = false;
 						HardwareMonitor.DrawerStates[drawerIndex].Refresh();
-						Info.EventManager.GetEvent<GuiShared.Events.SoundRequestEvent>().Publish(new SoundInfo((SoundFiles)(22 + drawerIndex)));
+						Info.EventManager.GetEvent<GuiShared.Events.SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.BadScanDrawer1 + drawerIndex));
 						return;
 					}
 
