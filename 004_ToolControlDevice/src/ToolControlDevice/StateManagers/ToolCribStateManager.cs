@@ -478,8 +478,7 @@ namespace ToolControlDevice.StateManagers
 			//the device status shows a launch button on failures
 			var allowLaunchCallback = new Func<bool>(() =>
 			{
-				var x = !AreThereUnsavedChanges();
-				return x;
+				return !AreThereUnsavedChanges();
 			});
 
 			DeviceStatus = new DeviceStatusVM(mDeviceInfo, allowLaunchCallback, ConditionLocations.InitializeDeviceFailure);

@@ -121,8 +121,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Issue
 			using (DbConnection dbConn = DalFactory.GetDbConnection(mInfo.DbConnectionString))
 			{
 				dbConn.Open();
-				var toolDisplay = new ToolDisplayGetter(dbConn, mInfo.UserDefinedFieldCache).GetByPrimaryKey(toolId);
-				return toolDisplay;
+				return new ToolDisplayGetter(dbConn, mInfo.UserDefinedFieldCache).GetByPrimaryKey(toolId);
 			}
 		}
 	}
