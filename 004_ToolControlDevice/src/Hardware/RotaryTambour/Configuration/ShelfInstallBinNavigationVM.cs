@@ -1,14 +1,9 @@
-using GuiShared;
-using GuiShared.Device.Hardware.Interfaces;
 using GuiShared.ViewModels;
 using System.Collections.Generic;
 using ToolControlDevice.Hardware.RotaryTambour.Commands;
 using ToolControlDevice.Hardware.RotaryTambour.Operations;
 using ToolControlDevice.Hardware.RotaryTambour.UserControls;
 using ToolControlGUI.Tools.Compartments;
-using ToolControlHardware.Communication.Commands;
-using ToolControlSystem;
-using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
 
