@@ -178,7 +178,7 @@ namespace ToolControlDevice.StateManagers
 
 					if (processedData is ToolControlGUI.HardwareInterfaces.BarCodeScanData<ToolDisplay> scanData)
 					{
-						var scannedTool = (ToolDisplay)scanData.Item;
+						var scannedTool = scanData.Item;
 						if (scannedTool != null)
 						{
 							if (scannedTool.ToolInfo.DeviceLocationID != mDeviceInfo.DeviceLocation.Id)
@@ -478,8 +478,7 @@ namespace ToolControlDevice.StateManagers
 			//the device status shows a launch button on failures
 			var allowLaunchCallback = new Func<bool>(() =>
 			{
-				var x = !AreThereUnsavedChanges();
-				return x;
+				return !AreThereUnsavedChanges();
 			});
 
 			DeviceStatus = new DeviceStatusVM(mDeviceInfo, allowLaunchCallback, ConditionLocations.InitializeDeviceFailure);

@@ -105,7 +105,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
 			mMinimumBinRange = selectedFreeSpaceBinForAdd.ShelfHeight;
 			mMaximumBinRange = selectedFreeSpaceBinForAdd.ShelfHeight + selectedFreeSpaceBinForAdd.BinHeight;
 			mCurrentAddingBins = new List<BinDisplay>();
-			int num = ((mMaximumBinRange - mMinimumBinRange >= 10) ? 10 : (mMaximumBinRange - mMinimumBinRange));
+			int newBinHeight = ((mMaximumBinRange - mMinimumBinRange >= DEFAULT_NEW_BIN_HEIGHT_INCHES) ? DEFAULT_NEW_BIN_HEIGHT_INCHES : (mMaximumBinRange - mMinimumBinRange));
 			List<BinDisplay> bins = currentColumn.Bins.Where((BinDisplay b) => b.ShelfHeight != selectedFreeSpaceBinForAdd.ShelfHeight).Select((BinDisplay b) => new BinDisplay(b.StackAddress, b.ColumnAddress, b.ShelfHeight, b.BinHeight, b.BinType, b.BinSize)
 			{
 				BackgroundBrush = b.BackgroundBrush
@@ -113,7 +113,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
 			mOriginalNewBinInsertIndex = currentColumn.Bins.IndexOf(selectedFreeSpaceBinForAdd);
 			if (startingNewBins == null || !startingNewBins.Any())
 			{
-				BinDisplay binDisplay = new BinDisplay(selectedFreeSpaceBinForAdd.StackAddress, selectedFreeSpaceBinForAdd.ColumnAddress, selectedFreeSpaceBinForAdd.ShelfHeight, num, RotaryTambourBinTypes.NewOrSelected, selectedFreeSpaceBinForAdd.BinSize)
+				BinDisplay binDisplay = new BinDisplay(selectedFreeSpaceBinForAdd.StackAddress, selectedFreeSpaceBinForAdd.ColumnAddress, selectedFreeSpaceBinForAdd.ShelfHeight, newBinHeight, RotaryTambourBinTypes.NewOrSelected, selectedFreeSpaceBinForAdd.BinSize)
 				{
 					BackgroundBrush = AbstractLegendManager.NewOrSelectedBrush
 				};
@@ -156,10 +156,10 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
 			};
 			BinFloorUpBigStepCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.BinFloorUpBigStepExecute)
 			{
-				CanExecuteDelegate = (object x) => BinFloorAdjustCommandCanExecute(5),
+				CanExecuteDelegate = (object x) => BinFloorAdjustCommandCanExecute(BIN_START_BIG_STEP),
 				ExecuteDelegate = delegate
 				{
-					BinFloorAdjustCommandExecute(5);
+					BinFloorAdjustCommandExecute(BIN_START_BIG_STEP);
 				}
 			};
 			BinFloorDownCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.BinFloorDownCommand)
@@ -172,10 +172,10 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
 			};
 			BinFloorDownBigStepCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.BinFloorDownBigStepCommand)
 			{
-				CanExecuteDelegate = (object x) => BinFloorAdjustCommandCanExecute(-5),
+				CanExecuteDelegate = (object x) => BinFloorAdjustCommandCanExecute(-BIN_START_BIG_STEP),
 				ExecuteDelegate = delegate
 				{
-					BinFloorAdjustCommandExecute(-5);
+					BinFloorAdjustCommandExecute(-BIN_START_BIG_STEP);
 				}
 			};
 			BinHeightUpCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.BinHeightAdjustUpCommand)
@@ -188,10 +188,10 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
 			};
 			BinHeightUpBigStepCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.BinHeightAdjustUpBigStepCommand)
 			{
-				CanExecuteDelegate = (object x) => BinHeightAdjustCommandCanExecute(5),
+				CanExecuteDelegate = (object x) => BinHeightAdjustCommandCanExecute(BIN_HEIGHT_BIG_STEP),
 				ExecuteDelegate = delegate
 				{
-					BinHeightAdjustCommandExecute(5);
+					BinHeightAdjustCommandExecute(BIN_HEIGHT_BIG_STEP);
 				}
 			};
 			BinHeightDownCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.BinHeightAdjustDownCommand)
@@ -204,10 +204,10 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
 			};
 			BinHeightDownBigStepCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.BinHeightAdjusDownBigStepCommand)
 			{
-				CanExecuteDelegate = (object x) => BinHeightAdjustCommandCanExecute(-5),
+				CanExecuteDelegate = (object x) => BinHeightAdjustCommandCanExecute(-BIN_HEIGHT_BIG_STEP),
 				ExecuteDelegate = delegate
 				{
-					BinHeightAdjustCommandExecute(-5);
+					BinHeightAdjustCommandExecute(-BIN_HEIGHT_BIG_STEP);
 				}
 			};
 			BinMultipleUpCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.BinMultipleAdjustUpCommand, HandlerType.Continuous)
@@ -220,10 +220,10 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
 			};
 			BinMultipleUpBigStepCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.BinMultipleAdjustUpBigStepCommand, HandlerType.Continuous)
 			{
-				CanExecuteDelegate = (object x) => BinMultipleAdjustCommandCanExecute(5),
+				CanExecuteDelegate = (object x) => BinMultipleAdjustCommandCanExecute(NUM_BINS_BIG_STEP),
 				ExecuteDelegate = delegate
 				{
-					BinMultipleAdjustCommandExecute(5);
+					BinMultipleAdjustCommandExecute(NUM_BINS_BIG_STEP);
 				}
 			};
 			BinMultipleDownCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.BinMultipleAdjustDownCommand, HandlerType.Continuous)
@@ -236,10 +236,10 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
 			};
 			BinMultipleDownBigStepCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.BinMultipleAdjustDownBigStepCommand, HandlerType.Continuous)
 			{
-				CanExecuteDelegate = (object x) => BinMultipleAdjustCommandCanExecute(-5),
+				CanExecuteDelegate = (object x) => BinMultipleAdjustCommandCanExecute(-NUM_BINS_BIG_STEP),
 				ExecuteDelegate = delegate
 				{
-					BinMultipleAdjustCommandExecute(-5);
+					BinMultipleAdjustCommandExecute(-NUM_BINS_BIG_STEP);
 				}
 			};
 			OpenDoorCommand = new AdvancedCommand(deviceInfo.ErrorHandlerFactory, ConditionLocations.NewBinDefineVMOpenDoorCommandExecute)
@@ -265,7 +265,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
 		{
 			ExceptionHelper.ExceptionDisplayHandler(ConditionLocations.NewBinDefineVMOnBinFetcherResult, mDeviceInfo, delegate
 			{
-				if (result.Condition != 0)
+				if (result.Condition != ConditionCodes.Success)
 				{
 					new ErrorMessageOverlayVM(result, mDeviceInfo).Launch();
 				}
@@ -338,9 +338,9 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
 			if (BinFloorAdjustCommandCanExecute(stepSize))
 			{
 				CurrentBinStart += stepSize;
-				foreach (BinDisplay mCurrentAddingBin in mCurrentAddingBins)
+				foreach (BinDisplay addingBin in mCurrentAddingBins)
 				{
-					mCurrentAddingBin.ShelfHeight += stepSize;
+					addingBin.ShelfHeight += stepSize;
 				}
 				UpdateLedLights();
 			}
@@ -378,12 +378,12 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
 			if (BinHeightAdjustCommandCanExecute(stepSize))
 			{
 				CurrentBinHeight += stepSize;
-				int num = 0;
-				foreach (BinDisplay mCurrentAddingBin in mCurrentAddingBins)
+				int shelfOffset = 0;
+				foreach (BinDisplay addingBin in mCurrentAddingBins)
 				{
-					mCurrentAddingBin.ShelfHeight += num;
-					num += stepSize;
-					mCurrentAddingBin.BinHeight += stepSize;
+					addingBin.ShelfHeight += shelfOffset;
+					shelfOffset += stepSize;
+					addingBin.BinHeight += stepSize;
 				}
 				UpdateLedLights();
 			}
@@ -401,14 +401,14 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
 				{
 					while (mCurrentNumBins < value)
 					{
-						BinDisplay binDisplay = mCurrentAddingBins.Last();
-						BinDisplay binDisplay2 = new BinDisplay(binDisplay.StackAddress, binDisplay.ColumnAddress, binDisplay.ShelfHeight + binDisplay.BinHeight, CurrentBinHeight, useSlotInfo: false)
+						BinDisplay lastBin = mCurrentAddingBins.Last();
+						BinDisplay nextBin = new BinDisplay(lastBin.StackAddress, lastBin.ColumnAddress, lastBin.ShelfHeight + lastBin.BinHeight, CurrentBinHeight, useSlotInfo: false)
 						{
 							BackgroundBrush = AbstractLegendManager.NewOrSelectedBrush,
 							BinType = RotaryTambourBinTypes.NewOrSelected
 						};
-						mCurrentAddingBins.Add(binDisplay2);
-						SelectedColumnDisplay.Bins.Insert(mOriginalNewBinInsertIndex + mCurrentNumBins, binDisplay2);
+						mCurrentAddingBins.Add(nextBin);
+						SelectedColumnDisplay.Bins.Insert(mOriginalNewBinInsertIndex + mCurrentNumBins, nextBin);
 						mCurrentNumBins++;
 					}
 					while (mCurrentNumBins > value)
@@ -453,30 +453,30 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Configuration
 		{
 			if (mHardware != null)
 			{
-				List<int> list = new List<int>();
-				foreach (BinDisplay mCurrentAddingBin in mCurrentAddingBins)
+				List<int> slotsToLight = new List<int>();
+				foreach (BinDisplay addingBin in mCurrentAddingBins)
 				{
-					int num = mCurrentAddingBin.ShelfHeight * 2;
-					if (num != 0)
+					int binBottomSlot = addingBin.ShelfHeight * 2;
+					if (binBottomSlot != 0)
 					{
-						num--;
+						binBottomSlot--;
 					}
-					list.Add(num);
-					int num2 = (mCurrentAddingBin.ShelfHeight + mCurrentAddingBin.BinHeight) * 2;
-					if (num2 == 120)
+					slotsToLight.Add(binBottomSlot);
+					int binTopSlot = (addingBin.ShelfHeight + addingBin.BinHeight) * 2;
+					if (binTopSlot == LedsOnCommand.TOTAL_LED_BITS)
 					{
-						num2--;
+						binTopSlot--;
 					}
 					else
 					{
-						num2--;
+						binTopSlot--;
 					}
-					if (num2 < 120)
+					if (binTopSlot < LedsOnCommand.TOTAL_LED_BITS)
 					{
-						list.Add(num2);
+						slotsToLight.Add(binTopSlot);
 					}
 				}
-				mHardware.RotaryControlInterface.SendCommandToDevice(new LedsOnCommand(null, list));
+				mHardware.RotaryControlInterface.SendCommandToDevice(new LedsOnCommand(null, slotsToLight));
 			}
 		}
 
