@@ -66,18 +66,16 @@ namespace ToolControlGUI.MasterTools
 			u.ToolQuantityMonitors = QuantityMonitorEditor.GetUpdate();
 			u.Certifications = CertificationsEditor.GetUpdate()?.ToArray();
 
-			WcfMasterToolUpdate u2 = u;
-
 			if (SignatureConstantsVM.IsChanged)
 			{
-				u2.MasterToolData = new WcfMasterToolData()
+				u.MasterToolData = new WcfMasterToolData()
 				{
-					MasterToolId = u2.Id,
+					MasterToolId = u.Id,
 					SignatureConstants = SignatureConstantsVM.GetUpdate()
 				};
 			}
 
-			callback(new MasterToolGuiUpdater(new List<WcfMasterToolUpdate> { u2 }, GuiShared.GuiTypesExtensions.HasDeviceDb(Info.GuiType) ? Info.EventInfo.DeviceLocationId : new int?(), Info.UserDefinedFieldCache, InfoEditor.NewImageFilePath));
+			callback(new MasterToolGuiUpdater(new List<WcfMasterToolUpdate> { u }, GuiShared.GuiTypesExtensions.HasDeviceDb(Info.GuiType) ? Info.EventInfo.DeviceLocationId : new int?(), Info.UserDefinedFieldCache, InfoEditor.NewImageFilePath));
 		}
 
 		public override IGuiUpdaterManager GetUpdateForDeleteOrRestore(bool restore)
