@@ -48,42 +48,42 @@ namespace ToolControlGUI.MasterTools
 		{
 			KitParentData kit = ParentEditor.GetUpdate();
 
-			WcfMasterTool val = InfoEditor.GetUpdate();
+			WcfMasterTool masterTool = InfoEditor.GetUpdate();
 
 			//updates parent tool stuff from kit editor to info editor
 			if (kit != null)
 			{
-				val.RecordChildEvents = kit.RecordChildEvents;
-				val.StatusOnTemplateMismatch = kit.StatusOnTemplateMismatch;
+				masterTool.RecordChildEvents = kit.RecordChildEvents;
+				masterTool.StatusOnTemplateMismatch = kit.StatusOnTemplateMismatch;
 			}
 
-			WcfMasterToolUpdate u = new WcfMasterToolUpdate(val, InfoEditor.GetUdfIndecesArray())
+			WcfMasterToolUpdate update = new WcfMasterToolUpdate(masterTool, InfoEditor.GetUdfIndecesArray())
 			{
 				MasterMaintenances = MaintenanceEditor.GetUpdate()
 			};
-			u.KitTemplate = kit != null ? kit.ChildList : null;
+			update.KitTemplate = kit != null ? kit.ChildList : null;
 
-			u.ToolQuantityMonitors = QuantityMonitorEditor.GetUpdate();
-			u.Certifications = CertificationsEditor.GetUpdate()?.ToArray();
+			update.ToolQuantityMonitors = QuantityMonitorEditor.GetUpdate();
+			update.Certifications = CertificationsEditor.GetUpdate()?.ToArray();
 
 			if (SignatureConstantsVM.IsChanged)
 			{
-				u.MasterToolData = new WcfMasterToolData()
+				update.MasterToolData = new WcfMasterToolData()
 				{
-					MasterToolId = u.Id,
+					MasterToolId = update.Id,
 					SignatureConstants = SignatureConstantsVM.GetUpdate()
 				};
 			}
 
-			callback(new MasterToolGuiUpdater(new List<WcfMasterToolUpdate> { u }, GuiShared.GuiTypesExtensions.HasDeviceDb(Info.GuiType) ? Info.EventInfo.DeviceLocationId : new int?(), Info.UserDefinedFieldCache, InfoEditor.NewImageFilePath));
+			callback(new MasterToolGuiUpdater(new List<WcfMasterToolUpdate> { update }, GuiShared.GuiTypesExtensions.HasDeviceDb(Info.GuiType) ? Info.EventInfo.DeviceLocationId : new int?(), Info.UserDefinedFieldCache, InfoEditor.NewImageFilePath));
 		}
 
 		public override IGuiUpdaterManager GetUpdateForDeleteOrRestore(bool restore)
 		{
-			WcfMasterToolUpdate val = new WcfMasterToolUpdate(InfoEditor.MasterTool, InfoEditor.GetUdfIndecesArray());
-			val.MasterTool.Deactivated = !restore;
+			WcfMasterToolUpdate update = new WcfMasterToolUpdate(InfoEditor.MasterTool, InfoEditor.GetUdfIndecesArray());
+			update.MasterTool.Deactivated = !restore;
 
-			return new MasterToolGuiUpdater(new List<WcfMasterToolUpdate> { val }, GuiShared.GuiTypesExtensions.HasDeviceDb(Info.GuiType) ? Info.EventInfo.DeviceLocationId : new int?(), Info.UserDefinedFieldCache, InfoEditor.NewImageFilePath);
+			return new MasterToolGuiUpdater(new List<WcfMasterToolUpdate> { update }, GuiShared.GuiTypesExtensions.HasDeviceDb(Info.GuiType) ? Info.EventInfo.DeviceLocationId : new int?(), Info.UserDefinedFieldCache, InfoEditor.NewImageFilePath);
 		}
 
 		public MasterToolIdCardVM IdCard { get; }
