@@ -124,12 +124,12 @@ namespace ToolControlGUI.MasterTools
 			if (!(newSelection is WcfMasterTool))
 				return -1;
 
-			return 1;
+			return ToolControlSystem.EventLog.EventLog.ROOT_LOCATION_ID;
 		}
 
 		public override void CreateNewItem(Action<bool> OnCreateNewResult, int? previouslySelectedItemId)
 		{
-			CreateNewItem(1, null);
+			CreateNewItem(ToolControlSystem.EventLog.EventLog.ROOT_LOCATION_ID, null);
 			OnCreateNewResult(true);
 		}
 
