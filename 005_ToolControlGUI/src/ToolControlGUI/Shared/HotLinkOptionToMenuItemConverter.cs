@@ -242,8 +242,7 @@ namespace ToolControlGUI.Shared
 											}
 											break;
 										case HotLinkObjectTypes.IssuedTool:
-											List<WcfStatusType> stblAllStatusType = statusTypes;
-											WcfToolDisplay issuedToolDisp = new WcfToolDisplayGetter(connection, info.UserDefinedFieldCache, stblAllStatusType).GetByPrimaryKey(jumpTarget.Id);
+											WcfToolDisplay issuedToolDisp = new WcfToolDisplayGetter(connection, info.UserDefinedFieldCache, statusTypes).GetByPrimaryKey(jumpTarget.Id);
 											if (issuedToolDisp != null)
 											{
 												jumpToList.Add(new HotLinkMenuItemVM(issuedToolDisp.MasterTool.PartNumber, HotLinkTargetTypes.IssuedTool, issuedToolDisp.Tool.ID, true, EventLogDataTypes.None, -1, LocationTypes.Unknown, -1));
@@ -375,8 +374,7 @@ namespace ToolControlGUI.Shared
 										using (DbConnection connection = DalFactory.GetDbConnection(info.DbConnectionString))
 										{
 											connection.Open();
-											List<WcfStatusType> stblAllStatusType = statusTypes;
-											WcfToolDisplay tool = new WcfToolDisplayGetter(connection, info.UserDefinedFieldCache, stblAllStatusType).GetByPrimaryKey(tools.First().Id);
+											WcfToolDisplay tool = new WcfToolDisplayGetter(connection, info.UserDefinedFieldCache, statusTypes).GetByPrimaryKey(tools.First().Id);
 											if (tool != null && !tool.Tool.Deactivated && tool.Pocket == null && tool.MasterTool.IssueBehavior != IssueBehavior.Personal)
 											{
 												toolDeactivateTitle = $"{GUIStrings.Deactivate} {tool.MasterTool.PartNumber}";
@@ -442,8 +440,7 @@ namespace ToolControlGUI.Shared
 									HotLinkOption soleToolChange = issuedToolOptions.FirstOrDefault();
 									if (soleToolChange != null)
 									{
-										List<WcfStatusType> stblAllStatusType = statusTypes;
-										tool = new WcfToolDisplayGetter(connection, info.UserDefinedFieldCache, stblAllStatusType).GetByPrimaryKey(soleToolChange.Id);
+										tool = new WcfToolDisplayGetter(connection, info.UserDefinedFieldCache, statusTypes).GetByPrimaryKey(soleToolChange.Id);
 									}
 								}
 								int toolCount = typeGroup.Count();
@@ -518,8 +515,7 @@ namespace ToolControlGUI.Shared
 									HotLinkOption soleToolChange = issuedToolOptions.FirstOrDefault();
 									if (soleToolChange != null)
 									{
-										List<WcfStatusType> stblAllStatusType = statusTypes;
-										tool = new WcfToolDisplayGetter(connection, info.UserDefinedFieldCache, stblAllStatusType).GetByPrimaryKey(soleToolChange.Id);
+										tool = new WcfToolDisplayGetter(connection, info.UserDefinedFieldCache, statusTypes).GetByPrimaryKey(soleToolChange.Id);
 										toolProcStats = new WcfToolStatusGetter(connection).FilterByToolId(soleToolChange.Id);
 									}
 								}
@@ -589,8 +585,7 @@ namespace ToolControlGUI.Shared
 								using (DbConnection connection = DalFactory.GetDbConnection(info.DbConnectionString))
 								{
 									connection.Open();
-									List<WcfStatusType> stblAllStatusType = statusTypes;
-									WcfToolDisplay tool = new WcfToolDisplayGetter(connection, info.UserDefinedFieldCache, stblAllStatusType).GetByPrimaryKey(typeGroup.First().Id);
+									WcfToolDisplay tool = new WcfToolDisplayGetter(connection, info.UserDefinedFieldCache, statusTypes).GetByPrimaryKey(typeGroup.First().Id);
 									if (tool != null && tool.Tool.ParentToolID == null && tool.MasterTool.IssueBehavior != IssueBehavior.Personal) // Change home location doesn't support personal tools
 									{
 										results.Add(new HotLinkMenuItemVM($"{GUIStrings.ChangeHomeLocation} {tool.MasterTool.PartNumber}", HotLinkMenuGroupTypes.ChangeHomeLocation, -1, typeGroup.Select(tg => new MassEditTarget(tg.Id, tg.HomeLocationId, -1)).ToList()));
@@ -612,8 +607,7 @@ namespace ToolControlGUI.Shared
 									using (DbConnection connection = DalFactory.GetDbConnection(info.DbConnectionString))
 									{
 										connection.Open();
-										List<WcfStatusType> stblAllStatusType = statusTypes;
-										WcfToolDisplay tool = new WcfToolDisplayGetter(connection, info.UserDefinedFieldCache, stblAllStatusType).GetByPrimaryKey(typeGroup.First().Id);
+										WcfToolDisplay tool = new WcfToolDisplayGetter(connection, info.UserDefinedFieldCache, statusTypes).GetByPrimaryKey(typeGroup.First().Id);
 										HotLinkMenuItemVM tagItem = MassToolPrintTagsVM.GetHotLinkMenuItem(tool.Tool, tool.MasterTool);
 										if (tagItem != null)
 										{
