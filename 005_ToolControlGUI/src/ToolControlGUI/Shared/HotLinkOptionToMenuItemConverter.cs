@@ -69,7 +69,7 @@ namespace ToolControlGUI.Shared
 								};
 								break;
 							case HotLinkObjectTypes.Forensics:
-								needsHomeLocationOption.HomeLocationId = 1; // There's no permission associated with these, global location will suffice
+								needsHomeLocationOption.HomeLocationId = ToolControlSystem.EventLog.EventLog.ROOT_LOCATION_ID; // There's no permission associated with these, global location will suffice
 								break;
 							default:
 								// nothing to be done
