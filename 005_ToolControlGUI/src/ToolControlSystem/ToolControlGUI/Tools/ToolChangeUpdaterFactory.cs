@@ -20,8 +20,7 @@ namespace ToolControlGUI.Tools {
         }
 
         private static Func<LogInfo> GetUpdater(IDisplayManagerInfo info, List<WcfToolChangeUpdate> updates, int deviceLocationId, int? localLocationId = null) {
-            int device= deviceLocationId;
-            if (localLocationId==device) {
+            if (localLocationId==deviceLocationId) {
                 return () => {
                     ToolChangeLocalUpdater updater = new ToolChangeLocalUpdater(updates, info.EventInfo, info.UserDefinedFieldCache);
                     return updater.Execute(info.CurrentEmployee.Id, info.EventManager, info.DbConnectionString);
