@@ -126,8 +126,7 @@ namespace ToolControlGUI.Shared
             {
                 if (e.OriginalSource == mTabControl)
                 {
-                    var c = sender;
-                    if (c.Equals(mTabControl))
+                    if (sender.Equals(mTabControl))
                     {
                         TabItem oldTab = null;
                         TabItem newTab = null;
