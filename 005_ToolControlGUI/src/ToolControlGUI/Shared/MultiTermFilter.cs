@@ -27,11 +27,10 @@ namespace ToolControlGUI.Shared
             if (filterText == null)
                 return null;
 
-            var result = SplitTerms(OR_KEYWORD, filterText).Select(orTerm =>
+            return SplitTerms(OR_KEYWORD, filterText).Select(orTerm =>
             {
                 return SplitTerms(AND_KEYWORD, orTerm);
             }).Where(andTerms => andTerms.Count > 0).ToList();
-            return result;
         }
 
         public bool IsActive => SplitFilter?.Count > 0;
