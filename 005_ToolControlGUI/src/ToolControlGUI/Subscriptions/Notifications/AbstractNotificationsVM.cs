@@ -158,9 +158,7 @@ namespace ToolControlGUI.Subscriptions.Notifications
                 update.Delete = true;
                 var updater = new NotificationGuiUpdater(update);
                 updater.SendUpdateToService(mInfo);
-                var guiStrings = GUIStrings.SubscriptionDeleted;
-
-                new MessageOverlayVM(guiStrings, mInfo).Launch();
+                new MessageOverlayVM(GUIStrings.SubscriptionDeleted, mInfo).Launch();
              }, null);
       }
       #endregion
@@ -212,9 +210,7 @@ namespace ToolControlGUI.Subscriptions.Notifications
                                                     var updater = new NotificationGuiUpdater(update);
                                                     updater.SendUpdateToService(mInfo);
 
-                                                    var guiStrings = GUIStrings.NotificationAddedSuccessfully;
-
-                                                    new MessageOverlayVM(guiStrings, mInfo).Launch();
+                                                    new MessageOverlayVM(GUIStrings.NotificationAddedSuccessfully, mInfo).Launch();
                                                  }, null);
       }
 
