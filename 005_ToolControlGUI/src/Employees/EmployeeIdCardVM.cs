@@ -65,8 +65,7 @@ namespace ToolControlGUI.Employees
 
 		protected override void CreateNew(int homeLocationId)
 		{
-			var newEmployee = new WcfEmployee();
-			Employee = newEmployee;
+			Employee = new WcfEmployee();
 		}
 	}
 }

@@ -74,8 +74,7 @@ namespace ToolControlGUI.Locations.WorkLocations
 
         protected override void CreateNew(int homeLocationId)
         {
-            WcfLocation loc = new WcfLocation(LocationTypes.WorkLocation);
-            Location = loc;
+            Location = new WcfLocation(LocationTypes.WorkLocation);
             Generic = null;
             AdditionalInfo = null;
             Refresh();
