@@ -283,8 +283,7 @@ namespace ToolControlGUI.Locations.Templates
 
         private void FinishCommandExecute()
         {
-            var returnVal = Children.Where((c) => { return c.IsSelected; }).ToList();
-            mCallback?.Invoke(returnVal);
+            mCallback?.Invoke(Children.Where((c) => { return c.IsSelected; }).ToList());
 
             OnFinished();
         }
