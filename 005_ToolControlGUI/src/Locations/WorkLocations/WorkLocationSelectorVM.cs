@@ -241,8 +241,7 @@ namespace ToolControlGUI.Locations.WorkLocations
                         case LocationTypes.WorkOrder:
                             int subCount = locationTreeDb.GetCountOfWorkLocationsUnderLocationId(child.Id);
                             child.Enabled = true;
-                            var wlsl = new WorkLocationSelectorLocation(child, isFavorite, subCount);
-                            newChildren.Add(wlsl);
+                            newChildren.Add(new WorkLocationSelectorLocation(child, isFavorite, subCount));
                             break;
                         case LocationTypes.WorkLocation:
                             if (!isFavorite & canWorkLocationParent)
