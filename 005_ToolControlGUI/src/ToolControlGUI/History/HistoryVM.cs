@@ -864,7 +864,7 @@ namespace ToolControlGUI.History
                     }
                     else
                     {
-                        ThreadHelper.LaunchOnUIThreadWithExceptionsOnCallingThread(() => historyItemsCopy = ((IEnumerable)mHistoryItemsCollectionViewSource.View).Cast<EventDisplay>().ToList());
+                        ThreadHelper.LaunchOnUIThreadWithExceptionsOnCallingThread(() => historyItemsCopy = mHistoryItemsCollectionViewSource.View.Cast<EventDisplay>().ToList());
                         break;
                     }
                 }
