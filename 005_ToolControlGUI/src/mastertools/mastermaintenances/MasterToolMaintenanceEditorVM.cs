@@ -52,10 +52,10 @@ namespace ToolControlGUI.MasterTools.MasterMaintenances
 			{
 				Items = new ObservableCollectionRange<WcfMasterMaintenance>();
 
-				mToolCollection = new CollectionViewSource();
-				mToolCollection.Source = Items;
+				mMaintenanceCollection = new CollectionViewSource();
+				mMaintenanceCollection.Source = Items;
 
-				MaintenanceCollectionView = mToolCollection.View;
+				MaintenanceCollectionView = mMaintenanceCollection.View;
 			});
 
 			AddMaintCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.MASTER_MAINTENANCE_ADD, HandlerType.Async_UI)
@@ -86,7 +86,7 @@ namespace ToolControlGUI.MasterTools.MasterMaintenances
 
 		public ObservableCollectionRange<WcfMasterMaintenance> Items { get; private set; }
 		public ICollectionView MaintenanceCollectionView { get; private set; }
-		CollectionViewSource mToolCollection;
+		CollectionViewSource mMaintenanceCollection;
 
 		public ICommand AddMaintCommand { get; }
 		public ICommand DeleteMaintCommand { get; }
