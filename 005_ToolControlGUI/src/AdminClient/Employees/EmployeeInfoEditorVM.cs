@@ -757,14 +757,14 @@ namespace ToolControlGUI.Employees
             {
                 Log.Write("User selected path " + path);
                 var getter = new EmployeeImageGetter(Employee, mInfo, path);
-                var emp = getter.ImageSource;
+                var image = getter.ImageSource;
                 if (getter.InvalidImageFile)
                 {
                     ErrorMessageOverlayVM errorVM = new ErrorMessageOverlayVM(new ConditionInfo(ConditionCodes.ImageFileFormatInvalid, ConditionLocations.ChangePhotoCommand, GUIStrings.ImageFileFormatErrorMessage), mInfo);
                     errorVM.Launch();
                     return;
                 }
-                EmployeeImageSource = emp;
+                EmployeeImageSource = image;
                 Employee.ImageUpdated = DateTimeTrimmer.TrimToSeconds(DateTime.UtcNow);
                 NewImageFilePath = path;
             }
@@ -822,20 +822,20 @@ namespace ToolControlGUI.Employees
             passwordVM.Launch();
         }
 
-        private void OnPasswordChanged(SecureString result, string userName)
+        private void OnPasswordChanged(SecureString password, string userName)
         {
-            if (result != null)
+            if (password != null)
             {
                 if (userName != null)
                 {
                     ValidationError error;
-                    bool result2;
+                    bool userNameIsValid;
                     using (DbConnection connection = DalFactory.GetDbConnection(mInfo.DbConnectionString))
                     {
                         connection.Open();
-                        result2 = WcfEmployeeValidator.ValidateUserName(userName, Employee.Id, connection, false, out error);
+                        userNameIsValid = WcfEmployeeValidator.ValidateUserName(userName, Employee.Id, connection, false, out error);
                     }
-                    if (!result2)
+                    if (!userNameIsValid)
                     {
                         Log.Write(Log.Type.Error, error.LogInfo());
                         ToolControlValidationException ex = new ToolControlValidationException(ConditionLocations.EmployeeInfoEditorUserNameScan, new List<ValidationError>() { error });
@@ -848,7 +848,7 @@ namespace ToolControlGUI.Employees
                     Employee.UserName = userName;
                 }
 
-                NewPassword = result;
+                NewPassword = password;
                 DeletedLogin = false;
                 SetIsChanged();
             }
