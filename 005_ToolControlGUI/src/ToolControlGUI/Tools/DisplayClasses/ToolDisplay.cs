@@ -753,16 +753,16 @@ namespace ToolControlGUI.Tools.DisplayClasses
 
         public List<HotLinkOption> GetHotLinkOptions(bool isSingleSelection)
         {
-            var mrd = new List<HotLinkOption>();
+            var options = new List<HotLinkOption>();
             if (isSingleSelection)
             {
-                mrd.Add(new HotLinkOption(
+                options.Add(new HotLinkOption(
                     HotLinkMenuGroupTypes.Self,
                     HotLinkObjectTypes.Tool,
                     this.Id,
                     this.HomeLocation?.Id ?? -1));
 
-                mrd.Add(new HotLinkOption(
+                options.Add(new HotLinkOption(
                     HotLinkMenuGroupTypes.Master,
                     HotLinkObjectTypes.Tool,
                     this.Id,
@@ -772,13 +772,13 @@ namespace ToolControlGUI.Tools.DisplayClasses
                 {
                     if (this.ToolInfo?.Deactivated == false)
                     {
-                        mrd.Add(new HotLinkOption(
+                        options.Add(new HotLinkOption(
                             HotLinkMenuGroupTypes.Employee,
                             HotLinkObjectTypes.Tool,
                             this.Id,
                             this.HomeLocation?.Id ?? -1));
 
-                        mrd.Add(new HotLinkOption(
+                        options.Add(new HotLinkOption(
                             HotLinkMenuGroupTypes.WorkLocation,
                             HotLinkObjectTypes.Tool,
                             this.Id,
@@ -788,7 +788,7 @@ namespace ToolControlGUI.Tools.DisplayClasses
 
                 if (this.ToolInfo != null && !this.ToolInfo.ParentToolID.HasValue)
                 {
-                    mrd.Add(new HotLinkOption(
+                    options.Add(new HotLinkOption(
                         HotLinkMenuGroupTypes.Kit,
                         HotLinkObjectTypes.Tool,
                         this.Id,
@@ -797,7 +797,7 @@ namespace ToolControlGUI.Tools.DisplayClasses
 
                 if (this.HomeLocation != null)
                 {
-                    mrd.Add(new HotLinkOption(
+                    options.Add(new HotLinkOption(
                         HotLinkMenuGroupTypes.Self,
                         HotLinkObjectTypes.Location,
                         this.HomeLocation.Id, 
@@ -806,7 +806,7 @@ namespace ToolControlGUI.Tools.DisplayClasses
 
                 if (this.ToolInfo != null && this.HomeLocation?.Id != this.ToolInfo.DeviceLocationID)
                 {
-                    mrd.Add(new HotLinkOption(
+                    options.Add(new HotLinkOption(
                         HotLinkMenuGroupTypes.Self,
                         HotLinkObjectTypes.Location,
                         this.ToolInfo.DeviceLocationID, 
@@ -815,14 +815,14 @@ namespace ToolControlGUI.Tools.DisplayClasses
 
                 if (this.ToolInfo?.ParentToolID > 0)
                 {
-                    mrd.Add(new HotLinkOption(
+                    options.Add(new HotLinkOption(
                         HotLinkMenuGroupTypes.Self,
                         HotLinkObjectTypes.Tool,
                         this.ToolInfo.ParentToolID.Value, 
                         this.HomeLocation.Id));
                 }
             }
-            return mrd;
+            return options;
         }
         #endregion
 
