@@ -78,11 +78,11 @@ namespace ToolControlGUI.Employees.Groups
                 }).ToList();
         }
 
-        private void RefreshDisplay(int employeeId)
+        private void RefreshDisplay(int groupId)
         {
-            mSelectedId = employeeId;
+            mSelectedId = groupId;
             IsChanged = false;
-            BuildTree(employeeId);
+            BuildTree(groupId);
             
         }
 
