@@ -67,11 +67,11 @@ namespace ToolControlGUI.Locations
       RefreshDisplay(-1);
     }
 
-    private void RefreshDisplay(int groupId)
+    private void RefreshDisplay(int locationId)
     {
-      mSelectedId = groupId;
+      mSelectedId = locationId;
       IsChanged = false;
-      UpdateCollectionView(groupId);
+      UpdateCollectionView(locationId);
     }
 
     private void UpdateCollectionView(int locationId)
