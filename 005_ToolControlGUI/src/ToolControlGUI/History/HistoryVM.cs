@@ -97,7 +97,7 @@ namespace ToolControlGUI.History
             });
             BaseThreadHelper.RefreshOnUIThread(HistoryItemsView, true);
             InitializeCurrentFilterMode();
-            List<CustomColumnInfo> testList = new List<CustomColumnInfo>
+            List<CustomColumnInfo> columns = new List<CustomColumnInfo>
             {
                 new CustomColumnInfo(GUIStrings.Date, "EventTimeLocal", false),
                 new CustomColumnInfo(GUIStrings.Action, "ActionName"),
@@ -112,7 +112,7 @@ namespace ToolControlGUI.History
                 new CustomColumnInfo(GUIStrings.Info, "DataIdString"),
                 new CustomColumnInfo(GUIStrings.Data, "Data"),
             };
-            ThreadHelper.LaunchOnUIThreadWithExceptionsOnCallingThread(() => VisibleColumns = new ObservableCollectionRange<CustomColumnInfo>(testList));
+            ThreadHelper.LaunchOnUIThreadWithExceptionsOnCallingThread(() => VisibleColumns = new ObservableCollectionRange<CustomColumnInfo>(columns));
             InitializeHistoryAtCreation();
             mInfo.EventManager.GetEvent<CurrentLocationUpdatedEvent>().Subscribe(OnCurrentLocationUpdated, ThreadOption.UIThread, true);
         }
@@ -833,10 +833,10 @@ namespace ToolControlGUI.History
                 VisibleColumns.Add(new CustomColumnInfo("*Dest Parent Name", "LocationDestParentName"));
             }
 
-            CustomColumnInfo employeeIDColumn = VisibleColumns.FirstOrDefault(c => c.Header == GUIStrings.WorkOrder);
-            if (employeeIDColumn != null)
+            CustomColumnInfo workOrderColumn = VisibleColumns.FirstOrDefault(c => c.Header == GUIStrings.WorkOrder);
+            if (workOrderColumn != null)
             {
-                VisibleColumns.Remove(employeeIDColumn);
+                VisibleColumns.Remove(workOrderColumn);
             }
             else
             {
