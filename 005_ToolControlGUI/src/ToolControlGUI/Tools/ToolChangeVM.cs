@@ -814,10 +814,10 @@ namespace ToolControlGUI.Tools
             OnPropertyChanged("IssuedStateIsOverride");
         }
 
-        private void DeliverIssuedToolCommandExecute(ToolDisplay x)
+        private void DeliverIssuedToolCommandExecute(ToolDisplay tool)
         {
             var massToolEdit = MassToolEditFactory.GetHotLinkMassToolEditUpdater(new HotLinkEditInfo(
-                HotLinkMenuGroupTypes.Deliver, x.Id, new List<MassEditTarget>() { new MassEditTarget(x.Id, x.HomeLocation.Id) }), mInfo);
+                HotLinkMenuGroupTypes.Deliver, tool.Id, new List<MassEditTarget>() { new MassEditTarget(tool.Id, tool.HomeLocation.Id) }), mInfo);
             massToolEdit.Launch();
             massToolEdit.Execute();
         }
@@ -1016,18 +1016,18 @@ namespace ToolControlGUI.Tools
             {
                 mInfo.ErrorHandlerFactory.Get(() =>
                 {
-                    WcfPocket tool;
+                    WcfPocket pocket;
                     int? inventoryLocationId;
                     using (var dbConnection = DalFactory.GetDbConnection(mInfo.DbConnectionString))
                     {
                         dbConnection.Open();
                         inventoryLocationId = new WcfDeviceGetter(dbConnection).GetForCurrentDevice()?.InventoryLocationId;
-                        var toolGet = new WcfPocketGetter(dbConnection);
-                        tool = toolGet.GetByPrimaryKey(SelectedToolDisplay.ToolInfo.PocketID.Value);
+                        var pocketGetter = new WcfPocketGetter(dbConnection);
+                        pocket = pocketGetter.GetByPrimaryKey(SelectedToolDisplay.ToolInfo.PocketID.Value);
                     }
-                    tool.Tolerance = newValue;
+                    pocket.Tolerance = newValue;
 
-                    Pockets.PocketChangeUpdaterFactory.GetUpdater(mInfo, tool, SelectedToolDisplay.ToolInfo.DeviceLocationID, inventoryLocationId)();
+                    Pockets.PocketChangeUpdaterFactory.GetUpdater(mInfo, pocket, SelectedToolDisplay.ToolInfo.DeviceLocationID, inventoryLocationId)();
                 }, ConditionLocations.SetCustomToleranceCommandCommit)();
             }
         }
