@@ -52,8 +52,8 @@ namespace ToolControlGUI.Tools
                 return new ToolDeliveryMassEditItem(homeLocationId, target.Id, personalTool);
             }
 
-            var dbConnGetter = new WcfIssuedToolGetter(dbConnection);
-            WcfIssuedTool issuedTool = dbConnGetter.GetByPrimaryKey(target.Id);
+            var issuedToolGetter = new WcfIssuedToolGetter(dbConnection);
+            WcfIssuedTool issuedTool = issuedToolGetter.GetByPrimaryKey(target.Id);
             if (issuedTool == null)
             {
                 return new MassEditItem<int>(ChangeProhibitedReasons.ToolDeletedDuringProcess);
