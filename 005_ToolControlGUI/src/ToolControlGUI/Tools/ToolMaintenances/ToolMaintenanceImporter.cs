@@ -138,7 +138,7 @@ namespace ToolControlGUI.Tools.ToolMaintenances {
                     mEdit.MaintenanceUpdates = new[] { tm };
 
                     // check current location permissions
-                    int asInService = toolGetter.GetByPrimaryKey(tm.ToolId) is { } tool
+                    int homeLocationId = toolGetter.GetByPrimaryKey(tm.ToolId) is { } tool
                         ? tool.HomeLocationID
                         : throw new ToolControlValidationException(ImportExecuteLocation,
                             new List<ValidationError> {
@@ -149,10 +149,10 @@ namespace ToolControlGUI.Tools.ToolMaintenances {
                                     tm.ToolId.ToString(),
                                     $"ToolID {tm.ToolId} not found")
                             });
-                    permissionChecker.CheckLocation(asInService,
+                    permissionChecker.CheckLocation(homeLocationId,
                         tm.ToolId, mInfo.CurrentEmployee.Id, ImportExecuteLocation);
 
-                    return new ToolChangeUpdateMassEditTarget(mEdit, asInService);
+                    return new ToolChangeUpdateMassEditTarget(mEdit, homeLocationId);
                 }).ToList();
             }
 
