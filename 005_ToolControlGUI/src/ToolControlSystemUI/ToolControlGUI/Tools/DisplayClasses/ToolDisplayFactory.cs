@@ -101,7 +101,7 @@ namespace ToolControlGUI.Tools.DisplayClasses
             WcfMasterTool masterTool = null;
             WcfLocation homeLocation = null;
             WcfLocation ancestorLocation = null;
-            int kitParentDeviceId = -1;
+            int deviceLocationId = -1;
             ToolDisplayCache toolDisplayCache = null;
             string homeLocationPath;
             using (var connection = DalFactory.GetDbConnection(dbConnectionString))
@@ -111,9 +111,9 @@ namespace ToolControlGUI.Tools.DisplayClasses
                 masterTool = new WcfMasterToolGetter(connection, udfCache).GetByPrimaryKey(masterToolId);
                 defaultTool = new WcfDefaultToolGetter(connection).GetByPartNumberAndIssueBehavior(masterTool.PartNumber, masterTool.IssueBehavior);
                 homeLocation = new WcfLocationGetter(connection).GetByPrimaryKey(homeLocationId);
-                kitParentDeviceId = new LocationTreeDb(connection).GetDeviceAncestorId(homeLocationId);
-                ancestorLocation = new WcfLocationGetter(connection).GetByPrimaryKey(kitParentDeviceId);
-                homeLocationPath = new LocationTreeDb(connection).GetLocationPath(homeLocationId, kitParentDeviceId);
+                deviceLocationId = new LocationTreeDb(connection).GetDeviceAncestorId(homeLocationId);
+                ancestorLocation = new WcfLocationGetter(connection).GetByPrimaryKey(deviceLocationId);
+                homeLocationPath = new LocationTreeDb(connection).GetLocationPath(homeLocationId, deviceLocationId);
                 if (defaultTool == null)
                 {
                     defaultTool = new WcfDefaultTool(-1, masterTool.PartNumber, masterTool.Description, masterTool.Id,
@@ -122,7 +122,7 @@ namespace ToolControlGUI.Tools.DisplayClasses
             }
 
             return CreateToolDisplay(
-                new WcfTool(masterToolId, defaultTool.Id, kitParentDeviceId, homeLocationId, null, -1),
+                new WcfTool(masterToolId, defaultTool.Id, deviceLocationId, homeLocationId, null, -1),
                 masterTool,
                 homeLocation,
                 homeLocationPath,
