@@ -131,11 +131,11 @@ namespace ToolControlGUI.Locations.WorkLocations
 
         protected override void SelectCommandExecute(object obj)
         {
-            WorkLocationSelectorLocation etp = obj as WorkLocationSelectorLocation;
-            var loc = etp.LocationTD;
+            WorkLocationSelectorLocation selectorLocation = obj as WorkLocationSelectorLocation;
+            var loc = selectorLocation.LocationTD;
             Common.Log.Write($"User input: ({loc.LocationType}) {loc.DisplayName}");
 
-            if (etp.IsFavorite)
+            if (selectorLocation.IsFavorite)
                 mTreeTraversalDepth = 0;
             else
                 mTreeTraversalDepth++;
