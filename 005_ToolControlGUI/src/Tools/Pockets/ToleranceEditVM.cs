@@ -117,9 +117,9 @@ namespace ToolControlGUI.Tools.Pockets
             IsCustomTolerance = !IsCustomTolerance;
         }
 
-        public int MaxToleranceLevel => 10;
+        public int MaxToleranceLevel => ToolControl.Database.Validators.WcfPocketValidator.MAX_TOLERANCE;
 
-        public int MinToleranceLevel => -10;
+        public int MinToleranceLevel => ToolControl.Database.Validators.WcfPocketValidator.MIN_TOLERANCE;
 
         protected override void FinishCommandExecute()
         {
