@@ -154,7 +154,7 @@ namespace GuiShared.Device.Hardware.BatteryStatus
 
             if (null == mRefreshBatteryStatusTimer)
             {
-                mBatteryStatusTracker.BatteryStatuses.ToList().ForEach(bat => bat.PendStatusUpdates());
+                mBatteryStatusTracker.BatteryStatuses.ToList().ForEach(bat => bat.PendStatusUpdates()); // This redundant line is deliberate
                 var timeout_ms = 5 * 60 * 1000;
                 if (mBatteryStatusTracker.BatteryHasRecoverableChargeError && !mBatteryStatusTracker.AC_Present)
                 {

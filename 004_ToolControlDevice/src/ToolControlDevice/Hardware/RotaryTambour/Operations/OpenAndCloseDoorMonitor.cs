@@ -174,11 +174,11 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Operations
                         if (isOpen == true)
                         {
                             //
-                            // #35147 - Repeat status check several times to confirm a consistent state
+                            // Repeat status check several times to confirm a consistent state
                             // between relative coder and open status.  
                             // Failures are occasionally seen where open status is returned as true before relative coder has confirmed movement
                             //
-                            // CB #36338 - check needed but adding confirmation delay
+                            // check needed but adding confirmation delay
                             if (mRemainingExpectedResponsesToRead-- > 0)
                             {
                                 // continue checking the door
@@ -192,7 +192,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Operations
                         else
                         {
                             //
-                            // #35276 - the door can open in the middle of the check sequence 
+                            // the door can open in the middle of the check sequence 
                             // (causing some false readings) and the operator might close the 
                             // door to react to an alarm, which will cause the discrepancy I was 
                             // chasing if I let it execute.  Also in this scenario, the count is 
@@ -299,7 +299,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Operations
                         if (isOpen == false)
                         {
                             //
-                            // #35147 - Repeat status check several times to confirm a consistent state
+                            // Repeat status check several times to confirm a consistent state
                             // between relative coder and open status.  
                             // Failures are occasionally seen where close status is returned as true before relative coder has confirmed return home
                             if (mRemainingExpectedResponsesToRead-- > 0)
@@ -316,7 +316,7 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Operations
                         else
                         {
                             //
-                            // #35276 - the door can open in the middle of the check sequence 
+                            // the door can open in the middle of the check sequence 
                             // (causing some false readings) and the operator might close the 
                             // door to react to an alarm, which will cause the discrepancy I was 
                             // chasing if I let it execute.  Also in this scenario, the count is 

@@ -316,7 +316,7 @@ namespace ToolControlHardware.Communication.Commands
         SerialNumber = 0x42,
     }
     /// <summary>
-    /// New PC system modes as of 08-May-2020, supported by CR_2020-059 (boards10q-1), but in a by-request-only
+    /// New PC system modes as of 08-May-2020, supported by boards10q-1, but in a by-request-only
     /// manner
     /// </summary>
     /// <remarks>
