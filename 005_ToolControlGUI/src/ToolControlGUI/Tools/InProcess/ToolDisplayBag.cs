@@ -27,16 +27,16 @@ namespace ToolControlGUI.Tools.InProcess {
             NumberOfToolsInBag = mTrackingBag.NumberOfToolsInProcess;
             mToolCountString = $"{NumberOfToolsInBag} {GUIStrings.Tools}";
             if (NumberOfToolsInBag > 0) {
-                var issuedTo = mTrackingBag.ToolsInProcess
+                var responsibleEmployees = mTrackingBag.ToolsInProcess
                     .GroupBy(tip => tip.RespEmpId)
                     .Select(emp => new WcfNameId(emp.Key, emp.First().RespEmpDisplayName)).ToList();
-                var responsibleFor = mTrackingBag.ToolsInProcess
+                var issuedToEmployees = mTrackingBag.ToolsInProcess
                     .Select(tip => tip.IssuedToEmp)
                     .Where(emp => emp != null)
                     .GroupBy(emp => emp.Id)
                     .Select(emp => emp.First()).ToList();
-                var supervisor = string.Join(", ", issuedTo.Select(n => n.DisplayName));
-                var issued = string.Join(", ", responsibleFor.Select(n => n.DisplayName));
+                var supervisor = string.Join(", ", responsibleEmployees.Select(n => n.DisplayName));
+                var issued = string.Join(", ", issuedToEmployees.Select(n => n.DisplayName));
 
                 IssuedToolDescriptionString = supervisor == issued || string.IsNullOrEmpty(issued)
                     ? $"{supervisor}"
