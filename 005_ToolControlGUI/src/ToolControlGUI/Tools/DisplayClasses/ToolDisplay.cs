@@ -567,7 +567,7 @@ namespace ToolControlGUI.Tools.DisplayClasses
 
         #endregion
 
-        #region ToolnaneligEvents
+        #region ExtraEventLogs
 
         private readonly List<WcfEventLog> mExtraEventLogs = new List<WcfEventLog>(); 
 
