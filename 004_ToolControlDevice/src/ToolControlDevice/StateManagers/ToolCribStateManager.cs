@@ -859,7 +859,7 @@ namespace ToolControlDevice.StateManagers
 			{
 				if (mDeviceInfo.SessionEmployee.Id == EmployeeDefaults.EmployeeLocked.Id)
 				{
-					new DialogOverlayVM(String.Format(GUIStrings.VerifySoftwareUpdate, "9.15.2.0729", newSoftwareVersion), mDeviceInfo, (x) =>
+					new DialogOverlayVM(String.Format(GUIStrings.VerifySoftwareUpdate, GuiShared.ServiceInterface.DeviceServiceConnectionManager.CURRENT_SOFTWARE_VERSION, newSoftwareVersion), mDeviceInfo, (x) =>
 					{
 						OnSoftwareUpdateResponse(x, mSoftwareUpdatePending);
 					}, 0).Launch();
