@@ -230,14 +230,6 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
                             pocketDb.Update(wcfPocket);
                         }
                     }
-                    if (ffi.ImportedToolData != null)
-                    {
-                        ffi.ImportedToolData.MasterToolID = defaultTool.MasterIdDefault;
-                        ffi.ImportedToolData.DefaultToolID = defaultTool.Id;
-                        ffi.ImportedToolData.HomeLocationID = this.mDeviceLocationId;
-                        ffi.ImportedToolData.DeviceLocationID = this.mDeviceLocationId;
-                        ffi.ImportedToolData.PocketID = pocketId;
-                    }
                 }
 
                 if (toolId == -1)
