@@ -81,16 +81,7 @@ namespace ToolControlDevice.Hardware
                                 {
                                     if (mPortSearchList.Remove(info))
                                     {
-                                        try
-                                        {
-                                            info.Board?.Dispose();
-                                        }
-                                        catch (Exception ex)
-                                        {
-                                            Log.Write(ex);
-                                        }
-
-                                        info.Board = null;
+                                        DisposeBoard(info);
                                     }
                                 }
                             }
@@ -136,16 +127,7 @@ namespace ToolControlDevice.Hardware
                     // Clean up the rest
                     foreach (var info in mPortSearchList)
                     {
-                        try
-                        {
-                            info.Board.Dispose();
-                        }
-                        catch (Exception e)
-                        {
-                            Log.Write(e);
-                        }
-
-                        info.Board = null;
+                        DisposeBoard(info);
                     }
 
                     mPortSearchList.Clear();
@@ -174,6 +156,20 @@ namespace ToolControlDevice.Hardware
                     }        
                 }
             }
+        }
+
+        private static void DisposeBoard(PortSearchInfo info)
+        {
+            try
+            {
+                info.Board?.Dispose();
+            }
+            catch (Exception e)
+            {
+                Log.Write(e);
+            }
+
+            info.Board = null;
         }
 
         private void FinishProcess(ConditionInfo result)
