@@ -26,13 +26,14 @@ namespace ToolControl.Database.UpdateManagers
 
         public List<WcfEventLog> RecordedEvents { get; } = new List<WcfEventLog>();
 
-        public ToolInstanceMasterToolUpdater(int toolId, int newMasterToolId, int deviceLocationId, int deviceParentLocationId, IUserDefinedFieldCacheProvider udfCache)
+        public ToolInstanceMasterToolUpdater(int toolId, int newMasterToolId, int deviceLocationId, int deviceParentLocationId, IUserDefinedFieldCacheProvider udfCache, bool isServiceDb)
         {
             mToolId = toolId;
             mNewMasterToolId = newMasterToolId;
             mDeviceLocationId = deviceLocationId;
             mDeviceParentLocationId = deviceParentLocationId;
             mUdfCache = udfCache;
+            mIsServiceDb = isServiceDb;
         }
 
         public string GetUpdateType()

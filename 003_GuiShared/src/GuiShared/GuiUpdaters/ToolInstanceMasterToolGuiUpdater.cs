@@ -31,7 +31,7 @@ namespace GuiShared.GuiUpdaters
 
         protected override IDbUpdateManager GetUpdater()
         {
-            return new ToolInstanceMasterToolUpdater(mToolId, mNewMasterToolId, mLogInfo.DeviceLocationId, mLogInfo.DeviceParentLocationId, mUdfCache);
+            return new ToolInstanceMasterToolUpdater(mToolId, mNewMasterToolId, mLogInfo.DeviceLocationId, mLogInfo.DeviceParentLocationId, mUdfCache, false);
         }
 
         public override LogInfo Execute(IDisplayManagerBase info)
