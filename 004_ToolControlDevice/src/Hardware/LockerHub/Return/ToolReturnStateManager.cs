@@ -330,14 +330,7 @@ namespace ToolControlDevice.Hardware.LockerHub.Return
             mDiagnosticsHandler = new FxUserErrorReportingVM(mInfo, expectedErrors);
 
             var statusConfirmVM = new ToolConfirmAndStatusChangeVM(mCurrentReturnSelection, mInfo, mToolDisplayCache, 
-                mInfo.CurrentEmployeePermissionsAtDevice.ToArray(), allow: (td, accept) =>
-            {
-                if (!accept)
-                {
-                    mCurrentReturnSelection = null;
-                }
-                NextTask();
-            }, clearosInfo: 0, title: string.Format(GUIStrings.ReturnPendingForDoorX, compartmentAddress),
+                mInfo.CurrentEmployeePermissionsAtDevice.ToArray(), allow: null, clearosInfo: 0, title: string.Format(GUIStrings.ReturnPendingForDoorX, compartmentAddress),
                     message: GUIStrings.SetStatusIfNeeded + "\n" + GUIStrings.ReturnToolAndCloseDoor, 
                     showDiagnosticsButton: false, diagnosticsCallback: mDiagnosticsHandler.ShowUserErrorReportingOptions,
                     diagnosticsHandleOut: () => mDiagnosticsHandler.UserError = FxDoorOperationCancelReasons.DoorSkip);

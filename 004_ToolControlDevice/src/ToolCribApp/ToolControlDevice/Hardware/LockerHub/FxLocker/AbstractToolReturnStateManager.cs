@@ -386,14 +386,7 @@ public abstract class AbstractToolReturnStateManager : AbstractToolReturnWorkFlo
             string.Format(GUIStrings.ReturnPendingForDoorX, compartmentAddress):
             "*Return pending " + WcfCompartment.CompartmentNumberToString(compartmentAddress);
 
-        ToolConfirmAndStatusChangeVM statusConfirmVM = new ToolConfirmAndStatusChangeVM(mCurrentReturnSelection, mInfo, mToolDisplayCache, mInfo.CurrentEmployeePermissionsAtDevice.ToArray(), (td, accept) =>
-        {
-            if (!accept)
-            {
-                mCurrentReturnSelection = null; //do not return
-            }
-            NextTask();
-        },
+        ToolConfirmAndStatusChangeVM statusConfirmVM = new ToolConfirmAndStatusChangeVM(mCurrentReturnSelection, mInfo, mToolDisplayCache, mInfo.CurrentEmployeePermissionsAtDevice.ToArray(), null,
             immediateCountdown: 0,
             headerTextKey: headerText,
             noteText: GUIStrings.SetStatusIfNeeded + "\n" + GUIStrings.ReturnToolAndCloseDoor,
