@@ -57,7 +57,7 @@ public class ShelfOrDividerPromptVM : AbstractStandardDeviceOverlayVM, IColumnDi
             CanExecuteDelegate = x => true,
             ExecuteDelegate = x =>
             {
-                mUserSelectedDividerInstallMode = false;
+                mUserSelectedDividerInstallMode = true;
                 FinishCommandExecute();
             }
         };
@@ -67,7 +67,7 @@ public class ShelfOrDividerPromptVM : AbstractStandardDeviceOverlayVM, IColumnDi
             CanExecuteDelegate = x => true,
             ExecuteDelegate = x =>
             {
-                mUserSelectedDividerInstallMode = true;
+                mUserSelectedDividerInstallMode = false;
                 FinishCommandExecute();
             }
         };
