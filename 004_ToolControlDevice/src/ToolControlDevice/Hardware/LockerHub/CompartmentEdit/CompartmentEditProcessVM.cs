@@ -78,8 +78,6 @@ namespace ToolControlDevice.Hardware.LockerHub.CompartmentEdit
 		protected virtual void ResetUserSelections()
 		{
 			// These are set after the first iteration.
-			mOldInventoryWasIssued = false;
-			mNewInventoryWasIssued = false;
 			mOldInventory = null;
 			mNewInventory = null;
 			NextTask(null, true);
@@ -132,6 +130,8 @@ namespace ToolControlDevice.Hardware.LockerHub.CompartmentEdit
 				mInfo,
 				() =>
 				{
+					mOldInventoryWasIssued = false;
+					mNewInventoryWasIssued = false;
 					if (mCompartmentAddress == -1)
 					{
 						// Don't bother - this shouldn't happen, but a safe-guard.
