@@ -690,13 +690,17 @@ namespace ToolControlGUI.History
                 new MessageOverlayVM(displayString, mInfo).Launch();
                 return;
             }
-            lock (mUpdateLock)
+            while (true)
             {
-                while (BusyDownloading)
+                lock (mUpdateLock)
                 {
-                    Thread.Sleep(500);
+                    if (!BusyDownloading)
+                    {
+                        BusyDownloading = true;
+                        break;
+                    }
                 }
-                BusyDownloading = true;
+                await Task.Delay(500);
             }
             mStopWatch.Restart();
             if (!newMode.IsForensicsMode)
