@@ -68,6 +68,12 @@ namespace ToolControlDevice.Hardware.RotaryTambour.Operations
         {
             ExceptionHelper.ExceptionDisplayHandler(ConditionLocations.BIN_IMAGER_1, mDeviceInfo, () =>
             {
+                if (info.Condition != ConditionCodes.TOOL_CONTROL_SUCCESS)
+                {
+                    // Tambour failed to move
+                    Completed(info, null);
+                    return;
+                }
                 mHardware.HardwareLayer.WebCameraInterface.SetImageReadyCallback(OnImageAcquired);
             }, () => { OnImageAcquired(null); });
         }
