@@ -7,7 +7,7 @@ using Xunit;
 
 namespace ToolControl.Tests.GuiShared
 {
-    //  The channels the connection manager opens: WCF builds both contracts on both bindings at the configured address
+    //  The channels the connection manager opens: WCF builds both contracts on both bindings at the configured address, net.tcp with transport security
     public class DeviceServiceConnectorTests
     {
         [Theory]
@@ -21,11 +21,13 @@ namespace ToolControl.Tests.GuiShared
             using var deviceFactory = connector.MakeDeviceChannelFactory(parameters, new ServiceCallbacks(null, null, null));
             var service = deviceFactory.CreateChannel();
             Assert.Equal(serviceAddress, deviceFactory.Endpoint.Address.Uri.ToString());
+            Assert.True(deviceFactory.Endpoint.Binding is not NetTcpBinding tcp || tcp.Security.Mode == SecurityMode.Transport);
             ((ICommunicationObject)service).Abort();
 
             using var streamFactory = connector.MakeStreamChannelFactory(parameters, 59009);
             var streams = streamFactory.CreateChannel();
             Assert.Equal(streamAddress, streamFactory.Endpoint.Address.Uri.ToString());
+            Assert.True(streamFactory.Endpoint.Binding is not NetTcpBinding streamTcp || streamTcp.Security.Mode == SecurityMode.Transport);
             ((ICommunicationObject)streams).Abort();
         }
     }

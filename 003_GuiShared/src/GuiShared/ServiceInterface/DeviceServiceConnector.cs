@@ -6,8 +6,7 @@ using ToolControlSystem.Wcf;
 
 namespace GuiShared.ServiceInterface
 {
-    //  The service over net.tcp, or over https (the duplex channel on WebSockets) when the parameters say so.
-    //  The service authorises by its tokens, so net.tcp runs without transport security.
+    //  The service over net.tcp with transport security, or over https (the duplex channel on WebSockets) when the parameters say so.
     public class DeviceServiceConnector : IDeviceServiceConnector
     {
         public const string TCP_SERVICE_PATH = "DeviceService";
@@ -27,7 +26,7 @@ namespace GuiShared.ServiceInterface
             }
             else
             {
-                binding = new NetTcpBinding(SecurityMode.None) { MaxReceivedMessageSize = int.MaxValue };
+                binding = new NetTcpBinding(SecurityMode.Transport) { MaxReceivedMessageSize = int.MaxValue };
                 address = $"net.tcp://{parameters.ComputerName}:{parameters.Port}/{TCP_SERVICE_PATH}";
             }
             binding.SendTimeout = binding.ReceiveTimeout = OPERATION_TIMEOUT;
@@ -45,7 +44,7 @@ namespace GuiShared.ServiceInterface
             }
             else
             {
-                binding = new NetTcpBinding(SecurityMode.None) { TransferMode = TransferMode.Streamed, MaxReceivedMessageSize = long.MaxValue };
+                binding = new NetTcpBinding(SecurityMode.Transport) { TransferMode = TransferMode.Streamed, MaxReceivedMessageSize = long.MaxValue };
                 address = $"net.tcp://{parameters.ComputerName}:{streamingPort}/{TCP_STREAMING_PATH}";
             }
             binding.SendTimeout = binding.ReceiveTimeout = OPERATION_TIMEOUT;
